@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Web.Configuration;
+
+namespace SpaceBuilder.Common
+{
+    public static class Contacts
+    {
+        /// <summary>
+        /// user is the viewer and may be null, which is checked as user ID 0; toUser is the profile
+        /// owner and must not be null.
+        /// </summary>
+        public static Contact ConvertUserToContact(User user, User toUser)
+        {
+            int fromUserID = user == null ? 0 : user.UserID;
+            Contact contact = new Contact();
+            contact.DisplayName = toUser.DisplayName;
+            contact.Nickname = toUser.NickName;
+            // Each field is copied only if the owner's privacy setting for it lets this viewer see
+            // it; otherwise it stays unset.
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Email()))
+                contact.PersonEmail = toUser.PublicEmail;
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Mobile()))
+                contact.Mobile = toUser.Mobile;
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Msn()))
+                contact.MsnIM = toUser.MsnIM;
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_YahooIM()))
+                contact.YahooIM = toUser.YahooIM;
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_QQ()))
+                contact.QQIM = toUser.QQIM;
+            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Skype()))
+                contact.SkypeIM = toUser.SkypeIM;
+            contact.Remark = string.Format("from: {0}", SiteSettingsManager.GetSiteSettings().SiteName);
+            contact.DateCreated = DateTime.Now;
+            
+            // The casts rely on UserType matching the runtime class; a person type on an object
+            // that is not a PersonUser would throw.
+            if (toUser.UserType == UserTypes.Person)
+            {
+                PersonUser personUser = (PersonUser)toUser;
+                contact.Gender = personUser.Gender;
+                if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_PersonalContactInfo()))
+                {
+                    contact.HomeTel = personUser.HomeTel;
+                    contact.HomeFax = personUser.HomeFax;
+                    contact.PersonAddress = personUser.PersonAddress;
+                    contact.PersonPostcode = personUser.PersonPostcode;
+                }
+                // Area, gender, homepage and company postcode and web address are copied for every
+                // viewer, with no privacy check.
+                Area area = Areas.GetArea(personUser.NowAreaCode, false);
+                if (area != null) contact.PersonArea = Areas.GetArea(personUser.NowAreaCode, false).Name;
+                contact.PersonWebAddress = personUser.PersonalHomepage;
+                if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_BusinessContactInfo()))
+                {
+                    contact.Title = personUser.Title;
+                    contact.CompanyName = personUser.CompanyName;
+                    contact.WorkTel = personUser.WorkTel;
+                    contact.CompanyFax = personUser.CompanyFax;
+                    contact.CompanyAddress = personUser.CompanyAddress;
+                }
+                Area compantArea = Areas.GetArea(personUser.CompanyAreaCode, false);
+                if (compantArea != null) contact.CompanyArea = compantArea.Name;
+                contact.CompanyPostcode = personUser.CompanyPostcode;
+                contact.CompanyWebAddress = personUser.CompanyWebAddress;
+            }
+            else if (toUser.UserType == UserTypes.Company)
+            {
+                CompanyUser companyUser = (CompanyUser)toUser;
+                contact.WorkTel = companyUser.LinkTel;
+                // For companies the contact person's name, when given, replaces the display name
+                // set above.
+                if(!string.IsNullOrEmpty(companyUser.Linkman)) contact.DisplayName = companyUser.Linkman;
+                contact.Title = companyUser.LinkmanDuty;
+                contact.CompanyFax = companyUser.Fax;
+                Area compantArea = Areas.GetArea(companyUser.AreaCode, false);
+                if (compantArea != null) contact.CompanyArea = compantArea.Name;
+                contact.CompanyAddress = companyUser.Address;
+                contact.CompanyPostcode = companyUser.Postcode;
+                contact.CompanyWebAddress = companyUser.PersonalHomepage;
+            }
+            return contact;
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Data.SqlClient;
+using System.Collections.Generic;
+using SpaceBuilder.Utils;
+
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// Class MultiUserCategoryDataProvider
+    /// </summary>
+    public abstract class MultiUserCategoryDataProvider
+    {
+        /// <summary>
+        /// Key looked up in the configured provider collection; it has to match the provider
+        /// entry's name in the configuration.
+        /// </summary>
+        public static readonly string MultiUserCategoryDataProviderName = "MultiUserCategoryDataProvider";
+        private static MultiUserCategoryDataProvider _defaultInstance = null;
+
+        #region abstract
+
+        public abstract void CreateUpdateUserCategory(string databasePrefix, string tableKeyword, UserCategory userCategory, DataProviderAction action);
+
+        public abstract void DeleteUserCategory(string databasePrefix, string tableKeyword, int categoryID);
+
+        public abstract UserCategory GetUserCategory(string databasePrefix, string tableKeyword, int categoryID);
+
+        public abstract List<int> GetUserCategoryIDs(string databasePrefix, string tableKeyword, int userID);
+
+        public abstract void UpdateUserCategoriesOfItem(string databasePrefix, string tableKeyword, int itemID, List<int> categoryIDs);
+
+        public abstract List<int> GetUserCategoriesOfItem(string databasePrefix, string tableKeyword, int itemID);
+
+        #endregion
+
+        /// <summary>
+        /// Runs once, before the type is first used, so Instance() needs no lazy creation; an
+        /// exception thrown here resurfaces as a TypeInitializationException on every later use of
+        /// the type.
+        /// </summary>
+        static MultiUserCategoryDataProvider()
+        {
+            CreateDefaultCommonProvider();
+        }
+
+        /// <summary>
+        /// Gets an instance of the Common Provider.
+        /// </summary>
+        /// <returns>An instance of the Common Provider.</returns>
+        public static MultiUserCategoryDataProvider Instance()
+        {
+            // Null when the configured type is not a MultiUserCategoryDataProvider, because
+            // creation uses an "as" cast.
+            return _defaultInstance;
+        }
+
+        /// <summary>
+        /// Use the web.config file to call an instance of the provider.
+        /// </summary>
+        private static void CreateDefaultCommonProvider()
+        {
+            SPBConfig config = SPBConfig.Instance();
+            Provider p = config.Providers[MultiUserCategoryDataProviderName];
+            _defaultInstance = DataProviders.CreateInstance(p) as MultiUserCategoryDataProvider;
+        }
+
+
+        /// <summary>
+        /// The reader must sit on a current row that has all these columns; a DBNull in any numeric
+        /// or date column makes Convert throw. PrivacyStatus is cast without a range check.
+        /// </summary>
+        public static UserCategory PopulateUserCategoryFromIDataReader(SqlDataReader dr)
+        {
+            UserCategory c = new UserCategory();
+            c.UserID = Convert.ToInt32(dr["UserID"]);
+            c.CategoryID = Convert.ToInt32(dr["CategoryID"]);
+            c.CategoryName = Convert.ToString(dr["CategoryName"]);
+            c.Description = Convert.ToString(dr["Description"]);
+            c.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
+            c.ItemCount = Convert.ToInt32(dr["ItemCount"]);
+            c.MostRecentUpdateDate = Convert.ToDateTime(dr["MostRecentUpdateDate"]);
+            c.DateCreated = Convert.ToDateTime(dr["DateCreated"]);
+            c.PrivacyStatus = (PrivacyStatuses)Convert.ToInt32(dr["PrivacyStatus"]);
+
+            c.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
+
+            return c;
+        }
+    }
+}
