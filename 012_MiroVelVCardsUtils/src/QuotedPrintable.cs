@@ -173,6 +173,10 @@ namespace MiroVel.VCards.Utils
                 // index bound fails.
                 if (c == '=' && i + 2 < length)
                 {
+                    // Whitespace in front of an escape or a soft break is not at a line's end.
+                    buffer.Append(white);
+                    white.Length = 0;
+
                     // Hex encoding or soft line break
                     char y = s[++i];
                     char z = s[++i];

@@ -96,6 +96,7 @@ namespace MiroVel.VCards.Utils
 					s = s + delim + (string) tokl[i + 1];
 					tokl[i] = s;
 					tokl.RemoveAt(i + 1);
+					i--;
 				}
 			}
 			return ListToStringArray(tokl);

@@ -1,0 +1,4 @@
+#!/usr/bin/env bash
+# Stops what scripts/start.sh started.
+set -euo pipefail
+"$(dirname "$0")/site.sh" stop

@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Builds the solution and runs every test on Mono; prints "N passed, N failed" and fails when a
+# test fails.
+set -euo pipefail
+source "$(dirname "$0")/env.sh"
+mkdir -p "$RUN"
+dotnet build "$ROOT/SpaceBuilder.slnx" -nologo -v q
+runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+status=0
+mono "$runner" "$ROOT/tests/bin/SpaceBuilder.Tests.dll" -noshadow -xml "$RUN/tests.xml" || status=$?
+python3 - "$RUN/tests.xml" <<'PY'
+import sys, xml.etree.ElementTree as ET
+runs = ET.parse(sys.argv[1]).getroot().findall("assembly")
+total = sum(int(a.get("total")) for a in runs)
+failed = sum(int(a.get("failed")) + int(a.get("errors", 0)) for a in runs)
+skipped = sum(int(a.get("skipped")) for a in runs)
+print(f"{total - failed - skipped} passed, {failed} failed, {skipped} skipped")
+PY
+exit $status

@@ -1,0 +1,1 @@
+<%@ Application Inherits="SpaceBuilder.Web.Global" Language="C#" %>
