@@ -2,3 +2,4 @@
 # Stops what scripts/start.sh started.
 set -euo pipefail
 "$(dirname "$0")/site.sh" stop
+"$(dirname "$0")/db.sh" stop

@@ -1,10 +1,12 @@
 #!/usr/bin/env bash
-# Builds the solution and runs every test on Mono; prints "N passed, N failed" and fails when a
-# test fails.
+# Builds the solution, starts MariaDB with the schema and the SQL Server stand-in, runs every test
+# on Mono and stops what it started; prints "N passed, N failed" and fails when a test fails.
 set -euo pipefail
 source "$(dirname "$0")/env.sh"
 mkdir -p "$RUN"
 dotnet build "$ROOT/SpaceBuilder.slnx" -nologo -v q
+"$ROOT/scripts/db.sh" start
+trap '"$ROOT/scripts/db.sh" stop' EXIT
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
 mono "$runner" "$ROOT/tests/bin/SpaceBuilder.Tests.dll" -noshadow -xml "$RUN/tests.xml" || status=$?
