@@ -1,5 +1,7 @@
 using System;
 using System.Web;
+using SpaceBuilder.Common;
+using SpaceBuilder.Tasks;
 
 namespace SpaceBuilder.Web
 {
@@ -8,5 +10,18 @@ namespace SpaceBuilder.Web
     /// </summary>
     public class Global : HttpApplication
     {
+        /// <summary>
+        /// Reads the site's configuration and starts the scheduled tasks and counters it lists.
+        /// </summary>
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            SPBConfig.Instance();
+            Scheduler.Start();
+        }
+
+        protected void Application_End(object sender, EventArgs e)
+        {
+            Scheduler.Stop();
+        }
     }
 }

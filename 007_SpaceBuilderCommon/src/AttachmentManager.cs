@@ -162,7 +162,7 @@ namespace SpaceBuilder.Common
                 attachment.UpdateFileCache();
 
                 string attachmentCacheKey = GetCacheKey_Attachment(attachment.AttachmentID);
-                CacheRepository.Add(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
 
                 // Reads the ID list in real time before appending the new ID, so a stale list is
                 // not written back.
@@ -224,7 +224,7 @@ namespace SpaceBuilder.Common
                 attachment.IsDeletedInDataBase = true;
 
                 string attachmentCacheKey = GetCacheKey_Attachment(attachment.AttachmentID);
-                CacheRepository.MarkDeletion(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChange);
+                CacheRepository.MarkDeletion(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
             }
         }
 
@@ -333,7 +333,7 @@ namespace SpaceBuilder.Common
             }
 
             string attachmentCacheKey = GetCacheKey_Attachment(attachment.AttachmentID);
-            CacheRepository.Add(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChange);
+            CacheRepository.Add(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
         }
 
 		/// <summary>
@@ -372,7 +372,7 @@ namespace SpaceBuilder.Common
                 FileStorageProvider.Instance(StorageProviderName).Delete(path, attachment.FileName);
 
                 string attachmentCacheKey = GetCacheKey_Attachment(id);
-                CacheRepository.AddOrReplace(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChange);
+                CacheRepository.AddOrReplace(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
             }
 
             string attachmentsCacheKey = GetCacheKey_AttachmentsOfAssociateID(associateID);
@@ -442,7 +442,7 @@ namespace SpaceBuilder.Common
             {
                 attachment = DataProvider.GetAttachment(attachmentID);
                 // A lookup that finds no record still passes null to the cache.
-                CacheRepository.Add(key, attachment, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(key, attachment, CachingExpirationTypes.UntilChanged);
             }
             // Cached records flagged as deleted are reported as missing.
             return attachment == null ? null : (attachment.IsDeletedInDataBase ? null : attachment);

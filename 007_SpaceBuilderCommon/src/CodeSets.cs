@@ -22,7 +22,7 @@ namespace SpaceBuilder.Common
             {
                 _codeSetNameRes = ServiceDataProvider.Instance().GetCodeSetNameRes(codeSetCode);
 
-                CacheRepository.Add(cacheKey, _codeSetNameRes, CachingExpirationTypes.UntilOriginalDataModified);
+                CacheRepository.Add(cacheKey, _codeSetNameRes, CachingExpirationTypes.UntilOriginalDataChange);
             }
 
             return _codeSetNameRes;
@@ -87,7 +87,7 @@ namespace SpaceBuilder.Common
             {
                 _codesets = ServiceDataProvider.Instance().GetCodeSets();
 
-                CacheRepository.Add(cacheKey, _codesets, CachingExpirationTypes.UntilOriginalDataModified);
+                CacheRepository.Add(cacheKey, _codesets, CachingExpirationTypes.UntilOriginalDataChange);
             }
 
             return _codesets;

@@ -21,7 +21,7 @@ namespace SpaceBuilder.Common
         private string subject = string.Empty;
         private string body;
         private bool isApproved = true;
-        private AuditingStatuses auditingStatus = AuditingStatuses.Auditing;
+        private AuditingStatuses auditingStatus = AuditingStatuses.Unaudited;
         private string userHostAddress;
         private DateTime postDate;
         #endregion

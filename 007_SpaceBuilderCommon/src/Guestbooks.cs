@@ -293,7 +293,7 @@ namespace SpaceBuilder.Common
         {
             DataProvider.CreateUpdateGuestbook(guestbook, DataProviderAction.Update);
             // Written through to the provider first, then the cached guestbook is replaced.
-            CacheRepository.AddOrReplace(GetCacheKey_Guestbook(guestbook.GuestbookID), guestbook, CachingExpirationTypes.RelativelyStable);
+            CacheRepository.AddOrReplace(GetCacheKey_Guestbook(guestbook.GuestbookID), guestbook, CachingExpirationTypes.RelativelyStatic);
         }
         public virtual Guestbook GetGuestbook(int guestbookID, bool isRealTime)
         {
@@ -302,7 +302,7 @@ namespace SpaceBuilder.Common
             if (g == null)
             {
                 g = DataProvider.GetGuestbook(guestbookID);
-                CacheRepository.Add(cacheKey, g, CachingExpirationTypes.RelativelyStable);
+                CacheRepository.Add(cacheKey, g, CachingExpirationTypes.RelativelyStatic);
             }
             if (g == null)
                 return null;

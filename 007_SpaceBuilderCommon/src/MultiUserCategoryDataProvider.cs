@@ -8,7 +8,7 @@ namespace SpaceBuilder.Common
     /// <summary>
     /// Class MultiUserCategoryDataProvider
     /// </summary>
-    public abstract class MultiUserCategoryDataProvider
+    public abstract class MultiUserCategoryDataProvider : UserCategoryDataProvider
     {
         /// <summary>
         /// Key looked up in the configured provider collection; it has to match the provider
@@ -19,13 +19,13 @@ namespace SpaceBuilder.Common
 
         #region abstract
 
-        public abstract void CreateUpdateUserCategory(string databasePrefix, string tableKeyword, UserCategory userCategory, DataProviderAction action);
+        public abstract override void CreateUpdateUserCategory(string databasePrefix, string tableKeyword, UserCategory userCategory, DataProviderAction action);
 
-        public abstract void DeleteUserCategory(string databasePrefix, string tableKeyword, int categoryID);
+        public abstract override void DeleteUserCategory(string databasePrefix, string tableKeyword, int categoryID);
 
-        public abstract UserCategory GetUserCategory(string databasePrefix, string tableKeyword, int categoryID);
+        public abstract override UserCategory GetUserCategory(string databasePrefix, string tableKeyword, int categoryID);
 
-        public abstract List<int> GetUserCategoryIDs(string databasePrefix, string tableKeyword, int userID);
+        public abstract override List<int> GetUserCategoryIDs(string databasePrefix, string tableKeyword, int userID);
 
         public abstract void UpdateUserCategoriesOfItem(string databasePrefix, string tableKeyword, int itemID, List<int> categoryIDs);
 

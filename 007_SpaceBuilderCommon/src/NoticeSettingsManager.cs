@@ -16,7 +16,7 @@ namespace SpaceBuilder.Common
             if (noticeItems == null)
             {
                 noticeItems = NoticeDataProvider.Instance().GetNoticeItems(userType);
-                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChanged);
             }
             return noticeItems;
         }
@@ -51,7 +51,7 @@ namespace SpaceBuilder.Common
             if (noticeItems == null)
             {
                 noticeItems = NoticeDataProvider.Instance().GetGlobalNoticeItemSettingss(isRealTime, noticeWayCode, userType);
-                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChanged);
             }
             return noticeItems;
         }
@@ -63,7 +63,7 @@ namespace SpaceBuilder.Common
             NoticeDataProvider.Instance().UpdateGlobalNoticeItemSettingss(noticeWayCode, noticeItems);
             string cacheKey = GetCacheKey_GlobalNoticeSettingss(noticeWayCode, (int)userType);
             Dictionary<int, NoticeItem> noticeItems2 = NoticeDataProvider.Instance().GetGlobalNoticeItemSettingss(true, noticeWayCode, userType);
-            CacheRepository.AddOrReplace(cacheKey, noticeItems2, CachingExpirationTypes.UntilChange);
+            CacheRepository.AddOrReplace(cacheKey, noticeItems2, CachingExpirationTypes.UntilChanged);
         }
 
         public static void UpdateUserNoticeSettings(string noticeWayCode, int userID, Dictionary<int, NoticeItem> noticeItems)
@@ -71,7 +71,7 @@ namespace SpaceBuilder.Common
              NoticeDataProvider.Instance().UpdateUserNoticeItemSettingss(noticeWayCode, userID, noticeItems);
              // Unlike the global update, the caller's own dictionary is cached, so later changes
              // to it by the caller show in what readers get.
-             CacheRepository.AddOrReplace(GetCaCheKey_UserNoticeSettings(noticeWayCode, userID), noticeItems, CachingExpirationTypes.UntilChange);
+             CacheRepository.AddOrReplace(GetCaCheKey_UserNoticeSettings(noticeWayCode, userID), noticeItems, CachingExpirationTypes.UntilChanged);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace SpaceBuilder.Common
                 }
                 // The cached entry may be the very dictionary cached under the global key, so
                 // changing one changes what both keys return.
-                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChanged);
             }
             return noticeItems;
         }
@@ -115,7 +115,7 @@ namespace SpaceBuilder.Common
             if (nameRes == null)
             {
                 nameRes = NoticeDataProvider.Instance().GetItemNameRes(itemID);
-                CacheRepository.Add(cacheKey, nameRes, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(cacheKey, nameRes, CachingExpirationTypes.UntilChanged);
             }
             return nameRes;
         }

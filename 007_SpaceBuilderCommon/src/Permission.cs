@@ -30,7 +30,7 @@ namespace SpaceBuilder.Common
             {
                 _items = PermissionDataProvider.Instance().GetPermissionItems();
 
-                CacheRepository.Add(GetCacheKey_PermissionItems, _items, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(GetCacheKey_PermissionItems, _items, CachingExpirationTypes.UntilChanged);
             }
 
             return _items;
@@ -108,7 +108,7 @@ namespace SpaceBuilder.Common
                 // the cache.
                 _permissionRoles = PermissionDataProvider.Instance().GetPermissionItemRolesInUserRole(false, roleID, applicationID);
 
-                CacheRepository.Add(_key, _permissionRoles, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(_key, _permissionRoles, CachingExpirationTypes.UntilChanged);
             }
 
             return _permissionRoles;
@@ -247,7 +247,7 @@ namespace SpaceBuilder.Common
 
                 // The merged result is cached until changed, so a change to a group, a rank or the
                 // user's groups shows only after this key is removed.
-                CacheRepository.Add(_key, _permissions, CachingExpirationTypes.UntilChange);
+                CacheRepository.Add(_key, _permissions, CachingExpirationTypes.UntilChanged);
             }
             return _permissions;
 

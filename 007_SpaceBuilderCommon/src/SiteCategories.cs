@@ -83,7 +83,7 @@ namespace SpaceBuilder.Common
                 if (siteCategories.Count > 0)
                     maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
                 siteCategories.Add(siteCategory);
-                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChange);
+                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
             return siteCategory;
         }
@@ -117,7 +117,7 @@ namespace SpaceBuilder.Common
                 // Replaces the cached entry with the passed instance rather than editing it.
                 siteCategories.RemoveAll(n => n.CategoryID == siteCategory.CategoryID);
                 siteCategories.Add(siteCategory);
-                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChange);
+                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
             return siteCategory;
         }
@@ -196,7 +196,7 @@ namespace SpaceBuilder.Common
                 // traversal in Organize puts them back under the target.
                 siteCategories.RemoveAll(n => n.CategoryID == fromCategory.CategoryID || n.ParentID == fromCategory.CategoryID);
                 var maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
-                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChange);
+                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
         }
 
@@ -236,7 +236,7 @@ namespace SpaceBuilder.Common
                 toCategory.ChildCount += fromCategory.ChildCount + 1;
                 fromCategory.ParentID = toCategory.CategoryID;
                 var maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
-                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChange);
+                CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
         }
 

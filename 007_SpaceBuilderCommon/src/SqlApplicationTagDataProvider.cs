@@ -64,7 +64,7 @@ namespace SpaceBuilder.Common
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@TagsTableName", SqlDbType.NVarChar, 64).Value = tagsTableName;
                 cmd.Parameters.Add("@ItemInTagsTableName", SqlDbType.NVarChar, 64).Value = itemInTagsTableName;
-                cmd.Parameters.Add("@Action", SqlDbType.Int).Value = (int)DBActionType.Create;
+                cmd.Parameters.Add("@Action", SqlDbType.Int).Value = (int)DataProviderAction.Create;
                 cmd.Parameters.Add("@TagName", SqlDbType.NVarChar, 64).Value = applicationTag.TagName;
                 cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = applicationTag.UserID;
                 cmd.Parameters.Add("@Author", SqlDbType.NVarChar, 64).Value = applicationTag.Author;
@@ -94,7 +94,7 @@ namespace SpaceBuilder.Common
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@TagsTableName", SqlDbType.NVarChar, 64).Value = tagsTableName;
                 cmd.Parameters.Add("@ItemInTagsTableName", SqlDbType.NVarChar, 64).Value = itemInTagsTableName;
-                cmd.Parameters.Add("@Action", SqlDbType.Int).Value = (int)DBActionType.Delete;
+                cmd.Parameters.Add("@Action", SqlDbType.Int).Value = (int)DataProviderAction.Delete;
                 // Delete passes only the table names, the action and the tag name; user, author
                 // and owner are not sent.
                 cmd.Parameters.Add("@TagName", SqlDbType.NVarChar, 64).Value = tagName;

@@ -38,16 +38,16 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// 数据库前缀
         /// </summary>
-        private string databasePrefix = "spb";
+        protected string databasePrefix = "spb";
         /// <summary>
         /// 保存数据的表名关键词
         /// </summary>
         private string userCategoryItemKey;
-        private string tableKeyword;
+        protected string tableKeyword;
 
         private UserCategoryDataProvider dataProvider;
 
-        private UserCategoryManager(string userCategoryItemKey)
+        protected UserCategoryManager(string userCategoryItemKey)
         {
             this.userCategoryItemKey = userCategoryItemKey;
             // The key has the form "tableKeyword,applicationID", for example "K,12". Empty entries

@@ -1,0 +1,23 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// An application of the site, as the &lt;applications&gt; section lists it.
+    /// </summary>
+    public class Application
+    {
+        public int ApplicationID { get; set; }
+
+        /// <summary>
+        /// The application's name in configuration, such as "User"; its own configuration file,
+        /// if any, is Config/Applications/{ApplicationKey}.config.
+        /// </summary>
+        public string ApplicationKey { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public ApplicationConfiguration Configuration
+        {
+            get { return ApplicationConfigurations.Instance().GetConfig(ApplicationKey); }
+        }
+    }
+}

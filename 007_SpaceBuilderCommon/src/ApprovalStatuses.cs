@@ -1,0 +1,10 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// Whether an item is approved; the number is that of its IsApproved bit.
+    /// </summary>
+    public enum ApprovalStatuses
+    {
+        Approved = 1
+    }
+}

@@ -1,0 +1,20 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// The auditing state of a piece of content, stored as its number. The numbers are those of
+    /// AuditingStatusesForDisplay that the lists filter on.
+    /// </summary>
+    public enum AuditingStatuses
+    {
+        /// <summary>
+        /// Waiting for an administrator's audit (AuditingStatusesForDisplay.Waiting).
+        /// </summary>
+        Unaudited = 20,
+
+        /// <summary>
+        /// Not audited, as its author needs no auditing, and shown like approved content
+        /// (AuditingStatusesForDisplay.Approved).
+        /// </summary>
+        UnAudited_PublicAccessible = 40
+    }
+}

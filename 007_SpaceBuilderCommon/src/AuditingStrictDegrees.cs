@@ -1,0 +1,11 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// How strictly a kind of content is audited; Auditings compares the site's degree for an
+    /// item with the one a caller asks for.
+    /// </summary>
+    public enum AuditingStrictDegrees
+    {
+        Middle = 2
+    }
+}

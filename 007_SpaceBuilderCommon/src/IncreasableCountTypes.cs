@@ -1,0 +1,10 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// The counts that are increased in memory and saved in batches by a Counter.
+    /// </summary>
+    public enum IncreasableCountTypes
+    {
+        AnnouncementCount
+    }
+}

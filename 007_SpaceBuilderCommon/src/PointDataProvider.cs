@@ -1,0 +1,33 @@
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// Store of point records. One instance is built by the static constructor from the
+    /// "PointDataProvider" entry in SPBConfig providers.
+    /// </summary>
+    public abstract class PointDataProvider
+    {
+        public static readonly string PointDataProviderName = "PointDataProvider";
+        private static PointDataProvider _defaultInstance = null;
+
+        static PointDataProvider()
+        {
+            CreateDefaultPointProvider();
+        }
+
+        public static PointDataProvider Instance()
+        {
+            return _defaultInstance;
+        }
+
+        private static void CreateDefaultPointProvider()
+        {
+            SPBConfig config = SPBConfig.Instance();
+            Provider pointProv = config.Providers[PointDataProviderName];
+            _defaultInstance = DataProviders.CreateInstance(pointProv) as PointDataProvider;
+        }
+
+        #region abstract methods
+        public abstract void CreateSystemTradePointRecord(int tradePoints, string itemName, string description);
+        #endregion
+    }
+}

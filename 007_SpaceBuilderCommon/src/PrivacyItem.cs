@@ -1,0 +1,13 @@
+using System;
+
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// A piece of a member's information whose visibility the member sets, such as the e-mail
+    /// address on the profile.
+    /// </summary>
+    [Serializable]
+    public class PrivacyItem
+    {
+    }
+}

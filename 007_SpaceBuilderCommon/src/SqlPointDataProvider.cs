@@ -1,0 +1,50 @@
+using System.Data;
+using System.Data.SqlClient;
+
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// Point records on SQL Server stored procedures.
+    /// </summary>
+    public class SqlPointDataProvider : PointDataProvider
+    {
+        private string databaseOwner = "dbo";
+        private string writableConnectionString = null;
+        private string readOnlyConnectionString = null;
+
+        public SqlPointDataProvider(string databaseOwner, string writableConnectionString, string readOnlyConnectionString)
+        {
+            this.databaseOwner = databaseOwner;
+            this.writableConnectionString = writableConnectionString;
+            this.readOnlyConnectionString = readOnlyConnectionString;
+        }
+
+        private SqlConnection GetWritableConnection()
+        {
+            try
+            {
+                return new SqlConnection(this.writableConnectionString);
+            }
+            catch
+            {
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
+            }
+        }
+
+        public override void CreateSystemTradePointRecord(int tradePoints, string itemName, string description)
+        {
+            using (SqlConnection cn = GetWritableConnection())
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_SystemTradePointRecord_Create", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@TradePoints", SqlDbType.Int).Value = tradePoints;
+                cmd.Parameters.Add("@ItemName", SqlDbType.NVarChar, 256).Value = itemName;
+                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = description;
+
+                cn.Open();
+                cmd.ExecuteNonQuery();
+                cn.Close();
+            }
+        }
+    }
+}

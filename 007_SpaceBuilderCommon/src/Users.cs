@@ -1,0 +1,40 @@
+using SpaceBuilder.Caching;
+
+namespace SpaceBuilder.Common
+{
+    /// <summary>
+    /// Reads users through UserDataProvider and caches each one by its ID.
+    /// </summary>
+    public static class Users
+    {
+        /// <summary>
+        /// The user, or null when no user has this ID. isRealTime takes a cached copy only while
+        /// it is fresh.
+        /// </summary>
+        public static User GetUser(int userID, bool isRealTime)
+        {
+            string cacheKey = GetCacheKey_User(userID);
+            User user = CacheRepository.Get(cacheKey, isRealTime) as User;
+            if (user == null)
+            {
+                user = UserDataProvider.Instance().GetUser(userID);
+                CacheRepository.Add(cacheKey, user, CachingExpirationTypes.SingleObject);
+            }
+            return user;
+        }
+
+        /// <summary>
+        /// Saves user.DatabaseQuotaUsed and keeps the cached user in step.
+        /// </summary>
+        public static void UpdateDatabaseQuotaUsed(User user)
+        {
+            UserDataProvider.Instance().UpdateDatabaseQuotaUsed(user.UserID, user.DatabaseQuotaUsed);
+            CacheRepository.AddOrReplace(GetCacheKey_User(user.UserID), user, CachingExpirationTypes.SingleObject);
+        }
+
+        private static string GetCacheKey_User(int userID)
+        {
+            return "User:" + userID;
+        }
+    }
+}
