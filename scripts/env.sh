@@ -1,5 +1,5 @@
 # The site's ports, set in one place; every script sources this file. The database stand-in's port
-# is the one that web/web.config's connection string names.
+# is the one that web/Config/connectionStrings.config names.
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN="$ROOT/.run"
 SITE_PORT=8080
