@@ -40,14 +40,14 @@ namespace SpaceBuilder.Photo
 
             // A comment that must be audited waits and earns no points. Otherwise it passes at
             // once and awards creation points at the end of Create.
-            if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.PhotoComment, AuditingStrictDegrees.StrictUser))
+            if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.Instance().PhotoComment(), AuditingStrictDegrees.StrictUser))
             {
-                comment.AuditingStatus = AuditingStatuses.Waiting;
+                comment.AuditingStatus = AuditingStatuses.Unaudited;
             }
             else
             {
-                comment.AuditingStatus = AuditingStatuses.Passed;
-                direction = UserPointDirection.Object_Create_Mine;
+                comment.AuditingStatus = AuditingStatuses.UnAudited_PublicAccessible;
+                direction = UserPointDirection.Increase;
             }
 
             PhotoEvents.BeforePhotoPostChange(comment, ObjectState.Create);
@@ -94,10 +94,10 @@ namespace SpaceBuilder.Photo
 
                 PhotoEvents.AfterPhotoPostChange(comment, ObjectState.Delete);
 
-                // Only Normal or Passed comments earned points, so only those have points taken
-                // back.
-                if(comment.AuditingStatus == AuditingStatuses.Normal || comment.AuditingStatus == AuditingStatuses.Passed)
-                    PhotoEvents.AfterPointChangeOfPhotoComment(comment, ObjectState.Delete, UserPointDirection.Object_Delete_Mine);
+                // Only Again or UnAudited_PublicAccessible comments earned points, so only those have
+                // points taken back.
+                if(comment.AuditingStatus == AuditingStatuses.Again || comment.AuditingStatus == AuditingStatuses.UnAudited_PublicAccessible)
+                    PhotoEvents.AfterPointChangeOfPhotoComment(comment, ObjectState.Delete, UserPointDirection.Decrease);
 
                 // The entry is marked rather than removed from the cache, so Get returns null for
                 // it instead of reloading it.

@@ -712,8 +712,8 @@ namespace SpaceBuilder.Photo
                             case PrivacyStatusesForDisplay.Public:
                                 whereClause.AppendFormat(" and C.PrivacyStatus={0} ", (int)privacyStatusForDisplay);
                                 break;
-                            case PrivacyStatusesForDisplay.NeedPassword_GreaterThanPrivacy:
-                            case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanNeedPassword:
+                            case PrivacyStatusesForDisplay.NeedPassword_GreaterThanOrEqual:
+                            case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual:
                                 // The "greater than" display modes compare strictly against the
                                 // enum's own integer value. They rely on the numeric order of the
                                 // privacy statuses.
@@ -757,14 +757,14 @@ namespace SpaceBuilder.Photo
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Rejected:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
-                            case AuditingStatusesForDisplay.Success:
+                            case AuditingStatusesForDisplay.Approved:
                                 whereClause.AppendFormat(" and T.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                            case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
+                            case AuditingStatusesForDisplay.AgainOrApproved:
                                 // The combined display modes use a strict greater-than on the
                                 // enum's integer value. They depend on the numeric ordering of the
                                 // auditing statuses.
@@ -866,14 +866,14 @@ namespace SpaceBuilder.Photo
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Rejected:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
-                            case AuditingStatusesForDisplay.Success:
+                            case AuditingStatusesForDisplay.Approved:
                                 whereClause.AppendFormat(" and AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                            case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
+                            case AuditingStatusesForDisplay.AgainOrApproved:
                                 whereClause.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                                 break;
                         }
@@ -989,8 +989,8 @@ namespace SpaceBuilder.Photo
                             case PrivacyStatusesForDisplay.Public:
                                 whereClause.AppendFormat(" and C.PrivacyStatus={0} ", (int)privacyStatusForDisplay);
                                 break;
-                            case PrivacyStatusesForDisplay.NeedPassword_GreaterThanPrivacy:
-                            case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanNeedPassword:
+                            case PrivacyStatusesForDisplay.NeedPassword_GreaterThanOrEqual:
+                            case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual:
                                 whereClause.AppendFormat(" and C.PrivacyStatus > {0} ", (int)privacyStatusForDisplay);
                                 break;
                         }
@@ -1000,14 +1000,14 @@ namespace SpaceBuilder.Photo
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Rejected:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
-                            case AuditingStatusesForDisplay.Success:
+                            case AuditingStatusesForDisplay.Approved:
                                 whereClause.AppendFormat(" and T.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                            case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
+                            case AuditingStatusesForDisplay.AgainOrApproved:
                                 whereClause.AppendFormat(" and T.AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                                 break;
                         }
@@ -1310,14 +1310,14 @@ namespace SpaceBuilder.Photo
 
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereClause += string.Format(" and C.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                        case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             // The range modes match any auditing status numerically above the
                             // enum's own value, so the status values must stay in ascending order.
                             whereClause += string.Format(" and C.AuditingStatus > {0} ", (int)auditingStatusForDisplay);
@@ -1403,14 +1403,14 @@ namespace SpaceBuilder.Photo
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Rejected:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
-                            case AuditingStatusesForDisplay.Success:
+                            case AuditingStatusesForDisplay.Approved:
                                 whereClause.AppendFormat(" and AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                            case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
+                            case AuditingStatusesForDisplay.AgainOrApproved:
                                 whereClause.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                                 break;
                         }
@@ -1495,14 +1495,14 @@ namespace SpaceBuilder.Photo
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Rejected:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
-                            case AuditingStatusesForDisplay.Success:
+                            case AuditingStatusesForDisplay.Approved:
                                 whereClause.AppendFormat(" and AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.Pending_GreaterThanFail:
-                            case AuditingStatusesForDisplay.Again_GreaterThanPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
+                            case AuditingStatusesForDisplay.AgainOrApproved:
                                 whereClause.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                                 break;
                         }

@@ -15,6 +15,11 @@ namespace SpaceBuilder.Common
 
         public bool IsEnabled { get; set; }
 
+        /// <summary>
+        /// Which auditing statuses of the application's content the public sees.
+        /// </summary>
+        public AuditingStatusesForDisplay AuditingStatusForPublicDisplay { get; set; }
+
         public ApplicationConfiguration Configuration
         {
             get { return ApplicationConfigurations.Instance().GetConfig(ApplicationKey); }

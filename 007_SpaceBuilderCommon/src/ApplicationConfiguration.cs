@@ -13,10 +13,12 @@ namespace SpaceBuilder.Common
     {
         private string databasePrefix = "spb";
         private int cacheablePageCount = 5;
+        private int primaryMaxRecords = 5000;
         private int secondaryMaxRecords = 1000;
 
         public ApplicationConfiguration(XElement xElement)
         {
+            ApplicationElement = xElement;
             if (xElement != null)
             {
                 XAttribute attr = xElement.Attribute("databasePrefix");
@@ -24,6 +26,9 @@ namespace SpaceBuilder.Common
 
                 attr = xElement.Attribute("cacheablePageCount");
                 if (attr != null) cacheablePageCount = int.Parse(attr.Value);
+
+                attr = xElement.Attribute("primaryMaxRecords");
+                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
 
                 attr = xElement.Attribute("secondaryMaxRecords");
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
@@ -44,6 +49,21 @@ namespace SpaceBuilder.Common
         public int CacheablePageCount
         {
             get { return cacheablePageCount; }
+        }
+
+        /// <summary>
+        /// The application's element, for the sections (such as its event modules) that other
+        /// classes read from it.
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
+
+        /// <summary>
+        /// The most records that an application's main lists (an item's comments, a member's
+        /// items) look at.
+        /// </summary>
+        public int PrimaryMaxRecords
+        {
+            get { return primaryMaxRecords; }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
@@ -6,7 +7,7 @@ namespace SpaceBuilder.Common
     /// <summary>
     /// The site's applications, read once from the &lt;applications&gt; section of the site's
     /// configuration: &lt;application applicationID=".." applicationKey=".." isEnabled="true"
-    /// type=".."/&gt;.
+    /// auditingStatusForPublicDisplay=".." type=".."/&gt;.
     /// </summary>
     public static class Applications
     {
@@ -61,6 +62,11 @@ namespace SpaceBuilder.Common
                 application.ApplicationID = int.Parse(element.Attribute("applicationID").Value);
                 application.ApplicationKey = element.Attribute("applicationKey").Value;
                 application.IsEnabled = element.Attribute("isEnabled") == null || bool.Parse(element.Attribute("isEnabled").Value);
+                // auditingStatusForPublicDisplay="AgainOrApproved"; without it the site's setting, else every status.
+                string publicDisplay = (string)element.Attribute("auditingStatusForPublicDisplay");
+                application.AuditingStatusForPublicDisplay = publicDisplay != null
+                    ? (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), publicDisplay)
+                    : SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay ?? AuditingStatusesForDisplay.WaitingOrRejected;
                 result[application.ApplicationID] = application;
             }
             return result;

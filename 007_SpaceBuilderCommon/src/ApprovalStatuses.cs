@@ -5,6 +5,7 @@ namespace SpaceBuilder.Common
     /// </summary>
     public enum ApprovalStatuses
     {
+        UnApproved = 0,
         Approved = 1
     }
 }

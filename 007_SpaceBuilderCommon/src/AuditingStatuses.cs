@@ -7,9 +7,19 @@ namespace SpaceBuilder.Common
     public enum AuditingStatuses
     {
         /// <summary>
+        /// Refused by an administrator (AuditingStatusesForDisplay.Rejected).
+        /// </summary>
+        Rejected = 10,
+
+        /// <summary>
         /// Waiting for an administrator's audit (AuditingStatusesForDisplay.Waiting).
         /// </summary>
         Unaudited = 20,
+
+        /// <summary>
+        /// Changed since its audit and waiting for another; still shown (AuditingStatusesForDisplay.Again).
+        /// </summary>
+        Again = 30,
 
         /// <summary>
         /// Not audited, as its author needs no auditing, and shown like approved content

@@ -23,6 +23,11 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// Changed since its audit and waiting for another.
         /// </summary>
+        /// <summary>
+        /// Every status from Again up.
+        /// </summary>
+        AgainOrApproved = 29,
+
         Again = 30,
 
         Approved = 40

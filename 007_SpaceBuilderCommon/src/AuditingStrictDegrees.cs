@@ -6,6 +6,11 @@ namespace SpaceBuilder.Common
     /// </summary>
     public enum AuditingStrictDegrees
     {
-        Middle = 2
+        Middle = 2,
+
+        /// <summary>
+        /// Only what the strictest auditing asks for is audited.
+        /// </summary>
+        StrictUser = 3
     }
 }

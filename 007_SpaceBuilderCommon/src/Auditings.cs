@@ -30,6 +30,40 @@ namespace SpaceBuilder.Common
             return siteStrictDegree >= strictDegree;
         }
 
+        /// <summary>
+        /// Whether content of this status is shown to the public in the application, as its
+        /// AuditingStatusForPublicDisplay says.
+        /// </summary>
+        public static bool IsInAllowScope(AuditingStatuses auditingStatus, int applicationID)
+        {
+            return IsInDisplayScope(auditingStatus, Applications.GetApplication(applicationID).AuditingStatusForPublicDisplay);
+        }
+
+        /// <summary>
+        /// Whether the status is one that the display shows: equal to a single state, or numbered
+        /// above a combined one (those end in 9).
+        /// </summary>
+        public static bool IsInDisplayScope(AuditingStatuses auditingStatus, AuditingStatusesForDisplay auditingStatusForDisplay)
+        {
+            if ((int)auditingStatusForDisplay % 10 == 9)
+                return (int)auditingStatus > (int)auditingStatusForDisplay;
+            return (int)auditingStatus == (int)auditingStatusForDisplay;
+        }
+
+        /// <summary>
+        /// How the author's points change when content goes from one status to another: content
+        /// earns its points while it is shown (Again and above) and loses them when it no longer
+        /// is; null when nothing changes.
+        /// </summary>
+        public static UserPointDirection? ResolvePointChangeStatus(AuditingStatuses oldStatus, AuditingStatuses newStatus)
+        {
+            bool earnedBefore = oldStatus >= AuditingStatuses.Again;
+            bool earnsNow = newStatus >= AuditingStatuses.Again;
+            if (earnedBefore == earnsNow)
+                return null;
+            return earnsNow ? UserPointDirection.Increase : UserPointDirection.Decrease;
+        }
+
         private static Dictionary<string, AuditingStrictDegrees> LoadItemStrictDegrees()
         {
             Dictionary<string, AuditingStrictDegrees> degrees = new Dictionary<string, AuditingStrictDegrees>(StringComparer.OrdinalIgnoreCase);

@@ -32,6 +32,33 @@ namespace SpaceBuilder.Common
             get { return ids.Count + recordsNotHeld; }
         }
 
+        /// <summary>
+        /// How many IDs the block holds.
+        /// </summary>
+        public int Count
+        {
+            get { return ids.Count; }
+        }
+
+        /// <summary>
+        /// Adds the IDs the block does not hold yet, in front, largest first (lists run newest
+        /// first).
+        /// </summary>
+        public void UnionIDs(List<int> idsToAdd)
+        {
+            foreach (int id in idsToAdd.Except(ids).OrderBy(id => id).ToList())
+                InsertIntoFirst(id);
+        }
+
+        /// <summary>
+        /// Removes the IDs from the block.
+        /// </summary>
+        public void ExceptIDs(List<int> idsToRemove)
+        {
+            foreach (int id in idsToRemove)
+                Remove(id);
+        }
+
         public void InsertIntoFirst(int id)
         {
             ids.Insert(0, id);

@@ -116,9 +116,11 @@ namespace SpaceBuilder.Caching
             switch (expirationType)
             {
                 case CachingExpirationTypes.Volatile:
+                case CachingExpirationTypes.UntilOneMinute:
                     sliding = false;
                     return TimeSpan.FromMinutes(1);
                 case CachingExpirationTypes.Dynamic:
+                case CachingExpirationTypes.UntilTwoMinutes:
                     sliding = false;
                     return TimeSpan.FromMinutes(2);
                 case CachingExpirationTypes.ShortTermRelatedData:
@@ -140,6 +142,9 @@ namespace SpaceBuilder.Caching
                 case CachingExpirationTypes.UntilNextBulkUpdate:
                     sliding = false;
                     return TimeSpan.FromMinutes(30);
+                case CachingExpirationTypes.UntilOneHour:
+                    sliding = false;
+                    return TimeSpan.FromHours(1);
                 case CachingExpirationTypes.UntilChanged:
                 case CachingExpirationTypes.UntilDataUpdated:
                 case CachingExpirationTypes.UntilCollectionChanged:

@@ -32,6 +32,12 @@ namespace SpaceBuilder.Caching
         UsualSingleObject,
         /// <summary>Sliding, for data that users or administrators change through the site.</summary>
         UserModifiable,
+        /// <summary>Absolute, one minute.</summary>
+        UntilOneMinute,
+        /// <summary>Absolute, two minutes.</summary>
+        UntilTwoMinutes,
+        /// <summary>Absolute, one hour.</summary>
+        UntilOneHour,
         /// <summary>Absolute, for data that a scheduled bulk update changes.</summary>
         UntilNextBulkUpdate,
         /// <summary>Kept until the code replaces it.</summary>

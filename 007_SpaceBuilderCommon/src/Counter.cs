@@ -13,6 +13,10 @@ namespace SpaceBuilder.Common
         /// For each count type, the queued increase of each item ID.
         /// </summary>
         private static readonly Dictionary<IncreasableCountTypes, Dictionary<int, int>> queues = new Dictionary<IncreasableCountTypes, Dictionary<int, int>>();
+        /// <summary>
+        /// For each counter class, the IDs whose counts it is to work out again from the store.
+        /// </summary>
+        private static readonly Dictionary<System.Type, List<int>> reCounts = new Dictionary<System.Type, List<int>>();
         private static readonly object lockObject = new object();
 
         /// <summary>
@@ -36,6 +40,40 @@ namespace SpaceBuilder.Common
                 int count;
                 queue.TryGetValue(itemID, out count);
                 queue[itemID] = count + 1;
+            }
+        }
+
+        /// <summary>
+        /// Queues the item for the counter of class TCounter to count again from the store.
+        /// </summary>
+        public static void ReCount<TCounter>(int itemID) where TCounter : Counter
+        {
+            lock (lockObject)
+            {
+                List<int> queue;
+                if (!reCounts.TryGetValue(typeof(TCounter), out queue))
+                {
+                    queue = new List<int>();
+                    reCounts[typeof(TCounter)] = queue;
+                }
+                if (!queue.Contains(itemID))
+                    queue.Add(itemID);
+            }
+        }
+
+        /// <summary>
+        /// Takes the IDs queued for this counter to count again, leaving its queue empty; an empty
+        /// list when none is queued.
+        /// </summary>
+        protected List<int> DequeueReCounts()
+        {
+            lock (lockObject)
+            {
+                List<int> queue;
+                if (!reCounts.TryGetValue(GetType(), out queue))
+                    return new List<int>();
+                reCounts.Remove(GetType());
+                return queue;
             }
         }
 

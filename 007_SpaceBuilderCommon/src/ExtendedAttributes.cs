@@ -35,6 +35,26 @@ namespace SpaceBuilder.Common
             return (T)Convert.ChangeType(value, typeof(T));
         }
 
+        /// <summary>
+        /// The attribute, or an empty string when it is not set.
+        /// </summary>
+        public string GetExtendedAttribute(string name)
+        {
+            return GetString(name, string.Empty);
+        }
+
+        /// <summary>
+        /// The attribute as a bool, or defaultValue when it is not set or not "true"/"false".
+        /// </summary>
+        public bool GetBool(string name, bool defaultValue)
+        {
+            bool result;
+            string value;
+            if (extendedAttributes.TryGetValue(name, out value) && bool.TryParse(value, out result))
+                return result;
+            return defaultValue;
+        }
+
         public string GetString(string name, string defaultValue)
         {
             string value;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SpaceBuilder.Common
@@ -13,6 +14,16 @@ namespace SpaceBuilder.Common
         }
 
         public string FullLocalPath { get; private set; }
+
+        public DateTime LastModified
+        {
+            get { return File.GetLastWriteTime(FullLocalPath); }
+        }
+
+        public int ContentLength
+        {
+            get { return (int)new FileInfo(FullLocalPath).Length; }
+        }
 
         public Stream OpenReadStream()
         {

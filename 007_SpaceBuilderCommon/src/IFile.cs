@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SpaceBuilder.Common
@@ -11,5 +12,15 @@ namespace SpaceBuilder.Common
         /// A stream to read the file's content; the caller closes it.
         /// </summary>
         Stream OpenReadStream();
+
+        /// <summary>
+        /// When the file was last written.
+        /// </summary>
+        DateTime LastModified { get; }
+
+        /// <summary>
+        /// The file's size in bytes.
+        /// </summary>
+        int ContentLength { get; }
     }
 }

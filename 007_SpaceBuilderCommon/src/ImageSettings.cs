@@ -26,5 +26,17 @@ namespace SpaceBuilder.Common
         /// Cut the scaled image to Width x Height around its centre.
         /// </summary>
         public bool EnabledCrop { get; set; }
+
+        /// <summary>
+        /// The JPEG quality (1 to 100) the image is encoded with; 0 or less leaves the encoder's
+        /// default.
+        /// </summary>
+        public int Quality { get; set; }
+
+        /// <summary>
+        /// Whether the image is made from the watermarked copy of a picture rather than from its
+        /// original.
+        /// </summary>
+        public bool EnabledWatermark { get; set; }
     }
 }

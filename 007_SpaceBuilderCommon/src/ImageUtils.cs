@@ -69,7 +69,18 @@ namespace SpaceBuilder.Common
                     settings.Height = height;
 
                     MemoryStream output = new MemoryStream();
-                    result.Save(output, format);
+                    if (format.Equals(ImageFormat.Jpeg) && settings.Quality > 0)
+                    {
+                        using (EncoderParameters parameters = new EncoderParameters(1))
+                        {
+                            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)Math.Min(100, settings.Quality));
+                            result.Save(output, SpaceBuilder.Utils.Watermark.GetEncoder(ImageFormat.Jpeg), parameters);
+                        }
+                    }
+                    else
+                    {
+                        result.Save(output, format);
+                    }
                     output.Position = 0;
                     return output;
                 }

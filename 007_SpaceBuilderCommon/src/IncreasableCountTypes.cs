@@ -5,6 +5,8 @@ namespace SpaceBuilder.Common
     /// </summary>
     public enum IncreasableCountTypes
     {
-        AnnouncementCount
+        AnnouncementCount,
+        PhotoCount,
+        PhotoCommentCount
     }
 }

@@ -28,6 +28,12 @@ namespace SpaceBuilder.Common
 
         #region abstract methods
         public abstract void CreateSystemTradePointRecord(int tradePoints, string itemName, string description);
+        public abstract UserPointItemRole GetUserPointItemRole(string itemKey);
+
+        /// <summary>
+        /// Sets the record's RecordID and DateCreated.
+        /// </summary>
+        public abstract void CreateUserPointRecord(UserPointRecord record);
         #endregion
     }
 }

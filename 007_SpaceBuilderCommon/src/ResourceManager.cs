@@ -39,22 +39,43 @@ namespace SpaceBuilder.Common
             return name;
         }
 
+        /// <summary>
+        /// The text of an application: from Languages/{language}/{ApplicationKey}.xml, else as
+        /// GetString(name, languageCode) finds it.
+        /// </summary>
+        public static string GetString(string name, string languageCode, int applicationID)
+        {
+            Application application = Applications.GetApplication(applicationID);
+            if (string.IsNullOrEmpty(languageCode))
+                languageCode = SiteSettingsManager.GetSiteSettings().DefaultLanguage;
+            string text;
+            if (application != null && GetResources(languageCode, application.ApplicationKey).TryGetValue(name, out text))
+                return text;
+            return GetString(name, languageCode);
+        }
+
         private static Dictionary<string, string> GetResources(string languageCode)
+        {
+            return GetResources(languageCode, "Resources");
+        }
+
+        private static Dictionary<string, string> GetResources(string languageCode, string fileName)
         {
             lock (lockObject)
             {
                 Dictionary<string, string> resources;
-                if (languages.TryGetValue(languageCode, out resources))
+                string key = languageCode + "/" + fileName;
+                if (languages.TryGetValue(key, out resources))
                     return resources;
 
                 resources = new Dictionary<string, string>();
-                string path = SPBConfig.MapPath(string.Format("Languages/{0}/Resources.xml", languageCode));
+                string path = SPBConfig.MapPath(string.Format("Languages/{0}/{1}.xml", languageCode, fileName));
                 if (File.Exists(path))
                 {
                     foreach (XElement resource in XElement.Load(path).Elements("resource"))
                         resources[resource.Attribute("name").Value] = resource.Value;
                 }
-                languages[languageCode] = resources;
+                languages[key] = resources;
                 return resources;
             }
         }

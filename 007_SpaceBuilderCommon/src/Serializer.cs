@@ -11,6 +11,11 @@ namespace SpaceBuilder.Utils
         /// <summary>
         /// The object that the XML text describes; default(T) for empty text.
         /// </summary>
+        public static T ConvertToObject<T>(System.Xml.Linq.XElement element)
+        {
+            return element == null ? default(T) : ConvertToObject<T>(element.ToString());
+        }
+
         public static T ConvertToObject<T>(string xml)
         {
             if (string.IsNullOrEmpty(xml))

@@ -38,6 +38,23 @@ namespace SpaceBuilder.Common
 
         #endregion
 
+        #region Rate and recommendation
+
+        /// <summary>
+        /// A member rated an item of the application.
+        /// </summary>
+        public static void Rate(Rating rating, int applicationID)
+        {
+            ServiceEventManager.Instance().ExecuteRateEvents(rating, applicationID);
+        }
+
+        public static void RecommendedItemChange(RecommendedItem recommendedItem, ObjectState state)
+        {
+            ServiceEventManager.Instance().ExecuteRecommendedItemChange(recommendedItem, state);
+        }
+
+        #endregion
+
         #region PrivateMessage
 
         public static void NewPrivateMessage(PrivateMessage pm)

@@ -27,6 +27,11 @@ namespace SpaceBuilder.Common
             WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
             JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
 
+            EnableCensorship = bool.Parse(GetString(element, "enableCensorship", "true"));
+            EnableTrackPostsByIP = bool.Parse(GetString(element, "enableTrackPostsByIP", "true"));
+            EnablePoints = bool.Parse(GetString(element, "enablePoints", "true"));
+            OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
+
             string publicDisplay = GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
             if (publicDisplay.Length > 0)
                 AuditingStatusesForPublicDisplay = (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), publicDisplay);
@@ -81,6 +86,26 @@ namespace SpaceBuilder.Common
         /// The JPEG quality of watermarked images, from 0 to 100.
         /// </summary>
         public int JpegQuality { get; private set; }
+
+        /// <summary>
+        /// Whether posted text goes through Censors before it is stored.
+        /// </summary>
+        public bool EnableCensorship { get; private set; }
+
+        /// <summary>
+        /// Whether a post keeps the address of the client that posted it.
+        /// </summary>
+        public bool EnableTrackPostsByIP { get; private set; }
+
+        /// <summary>
+        /// Whether members earn and lose points for what they do.
+        /// </summary>
+        public bool EnablePoints { get; private set; }
+
+        /// <summary>
+        /// Whether the links in activity feeds open a new window.
+        /// </summary>
+        public bool OpenNewWindowInUserActivity { get; private set; }
 
         /// <summary>
         /// Which auditing statuses the public sees; null shows all.

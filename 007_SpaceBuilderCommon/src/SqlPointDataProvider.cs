@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -28,6 +29,50 @@ namespace SpaceBuilder.Common
             catch
             {
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
+            }
+        }
+
+        public override UserPointItemRole GetUserPointItemRole(string itemKey)
+        {
+            using (SqlConnection cn = new SqlConnection(this.readOnlyConnectionString))
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointItemRole_Get", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@ItemKey", SqlDbType.NVarChar, 64).Value = itemKey;
+
+                cn.Open();
+                using (SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+                {
+                    if (!dr.Read())
+                        return null;
+                    UserPointItemRole role = new UserPointItemRole();
+                    role.ItemKey = Convert.ToString(dr["ItemKey"]);
+                    role.ItemName = Convert.ToString(dr["ItemName"]);
+                    role.Points = Convert.ToInt32(dr["Points"]);
+                    return role;
+                }
+            }
+        }
+
+        public override void CreateUserPointRecord(UserPointRecord record)
+        {
+            using (SqlConnection cn = GetWritableConnection())
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointRecord_Create", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = record.UserID;
+                cmd.Parameters.Add("@ItemKey", SqlDbType.NVarChar, 64).Value = record.ItemKey;
+                cmd.Parameters.Add("@PointItemName", SqlDbType.NVarChar, 256).Value = record.PointItemName;
+                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = record.Description;
+                cmd.Parameters.Add("@Points", SqlDbType.Int).Value = record.Points;
+                cmd.Parameters.Add("@RecordID", SqlDbType.Int).Direction = ParameterDirection.Output;
+
+                cn.Open();
+                cmd.ExecuteNonQuery();
+                cn.Close();
+
+                record.RecordID = Convert.ToInt32(cmd.Parameters["@RecordID"].Value);
+                record.DateCreated = DateTime.Now;
             }
         }
 

@@ -57,5 +57,14 @@ namespace SpaceBuilder.Common
         /// Storage the user uses, in KB.
         /// </summary>
         public int DatabaseQuotaUsed { get; set; }
+
+        /// <summary>
+        /// The language the user reads the site in: users have no language of their own here, so
+        /// it is the site's default language.
+        /// </summary>
+        public string Language
+        {
+            get { return SiteSettingsManager.GetSiteSettings().DefaultLanguage; }
+        }
     }
 }

@@ -133,7 +133,7 @@ namespace SpaceBuilder.Utils
             return (int)Math.Round(255 * Math.Max(0f, Math.Min(1f, alpha)));
         }
 
-        private static ImageCodecInfo GetEncoder(ImageFormat format)
+        internal static ImageCodecInfo GetEncoder(ImageFormat format)
         {
             foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
             {

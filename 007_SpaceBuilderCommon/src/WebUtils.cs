@@ -40,6 +40,31 @@ namespace SpaceBuilder.Utils
         }
 
         /// <summary>
+        /// Ends the response with 404 Not Found.
+        /// </summary>
+        public static void Return404(HttpContext context)
+        {
+            ReturnStatus(context, 404, "Not Found");
+        }
+
+        /// <summary>
+        /// Ends the response with 304 Not Modified: the client's copy is current.
+        /// </summary>
+        public static void Return304(HttpContext context)
+        {
+            ReturnStatus(context, 304, "Not Modified");
+        }
+
+        private static void ReturnStatus(HttpContext context, int statusCode, string description)
+        {
+            context.Response.Clear();
+            context.Response.StatusCode = statusCode;
+            context.Response.StatusDescription = description;
+            context.Response.SuppressContent = true;
+            context.Response.End();
+        }
+
+        /// <summary>
         /// The address of the client of the current request; empty outside a request.
         /// </summary>
         public static string IPAddress

@@ -252,7 +252,7 @@ namespace SpaceBuilder.LuceneSearch
             int.TryParse(doc.Get(PhotoIndexFields.SiteCategoryID), out siteCategoryID);
             thread.SiteCategoryID = siteCategoryID;
 
-            int auditingStatus = (int)AuditingStatuses.Success;
+            int auditingStatus = (int)AuditingStatuses.UnAudited_PublicAccessible;
             int.TryParse(doc.Get(PhotoIndexFields.AuditingStatus), out auditingStatus);
             thread.AuditingStatus = (AuditingStatuses)auditingStatus;
 
@@ -277,7 +277,7 @@ namespace SpaceBuilder.LuceneSearch
             if (thread == null)
                 return null;
 
-            if (thread.AuditingStatus == AuditingStatuses.Pending || thread.AuditingStatus == AuditingStatuses.Rejected)
+            if (thread.AuditingStatus == AuditingStatuses.Unaudited || thread.AuditingStatus == AuditingStatuses.Rejected)
                 return null;
 
             Document doc = new Document();

@@ -39,9 +39,9 @@ namespace SpaceBuilder.Photo.Handlers
                     }
                     else
                     {
-                        PhotoImageType imageType = PhotoImageType.Thumbnail50px;
+                        PhotoImageType imageType = PhotoImageType.Icon;
 
-                        imageType = (PhotoImageType)context.Request.QueryString.GetInt("imageType", (int)PhotoImageType.Thumbnail50px);
+                        imageType = (PhotoImageType)context.Request.QueryString.GetInt("imageType", (int)PhotoImageType.Icon);
 
 
                         User user = Globals.GetCurrentUser();
@@ -158,13 +158,13 @@ namespace SpaceBuilder.Photo.Handlers
 
             switch (photo.PrivacyStatus)
             {
-                case PrivacyStatuses.ByUserCategory:
+                case PrivacyStatuses.NeedPassword:
                     {
                         UserCookie us = new UserCookie(user, HttpContext.Current);
                         return PhotoUserCookie.AuthorizePhotoCatetoryID(us, photo.UserCategoryID);
                     }
 
-                case PrivacyStatuses.Private:
+                case PrivacyStatuses.Privacy:
                     {
                         return (user != null && Friends.IsFriend(user.UserID, photo.OwnerUserID));
                     }

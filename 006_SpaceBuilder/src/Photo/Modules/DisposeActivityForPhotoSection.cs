@@ -61,14 +61,14 @@ namespace SpaceBuilder.Photo.Modules
                 ua.Body = GetImageHtml(photo);
                 // Friend-only photos still count as public for the actor's own activity; only
                 // Private hides it.
-                ua.IsPublic = photo.PrivacyStatus != PrivacyStatuses.Private;
+                ua.IsPublic = photo.PrivacyStatus != PrivacyStatuses.Privacy;
                 ua.RelativeItemID = photo.ThreadID;
                 ua.RelativeItemName = photo.Subject;
                 Activities.CreateUserActivity(ua);
 
                 // Friends get the entry only for Public or Friend photos, and only if the tagger
                 // has not turned off sending this activity type.
-                if (photo.PrivacyStatus == PrivacyStatuses.Public || photo.PrivacyStatus == PrivacyStatuses.Friend)
+                if (photo.PrivacyStatus == PrivacyStatuses.Public || photo.PrivacyStatus == PrivacyStatuses.OnlyFriend)
                 {
                     UserActivitySettings settings = Activities.GetUserActivitySettings(operatorUser.UserID, false);
                     if (settings.IsAllowedInActivityItemsOfSending(activityItemKey))
@@ -123,13 +123,13 @@ namespace SpaceBuilder.Photo.Modules
                     GetCategoryNameWithHyperlink(photo),
                     GetPhotoNameWithHyperlink(photo));
                 ua.Body = GetImageHtml(photo);
-                ua.IsPublic = photo.PrivacyStatus != PrivacyStatuses.Private;
+                ua.IsPublic = photo.PrivacyStatus != PrivacyStatuses.Privacy;
                 ua.RelativeItemID = photo.ThreadID;
                 ua.RelativeItemName = photo.Subject;
                 Activities.CreateUserActivity(ua);
 
-                if ((photo.PrivacyStatus == PrivacyStatuses.Public || photo.PrivacyStatus == PrivacyStatuses.Friend) &&
-                    (category.PrivacyStatus == PrivacyStatuses.Public || category.PrivacyStatus == PrivacyStatuses.Friend))
+                if ((photo.PrivacyStatus == PrivacyStatuses.Public || photo.PrivacyStatus == PrivacyStatuses.OnlyFriend) &&
+                    (category.PrivacyStatus == PrivacyStatuses.Public || category.PrivacyStatus == PrivacyStatuses.OnlyFriend))
                 {
                     UserActivitySettings settings = Activities.GetUserActivitySettings(user.UserID, false);
                     if (settings.IsAllowedInActivityItemsOfSending(activityItemKey))
@@ -178,7 +178,7 @@ namespace SpaceBuilder.Photo.Modules
                 ActivityItem activityItem = Activities.GetActivityItem(activityItemKey);
                 if (activityItem == null) return;
 
-                if ((photo.PrivacyStatus == PrivacyStatuses.Friend || photo.PrivacyStatus == PrivacyStatuses.Public) && photoComment.IsApproved)
+                if ((photo.PrivacyStatus == PrivacyStatuses.OnlyFriend || photo.PrivacyStatus == PrivacyStatuses.Public) && photoComment.IsApproved)
                     isPublic = true;
 
                 UserActivity ua = new UserActivity();
@@ -247,7 +247,7 @@ namespace SpaceBuilder.Photo.Modules
         public static string GetImageHtml(PhotoThread photo)
         {
             return string.Format("<a {2} href=\"{3}\"><img src=\"{0}\" border=\"0\" alt=\"{1}\" /></a>",
-                SiteUrls.Instance().PictureUrl(photo.ThreadID, PhotoImageType.Thumb),
+                SiteUrls.Instance().PictureUrl(photo.ThreadID, PhotoImageType.Thumbnail),
                 HttpUtility.HtmlEncode(photo.Subject),
                 HyperlinkTargetOfUserActivity,
                 SiteUrls.Instance().ShowPicture(UserID2UserNameDictionary.GetUserName(photo.OwnerUserID), photo.ThreadID));

@@ -1,0 +1,9 @@
+// Namespaces that the given files import and that hold nothing the files need.
+
+namespace SpaceBuilder.Framework
+{
+}
+
+namespace SpaceBuilder.Utility
+{
+}
