@@ -147,6 +147,7 @@ namespace SpaceBuilder.Photo
             thread.PostDate = Convert.ToDateTime(dr["PostDate"]);
             thread.LastRepliedDate= Convert.ToDateTime(dr["LastRepliedDate"]);
             thread.AuditingStatus = (AuditingStatuses)Convert.ToInt32(dr["AuditingStatus"]);
+            thread.PrivacyStatus = (PrivacyStatuses)Convert.ToInt32(dr["PrivacyStatus"]);
             thread.IsLocked = Convert.ToBoolean(dr["IsLocked"]);
             thread.IsEssential = Convert.ToBoolean(dr["IsEssential"]);
             thread.SpecialOrder = Convert.ToInt32(dr["SpecialOrder"]);
