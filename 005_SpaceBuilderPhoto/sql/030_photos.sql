@@ -5,11 +5,11 @@ DELIMITER $$
 
 DROP PROCEDURE IF EXISTS spb_Photo_CategoryItemCount $$
 -- Counts the photos of a member's photo category again.
-CREATE PROCEDURE spb_Photo_CategoryItemCount(IN categoryID INT)
+CREATE PROCEDURE spb_Photo_CategoryItemCount(IN v_CategoryID INT)
 BEGIN
-    UPDATE spb_PhotoUserCategories SET ItemCount = (SELECT COUNT(*) FROM spb_Photos WHERE UserCategoryID = categoryID),
+    UPDATE spb_PhotoUserCategories SET ItemCount = (SELECT COUNT(*) FROM spb_Photos WHERE UserCategoryID = v_CategoryID),
         MostRecentUpdateDate = NOW(3)
-    WHERE CategoryID = categoryID;
+    WHERE CategoryID = v_CategoryID;
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Photo_CreateUpdate $$
@@ -21,7 +21,7 @@ CREATE PROCEDURE spb_Photo_CreateUpdate(IN `@Action` INT, IN `@UpdateSectionStat
     IN `@ContentType` VARCHAR(64), IN `@ContentSize` INT, IN `@Height` INT, IN `@Width` INT, IN `@FileName` VARCHAR(512),
     IN `@UserHostAddress` VARCHAR(64), IN `@PropertyNames` TEXT, IN `@PropertyValues` TEXT)
 BEGIN
-    DECLARE oldCategoryID INT DEFAULT 0;
+    DECLARE v_OldCategoryID INT DEFAULT 0;
     IF `@Action` = 0 THEN
         INSERT INTO spb_Photos (OwnerUserID, UserCategoryID, SiteCategoryID, Author, PrivacyStatus, AuditingStatus, IsLocked,
             IsEssential, SpecialOrder, StickyDate, Subject, Body, ContentType, ContentSize, Height, Width, FileName,
@@ -31,7 +31,7 @@ BEGIN
             `@ContentSize`, `@Height`, `@Width`, IFNULL(`@FileName`, ''), IFNULL(`@UserHostAddress`, ''), `@PropertyNames`, `@PropertyValues`);
         SET `@ThreadID` = LAST_INSERT_ID();
     ELSE
-        SET oldCategoryID = (SELECT UserCategoryID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
+        SET v_OldCategoryID = (SELECT UserCategoryID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
         UPDATE spb_Photos SET OwnerUserID = `@OwnerUserID`, UserCategoryID = `@UserCategoryID`, SiteCategoryID = `@SiteCategoryID`,
             Author = IFNULL(`@Author`, ''), PrivacyStatus = `@PrivacyStatus`, AuditingStatus = `@AuditingStatus`, IsLocked = `@IsLocked`,
             IsEssential = `@IsEssential`, SpecialOrder = `@SpecialOrder`, StickyDate = `@StickyDate`, Subject = IFNULL(`@Subject`, ''),
@@ -39,7 +39,7 @@ BEGIN
             Width = `@Width`, FileName = IFNULL(`@FileName`, ''), UserHostAddress = IFNULL(`@UserHostAddress`, ''),
             PropertyNames = `@PropertyNames`, PropertyValues = `@PropertyValues`
         WHERE ThreadID = `@ThreadID`;
-        CALL spb_Photo_CategoryItemCount(oldCategoryID);
+        CALL spb_Photo_CategoryItemCount(v_OldCategoryID);
     END IF;
     CALL spb_Photo_CategoryItemCount(`@UserCategoryID`);
     IF `@UpdateSectionStatistics` THEN
@@ -49,9 +49,9 @@ END $$
 
 DROP PROCEDURE IF EXISTS spb_Photos_DeleteWhere $$
 -- Deletes the photos that @Filter (a condition on spb_Photos) picks, with everything that hangs on them.
-CREATE PROCEDURE spb_Photos_DeleteWhere(IN filter VARCHAR(512))
+CREATE PROCEDURE spb_Photos_DeleteWhere(IN v_Filter VARCHAR(512))
 BEGIN
-    EXECUTE IMMEDIATE CONCAT('CREATE OR REPLACE TEMPORARY TABLE spb_DeletedPhotos SELECT ThreadID, UserCategoryID FROM spb_Photos WHERE ', filter);
+    EXECUTE IMMEDIATE CONCAT('CREATE OR REPLACE TEMPORARY TABLE spb_DeletedPhotos SELECT ThreadID, UserCategoryID FROM spb_Photos WHERE ', v_Filter);
     DELETE FROM spb_PhotoComments WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
     DELETE FROM spb_PhotoRatings WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
     DELETE FROM spb_PhotoMetaData WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
@@ -64,17 +64,17 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Photos_DeleteByOwner $$
-CREATE PROCEDURE spb_Photos_DeleteByOwner(IN ownerUserID INT)
+CREATE PROCEDURE spb_Photos_DeleteByOwner(IN v_OwnerUserID INT)
 BEGIN
-    CALL spb_Photos_DeleteWhere(CONCAT('OwnerUserID = ', ownerUserID));
+    CALL spb_Photos_DeleteWhere(CONCAT('OwnerUserID = ', v_OwnerUserID));
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Photo_Delete $$
 CREATE PROCEDURE spb_Photo_Delete(IN `@ThreadID` INT)
 BEGIN
-    DECLARE ownerUserID INT DEFAULT (SELECT OwnerUserID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
+    DECLARE v_OwnerUserID INT DEFAULT (SELECT OwnerUserID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
     CALL spb_Photos_DeleteWhere(CONCAT('ThreadID = ', `@ThreadID`));
-    CALL spb_PhotoSection_ResetStatistics(ownerUserID);
+    CALL spb_PhotoSection_ResetStatistics(v_OwnerUserID);
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Photo_UpdateAuditingStatus $$
@@ -98,9 +98,9 @@ END $$
 DROP PROCEDURE IF EXISTS spb_Photo_UpdateUserCategory $$
 CREATE PROCEDURE spb_Photo_UpdateUserCategory(IN `@ThreadID` INT, IN `@UserCategoryID` INT)
 BEGIN
-    DECLARE oldCategoryID INT DEFAULT (SELECT UserCategoryID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
+    DECLARE v_OldCategoryID INT DEFAULT (SELECT UserCategoryID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
     UPDATE spb_Photos SET UserCategoryID = `@UserCategoryID` WHERE ThreadID = `@ThreadID`;
-    CALL spb_Photo_CategoryItemCount(oldCategoryID);
+    CALL spb_Photo_CategoryItemCount(v_OldCategoryID);
     CALL spb_Photo_CategoryItemCount(`@UserCategoryID`);
 END $$
 
@@ -145,21 +145,21 @@ DROP PROCEDURE IF EXISTS spb_Photo_DeleteUserAndReassignContent $$
 -- UserName) his photos and comments go to that member instead.
 CREATE PROCEDURE spb_Photo_DeleteUserAndReassignContent(IN `@UserID` INT, IN `@ReassignUserName` VARCHAR(64))
 BEGIN
-    DECLARE toUserID INT DEFAULT NULL;
-    DECLARE toAuthor VARCHAR(64);
+    DECLARE v_ToUserID INT DEFAULT NULL;
+    DECLARE v_ToAuthor VARCHAR(64);
     IF IFNULL(`@ReassignUserName`, '') = '' THEN
         CALL spb_Photos_DeleteByOwner(`@UserID`);
         DELETE FROM spb_PhotoComments WHERE UserID = `@UserID`;
     ELSE
-        SELECT UserID, COALESCE(NULLIF(CommonName, ''), NULLIF(Nickname, ''), UserName) INTO toUserID, toAuthor
+        SELECT UserID, COALESCE(NULLIF(CommonName, ''), NULLIF(Nickname, ''), UserName) INTO v_ToUserID, v_ToAuthor
         FROM spb_Users WHERE UserName = `@ReassignUserName`;
-        IF toUserID IS NULL THEN
+        IF v_ToUserID IS NULL THEN
             SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The member to reassign the photos to does not exist.';
         END IF;
-        UPDATE spb_Photos SET OwnerUserID = toUserID, Author = toAuthor WHERE OwnerUserID = `@UserID`;
-        UPDATE spb_PhotoComments SET OwnerUserID = toUserID WHERE OwnerUserID = `@UserID`;
-        UPDATE spb_PhotoComments SET UserID = toUserID, Author = toAuthor WHERE UserID = `@UserID`;
-        CALL spb_PhotoSection_ResetStatistics(toUserID);
+        UPDATE spb_Photos SET OwnerUserID = v_ToUserID, Author = v_ToAuthor WHERE OwnerUserID = `@UserID`;
+        UPDATE spb_PhotoComments SET OwnerUserID = v_ToUserID WHERE OwnerUserID = `@UserID`;
+        UPDATE spb_PhotoComments SET UserID = v_ToUserID, Author = v_ToAuthor WHERE UserID = `@UserID`;
+        CALL spb_PhotoSection_ResetStatistics(v_ToUserID);
     END IF;
     DELETE FROM spb_PhotoSections WHERE OwnerUserID = `@UserID`;
 END $$

@@ -4,11 +4,11 @@ DELIMITER $$
 
 DROP PROCEDURE IF EXISTS spb_Photo_CommentCount $$
 -- Counts the photo's comments again; with a new comment, it was replied to now.
-CREATE PROCEDURE spb_Photo_CommentCount(IN threadID INT, IN replied BOOLEAN)
+CREATE PROCEDURE spb_Photo_CommentCount(IN v_ThreadID INT, IN v_Replied BOOLEAN)
 BEGIN
-    UPDATE spb_Photos SET CommentCount = (SELECT COUNT(*) FROM spb_PhotoComments WHERE ThreadID = threadID),
-        LastRepliedDate = IF(replied, NOW(3), LastRepliedDate)
-    WHERE ThreadID = threadID;
+    UPDATE spb_Photos SET CommentCount = (SELECT COUNT(*) FROM spb_PhotoComments WHERE ThreadID = v_ThreadID),
+        LastRepliedDate = IF(v_Replied, NOW(3), LastRepliedDate)
+    WHERE ThreadID = v_ThreadID;
 END $$
 
 DROP PROCEDURE IF EXISTS spb_PhotoComment_CreateUpdate $$
@@ -37,12 +37,12 @@ END $$
 DROP PROCEDURE IF EXISTS spb_PhotoComment_Delete $$
 CREATE PROCEDURE spb_PhotoComment_Delete(IN `@PostID` INT)
 BEGIN
-    DECLARE threadID INT;
-    DECLARE ownerUserID INT;
-    SELECT ThreadID, OwnerUserID INTO threadID, ownerUserID FROM spb_PhotoComments WHERE PostID = `@PostID`;
+    DECLARE v_ThreadID INT;
+    DECLARE v_OwnerUserID INT;
+    SELECT ThreadID, OwnerUserID INTO v_ThreadID, v_OwnerUserID FROM spb_PhotoComments WHERE PostID = `@PostID`;
     DELETE FROM spb_PhotoComments WHERE PostID = `@PostID`;
-    CALL spb_Photo_CommentCount(threadID, 0);
-    CALL spb_PhotoSection_ResetStatistics(ownerUserID);
+    CALL spb_Photo_CommentCount(v_ThreadID, 0);
+    CALL spb_PhotoSection_ResetStatistics(v_OwnerUserID);
 END $$
 
 DROP PROCEDURE IF EXISTS spb_PhotoComment_Approve $$
@@ -76,11 +76,11 @@ BEGIN
 END $$
 
 DROP FUNCTION IF EXISTS spb_PhotoMetaData_Attribute $$
--- Attribute @name of the i-th entry, its character references turned back into characters
+-- Attribute v_Name of entry v_I, its character references turned back into characters
 -- (ExtractValue keeps them as they are written).
-CREATE FUNCTION spb_PhotoMetaData_Attribute(xml LONGTEXT, i INT, name VARCHAR(16)) RETURNS TEXT DETERMINISTIC
+CREATE FUNCTION spb_PhotoMetaData_Attribute(v_Xml LONGTEXT, v_I INT, v_Name VARCHAR(16)) RETURNS TEXT DETERMINISTIC
 BEGIN
-    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(xml, CONCAT('/entries/entry[', i, ']/@', name)),
+    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(v_Xml, CONCAT('/entries/entry[', v_I, ']/@', v_Name)),
         '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
 END $$
 
@@ -89,14 +89,14 @@ DROP PROCEDURE IF EXISTS spb_PhotoMetaData_Update $$
 -- <entries><entry key="Directory:tag" type=".." value=".."/>...</entries>; NULL leaves none.
 CREATE PROCEDURE spb_PhotoMetaData_Update(IN `@ThreadID` INT, IN `@MetadataList` LONGTEXT)
 BEGIN
-    DECLARE i INT DEFAULT 1;
-    DECLARE n INT DEFAULT IFNULL(ExtractValue(`@MetadataList`, 'count(/entries/entry)'), 0);
+    DECLARE v_I INT DEFAULT 1;
+    DECLARE v_N INT DEFAULT IFNULL(ExtractValue(`@MetadataList`, 'count(/entries/entry)'), 0);
     DELETE FROM spb_PhotoMetaData WHERE ThreadID = `@ThreadID`;
-    WHILE i <= n DO
+    WHILE v_I <= v_N DO
         REPLACE INTO spb_PhotoMetaData (ThreadID, MetaKey, MetaType, MetaValue) VALUES (`@ThreadID`,
-            spb_PhotoMetaData_Attribute(`@MetadataList`, i, 'key'), spb_PhotoMetaData_Attribute(`@MetadataList`, i, 'type'),
-            spb_PhotoMetaData_Attribute(`@MetadataList`, i, 'value'));
-        SET i = i + 1;
+            spb_PhotoMetaData_Attribute(`@MetadataList`, v_I, 'key'), spb_PhotoMetaData_Attribute(`@MetadataList`, v_I, 'type'),
+            spb_PhotoMetaData_Attribute(`@MetadataList`, v_I, 'value'));
+        SET v_I = v_I + 1;
     END WHILE;
 END $$
 
