@@ -1,0 +1,47 @@
+using SpaceBuilder.Common;
+using SpaceBuilder.Photo;
+using Xunit;
+
+namespace SpaceBuilder.Tests.Photo
+{
+    public class PhotoRatingsTests
+    {
+        private static int PointsOf(int userID, string itemKey)
+        {
+            return System.Convert.ToInt32(Database.Scalar("select ifnull(sum(Points), 0) from spb_UserPointRecords where UserID = " + userID + " and ItemKey = '" + itemKey + "'"));
+        }
+
+        [Fact]
+        public void RatingsAddUpAndEarnTheRaterPoints()
+        {
+            Database.StoreUser(8030, "owner8030");
+            Database.StoreUser(8031, "rater8031");
+            PhotoThread photo = Photos.Store(8030, "tree");
+            Rating rating = new Rating { UserID = 8031, Author = "rater", ItemID = photo.ThreadID, Rate = 4 };
+
+            PhotoDataProvider.Instance().Rate(rating);
+            rating.Rate = 5;
+            PhotoDataProvider.Instance().Rate(rating);
+            PhotoDataProvider.Instance().Rate(new Rating { UserID = 8030, Author = "owner", ItemID = photo.ThreadID, Rate = 3 });
+
+            PhotoThread rated = PhotoDataProvider.Instance().GetPhoto(photo.ThreadID);
+            Assert.Equal(8, rated.RatingSum);
+            Assert.Equal(2, rated.TotalRatings);
+            Assert.Single(PhotoDataProvider.Instance().GetRatings(photo.ThreadID, 1));
+            Assert.Contains(PhotoDataProvider.Instance().GetRatings(photo.ThreadID, 10), r => r.UserID == 8031 && r.Rate == 5);
+
+            ServiceEvents.Rate(rating, ApplicationIDs.Instance().Photo());
+            ServiceEvents.Rate(rating, 1);
+            Assert.Equal(1, PointsOf(8031, "RatePhotoThread"));
+        }
+
+        [Fact]
+        public void ARecommendedPhotoEarnsItsAuthorPoints()
+        {
+            Database.StoreUser(8032, "author8032");
+            ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Create);
+            ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Delete);
+            Assert.Equal(10, PointsOf(8032, "RecommendedPhotoThread"));
+        }
+    }
+}
