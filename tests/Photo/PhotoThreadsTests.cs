@@ -26,7 +26,7 @@ namespace SpaceBuilder.Tests.Photo
 
             PhotoThread read = PhotoThreads.GetThread(photo.ThreadID, null, true);
             Assert.Equal("lake", read.Subject);
-            Assert.Equal("lake.jpg", read.FileName);
+            Assert.Equal(photo.FileName, read.FileName);
             Assert.Equal("<p>calm</p>", read.GetBody());
 
             photo.Subject = "lake at dawn";

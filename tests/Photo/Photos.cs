@@ -21,17 +21,16 @@ namespace SpaceBuilder.Tests.Photo
             photo.Subject = subject;
             photo.BodyForDataTransmission = body;
             photo.AuditingStatus = auditingStatus;
-            photo.Attachment = new Attachment(PhotoAttachmentManager.Instance().StorageProviderName, subject.Replace(' ', '_') + ".jpg");
+            photo.Attachment = new Attachment(PhotoAttachmentManager.Instance().StorageProviderName, System.Guid.NewGuid().ToString("N") + ".jpg");
             photo.Attachment.ContentType = "image/jpeg";
-            photo.Attachment.ContentSize = picture == null ? 0 : picture.Length;
-            PhotoDataProvider.Instance().CreatePhoto(photo);
-
             if (picture != null)
             {
+                photo.Attachment.ContentSize = picture.Length;
                 photo.Attachment.AssociateID = ownerUserID;
                 photo.Attachment.UserID = ownerUserID;
                 PhotoAttachmentManager.Instance().CreateAttachment(photo.Attachment, new MemoryStream(picture));
             }
+            PhotoDataProvider.Instance().CreatePhoto(photo);
             return photo;
         }
 
