@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using SpaceBuilder.Common;
+using SpaceBuilder.Photo;
+using Xunit;
+
+namespace SpaceBuilder.Tests.Photo
+{
+    /// <summary>
+    /// Pictures served by the running site (scripts/site.sh), which reads the same database and
+    /// keeps its uploads under web/.
+    /// </summary>
+    public class ShowPhotoHandlerTests
+    {
+        private static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
+
+        private static void Site(string command)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "scripts", "site.sh") + " " + command) { UseShellExecute = false }))
+                process.WaitForExit();
+        }
+
+        /// <summary>
+        /// The photo with its picture also where the site keeps it.
+        /// </summary>
+        private static PhotoThread StoreOnSite(int ownerUserID, string subject, byte[] picture)
+        {
+            PhotoThread photo = Photos.Store(ownerUserID, subject, picture: picture);
+            FileStorageProvider storage = FileStorageProvider.Instance(PhotoAttachmentManager.Instance().StorageProviderName);
+            string folder = Path.Combine(root, "web", "Uploads", "Photo", AttachmentManager.GetStorageRelativePath(storage, ownerUserID));
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, photo.FileName), picture);
+            return photo;
+        }
+
+        private static HttpWebResponse Get(int threadID, PhotoImageType imageType, DateTime? ifModifiedSince = null)
+        {
+            string port = Regex.Match(File.ReadAllText(Path.Combine(root, "scripts", "env.sh")), @"SITE_PORT=(\d+)").Groups[1].Value;
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://127.0.0.1:{0}/Services/Photo/ShowPhoto.ashx?threadID={1}&imageType={2}", port, threadID, (int)imageType));
+            if (ifModifiedSince.HasValue)
+                request.IfModifiedSince = ifModifiedSince.Value;
+            try
+            {
+                return (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                return (HttpWebResponse)ex.Response;
+            }
+        }
+
+        private static Size SizeOf(HttpWebResponse response)
+        {
+            using (response)
+            using (Image image = Image.FromStream(response.GetResponseStream()))
+                return image.Size;
+        }
+
+        [Fact]
+        public void EachImageTypeIsServedAtItsSizeWith304And404AsTheHandlerCodesThem()
+        {
+            Database.StoreUser(8070, "pictures8070");
+            PhotoThread open = StoreOnSite(8070, "open", Photos.Jpeg(1000, 500));
+            PhotoThread friendsOnly = StoreOnSite(8070, "friends", Photos.Jpeg(300, 300));
+            PhotoDataProvider.Instance().UpdateThreadPrivacyStatus(new List<int> { friendsOnly.ThreadID }, PrivacyStatuses.OnlyFriend);
+            Site("start");
+            try
+            {
+                Assert.Equal(new Size(75, 75), SizeOf(Get(open.ThreadID, PhotoImageType.Icon)));
+                Assert.Equal(new Size(100, 50), SizeOf(Get(open.ThreadID, PhotoImageType.Thumbnail)));
+                Assert.Equal(new Size(240, 120), SizeOf(Get(open.ThreadID, PhotoImageType.SecondaryThumbnail)));
+                Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Slideshow)));
+                Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Details)));
+                Assert.Equal(new Size(800, 400), SizeOf(Get(open.ThreadID, PhotoImageType.Large)));
+                Assert.Equal(new Size(1000, 500), SizeOf(Get(open.ThreadID, PhotoImageType.Original)));
+                Assert.Equal(new Size(320, 240), SizeOf(Get(open.ThreadID, PhotoImageType.ChannelSlideshow)));
+
+                DateTime lastModified;
+                using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail))
+                {
+                    Assert.Equal("image/jpeg", response.ContentType);
+                    lastModified = response.LastModified;
+                }
+                using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail, lastModified))
+                    Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
+
+                Assert.Equal(new Size(100, 100), SizeOf(Get(friendsOnly.ThreadID, PhotoImageType.Thumbnail)));
+                foreach (HttpWebResponse response in new[] { Get(friendsOnly.ThreadID, PhotoImageType.Original), Get(open.ThreadID, (PhotoImageType)99), Get(-5, PhotoImageType.Icon), Get(int.MaxValue, PhotoImageType.Icon) })
+                    using (response)
+                        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            }
+            finally
+            {
+                Site("stop");
+            }
+        }
+    }
+}
