@@ -1,3 +1,4 @@
+using System.Linq;
 using SpaceBuilder.Common;
 using SpaceBuilder.Photo;
 using Xunit;
@@ -46,6 +47,61 @@ namespace SpaceBuilder.Tests.Photo
             Assert.Equal(9101, PhotoDataProvider.Instance().GetPhoto(photo.ThreadID).SiteCategoryID);
             ServiceEvents.BeforeSiteCategoryMerge(new SiteCategory { CategoryID = 9101, ApplicationID = 112 }, new SiteCategory { CategoryID = 9102, ApplicationID = 112 });
             Assert.Equal(9102, PhotoDataProvider.Instance().GetPhoto(photo.ThreadID).SiteCategoryID);
+        }
+
+        [Fact]
+        public void APhotosTextIsFormattedBeforeItIsStored()
+        {
+            PhotoThread photo = new PhotoThread { Subject = " <b>Sea</b>\nview ", BodyForDataTransmission = "<p onclick=\"x()\">hi</p><script>bad()</script>" };
+            PhotoEvents.BeforePhotoThreadChange(photo, ObjectState.Create);
+            Assert.Equal("Sea view", photo.Subject);
+            Assert.Equal("<p>hi</p>", photo.BodyForDataTransmission);
+        }
+
+        [Fact(Skip = "needs the activities, user categories and their providers of issue 5")]
+        public void NewPhotosCommentsAndMarksGoToTheActorsActivities()
+        {
+            Database.StoreUser(8080, "actor8080");
+            Database.StoreUser(8081, "marked8081");
+            UserCategory album = new UserCategory { UserID = 8080, CategoryName = "album" };
+            UserCategoryManager.Instance(UserCategoryItemKeys.Instance().Photo()).CreateUserCategory(album);
+            PhotoThread photo = Photos.Store(8080, "activity");
+            photo.UserCategoryID = album.CategoryID;
+            PhotoDataProvider.Instance().UpdatePhoto(photo);
+
+            PhotoEvents.AfterPhotoThreadChange(photo, ObjectState.Create);
+            PhotoEvents.AfterTagUserInPhotoChange(new TagUserInPhoto { UserID = 8081, ThreadID = photo.ThreadID, OperatorUserID = 8080 }, ObjectState.Create);
+            PhotoComments.Create(new PhotoComment { ThreadID = photo.ThreadID, OwnerUserID = 8080, UserID = 8081, Author = "marked", Body = "hello", IsApproved = true });
+
+            Assert.Equal(2, Activities.GetUserActivities(8080, ApplicationIDs.Instance().Photo(), null, 1, true).Records.Count(a => a.RelativeItemID == photo.ThreadID));
+            Assert.Single(Activities.GetUserActivities(8081, ApplicationIDs.Instance().Photo(), null, 1, true).Records);
+        }
+
+        [Fact(Skip = "needs the in-site notices, notice items and their provider of issue 6")]
+        public void CommentsAndMarksNotifyTheOwnerAndTheMarkedMember()
+        {
+            Database.StoreUser(8085, "owner8085");
+            Database.StoreUser(8086, "visitor8086");
+            PhotoThread photo = Photos.Store(8085, "notice");
+
+            PhotoComments.Create(new PhotoComment { ThreadID = photo.ThreadID, OwnerUserID = 8085, UserID = 8086, Author = "visitor", Body = "wow", IsApproved = true });
+            PhotoEvents.AfterTagUserInPhotoChange(new TagUserInPhoto { UserID = 8086, ThreadID = photo.ThreadID, OperatorUserID = 8085 }, ObjectState.Create);
+
+            Assert.Contains(InstationNotices.GetInstationNoticeRecords(1, 8085).Records, n => n.RelativeItemID == photo.ThreadID && n.LeadingActorUserID == 8086);
+            Assert.Contains(InstationNotices.GetInstationNoticeRecords(1, 8086).Records, n => n.RelativeItemID == photo.ThreadID && n.LeadingActorUserID == 8085);
+        }
+
+        [Fact(Skip = "needs the friendships of issue 6 (spb_Friends)")]
+        public void AMembersFriendsAlbumsAreListed()
+        {
+            Database.StoreUser(8090, "member8090");
+            Database.StoreUser(8091, "friend8091");
+            PhotoSections.Create(new PhotoSection { OwnerUserID = 8091, SectionName = "friend's" });
+            Photos.Store(8091, "shared");
+            Friends.CreateFriend(8090, 8091);
+
+            PagingDataSet<PhotoSection> albums = PhotoSections.GetFriendRecentPhotos(8090, 1, 10);
+            Assert.Equal(8091, Assert.Single(albums.Records).OwnerUserID);
         }
     }
 }
