@@ -15,6 +15,12 @@ namespace SpaceBuilder.Common
 
         public bool IsEnabled { get; set; }
 
+        /// <summary>
+        /// The auditing states that the application's public lists show (the element's
+        /// auditingStatusForPublicDisplay; AgainOrApproved when absent).
+        /// </summary>
+        public AuditingStatusesForDisplay AuditingStatusForPublicDisplay { get; set; }
+
         public ApplicationConfiguration Configuration
         {
             get { return ApplicationConfigurations.Instance().GetConfig(ApplicationKey); }

@@ -13,10 +13,13 @@ namespace SpaceBuilder.Common
     {
         private string databasePrefix = "spb";
         private int cacheablePageCount = 5;
+        private int primaryMaxRecords = 5000;
         private int secondaryMaxRecords = 1000;
+        private XElement applicationElement;
 
         public ApplicationConfiguration(XElement xElement)
         {
+            applicationElement = xElement;
             if (xElement != null)
             {
                 XAttribute attr = xElement.Attribute("databasePrefix");
@@ -24,6 +27,9 @@ namespace SpaceBuilder.Common
 
                 attr = xElement.Attribute("cacheablePageCount");
                 if (attr != null) cacheablePageCount = int.Parse(attr.Value);
+
+                attr = xElement.Attribute("primaryMaxRecords");
+                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
 
                 attr = xElement.Attribute("secondaryMaxRecords");
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
@@ -47,11 +53,29 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
+        /// The most records that an application's main lists (such as the comments of an item)
+        /// look at.
+        /// </summary>
+        public int PrimaryMaxRecords
+        {
+            get { return primaryMaxRecords; }
+        }
+
+        /// <summary>
         /// The most records that a list read past the cached pages looks at.
         /// </summary>
         public int SecondaryMaxRecords
         {
             get { return secondaryMaxRecords; }
+        }
+
+        /// <summary>
+        /// The application's own element, for the child sections it reads (such as
+        /// eventExtensionModules).
+        /// </summary>
+        public XElement ApplicationElement
+        {
+            get { return applicationElement; }
         }
     }
 }

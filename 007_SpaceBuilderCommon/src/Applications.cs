@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
@@ -61,6 +62,8 @@ namespace SpaceBuilder.Common
                 application.ApplicationID = int.Parse(element.Attribute("applicationID").Value);
                 application.ApplicationKey = element.Attribute("applicationKey").Value;
                 application.IsEnabled = element.Attribute("isEnabled") == null || bool.Parse(element.Attribute("isEnabled").Value);
+                string display = (string)element.Attribute("auditingStatusForPublicDisplay");
+                application.AuditingStatusForPublicDisplay = display == null ? AuditingStatusesForDisplay.AgainOrApproved : (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), display, true);
                 result[application.ApplicationID] = application;
             }
             return result;

@@ -12,6 +12,12 @@ namespace SpaceBuilder.Common
         Unaudited = 20,
 
         /// <summary>
+        /// Approved once, changed since and waiting for another audit
+        /// (AuditingStatusesForDisplay.Again).
+        /// </summary>
+        Again = 30,
+
+        /// <summary>
         /// Not audited, as its author needs no auditing, and shown like approved content
         /// (AuditingStatusesForDisplay.Approved).
         /// </summary>

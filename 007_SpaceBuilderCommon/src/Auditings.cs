@@ -30,6 +30,30 @@ namespace SpaceBuilder.Common
             return siteStrictDegree >= strictDegree;
         }
 
+        /// <summary>
+        /// True when content in this status is shown to the public in the application, by its
+        /// AuditingStatusForPublicDisplay: a single state by equality, a combined one (9, 19, 29)
+        /// every status above it, as the lists filter.
+        /// </summary>
+        public static bool IsInAllowScope(AuditingStatuses auditingStatus, int applicationID)
+        {
+            int scope = (int)Applications.GetApplication(applicationID).AuditingStatusForPublicDisplay;
+            return scope % 10 == 0 ? (int)auditingStatus == scope : (int)auditingStatus > scope;
+        }
+
+        /// <summary>
+        /// Content holds its points while it is approved or changed since its approval (Again):
+        /// moving into those gives Increase, moving out of them Decrease, other moves null.
+        /// </summary>
+        public static UserPointDirection? ResolvePointChangeStatus(AuditingStatuses oldStatus, AuditingStatuses newStatus)
+        {
+            bool hadPoints = oldStatus >= AuditingStatuses.Again;
+            bool hasPoints = newStatus >= AuditingStatuses.Again;
+            if (hadPoints == hasPoints)
+                return null;
+            return hasPoints ? UserPointDirection.Increase : UserPointDirection.Decrease;
+        }
+
         private static Dictionary<string, AuditingStrictDegrees> LoadItemStrictDegrees()
         {
             Dictionary<string, AuditingStrictDegrees> degrees = new Dictionary<string, AuditingStrictDegrees>(StringComparer.OrdinalIgnoreCase);

@@ -105,7 +105,7 @@ namespace SpaceBuilder.Caching
             if (sliding)
                 HttpRuntime.Cache.Insert(key, entry, null, Cache.NoAbsoluteExpiration, period);
             else
-                HttpRuntime.Cache.Insert(key, entry, null, DateTime.UtcNow.Add(period), Cache.NoSlidingExpiration);
+                HttpRuntime.Cache.Insert(key, entry, null, period == TimeSpan.MaxValue ? Cache.NoAbsoluteExpiration : DateTime.UtcNow.Add(period), Cache.NoSlidingExpiration);
         }
 
         /// <summary>
@@ -128,6 +128,7 @@ namespace SpaceBuilder.Caching
                 case CachingExpirationTypes.ActiveDependency:
                 case CachingExpirationTypes.UseSliding:
                 case CachingExpirationTypes.UsualObjectCollection:
+                case CachingExpirationTypes.ObjectData:
                     sliding = true;
                     return TimeSpan.FromMinutes(10);
                 case CachingExpirationTypes.SingleObject:
@@ -135,6 +136,7 @@ namespace SpaceBuilder.Caching
                     sliding = true;
                     return TimeSpan.FromMinutes(20);
                 case CachingExpirationTypes.UserModifiable:
+                case CachingExpirationTypes.UserDefinedDataSource:
                     sliding = true;
                     return TimeSpan.FromMinutes(30);
                 case CachingExpirationTypes.UntilNextBulkUpdate:
@@ -153,6 +155,9 @@ namespace SpaceBuilder.Caching
                 case CachingExpirationTypes.Immutable:
                     sliding = true;
                     return TimeSpan.FromDays(1);
+                case CachingExpirationTypes.UntilAppRestart:
+                    sliding = false;
+                    return TimeSpan.MaxValue;
                 default:
                     // Default, UseAbsolute and UseAsAbsoluteDefaultTime.
                     sliding = false;

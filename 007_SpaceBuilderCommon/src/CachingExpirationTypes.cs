@@ -47,6 +47,12 @@ namespace SpaceBuilder.Caching
         /// <summary>Long, for data that seldom changes.</summary>
         RelativelyStatic,
         /// <summary>Longest, for data that never changes once written.</summary>
-        Immutable
+        Immutable,
+        /// <summary>Sliding, for single objects that users write through the site.</summary>
+        UserDefinedDataSource,
+        /// <summary>Sliding, for the ID lists of objects.</summary>
+        ObjectData,
+        /// <summary>Never expires: kept until the application restarts.</summary>
+        UntilAppRestart
     }
 }

@@ -7,6 +7,10 @@ namespace SpaceBuilder.Common
     /// </summary>
     public class GlobalEventArgs : EventArgs
     {
+        public GlobalEventArgs()
+        {
+        }
+
         public GlobalEventArgs(ObjectState state, int applicationID)
         {
             State = state;

@@ -301,7 +301,7 @@ namespace SpaceBuilder.Vote
                     // on how that enum's numbers line up with the stored status values.
                     switch (privacyStatusForDisplay)
                     {
-                        case PrivacyStatusesForDisplay.Private:
+                        case PrivacyStatusesForDisplay.Privacy:
                         case PrivacyStatusesForDisplay.NeedPassword:
                         case PrivacyStatusesForDisplay.OnlyFriend:
                         case PrivacyStatusesForDisplay.Public:
@@ -321,14 +321,14 @@ namespace SpaceBuilder.Vote
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and T.AuditingStatus = {0}", (int)auditingStatusForDisplay.Value);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and T.AuditingStatus>{0}", (int)auditingStatusForDisplay.Value);
                             break;
                         default: break;
@@ -413,14 +413,14 @@ namespace SpaceBuilder.Vote
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and AuditingStatus={0} ", (int)auditingStatusForDisplay.Value);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay.Value);
                             break;
                         default: break;
@@ -512,14 +512,14 @@ namespace SpaceBuilder.Vote
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and AuditingStatus={0}", (int)auditingStatusForDisplay.Value);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and AuditingStatus>{0}", (int)auditingStatusForDisplay.Value);
                             break;
                         default: break;
@@ -612,14 +612,14 @@ namespace SpaceBuilder.Vote
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and AuditingStatus={0}", (int)auditingStatusForDisplay.Value);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and AuditingStatus>{0}", (int)auditingStatusForDisplay.Value);
                             break;
                         default: break;
@@ -870,14 +870,14 @@ namespace SpaceBuilder.Vote
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and AuditingStatus = {0} ", (int)auditingStatusForDisplay.Value);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay.Value);
                             break;
                         default: break;
@@ -950,14 +950,14 @@ namespace SpaceBuilder.Vote
                     // case add no auditing filter.
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereBuilder.AppendFormat(" and AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereBuilder.AppendFormat(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                             break;
                         default: break;
@@ -1030,14 +1030,14 @@ namespace SpaceBuilder.Vote
 
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Rejected:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
-                        case AuditingStatusesForDisplay.Success:
+                        case AuditingStatusesForDisplay.Approved:
                             whereClause += string.Format(" and AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.Pending_GreaterThanOrEqual:
-                        case AuditingStatusesForDisplay.Again_GreaterThanOrEqual:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
+                        case AuditingStatusesForDisplay.AgainOrApproved:
                             whereClause += string.Format(" and AuditingStatus > {0} ", (int)auditingStatusForDisplay);
                             break;
                         default: break;

@@ -29,11 +29,11 @@ namespace SpaceBuilder.Vote
             // comments published immediately.
             UserPointDirection? upDirection = null;
 
-            if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.Instance().VoteComment(), AuditingStrictDegrees.Normal))
-                comment.AuditingStatus = AuditingStatuses.WaitingForApproval;
+            if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.Instance().VoteComment(), AuditingStrictDegrees.Middle))
+                comment.AuditingStatus = AuditingStatuses.Unaudited;
             else
             {
-                comment.AuditingStatus = AuditingStatuses.Approved;
+                comment.AuditingStatus = AuditingStatuses.UnAudited_PublicAccessible;
                 upDirection = UserPointDirection.Increase;
             }
             // Read in real time because the before and after events receive the thread together
@@ -121,9 +121,9 @@ namespace SpaceBuilder.Vote
                     VoteEvents.BeforeVoteCommentChange(comment, thread, ObjectState.Delete);
                     VoteDataProvider.Instance().DeleteComment(commentID, thread.ThreadID);
                     VoteEvents.AfterVoteCommentChange(comment, thread, ObjectState.Delete);
-                    // Points are reversed only for comments in the approved or obsolete status.
-                    if (comment.AuditingStatus == AuditingStatuses.Obsolete || comment.AuditingStatus == AuditingStatuses.Approved)
-                        VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Delete, UserPointDirection.Equal);
+                    // Points are reversed only for comments in the approved or again status.
+                    if (comment.AuditingStatus == AuditingStatuses.Again || comment.AuditingStatus == AuditingStatuses.UnAudited_PublicAccessible)
+                        VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Delete, UserPointDirection.Decrease);
 
                     // The cache entry stays as a deletion marker; GetComment treats a marked entry
                     // as not found.

@@ -212,8 +212,8 @@ namespace SpaceBuilder.Vote
             VoteEventHandler handler = Events[EventKey] as VoteEventHandler;
             if (handler != null)
             {
-                // Vote events carry no caller state; ObjectState.Normal is always passed.
-                handler(records, thread, new GlobalEventArgs(ObjectState.Normal, ApplicationIDs.Instance().Vote()));
+                // Vote events carry no caller state; ObjectState.None is always passed.
+                handler(records, thread, new GlobalEventArgs(ObjectState.None, ApplicationIDs.Instance().Vote()));
             }
 
         }
