@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SpaceBuilder.Common;
@@ -32,6 +33,30 @@ namespace SpaceBuilder.Tests.Vote
 
             provider.DeleteThread(thread.ThreadID);
             Assert.Null(provider.GetThread(thread.ThreadID));
+        }
+
+        [Fact]
+        public void CastVotesAreRecordedCountedAndListedByOption()
+        {
+            VoteThread thread = provider.GetThread(Votes.Create(10010, 10010, "Colour?", "Red", "Blue").ThreadID);
+            int red = thread.VoteOptions.Values.First().OptionID, blue = thread.VoteOptions.Values.Last().OptionID;
+            List<VoteRecord> records = new List<VoteRecord>
+            {
+                new VoteRecord { ThreadID = thread.ThreadID, OptionID = red, UserID = 10011, UserDisplayName = "ann" },
+                new VoteRecord { ThreadID = thread.ThreadID, OptionID = blue, UserID = 10012, UserDisplayName = "bob", IsAnonymousVote = true },
+                new VoteRecord { ThreadID = thread.ThreadID, OptionID = red, UserID = 10013, UserDisplayName = "cy" }
+            };
+            provider.Vote(records);
+            foreach (VoteRecord record in records)
+                provider.AddThreadVoterCount(thread.ThreadID);
+
+            Assert.All(records, r => Assert.True(r.RecordID > 0));
+            Assert.Equal(new[] { 10011, 10012, 10013 }, provider.GetAllVoterIDs(thread.ThreadID));
+            Assert.Equal(3, Convert.ToInt32(Database.Scalar("select VoterCount from spb_VoteThreads where ThreadID = " + thread.ThreadID)));
+            BlockPagingData<VoteRecord> ofRed = provider.GetVoteRecordsOfOption(red, 100, 10, 1);
+            Assert.Equal(2, ofRed.TotalRecords);
+            Assert.Equal(new[] { 10013, 10011 }, ofRed.GetAll().Select(r => r.UserID));
+            Assert.True(provider.GetVoteRecordsOfOption(blue, 100, 10, 1).GetAll().Single().IsAnonymousVote);
         }
     }
 }
