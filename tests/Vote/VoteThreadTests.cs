@@ -58,5 +58,32 @@ namespace SpaceBuilder.Tests.Vote
             Assert.Equal(new[] { 10013, 10011 }, ofRed.GetAll().Select(r => r.UserID));
             Assert.True(provider.GetVoteRecordsOfOption(blue, 100, 10, 1).GetAll().Single().IsAnonymousVote);
         }
+
+        [Fact]
+        public void VotesAreListedBySortOrderMemberScopeOwnerAndForTheAdmin()
+        {
+            // Member 10020 starts a, b and c in their own space and votes on 10021's vote.
+            int a = Votes.Create(10020, 10020, "alpha", "x").ThreadID;
+            int b = Votes.Create(10020, 10020, "beta", "x").ThreadID;
+            int c = Votes.Create(10020, 10020, "gamma", "x").ThreadID;
+            VoteThread other = provider.GetThread(Votes.Create(10021, 10021, "delta", "x").ThreadID);
+            provider.Vote(new List<VoteRecord> { new VoteRecord { ThreadID = other.ThreadID, OptionID = other.VoteOptions.Keys.Single(), UserID = 10020 } });
+            provider.AddThreadVoterCount(b);
+            provider.AddThreadVoterCount(b);
+            provider.AddThreadVoterCount(c);
+            provider.UpdateThreadAuditingStatus(new List<int> { c }, AuditingStatuses.Unaudited);
+
+            Assert.Equal(new[] { b, a }, provider.GetVoteThreadIDsSortBy(Votes.AreaID, 10020, VoteThreadSortBy.VoterCount, VoteStatuses.Publishing,
+                PrivacyStatusesForDisplay.Public, AuditingStatusesForDisplay.Approved, 10).GetAll());
+            Assert.Equal(new[] { c, b, a }, provider.GetUserVoteThreadIDs(null, 10020, VoteScopes.myCreated, null, null, true, 100, 10, 1).GetAll());
+            Assert.Equal(new[] { other.ThreadID }, provider.GetUserVoteThreadIDs(null, 10020, VoteScopes.myJoined, null, null, true, 100, 10, 1).GetAll());
+
+            BlockPagingID secondPage = provider.GetOwnerVoteThreadIDs(Votes.AreaID, 10020, null, null, true, 100, 2, 2);
+            Assert.Equal(new[] { a }, secondPage.GetAll());
+            Assert.Equal(3, secondPage.TotalRecords);
+
+            Assert.Equal(new[] { c }, provider.GetVoteThreadIDsForAdmin(null, 10020, null, "gam", AuditingStatusesForDisplay.Waiting, 100, 10, 1).GetAll());
+            Assert.Empty(provider.GetVoteThreadIDsForAdmin(null, 10020, null, "alp", AuditingStatusesForDisplay.Waiting, 100, 10, 1).GetAll());
+        }
     }
 }
