@@ -316,7 +316,7 @@ namespace SpaceBuilder.Vote
                 }
 
                 // Auditing filtering follows the same pattern as privacy: exact values use "=",
-                // and the _GreaterThanOrEqual values use a strict ">" on their own number.
+                // and the combined values (WaitingOrApproved, AgainOrApproved) a strict ">" on their own number.
                 if (auditingStatusForDisplay.HasValue && auditingStatusForDisplay.Value > 0)
                 {
                     switch (auditingStatusForDisplay)
