@@ -547,7 +547,7 @@ namespace SpaceBuilder.Common
             if (userID > 0)
             {
                 string cacheKey = GetCacheKey_FriendActivities(userID, null);
-                BlockPagingData<UserActivity> cachePagingData = CacheRepository.Get(cacheKey, true) as BlockPagingData<UserActivity>;
+                BlockPagingData<FriendActivity> cachePagingData = CacheRepository.Get(cacheKey, true) as BlockPagingData<FriendActivity>;
                 if (cachePagingData != null)
                 {
                     // Cutoff example: with beforeDays 7, entries dated at or before now minus 7

@@ -51,9 +51,9 @@ namespace SpaceBuilder.Common
                     post, CachingExpirationTypes.SingleObject);
             ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Create, this.ApplicationID));
             string cacheKey = GetCacheKey_GuestBookPosts(post.GuestbookID, null);
-            // The ID list is loaded from the provider when it is absent. The new ID is put at the
-            // front so page 1 shows the new post without another load.
-            BlockPagingID BPI = GetGuestbookPostIDs(post.GuestbookID, null);
+            // Only a cached ID list gets the new ID, at the front, so page 1 shows the new post
+            // without another load; a list not cached is loaded with it on its next read.
+            BlockPagingID BPI = CacheRepository.Get(cacheKey, true) as BlockPagingID;
             if (BPI != null)
             {
                 BPI.InsertIntoFirst(post.PostID);
@@ -61,7 +61,7 @@ namespace SpaceBuilder.Common
             }
             // The approved-only list gets the same prepend as the list of all posts.
             string cacheKeyApproved = GetCacheKey_GuestBookPosts(post.GuestbookID, ApprovalStatuses.Approved);
-            BlockPagingID BPIfApproved = GetGuestbookPostIDs(post.GuestbookID, ApprovalStatuses.Approved);
+            BlockPagingID BPIfApproved = CacheRepository.Get(cacheKeyApproved, true) as BlockPagingID;
             if (BPIfApproved != null)
             {
                 BPIfApproved.InsertIntoFirst(post.PostID);

@@ -109,7 +109,9 @@ namespace SpaceBuilder.Common
 
                     siteCategory.Depth = parentSiteCategory.Depth + 1;
 
-                    parentSiteCategory.Childs.Where(n => n.CategoryID == siteCategory.CategoryID).ToList().ForEach(p => p = siteCategory);
+                    int childIndex = parentSiteCategory.Childs.FindIndex(n => n.CategoryID == siteCategory.CategoryID);
+                    if (childIndex >= 0)
+                        parentSiteCategory.Childs[childIndex] = siteCategory;
                 }
                 int maxDepth = 0;
                 if (siteCategories.Count > 0)
@@ -150,9 +152,10 @@ namespace SpaceBuilder.Common
                     if (parentSiteCategory.ChildCount > 0)
                         parentSiteCategory.ChildCount -= 1;
                 }
-                // Removes the category and its direct children from the cached list in place,
+                // Removes the category and all its descendants from the cached list in place,
                 // without storing the list again.
-                siteCategories.RemoveAll(n => n.CategoryID == siteCategory.CategoryID || n.ParentID == siteCategory.CategoryID);
+                List<SiteCategory> deletedChilds = GetAllChilds(siteCategory.CategoryID, true);
+                siteCategories.RemoveAll(n => n.CategoryID == siteCategory.CategoryID || deletedChilds.Contains(n));
             }
         }
 
