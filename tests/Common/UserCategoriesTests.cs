@@ -1,0 +1,48 @@
+using System.Linq;
+using SpaceBuilder.Common;
+using Xunit;
+
+namespace SpaceBuilder.Tests.Common
+{
+    /// <summary>
+    /// A member's categories live in a table of the part whose items they hold; this test uses
+    /// one of its own, for the key "Test5".
+    /// </summary>
+    public class UserCategoriesTests
+    {
+        [Fact]
+        public void MemberCategoriesOfAnApplication()
+        {
+            Database.Execute("create table if not exists spb_Test5UserCategories (CategoryID int auto_increment primary key, UserID int not null, " +
+                "CategoryName varchar(128) not null, Description varchar(512) not null default '', DisplayOrder int not null default 0, " +
+                "ItemCount int not null default 0, PrivacyStatus int not null, MostRecentUpdateDate datetime(3) not null, DateCreated datetime(3) not null, " +
+                "PropertyNames text null, PropertyValues text null)");
+            UserCategoryManager manager = UserCategoryManager.Instance("Test5");
+            UserCategory trip = new UserCategory { UserID = 5060, CategoryName = "trip", DisplayOrder = 1, Password = "secret" };
+            UserCategory home = new UserCategory { UserID = 5060, CategoryName = "home", DisplayOrder = 2, PrivacyStatus = PrivacyStatuses.Privacy };
+            manager.CreateUserCategory(trip);
+            manager.CreateUserCategory(home);
+            Assert.Equal(new[] { trip.CategoryID, home.CategoryID }, manager.GetUserCategories(5060, true).Select(c => c.CategoryID));
+
+            UserCategory stored = UserCategoryDataProvider.Instance().GetUserCategory("spb", "Test5", trip.CategoryID);
+            Assert.True(manager.ValidPrivacyPassword("secret", stored.Password));
+            Assert.False(manager.ValidPrivacyPassword("Secret", stored.Password));
+
+            home.DisplayOrder = 0;
+            home.CategoryName = "house";
+            manager.UpdateUserCategory(home);
+            Assert.Equal(new[] { "house", "trip" }, manager.GetUserCategories(5060, true).Select(c => c.CategoryName));
+            Assert.Equal("house", UserCategoryDataProvider.Instance().GetUserCategory("spb", "Test5", home.CategoryID).CategoryName);
+
+            manager.UpdateCategoryItemCountCache(trip.CategoryID, 2);
+            Assert.Equal(2, manager.GetUserCategory(trip.CategoryID, true).ItemCount);
+            Assert.Contains(trip.CategoryID, manager.GetTopCategoriesSortBy(UserCategorySortBy.MostRecentUpdateDate, 100).Select(c => c.CategoryID));
+            Assert.DoesNotContain(home.CategoryID, manager.GetUserCategories(UserCategorySortBy.PhotoCount, 100, 1).Records.Select(c => c.CategoryID));
+            Assert.Equal(new[] { home.CategoryID }, manager.GetUserCategoriesForAdmin(10, 1, 5060, "ho").Records.Select(c => c.CategoryID));
+
+            manager.DeleteUserCategories(5060);
+            Assert.Null(manager.GetUserCategory(trip.CategoryID, true));
+            Assert.Empty(UserCategoryDataProvider.Instance().GetUserCategoryIDs("spb", "Test5", 5060));
+        }
+    }
+}
