@@ -20,6 +20,7 @@ CREATE TABLE IF NOT EXISTS spb_Users (
     DatabaseQuota INT NOT NULL DEFAULT 0,
     DatabaseQuotaUsed INT NOT NULL DEFAULT 0,
     PersonalHomepage VARCHAR(512) NOT NULL DEFAULT '',
+    Language VARCHAR(16) NOT NULL DEFAULT '',
     -- person
     Gender INT NOT NULL DEFAULT 0,
     HomeTel VARCHAR(64) NOT NULL DEFAULT '',

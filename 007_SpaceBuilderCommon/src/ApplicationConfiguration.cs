@@ -14,9 +14,11 @@ namespace SpaceBuilder.Common
         private string databasePrefix = "spb";
         private int cacheablePageCount = 5;
         private int secondaryMaxRecords = 1000;
+        private int primaryMaxRecords = 5000;
 
         public ApplicationConfiguration(XElement xElement)
         {
+            ApplicationElement = xElement;
             if (xElement != null)
             {
                 XAttribute attr = xElement.Attribute("databasePrefix");
@@ -27,6 +29,9 @@ namespace SpaceBuilder.Common
 
                 attr = xElement.Attribute("secondaryMaxRecords");
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
+
+                attr = xElement.Attribute("primaryMaxRecords");
+                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
             }
         }
 
@@ -44,6 +49,20 @@ namespace SpaceBuilder.Common
         public int CacheablePageCount
         {
             get { return cacheablePageCount; }
+        }
+
+        /// <summary>
+        /// The application's &lt;application&gt; element, for the settings that its own classes
+        /// read (its event modules, for one).
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
+
+        /// <summary>
+        /// The most records that a main list of the application looks at.
+        /// </summary>
+        public int PrimaryMaxRecords
+        {
+            get { return primaryMaxRecords; }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
@@ -6,7 +7,8 @@ namespace SpaceBuilder.Common
     /// <summary>
     /// The site's applications, read once from the &lt;applications&gt; section of the site's
     /// configuration: &lt;application applicationID=".." applicationKey=".." isEnabled="true"
-    /// type=".."/&gt;.
+    /// type=".." applicationType=".."/&gt;; applicationType names the Application class to create
+    /// (Application when absent).
     /// </summary>
     public static class Applications
     {
@@ -57,7 +59,8 @@ namespace SpaceBuilder.Common
 
             foreach (XElement element in section.Elements("application"))
             {
-                Application application = new Application();
+                string typeName = (string)element.Attribute("applicationType");
+                Application application = typeName == null ? new Application() : (Application)Activator.CreateInstance(Type.GetType(typeName, true));
                 application.ApplicationID = int.Parse(element.Attribute("applicationID").Value);
                 application.ApplicationKey = element.Attribute("applicationKey").Value;
                 application.IsEnabled = element.Attribute("isEnabled") == null || bool.Parse(element.Attribute("isEnabled").Value);

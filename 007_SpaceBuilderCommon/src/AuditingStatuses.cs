@@ -12,6 +12,11 @@ namespace SpaceBuilder.Common
         Unaudited = 20,
 
         /// <summary>
+        /// Changed since its audit and waiting for another (AuditingStatusesForDisplay.Again).
+        /// </summary>
+        Again = 30,
+
+        /// <summary>
         /// Not audited, as its author needs no auditing, and shown like approved content
         /// (AuditingStatusesForDisplay.Approved).
         /// </summary>

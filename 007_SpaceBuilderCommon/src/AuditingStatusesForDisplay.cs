@@ -21,6 +21,11 @@ namespace SpaceBuilder.Common
         Waiting = 20,
 
         /// <summary>
+        /// Every status from Again up.
+        /// </summary>
+        AgainOrApproved = 29,
+
+        /// <summary>
         /// Changed since its audit and waiting for another.
         /// </summary>
         Again = 30,

@@ -6,6 +6,11 @@ namespace SpaceBuilder.Common
     /// </summary>
     public enum AuditingStrictDegrees
     {
+        /// <summary>
+        /// The least strict degree: content is audited whenever its item is audited at all.
+        /// </summary>
+        Lenient = 1,
+
         Middle = 2
     }
 }

@@ -30,6 +30,44 @@ namespace SpaceBuilder.Common
             return siteStrictDegree >= strictDegree;
         }
 
+        /// <summary>
+        /// True when the application shows content of this status to the public (its
+        /// AuditingStatusForPublicDisplay; all statuses when that is not set).
+        /// </summary>
+        public static bool IsInAllowScope(AuditingStatuses auditingStatus, int applicationID)
+        {
+            Application application = Applications.GetApplication(applicationID);
+            AuditingStatusesForDisplay? publicDisplay = application == null ? SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay : application.AuditingStatusForPublicDisplay;
+            if (publicDisplay == null)
+                return true;
+
+            switch (publicDisplay.Value)
+            {
+                case AuditingStatusesForDisplay.WaitingOrRejected:
+                case AuditingStatusesForDisplay.WaitingOrApproved:
+                case AuditingStatusesForDisplay.AgainOrApproved:
+                    return (int)auditingStatus > (int)publicDisplay.Value;
+                default:
+                    return (int)auditingStatus == (int)publicDisplay.Value;
+            }
+        }
+
+        /// <summary>
+        /// How the author's points change when content moves from one status to another: content
+        /// earns points while it stands as approved (Again or above) and loses them when it no
+        /// longer does; null when nothing changes.
+        /// </summary>
+        public static UserPointDirection? ResolvePointChangeStatus(AuditingStatuses oldStatus, AuditingStatuses newStatus)
+        {
+            bool oldEarns = oldStatus >= AuditingStatuses.Again;
+            bool newEarns = newStatus >= AuditingStatuses.Again;
+            if (!oldEarns && newEarns)
+                return UserPointDirection.Increase;
+            if (oldEarns && !newEarns)
+                return UserPointDirection.Decrease;
+            return null;
+        }
+
         private static Dictionary<string, AuditingStrictDegrees> LoadItemStrictDegrees()
         {
             Dictionary<string, AuditingStrictDegrees> degrees = new Dictionary<string, AuditingStrictDegrees>(StringComparer.OrdinalIgnoreCase);

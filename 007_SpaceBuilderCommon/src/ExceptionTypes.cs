@@ -29,5 +29,13 @@ namespace SpaceBuilder.Common
         {
             return "DataProvider";
         }
+
+        /// <summary>
+        /// A client posted again before the site's posting interval had passed.
+        /// </summary>
+        public string PostTooFrequently()
+        {
+            return "PostTooFrequently";
+        }
     }
 }

@@ -5,6 +5,11 @@ namespace SpaceBuilder.Common
     /// </summary>
     public enum IncreasableCountTypes
     {
-        AnnouncementCount
+        AnnouncementCount,
+
+        /// <summary>
+        /// Views of a post (a thread of an application).
+        /// </summary>
+        Post
     }
 }

@@ -28,6 +28,12 @@ namespace SpaceBuilder.Common
 
         #region abstract methods
         public abstract void CreateSystemTradePointRecord(int tradePoints, string itemName, string description);
+
+        /// <summary>
+        /// Every points rule, by its item key.
+        /// </summary>
+        public abstract System.Collections.Generic.Dictionary<string, UserPointItemRole> GetUserPointItemRoles();
+        public abstract void CreateUserPointRecord(UserPointRecord record);
         #endregion
     }
 }

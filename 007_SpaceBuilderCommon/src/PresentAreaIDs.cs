@@ -20,5 +20,13 @@ namespace SpaceBuilder.Common
         {
             return 1;
         }
+
+        /// <summary>
+        /// A member's own space.
+        /// </summary>
+        public int UserDomain()
+        {
+            return 2;
+        }
     }
 }

@@ -39,6 +39,26 @@ namespace SpaceBuilder.Common
             return name;
         }
 
+        /// <summary>
+        /// The text of an application: from Languages/{language}/{ApplicationKey}/Resources.xml,
+        /// else as GetString(name, languageCode) finds it.
+        /// </summary>
+        public static string GetString(string name, string languageCode, int applicationID)
+        {
+            if (string.IsNullOrEmpty(languageCode))
+                languageCode = SiteSettingsManager.GetSiteSettings().DefaultLanguage;
+
+            Application application = Applications.GetApplication(applicationID);
+            string text;
+            if (application != null && GetResources(languageCode + "/" + application.ApplicationKey).TryGetValue(name, out text))
+                return text;
+            return GetString(name, languageCode);
+        }
+
+        /// <summary>
+        /// The texts of Languages/{folder}/Resources.xml; folder is a language code, or a language
+        /// code and an application key ("zh-CN/Share").
+        /// </summary>
         private static Dictionary<string, string> GetResources(string languageCode)
         {
             lock (lockObject)

@@ -27,6 +27,9 @@ namespace SpaceBuilder.Common
             WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
             JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
 
+            OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
+            PostInterval = int.Parse(GetString(element, "postInterval", "0"));
+
             string publicDisplay = GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
             if (publicDisplay.Length > 0)
                 AuditingStatusesForPublicDisplay = (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), publicDisplay);
@@ -81,6 +84,16 @@ namespace SpaceBuilder.Common
         /// The JPEG quality of watermarked images, from 0 to 100.
         /// </summary>
         public int JpegQuality { get; private set; }
+
+        /// <summary>
+        /// Whether the links of member activities open in a new window.
+        /// </summary>
+        public bool OpenNewWindowInUserActivity { get; private set; }
+
+        /// <summary>
+        /// The seconds that must pass between two posts from one client; 0 for no limit.
+        /// </summary>
+        public int PostInterval { get; private set; }
 
         /// <summary>
         /// Which auditing statuses the public sees; null shows all.

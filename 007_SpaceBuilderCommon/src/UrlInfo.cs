@@ -5,5 +5,24 @@ namespace SpaceBuilder.Common
     /// </summary>
     public class UrlInfo
     {
+        public string URL { get; set; }
+
+        /// <summary>
+        /// A short digest of URL that tells one resource from another.
+        /// </summary>
+        public string UrlSalt { get; set; }
+
+        public string Subject { get; set; }
+
+        public string Body { get; set; }
+
+        public string ThumbnailUrl { get; set; }
+
+        /// <summary>
+        /// The URL of the player of a video or music resource; empty for other kinds.
+        /// </summary>
+        public string PlayUrl { get; set; }
+
+        public MediaTypes MediaType { get; set; }
     }
 }

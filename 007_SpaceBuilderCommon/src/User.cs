@@ -28,6 +28,12 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
+        /// The language code the user reads the site in, such as "zh-CN"; empty for the site's
+        /// default language.
+        /// </summary>
+        public string Language { get; set; }
+
+        /// <summary>
         /// The e-mail address shown on the profile.
         /// </summary>
         public string PublicEmail { get; set; }

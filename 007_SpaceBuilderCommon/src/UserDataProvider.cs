@@ -103,6 +103,7 @@ namespace SpaceBuilder.Common
             user.Rank = Convert.ToInt32(dr["Rank"]);
             user.DatabaseQuota = Convert.ToInt32(dr["DatabaseQuota"]);
             user.DatabaseQuotaUsed = Convert.ToInt32(dr["DatabaseQuotaUsed"]);
+            user.Language = GetString(dr, "Language");
             return user;
         }
 

@@ -31,10 +31,10 @@ namespace SpaceBuilder.Share
             // points follow later when the status is changed.
             UserPointDirection? resolvedDirection = null;
             if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.Instance().ShareComment(), AuditingStrictDegrees.Lenient))
-                comment.AuditingStatus = AuditingStatuses.Pending;
+                comment.AuditingStatus = AuditingStatuses.Unaudited;
             else
             {
-                comment.AuditingStatus = AuditingStatuses.Success;
+                comment.AuditingStatus = AuditingStatuses.UnAudited_PublicAccessible;
                 resolvedDirection = UserPointDirection.Increase;
             }
 
@@ -65,7 +65,7 @@ namespace SpaceBuilder.Share
                         // The new ID goes to the front because the cached block holds the newest
                         // replies first.
                         listForFirstPages.InsertIntoFirst(comment.CommentID);
-                        CacheRepository.AddOrReplace(key, listForFirstPages, CachingExpirationTypes.ObjectCollection);
+                        CacheRepository.AddOrReplace(key, listForFirstPages, CachingExpirationTypes.UsualObjectCollection);
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace SpaceBuilder.Share
             if (shareCommentCreatedByMe != null)
             {
                 shareCommentCreatedByMe.InsertIntoFirst(comment.CommentID);
-                CacheRepository.AddOrReplace(GetCacheKey_MyShareComments(comment.OwnerUserID), shareCommentCreatedByMe, CachingExpirationTypes.ObjectCollection);
+                CacheRepository.AddOrReplace(GetCacheKey_MyShareComments(comment.OwnerUserID), shareCommentCreatedByMe, CachingExpirationTypes.UsualObjectCollection);
             }
 
 
@@ -153,7 +153,7 @@ namespace SpaceBuilder.Share
                 ShareEvents.AfterShareCommentChange(comment, ObjectState.Delete);
                 // Points are taken back only for replies that had counted as approved; pending or
                 // rejected replies never earned any.
-                if (comment.AuditingStatus == AuditingStatuses.Again || comment.AuditingStatus == AuditingStatuses.Success)
+                if (comment.AuditingStatus == AuditingStatuses.Again || comment.AuditingStatus == AuditingStatuses.UnAudited_PublicAccessible)
                     ShareEvents.AfterPointChangeOfShareComment(comment, ObjectState.Delete, UserPointDirection.Decrease);
 
                 // The cache entry is kept with a deletion flag instead of being removed, so
@@ -220,7 +220,7 @@ namespace SpaceBuilder.Share
                     // every cacheable page; with 50 per page and 3 cacheable pages that is 150
                     // IDs.
                     shareCommentIDsForPaging = ShareDataProvider.Instance().GetShareCommentIDsOfThread(threadID, userThreadID, Applications.GetApplication(ApplicationIDs.Instance().Share()).AuditingStatusForPublicDisplay, ShareConfiguration.Instance().PrimaryMaxRecords, pageSize * cacheablePageCount, 1);
-                    CacheRepository.Add(cacheKey, shareCommentIDsForPaging, CachingExpirationTypes.ObjectCollection);
+                    CacheRepository.Add(cacheKey, shareCommentIDsForPaging, CachingExpirationTypes.UsualObjectCollection);
                 }
 
                 shareCommentIDs = shareCommentIDsForPaging.GetPagingIDs(pageSize, pageIndex);
@@ -262,7 +262,7 @@ namespace SpaceBuilder.Share
                 if (shareCommentIDsForPaging == null)
                 {
                     shareCommentIDsForPaging = ShareDataProvider.Instance().GetShareCommentIDs(ownerUserID, Applications.GetApplication(ApplicationIDs.Instance().Share()).AuditingStatusForPublicDisplay, ShareConfiguration.Instance().PrimaryMaxRecords, pageSize * cacheablePageCount, 1);
-                    CacheRepository.Add(cacheKey, shareCommentIDsForPaging, CachingExpirationTypes.ObjectCollection);
+                    CacheRepository.Add(cacheKey, shareCommentIDsForPaging, CachingExpirationTypes.UsualObjectCollection);
                 }
 
                 shareCommentIDs = shareCommentIDsForPaging.GetPagingIDs(pageSize, pageIndex);

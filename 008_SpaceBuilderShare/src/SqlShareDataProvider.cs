@@ -248,13 +248,13 @@ namespace SpaceBuilder.Share
                     {
                         switch (auditingStatusForDisplay)
                         {
-                            case AuditingStatusesForDisplay.Fail:
+                            case AuditingStatusesForDisplay.Rejected:
                             case AuditingStatusesForDisplay.Approved:
-                            case AuditingStatusesForDisplay.Pending:
+                            case AuditingStatusesForDisplay.Waiting:
                             case AuditingStatusesForDisplay.Again:
                                 sbWhere.AppendFormat(" and T.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                                 break;
-                            case AuditingStatusesForDisplay.ApprovedOrPending:
+                            case AuditingStatusesForDisplay.WaitingOrApproved:
                             case AuditingStatusesForDisplay.AgainOrApproved:
                                 // The combined values work as lower bounds. Every status stored
                                 // above the enum's number matches, so this relies on the
@@ -280,14 +280,14 @@ namespace SpaceBuilder.Share
                 {
                     switch (privacyStatusForDisplay.Value)
                     {
-                        case PrivacyStatusesForDisplay.All:
-                        case PrivacyStatusesForDisplay.Private:
-                        case PrivacyStatusesForDisplay.PublicWithFriend:
+                        case PrivacyStatusesForDisplay.NeedPassword:
+                        case PrivacyStatusesForDisplay.Privacy:
+                        case PrivacyStatusesForDisplay.OnlyFriend:
                         case PrivacyStatusesForDisplay.Public:
                             sbWhere.AppendFormat(" and U.PrivacyStatus={0} ", (int)privacyStatusForDisplay.Value);
                             break;
-                        case PrivacyStatusesForDisplay.PublicWithFriendOrCommunity:
-                        case PrivacyStatusesForDisplay.PublicWithNoAnonymous:
+                        case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual:
+                        case PrivacyStatusesForDisplay.NeedPassword_GreaterThanOrEqual:
                             // The combined privacy values are lower bounds. Every stored status
                             // greater than the enum's number is included.
                             sbWhere.AppendFormat(" and U.PrivacyStatus > {0} ", (int)privacyStatusForDisplay.Value);
@@ -376,13 +376,13 @@ namespace SpaceBuilder.Share
                     // simply falls to the default case and adds nothing.
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and T.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and T.AuditingStatus>{0} ", (int)auditingStatusForDisplay);
                             break;
@@ -553,13 +553,13 @@ namespace SpaceBuilder.Share
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and S.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and S.AuditingStatus>{0} ", (int)auditingStatusForDisplay);
                             break;
@@ -685,14 +685,14 @@ namespace SpaceBuilder.Share
                 {
                     switch (privacyStatusForDisplay.Value)
                     {
-                        case PrivacyStatusesForDisplay.All:
-                        case PrivacyStatusesForDisplay.Private:
-                        case PrivacyStatusesForDisplay.PublicWithFriend:
+                        case PrivacyStatusesForDisplay.NeedPassword:
+                        case PrivacyStatusesForDisplay.Privacy:
+                        case PrivacyStatusesForDisplay.OnlyFriend:
                         case PrivacyStatusesForDisplay.Public:
                             sbWhere.AppendFormat(" and T.PrivacyStatus={0} ", (int)privacyStatusForDisplay.Value);
                             break;
-                        case PrivacyStatusesForDisplay.PublicWithFriendOrCommunity:
-                        case PrivacyStatusesForDisplay.PublicWithNoAnonymous:
+                        case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual:
+                        case PrivacyStatusesForDisplay.NeedPassword_GreaterThanOrEqual:
                             sbWhere.AppendFormat(" and T.PrivacyStatus > {0} ", (int)privacyStatusForDisplay.Value);
                             break;
                         default:
@@ -708,13 +708,13 @@ namespace SpaceBuilder.Share
 
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and S.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and S.AuditingStatus>{0} ", (int)auditingStatusForDisplay);
                             break;
@@ -786,13 +786,13 @@ namespace SpaceBuilder.Share
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and S.AuditingStatus={0}", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and S.AuditingStatus>{0}", (int)auditingStatusForDisplay);
                             break;
@@ -1018,13 +1018,13 @@ namespace SpaceBuilder.Share
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and C.AuditingStatus={0}", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and C.AuditingStatus>{0}", (int)auditingStatusForDisplay);
                             break;
@@ -1099,13 +1099,13 @@ namespace SpaceBuilder.Share
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and C.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and C.AuditingStatus>{0} ", (int)auditingStatusForDisplay);
                             break;
@@ -1181,13 +1181,13 @@ namespace SpaceBuilder.Share
                 {
                     switch (auditingStatusForDisplay)
                     {
-                        case AuditingStatusesForDisplay.Fail:
+                        case AuditingStatusesForDisplay.Rejected:
                         case AuditingStatusesForDisplay.Approved:
-                        case AuditingStatusesForDisplay.Pending:
+                        case AuditingStatusesForDisplay.Waiting:
                         case AuditingStatusesForDisplay.Again:
                             sbWhere.AppendFormat(" and C.AuditingStatus={0} ", (int)auditingStatusForDisplay);
                             break;
-                        case AuditingStatusesForDisplay.ApprovedOrPending:
+                        case AuditingStatusesForDisplay.WaitingOrApproved:
                         case AuditingStatusesForDisplay.AgainOrApproved:
                             sbWhere.AppendFormat(" and C.AuditingStatus>{0} ", (int)auditingStatusForDisplay);
                             break;

@@ -9,7 +9,7 @@ namespace SpaceBuilder.Share.Modules
 {
     /// <summary>
     /// Posts activity-feed entries when a personal share is created or a share gets a comment; only
-    /// the New state is handled, so edits and deletions post nothing.
+    /// the Create state is handled, so edits and deletions post nothing.
     /// </summary>
     public class DisposeActivityForShare : IShareModule
     {
@@ -34,7 +34,7 @@ namespace SpaceBuilder.Share.Modules
         void em_AfterUserShareThreadChange(UserShareThread userShareThread, GlobalEventArgs e)
         {
             // Only newly created shares produce an activity, so updates never repost.
-            if (e.State == ObjectState.New)
+            if (e.State == ObjectState.Create)
             {
                 string activityItemKey = ActivityItemKeys.Instance().NewUserShareThread();
                 ActivityItem item = Activities.GetActivityItem(activityItemKey);
@@ -97,7 +97,7 @@ namespace SpaceBuilder.Share.Modules
         /// </summary>
         void em_AfterShareCommentChange(ShareComment shareComment, GlobalEventArgs e)
         {
-            if (e.State == ObjectState.New)
+            if (e.State == ObjectState.Create)
             {
                 string activityItemKey = ActivityItemKeys.Instance().NewShareComment();
                 ActivityItem item = Activities.GetActivityItem(activityItemKey);
@@ -171,7 +171,7 @@ namespace SpaceBuilder.Share.Modules
                 Activities.CreateUserActivity(activity);
 
                 //个人分享不为私有时才发出好友动态
-                if (userShareThread != null && userShareThread.PrivacyStatus != PrivacyStatuses.Private)
+                if (userShareThread != null && userShareThread.PrivacyStatus != PrivacyStatuses.Privacy)
                 {
                     UserActivitySettings settings = Activities.GetUserActivitySettings(user.UserID, false);
                     // 评论者的好友级环境事件允许此活动项产生活动时才产生活动

@@ -32,9 +32,9 @@ namespace SpaceBuilder.Share.Modules
                 if (thread == null)
                     return;
 
-                // AddPoint with a Delete state means the comment passed moderation, so the
+                // Increase with a Delete state means the comment passed moderation, so the
                 // approval text is used.
-                if (userPointDirection == UserPointDirection.AddPoint)
+                if (userPointDirection == UserPointDirection.Increase)
                 {
                     uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().CreateShareComment());
 
@@ -48,7 +48,7 @@ namespace SpaceBuilder.Share.Modules
                 {
                     uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().DeleteShareComment());
 
-                    // RemovePoint with a non-Delete state means moderation rejected the comment.
+                    // Decrease with a non-Delete state means moderation rejected the comment.
                     if (e.State == ObjectState.Delete)
                         itemDescription = string.Format(ResourceManager.GetString("Title_Pattern_Point_DeleteShareComment", Globals.GetCurrentUserLanguage(), e.ApplicationID), SpaceBuilder.Utils.HtmlUtils.TrimHtml(comment.Body, 128));
                     else
@@ -74,11 +74,11 @@ namespace SpaceBuilder.Share.Modules
                 UserPointItemRole uipIR = null;
                 string itemDescription = string.Empty;
 
-                if (userPointDirection == UserPointDirection.AddPoint)
+                if (userPointDirection == UserPointDirection.Increase)
                 {
                     uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().CreateShareThread());
 
-                    // With AddPoint, a Delete state stands for passing moderation rather than
+                    // With Increase, a Delete state stands for passing moderation rather than
                     // creation.
                     if (e.State == ObjectState.Create)
                         itemDescription = string.Format(ResourceManager.GetString("Title_Pattern_Point_CreateShareThread", Globals.GetCurrentUserLanguage(), e.ApplicationID), thread.Subject);

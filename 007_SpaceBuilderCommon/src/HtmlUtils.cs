@@ -1,0 +1,25 @@
+using System.Web;
+using SpaceBuilder.Common;
+
+namespace SpaceBuilder.Utils
+{
+    /// <summary>
+    /// HTML helpers.
+    /// </summary>
+    public static class HtmlUtils
+    {
+        /// <summary>
+        /// The text of html without its tags, cut to maxLength characters ("..." ends a cut text).
+        /// </summary>
+        public static string TrimHtml(string html, int maxLength)
+        {
+            if (string.IsNullOrEmpty(html))
+                return string.Empty;
+
+            string text = HttpUtility.HtmlDecode(HtmlScrubber.Clean(html, true, false)).Trim();
+            if (text.Length <= maxLength)
+                return text;
+            return text.Substring(0, maxLength) + "...";
+        }
+    }
+}
