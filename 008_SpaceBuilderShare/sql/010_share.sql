@@ -314,3 +314,30 @@ CREATE TABLE IF NOT EXISTS spb_Friends (
     FriendUserID INT NOT NULL,
     PRIMARY KEY (UserID, FriendUserID)
 );
+
+-- The site categories that the rankings browse by (children included), read through 007's
+-- SiteCategories. The table and spb_SiteCategories_Get are 007's; these are created only when
+-- 007's schema does not hold them.
+CREATE TABLE IF NOT EXISTS spb_SiteCategories (
+    CategoryID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ParentID INT NOT NULL DEFAULT 0,
+    ApplicationID INT NOT NULL,
+    CategoryName VARCHAR(256) NOT NULL DEFAULT '',
+    Description VARCHAR(1024) NOT NULL DEFAULT '',
+    DisplayOrder INT NOT NULL DEFAULT 0,
+    Depth INT NOT NULL DEFAULT 0,
+    ChildCount INT NOT NULL DEFAULT 0,
+    ItemCount INT NOT NULL DEFAULT 0,
+    PropertyNames LONGTEXT NULL,
+    PropertyValues LONGTEXT NULL
+);
+
+DELIMITER $$
+
+CREATE PROCEDURE IF NOT EXISTS spb_SiteCategories_Get(OUT `@MaxDepth` INT, IN `@ApplicationID` INT)
+BEGIN
+    SET `@MaxDepth` = (SELECT MAX(Depth) FROM spb_SiteCategories WHERE ApplicationID = `@ApplicationID`);
+    SELECT * FROM spb_SiteCategories WHERE ApplicationID = `@ApplicationID` ORDER BY Depth, DisplayOrder, CategoryID;
+END $$
+
+DELIMITER ;
