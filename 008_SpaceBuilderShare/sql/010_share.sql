@@ -279,6 +279,7 @@ BEGIN
     UPDATE spb_ShareThreads T SET
         UserCount = (SELECT COUNT(*) FROM spb_UserShareThreads U WHERE U.ThreadID = T.ThreadID),
         CommentCount = (SELECT COUNT(*) FROM spb_ShareComments C WHERE C.ThreadID = T.ThreadID);
+    UPDATE spb_UserShareThreads U SET CommentCount = (SELECT COUNT(*) FROM spb_ShareComments C WHERE C.UserThreadID = U.UserThreadID);
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Task_Share_Statistics $$
