@@ -1,0 +1,49 @@
+using System.Data.SqlClient;
+using SpaceBuilder.Common;
+using SpaceBuilder.Share;
+using Xunit;
+
+namespace SpaceBuilder.Tests.Share
+{
+    public class ShareModuleTests
+    {
+        private static int PointsOf(int userID)
+        {
+            return System.Convert.ToInt32(Database.Scalar("select ifnull(sum(Points), 0) from spb_UserPointRecords where UserID = @ID", new SqlParameter("@ID", userID)));
+        }
+
+        [Fact]
+        public void AShareBodyIsFormattedBeforeItIsSaved()
+        {
+            UserShareThread userShare = new UserShareThread { Body = "a <b>\nline" };
+
+            ShareEvents.BeforeUserShareThreadChange(userShare, ObjectState.Create);
+
+            Assert.Equal("a &lt;b&gt;<br />line", userShare.Body);
+        }
+
+        [Fact]
+        public void PointsFollowSharesAndComments()
+        {
+            Database.StoreUser(9100, "s9points");
+            ShareThread thread = Shares.CreateThread("s9-pt-1", 9100);
+            UserShareThread userShare = Shares.CreateUserShare(thread, 9100);
+
+            ShareEvents.AfterUserShareThreadChange(userShare, ObjectState.Create);
+            Assert.Equal(1, PointsOf(9100));
+            Assert.Equal("添加分享：Subject s9-pt-1", Database.Scalar("select Description from spb_UserPointRecords where UserID = 9100"));
+
+            ShareEvents.AfterPointChangeOfShareThread(thread, ObjectState.Create, UserPointDirection.Increase);
+            Assert.Equal(3, PointsOf(9100));
+
+            ShareEvents.AfterUserShareThreadChange(userShare, ObjectState.Delete);
+            Assert.Equal(0, PointsOf(9100));
+
+            ShareComment comment = new ShareComment { ThreadID = thread.ThreadID, UserID = 9101, Body = "<p>nice</p>" };
+            ShareEvents.AfterPointChangeOfShareComment(comment, ObjectState.Create, UserPointDirection.Increase);
+            ShareEvents.AfterPointChangeOfShareComment(comment, ObjectState.Delete, UserPointDirection.Decrease);
+            Assert.Equal(0, PointsOf(9101));
+            Assert.Equal("删除分享评论：nice", Database.Scalar("select Description from spb_UserPointRecords where UserID = 9101 and Points < 0"));
+        }
+    }
+}
