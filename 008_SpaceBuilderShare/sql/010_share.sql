@@ -342,3 +342,59 @@ BEGIN
 END $$
 
 DELIMITER ;
+
+-- The activity types and members' activities that DisposeActivityForShare writes through 007's
+-- Activities. The tables and procedures are 007's; these are created only when 007's schema does
+-- not hold them.
+CREATE TABLE IF NOT EXISTS spb_ActivityItems (
+    ItemID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ItemKey VARCHAR(64) NOT NULL,
+    ApplicationID INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS spb_UserActivities (
+    ActivityID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ApplicationID INT NOT NULL DEFAULT 0,
+    ActivityItemID INT NOT NULL DEFAULT 0,
+    LeadingActorUserID INT NOT NULL,
+    LeadingActor VARCHAR(64) NOT NULL DEFAULT '',
+    RelativeItemID INT NOT NULL DEFAULT 0,
+    RelativeItemName VARCHAR(256) NOT NULL DEFAULT '',
+    Subject VARCHAR(2000) NOT NULL DEFAULT '',
+    Body LONGTEXT NULL,
+    IsPublic BOOLEAN NOT NULL DEFAULT 1,
+    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
+    PropertyNames LONGTEXT NULL,
+    PropertyValues LONGTEXT NULL
+);
+
+-- The share application's activity types.
+INSERT INTO spb_ActivityItems (ItemKey, ApplicationID)
+SELECT 'NewUserShareThread', 261 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM spb_ActivityItems WHERE ItemKey = 'NewUserShareThread');
+INSERT INTO spb_ActivityItems (ItemKey, ApplicationID)
+SELECT 'NewShareComment', 261 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM spb_ActivityItems WHERE ItemKey = 'NewShareComment');
+
+DELIMITER $$
+
+CREATE PROCEDURE IF NOT EXISTS spb_ActivityItems_GetAll()
+BEGIN
+    SELECT ItemID, ItemKey, ApplicationID FROM spb_ActivityItems ORDER BY ItemID;
+END $$
+
+CREATE PROCEDURE IF NOT EXISTS spb_UserActivity_CreateDelete(
+    INOUT `@ActivityID` INT, IN `@Action` INT, IN `@UserID` INT, IN `@ApplicationID` INT, IN `@ActivityItemID` INT,
+    IN `@LeadingActorUserID` INT, IN `@LeadingActor` VARCHAR(64), IN `@RelativeItemID` INT, IN `@RelativeItemName` VARCHAR(256),
+    IN `@Subject` VARCHAR(2000), IN `@Body` LONGTEXT, IN `@IsPublic` BOOLEAN, IN `@PropertyNames` LONGTEXT, IN `@PropertyValues` LONGTEXT)
+BEGIN
+    IF `@Action` = 0 THEN
+        INSERT INTO spb_UserActivities (ApplicationID, ActivityItemID, LeadingActorUserID, LeadingActor, RelativeItemID,
+            RelativeItemName, Subject, Body, IsPublic, PropertyNames, PropertyValues)
+        VALUES (`@ApplicationID`, `@ActivityItemID`, `@LeadingActorUserID`, IFNULL(`@LeadingActor`, ''), `@RelativeItemID`,
+            IFNULL(`@RelativeItemName`, ''), IFNULL(`@Subject`, ''), `@Body`, `@IsPublic`, `@PropertyNames`, `@PropertyValues`);
+        SET `@ActivityID` = LAST_INSERT_ID();
+    ELSEIF `@Action` = 2 THEN
+        DELETE FROM spb_UserActivities WHERE ActivityID = `@ActivityID` AND (`@UserID` IS NULL OR LeadingActorUserID = `@UserID`);
+    END IF;
+END $$
+
+DELIMITER ;

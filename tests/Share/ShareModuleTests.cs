@@ -45,5 +45,21 @@ namespace SpaceBuilder.Tests.Share
             Assert.Equal(0, PointsOf(9101));
             Assert.Equal("删除分享评论：nice", Database.Scalar("select Description from spb_UserPointRecords where UserID = 9101 and Points < 0"));
         }
+    
+        [Fact]
+        public void ANewPrivateShareAndACommentOnItGoToTheMembersFeeds()
+        {
+            Database.StoreUser(9110, "s9sharer");
+            Database.StoreUser(9111, "s9reader");
+            UserShareThread userShare = Shares.CreateUserShare(Shares.CreateThread("s9-act-1", 9110, MediaTypes.Video), 9110, PrivacyStatuses.Privacy);
+
+            ShareEvents.AfterUserShareThreadChange(userShare, ObjectState.Create);
+            ShareComments.CreateComment(new ShareComment { ThreadID = userShare.ThreadID, UserThreadID = userShare.UserThreadID, OwnerUserID = 9110, UserID = 9111, Author = "s9reader", Body = "seen it" });
+
+            string subject = (string)Database.Scalar("select Subject from spb_UserActivities where LeadingActorUserID = 9110 and IsPublic = 0");
+            Assert.StartsWith("<a href=\"/s9sharer\">s9sharer</a> 分享了视频：<a  href=\"/s9sharer/Share/ShowUserShareThread/", subject);
+            Assert.EndsWith("\">Subject s9-act-1</a>", subject);
+            Assert.Equal(1L, Database.Scalar("select count(*) from spb_UserActivities where LeadingActorUserID = 9111 and IsPublic = 0 and Subject like '%评论了 %s9sharer%'"));
+        }
     }
 }
