@@ -13,13 +13,12 @@ namespace SpaceBuilder.Common
     {
         private string databasePrefix = "spb";
         private int cacheablePageCount = 5;
-        private int primaryMaxRecords = 5000;
         private int secondaryMaxRecords = 1000;
-        private XElement applicationElement;
+        private int primaryMaxRecords = 5000;
 
         public ApplicationConfiguration(XElement xElement)
         {
-            applicationElement = xElement;
+            ApplicationElement = xElement;
             if (xElement != null)
             {
                 XAttribute attr = xElement.Attribute("databasePrefix");
@@ -28,11 +27,11 @@ namespace SpaceBuilder.Common
                 attr = xElement.Attribute("cacheablePageCount");
                 if (attr != null) cacheablePageCount = int.Parse(attr.Value);
 
-                attr = xElement.Attribute("primaryMaxRecords");
-                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
-
                 attr = xElement.Attribute("secondaryMaxRecords");
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
+
+                attr = xElement.Attribute("primaryMaxRecords");
+                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
             }
         }
 
@@ -53,8 +52,13 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// The most records that an application's main lists (such as the comments of an item)
-        /// look at.
+        /// The application's &lt;application&gt; element, for the settings that its own classes
+        /// read (its event modules, for one).
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
+
+        /// <summary>
+        /// The most records that a main list of the application looks at.
         /// </summary>
         public int PrimaryMaxRecords
         {
@@ -67,15 +71,6 @@ namespace SpaceBuilder.Common
         public int SecondaryMaxRecords
         {
             get { return secondaryMaxRecords; }
-        }
-
-        /// <summary>
-        /// The application's own element, for the child sections it reads (such as
-        /// eventExtensionModules).
-        /// </summary>
-        public XElement ApplicationElement
-        {
-            get { return applicationElement; }
         }
     }
 }

@@ -7,7 +7,8 @@ namespace SpaceBuilder.Common
     /// <summary>
     /// The site's applications, read once from the &lt;applications&gt; section of the site's
     /// configuration: &lt;application applicationID=".." applicationKey=".." isEnabled="true"
-    /// type=".."/&gt;.
+    /// type=".." applicationType=".."/&gt;; applicationType names the Application class to create
+    /// (Application when absent).
     /// </summary>
     public static class Applications
     {
@@ -58,12 +59,13 @@ namespace SpaceBuilder.Common
 
             foreach (XElement element in section.Elements("application"))
             {
-                Application application = new Application();
+                string typeName = (string)element.Attribute("applicationType");
+                Application application = typeName == null ? new Application() : (Application)Activator.CreateInstance(Type.GetType(typeName, true));
                 application.ApplicationID = int.Parse(element.Attribute("applicationID").Value);
                 application.ApplicationKey = element.Attribute("applicationKey").Value;
                 application.IsEnabled = element.Attribute("isEnabled") == null || bool.Parse(element.Attribute("isEnabled").Value);
                 string display = (string)element.Attribute("auditingStatusForPublicDisplay");
-                application.AuditingStatusForPublicDisplay = display == null ? AuditingStatusesForDisplay.AgainOrApproved : (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), display, true);
+                application.AuditingStatusForPublicDisplay = display == null ? SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay.Value : (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), display, true);
                 result[application.ApplicationID] = application;
             }
             return result;

@@ -12,8 +12,7 @@ namespace SpaceBuilder.Common
         Unaudited = 20,
 
         /// <summary>
-        /// Approved once, changed since and waiting for another audit
-        /// (AuditingStatusesForDisplay.Again).
+        /// Changed since its audit and waiting for another (AuditingStatusesForDisplay.Again).
         /// </summary>
         Again = 30,
 

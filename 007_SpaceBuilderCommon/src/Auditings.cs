@@ -31,27 +31,41 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// True when content in this status is shown to the public in the application, by its
-        /// AuditingStatusForPublicDisplay: a single state by equality, a combined one (9, 19, 29)
-        /// every status above it, as the lists filter.
+        /// True when the application shows content of this status to the public (its
+        /// AuditingStatusForPublicDisplay; all statuses when that is not set).
         /// </summary>
         public static bool IsInAllowScope(AuditingStatuses auditingStatus, int applicationID)
         {
-            int scope = (int)Applications.GetApplication(applicationID).AuditingStatusForPublicDisplay;
-            return scope % 10 == 0 ? (int)auditingStatus == scope : (int)auditingStatus > scope;
+            Application application = Applications.GetApplication(applicationID);
+            AuditingStatusesForDisplay? publicDisplay = application == null ? SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay : application.AuditingStatusForPublicDisplay;
+            if (publicDisplay == null)
+                return true;
+
+            switch (publicDisplay.Value)
+            {
+                case AuditingStatusesForDisplay.WaitingOrRejected:
+                case AuditingStatusesForDisplay.WaitingOrApproved:
+                case AuditingStatusesForDisplay.AgainOrApproved:
+                    return (int)auditingStatus > (int)publicDisplay.Value;
+                default:
+                    return (int)auditingStatus == (int)publicDisplay.Value;
+            }
         }
 
         /// <summary>
-        /// Content holds its points while it is approved or changed since its approval (Again):
-        /// moving into those gives Increase, moving out of them Decrease, other moves null.
+        /// How the author's points change when content moves from one status to another: content
+        /// earns points while it stands as approved (Again or above) and loses them when it no
+        /// longer does; null when nothing changes.
         /// </summary>
         public static UserPointDirection? ResolvePointChangeStatus(AuditingStatuses oldStatus, AuditingStatuses newStatus)
         {
-            bool hadPoints = oldStatus >= AuditingStatuses.Again;
-            bool hasPoints = newStatus >= AuditingStatuses.Again;
-            if (hadPoints == hasPoints)
-                return null;
-            return hasPoints ? UserPointDirection.Increase : UserPointDirection.Decrease;
+            bool oldEarns = oldStatus >= AuditingStatuses.Again;
+            bool newEarns = newStatus >= AuditingStatuses.Again;
+            if (!oldEarns && newEarns)
+                return UserPointDirection.Increase;
+            if (oldEarns && !newEarns)
+                return UserPointDirection.Decrease;
+            return null;
         }
 
         private static Dictionary<string, AuditingStrictDegrees> LoadItemStrictDegrees()

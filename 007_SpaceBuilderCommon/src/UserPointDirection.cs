@@ -1,11 +1,12 @@
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Whether a change gives its author the item's points or takes them back.
+    /// Whether a change of content earns its author points or takes them back.
     /// </summary>
     public enum UserPointDirection
     {
         Increase,
+
         Decrease
     }
 }
