@@ -16,6 +16,7 @@ namespace SpaceBuilder.Web
         protected void Application_Start(object sender, EventArgs e)
         {
             SPBConfig.Instance();
+            SpaceBuilder.MicroBlog.MicroBlogRoutes.RegisterRoutes(System.Web.Routing.RouteTable.Routes);
             Scheduler.Start();
         }
 

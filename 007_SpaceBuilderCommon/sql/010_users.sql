@@ -20,6 +20,7 @@ CREATE TABLE IF NOT EXISTS spb_Users (
     DatabaseQuota INT NOT NULL DEFAULT 0,
     DatabaseQuotaUsed INT NOT NULL DEFAULT 0,
     PersonalHomepage VARCHAR(512) NOT NULL DEFAULT '',
+    Language VARCHAR(16) NOT NULL DEFAULT '',
     -- person
     Gender INT NOT NULL DEFAULT 0,
     HomeTel VARCHAR(64) NOT NULL DEFAULT '',
@@ -64,6 +65,12 @@ DROP PROCEDURE IF EXISTS spb_User_Get $$
 CREATE PROCEDURE spb_User_Get(IN `@UserID` INT)
 BEGIN
     SELECT * FROM spb_Users WHERE UserID = `@UserID`;
+END $$
+
+DROP PROCEDURE IF EXISTS spb_User_GetByUserName $$
+CREATE PROCEDURE spb_User_GetByUserName(IN `@UserName` VARCHAR(64))
+BEGIN
+    SELECT * FROM spb_Users WHERE UserName = `@UserName`;
 END $$
 
 DROP PROCEDURE IF EXISTS spb_User_UpdateDatabaseQuotaUsed $$

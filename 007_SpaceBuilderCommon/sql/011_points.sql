@@ -1,6 +1,8 @@
 -- Points records, as PointDataProvider (SqlPointDataProvider) writes them.
 -- spb_SystemTradePointRecords: each change of the points the site itself holds from trades with
 -- users (positive: the site receives them); the site's balance is their sum.
+-- spb_UserPointRecords: the points booked to users (positive: given, negative: taken); a user's
+-- balance is their sum.
 
 CREATE TABLE IF NOT EXISTS spb_SystemTradePointRecords (
     RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -10,6 +12,16 @@ CREATE TABLE IF NOT EXISTS spb_SystemTradePointRecords (
     DateCreated DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
+CREATE TABLE IF NOT EXISTS spb_UserPointRecords (
+    RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    UserID INT NOT NULL,
+    ItemName VARCHAR(256) NOT NULL DEFAULT '',
+    Description VARCHAR(512) NOT NULL DEFAULT '',
+    Points INT NOT NULL,
+    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
+    KEY IX_spb_UserPointRecords_UserID (UserID)
+);
+
 DELIMITER $$
 
 DROP PROCEDURE IF EXISTS spb_SystemTradePointRecord_Create $$
@@ -17,6 +29,13 @@ CREATE PROCEDURE spb_SystemTradePointRecord_Create(IN `@TradePoints` INT, IN `@I
 BEGIN
     INSERT INTO spb_SystemTradePointRecords (TradePoints, ItemName, Description)
     VALUES (`@TradePoints`, IFNULL(`@ItemName`, ''), IFNULL(`@Description`, ''));
+END $$
+
+DROP PROCEDURE IF EXISTS spb_UserPointRecord_Create $$
+CREATE PROCEDURE spb_UserPointRecord_Create(IN `@UserID` INT, IN `@ItemName` VARCHAR(256), IN `@Description` VARCHAR(512), IN `@Points` INT)
+BEGIN
+    INSERT INTO spb_UserPointRecords (UserID, ItemName, Description, Points)
+    VALUES (`@UserID`, IFNULL(`@ItemName`, ''), IFNULL(`@Description`, ''), `@Points`);
 END $$
 
 DELIMITER ;

@@ -17,6 +17,7 @@ namespace SpaceBuilder.Common
 
         public ApplicationConfiguration(XElement xElement)
         {
+            ApplicationElement = xElement;
             if (xElement != null)
             {
                 XAttribute attr = xElement.Attribute("databasePrefix");
@@ -29,6 +30,12 @@ namespace SpaceBuilder.Common
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
             }
         }
+
+        /// <summary>
+        /// The application's element in the site's configuration, for the sections that the
+        /// application's classes read (such as its eventExtensionModules).
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
 
         /// <summary>
         /// The prefix of the application's table names, such as "spb".

@@ -13,10 +13,30 @@ namespace SpaceBuilder.Common
         private static readonly object lockObject = new object();
 
         private readonly string storageRootPath;
+        private readonly string storageRootUrl;
 
         private FileStorageProvider(string providerName)
         {
             storageRootPath = SPBConfig.MapPath("~/Uploads/" + providerName);
+            storageRootUrl = "~/Uploads/" + providerName + "/";
+        }
+
+        /// <summary>
+        /// Whether the files may be linked to where they lie: the site serves its Uploads folder
+        /// itself, unless it serves files only to its own pages (anti-leech).
+        /// </summary>
+        public bool EnableDirectlyUrl
+        {
+            get { return !SPBConfig.Instance().EnableAntiLeech; }
+        }
+
+        /// <summary>
+        /// The site's URL of the file, such as "/Uploads/{name}/000/000/001/photo.jpg".
+        /// </summary>
+        public string GetDirectlyUrl(string relativePath, string fileName)
+        {
+            string path = string.IsNullOrEmpty(relativePath) ? fileName : relativePath.Replace('\\', '/').TrimEnd('/') + "/" + fileName;
+            return SpaceBuilder.Utils.WebUtils.ResolveUrl(storageRootUrl + path);
         }
 
         public static FileStorageProvider Instance(string providerName)

@@ -28,6 +28,7 @@ namespace SpaceBuilder.Common
 
         #region abstract methods
         public abstract void CreateSystemTradePointRecord(int tradePoints, string itemName, string description);
+        public abstract void CreateUserPointRecord(UserPointRecord record);
         #endregion
     }
 }

@@ -26,6 +26,7 @@ namespace SpaceBuilder.Common
             WatermarkPosition = int.Parse(GetString(element, "watermarkPosition", "9"));
             WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
             JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
+            EnableCensorship = bool.Parse(GetString(element, "enableCensorship", "true"));
 
             string publicDisplay = GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
             if (publicDisplay.Length > 0)
@@ -81,6 +82,11 @@ namespace SpaceBuilder.Common
         /// The JPEG quality of watermarked images, from 0 to 100.
         /// </summary>
         public int JpegQuality { get; private set; }
+
+        /// <summary>
+        /// Whether what users post passes through Censors.CensorPost.
+        /// </summary>
+        public bool EnableCensorship { get; private set; }
 
         /// <summary>
         /// Which auditing statuses the public sees; null shows all.

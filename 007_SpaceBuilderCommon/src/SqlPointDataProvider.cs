@@ -46,5 +46,22 @@ namespace SpaceBuilder.Common
                 cn.Close();
             }
         }
+
+        public override void CreateUserPointRecord(UserPointRecord record)
+        {
+            using (SqlConnection cn = GetWritableConnection())
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointRecord_Create", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = record.UserID;
+                cmd.Parameters.Add("@ItemName", SqlDbType.NVarChar, 256).Value = record.ItemName;
+                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = record.Description;
+                cmd.Parameters.Add("@Points", SqlDbType.Int).Value = record.Points;
+
+                cn.Open();
+                cmd.ExecuteNonQuery();
+                cn.Close();
+            }
+        }
     }
 }

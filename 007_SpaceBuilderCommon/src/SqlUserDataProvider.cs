@@ -69,6 +69,27 @@ namespace SpaceBuilder.Common
             return user;
         }
 
+        public override User GetUser(string userName)
+        {
+            User user = null;
+            using (SqlConnection cn = GetReadOnlyConnection())
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_User_GetByUserName", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@UserName", SqlDbType.NVarChar, 64).Value = userName;
+
+                cn.Open();
+                using (SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+                {
+                    if (dr.Read())
+                        user = PopulateUserFromIDataReader(dr);
+                    dr.Close();
+                }
+                cn.Close();
+            }
+            return user;
+        }
+
         public override void UpdateDatabaseQuotaUsed(int userID, int databaseQuotaUsed)
         {
             using (SqlConnection cn = GetWritableConnection())

@@ -57,5 +57,11 @@ namespace SpaceBuilder.Common
         /// Storage the user uses, in KB.
         /// </summary>
         public int DatabaseQuotaUsed { get; set; }
+
+        /// <summary>
+        /// The code of the language the user reads the site in, such as "zh-CN"; empty for the
+        /// site's default.
+        /// </summary>
+        public string Language { get; set; }
     }
 }

@@ -35,6 +35,11 @@ namespace SpaceBuilder.Common
         /// The user, or null when no user has this ID.
         /// </summary>
         public abstract User GetUser(int userID);
+
+        /// <summary>
+        /// The user with this name (in any letter case), or null.
+        /// </summary>
+        public abstract User GetUser(string userName);
         public abstract void UpdateDatabaseQuotaUsed(int userID, int databaseQuotaUsed);
 
         /// <summary>
@@ -103,6 +108,7 @@ namespace SpaceBuilder.Common
             user.Rank = Convert.ToInt32(dr["Rank"]);
             user.DatabaseQuota = Convert.ToInt32(dr["DatabaseQuota"]);
             user.DatabaseQuotaUsed = Convert.ToInt32(dr["DatabaseQuotaUsed"]);
+            user.Language = GetString(dr, "Language");
             return user;
         }
 

@@ -24,6 +24,22 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
+        /// The user with this name (in any letter case), or null. The user is cached by name as
+        /// by ID.
+        /// </summary>
+        public static User GetUser(string userName, bool isRealTime)
+        {
+            string cacheKey = "UserName:" + userName.ToLowerInvariant();
+            User user = CacheRepository.Get(cacheKey, isRealTime) as User;
+            if (user == null)
+            {
+                user = UserDataProvider.Instance().GetUser(userName);
+                CacheRepository.Add(cacheKey, user, CachingExpirationTypes.SingleObject);
+            }
+            return user;
+        }
+
+        /// <summary>
         /// Saves user.DatabaseQuotaUsed and keeps the cached user in step.
         /// </summary>
         public static void UpdateDatabaseQuotaUsed(User user)

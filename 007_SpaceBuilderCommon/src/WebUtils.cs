@@ -40,6 +40,28 @@ namespace SpaceBuilder.Utils
         }
 
         /// <summary>
+        /// The URL with the current request's scheme, host and port in front, such as
+        /// "http://example.org/a/b" for "/a/b"; outside a request, the URL as it is.
+        /// </summary>
+        public static string FullPath(string url)
+        {
+            HttpContext context = HttpContext.Current;
+            if (context == null)
+                return url;
+            return context.Request.Url.GetLeftPart(UriPartial.Authority) + ResolveUrl(url);
+        }
+
+        /// <summary>
+        /// Answers the request with "404 Not Found" and ends it.
+        /// </summary>
+        public static void Return404(HttpContext context)
+        {
+            context.Response.Clear();
+            context.Response.StatusCode = 404;
+            context.Response.End();
+        }
+
+        /// <summary>
         /// The address of the client of the current request; empty outside a request.
         /// </summary>
         public static string IPAddress

@@ -120,7 +120,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                     thread.PlayUrl=urlInfo.PlayUrl;
 
                 string tempHtml = string.Empty;
-                if (urlInfo.MediaType == MediaTypes.Movie)
+                if (urlInfo.MediaType == MediaTypes.Video)
                     tempHtml = "<span class=\"tn-icon tn-icon-movie tn-icon-inline\"></span>";
                 else if (urlInfo.MediaType == MediaTypes.Music)
                     tempHtml = "<span class=\"tn-icon tn-icon-music tn-icon-inline\"></span>";
@@ -136,7 +136,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                         case MediaTypes.Music:
                             thread.HasMusic = true;
                             break;
-                        case MediaTypes.Movie:
+                        case MediaTypes.Video:
                             thread.HasVideo = true;
                             break;
                     }

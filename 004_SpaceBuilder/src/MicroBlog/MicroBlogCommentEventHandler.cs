@@ -1,0 +1,6 @@
+using SpaceBuilder.Common;
+
+namespace SpaceBuilder.MicroBlog
+{
+    public delegate void MicroBlogCommentEventHandler(MicroBlogComment comment, GlobalEventArgs e);
+}

@@ -1,0 +1,6 @@
+using SpaceBuilder.Common;
+
+namespace SpaceBuilder.MicroBlog
+{
+    public delegate void PointChangeOfMicroBlogThreadHandler(MicroBlogThread thread, GlobalEventArgs e, UserPointDirection userPointDirection);
+}

@@ -1,0 +1,41 @@
+using System.Text;
+using System.Web;
+using System.Web.Routing;
+
+namespace SpaceBuilder.Web
+{
+    /// <summary>
+    /// HTML snippets for code outside the views.
+    /// </summary>
+    public class SPBHtmlHelper
+    {
+        private static readonly SPBHtmlHelper instance = new SPBHtmlHelper();
+
+        private SPBHtmlHelper()
+        {
+        }
+
+        public static SPBHtmlHelper Instance()
+        {
+            return instance;
+        }
+
+        /// <summary>
+        /// The icon as &lt;span class="tn-icon tn-icon-{type}" title=".."&gt;&lt;/span&gt;; a "class"
+        /// among the attributes is added to the icon's classes, the others are written as they are.
+        /// </summary>
+        public string Icon(IconTypes iconType, string title, RouteValueDictionary htmlAttributes)
+        {
+            string cssClass = "tn-icon tn-icon-" + iconType.ToString().ToLowerInvariant();
+            StringBuilder attributes = new StringBuilder();
+            foreach (var attribute in htmlAttributes)
+            {
+                if (attribute.Key == "class")
+                    cssClass += " " + attribute.Value;
+                else
+                    attributes.AppendFormat(" {0}=\"{1}\"", attribute.Key, HttpUtility.HtmlAttributeEncode(attribute.Value.ToString()));
+            }
+            return string.Format("<span class=\"{0}\" title=\"{1}\"{2}></span>", HttpUtility.HtmlAttributeEncode(cssClass), HttpUtility.HtmlAttributeEncode(title), attributes);
+        }
+    }
+}
