@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using SpaceBuilder.Common;
+using SpaceBuilder.MicroBlog;
+using Xunit;
+
+namespace SpaceBuilder.Tests.MicroBlog
+{
+    public class MicroBlogBodyReplaceTests
+    {
+        [Fact]
+        public void ANewPostIsFormatted()
+        {
+            MicroBlogSite.Start();
+            Database.StoreUser(12010, "mbPoster");
+            Database.StoreUser(12011, "mbFriend");
+            MicroBlogSite.SignIn("mbPoster");
+            MicroBlogThread thread = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "看 http://example.org/mb?b=1 #mb旅行# @mbFriend @mbNobody [1:smile]" };
+
+            List<int> mentioned = MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(thread, ObjectState.Create);
+
+            string alias = (string)Database.Scalar("select Alias from spb_ShortUrls where URL = @URL", new SqlParameter("@URL", "http://example.org/mb?b=1"));
+            Assert.Equal(new List<int>() { 12011 }, mentioned);
+            Assert.Equal("看 http://" + alias + " #mb旅行# @mbFriend @mbNobody [1:smile]", thread.Body);
+            Assert.Equal("看 http://127.0.0.1:8080/" + alias + " #mb旅行# @mbFriend @mbNobody [1:smile]", thread.ForwardBody);
+            Assert.True(MicroBlogTopics.GetTopicIDByTopic("mb旅行") > 0);
+            Assert.Equal("看 <a href=\"http://example.org/mb?b=1\" target=\"_blank\" type=\"None\" playUrl=\"\">http://127.0.0.1:8080/" + alias + "</a>"
+                + " <a href=\"/Services/MicroBlog/TopicUrl.ashx?topic=mb%e6%97%85%e8%a1%8c&mode=0\" target=\"_blank\">#mb旅行#</a>"
+                + " <a href=\"/MicroBlog/u/mbFriend/MicroBlogs\" title=\"mbFriend\" target=\"_blank\" >@mbFriend</a>"
+                + " <a href=\"/MicroBlog/SearchUsers?Keyword=mbNobody\" title=\"mbNobody\" target=\"_blank\">@mbNobody</a>"
+                + " <img src=\"/Emoticons//default/smile.gif\" title=\"微笑\" alt=\"微笑\" />", thread.LinkBody);
+            Assert.Equal(thread.LinkBody, thread.UserDataBody);
+        }
+
+        [Fact]
+        public void AStoredPostIsFormattedFromItsShortLinksAndAUrlIsStoredOnce()
+        {
+            MicroBlogSite.Start();
+            Database.StoreUser(12012, "mbPoster2");
+            MicroBlogSite.SignIn("mbPoster2");
+            MicroBlogThread first = new MicroBlogThread() { UserID = 12012, OwnerUserID = 12012, Body = "http://example.org/mbOnce" };
+            MicroBlogThread second = new MicroBlogThread() { UserID = 12012, OwnerUserID = 12012, Body = "http://example.org/mbOnce" };
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(first, ObjectState.Create);
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(second, ObjectState.Create);
+            Assert.Equal(first.Body, second.Body);
+
+            string storedBody = first.Body + " #mbStoredTopic# @mbPoster2";
+            MicroBlogThread stored = new MicroBlogThread() { ThreadID = 1, UserID = 12012, OwnerUserID = 12012, Body = storedBody };
+            List<int> mentioned = MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(stored, ObjectState.Create);
+
+            Assert.Empty(mentioned);
+            Assert.Equal(storedBody, stored.Body);
+            Assert.StartsWith("<a href=\"http://example.org/mbOnce\"", stored.LinkBody);
+            Assert.Contains(">@mbPoster2</a>", stored.LinkBody);
+            Assert.Equal(0, MicroBlogTopics.GetTopicIDByTopic("mbStoredTopic"));
+            Assert.Null(stored.UserDataBody);
+        }
+    }
+}
