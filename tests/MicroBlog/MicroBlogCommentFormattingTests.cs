@@ -1,0 +1,32 @@
+using SpaceBuilder.Common;
+using SpaceBuilder.MicroBlog;
+using Xunit;
+
+namespace SpaceBuilder.Tests.MicroBlog
+{
+    public class MicroBlogCommentFormattingTests
+    {
+        [Fact]
+        public void ACommentIsEncodedCensoredAndLinked()
+        {
+            MicroBlogSite.Start();
+            Database.StoreUser(12030, "mbCommenter");
+            MicroBlogComment comment = new MicroBlogComment() { UserID = 12030, ThreadID = 1, Body = "<b>FUCK</b> @mbCommenter @mbNobody [1:smile]" };
+
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogCommentChangeEvents(comment, ObjectState.Create);
+
+            Assert.Equal("&lt;b&gt;****&lt;/b&gt; <a href=\"/MicroBlog/u/mbCommenter/MicroBlogs\" title=\"mbCommenter\">@mbCommenter</a> @mbNobody"
+                + " <img src=\"/Emoticons//default/smile.gif\" title=\"微笑\" alt=\"微笑\" />", comment.Body);
+        }
+
+        [Fact]
+        public void ADeletedCommentIsLeftAsItIs()
+        {
+            MicroBlogComment comment = new MicroBlogComment() { UserID = 12030, ThreadID = 1, Body = "<b>fuck</b>" };
+
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogCommentChangeEvents(comment, ObjectState.Delete);
+
+            Assert.Equal("<b>fuck</b>", comment.Body);
+        }
+    }
+}
