@@ -7,6 +7,8 @@ mkdir -p "$RUN"
 dotnet build "$ROOT/SpaceBuilder.slnx" -nologo -v q
 "$ROOT/scripts/db.sh" start
 trap '"$ROOT/scripts/db.sh" stop' EXIT
+[ -n "${SITE_STARTED:-}" ] || { export SITE_URL SITE_STARTED=1; "$ROOT/scripts/site.sh" start; }
+trap '"$ROOT/scripts/site.sh" stop; "$ROOT/scripts/db.sh" stop' EXIT
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
 mono "$runner" "$ROOT/tests/bin/SpaceBuilder.Tests.dll" -noshadow -xml "$RUN/tests.xml" || status=$?
