@@ -67,6 +67,12 @@ BEGIN
     SELECT * FROM spb_Users WHERE UserID = `@UserID`;
 END $$
 
+DROP PROCEDURE IF EXISTS spb_User_GetByUserName $$
+CREATE PROCEDURE spb_User_GetByUserName(IN `@UserName` VARCHAR(64))
+BEGIN
+    SELECT * FROM spb_Users WHERE UserName = `@UserName`;
+END $$
+
 DROP PROCEDURE IF EXISTS spb_User_UpdateDatabaseQuotaUsed $$
 CREATE PROCEDURE spb_User_UpdateDatabaseQuotaUsed(IN `@UserID` INT, IN `@DatabaseQuotaUsed` INT)
 BEGIN

@@ -1,4 +1,4 @@
--- Points records, as PointDataProvider (SqlPointDataProvider) writes them.
+-- The site's own points records, as PointDataProvider (SqlPointDataProvider) writes them.
 -- spb_SystemTradePointRecords: each change of the points the site itself holds from trades with
 -- users (positive: the site receives them); the site's balance is their sum.
 

@@ -36,6 +36,12 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
+        /// The application's element in the site's configuration, for the sections that the
+        /// application's classes read (such as its eventExtensionModules).
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
+
+        /// <summary>
         /// The prefix of the application's table names, such as "spb".
         /// </summary>
         public string DatabasePrefix
@@ -50,12 +56,6 @@ namespace SpaceBuilder.Common
         {
             get { return cacheablePageCount; }
         }
-
-        /// <summary>
-        /// The application's &lt;application&gt; element, for the settings that its own classes
-        /// read (its event modules, for one).
-        /// </summary>
-        public XElement ApplicationElement { get; private set; }
 
         /// <summary>
         /// The most records that a main list of the application looks at.

@@ -26,6 +26,7 @@ namespace SpaceBuilder.Common
             WatermarkPosition = int.Parse(GetString(element, "watermarkPosition", "9"));
             WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
             JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
+            EnableCensorship = bool.Parse(GetString(element, "enableCensorship", "true"));
 
             OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
             PostInterval = int.Parse(GetString(element, "postInterval", "0"));
@@ -94,6 +95,9 @@ namespace SpaceBuilder.Common
         /// The seconds that must pass between two posts from one client; 0 for no limit.
         /// </summary>
         public int PostInterval { get; private set; }
+        /// Whether what users post passes through Censors.CensorPost.
+        /// </summary>
+        public bool EnableCensorship { get; private set; }
 
         /// <summary>
         /// Which auditing statuses the public sees; null shows all.

@@ -16,6 +16,11 @@ namespace SpaceBuilder.Common
 
         public string Body { get; set; }
 
+        /// <summary>
+        /// The short code under which the site keeps the URL, such as "a3Bx9Z".
+        /// </summary>
+        public string Alias { get; set; }
+
         public string ThumbnailUrl { get; set; }
 
         /// <summary>

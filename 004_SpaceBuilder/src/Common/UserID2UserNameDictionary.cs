@@ -1,7 +1,7 @@
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// User names by user ID, read through the user cache.
+    /// User names by user ID, for URLs that name the user.
     /// </summary>
     public static class UserID2UserNameDictionary
     {

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Principal;
+using System.Threading;
 using System.Web;
 using SpaceBuilder.Utils;
 
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Site-wide helpers about the current request.
+    /// The current user, the site's addresses and the pace of posting.
     /// </summary>
     public static class Globals
     {
@@ -14,19 +16,35 @@ namespace SpaceBuilder.Common
         private static readonly object lockObject = new object();
 
         /// <summary>
-        /// The language the current user reads the site in: the site's default language, or, on a
-        /// multilingual site, the first language the request's browser asks for.
+        /// The signed-in user of the current request (outside a request, of the current thread's
+        /// principal); null for a guest.
+        /// </summary>
+        public static User GetCurrentUser()
+        {
+            IPrincipal principal = HttpContext.Current != null ? HttpContext.Current.User : Thread.CurrentPrincipal;
+            if (principal == null || !principal.Identity.IsAuthenticated)
+                return null;
+            return Users.GetUser(principal.Identity.Name, false);
+        }
+
+        /// <summary>
+        /// The current user's language, else the site's default language.
         /// </summary>
         public static string GetCurrentUserLanguage()
         {
-            SiteSettings siteSettings = SiteSettingsManager.GetSiteSettings();
-            if (siteSettings.EnableMultilingual)
-            {
-                HttpContext context = HttpContext.Current;
-                if (context != null && context.Request.UserLanguages != null && context.Request.UserLanguages.Length > 0)
-                    return context.Request.UserLanguages[0].Split(';')[0];
-            }
-            return siteSettings.DefaultLanguage;
+            User user = GetCurrentUser();
+            if (user != null && !string.IsNullOrEmpty(user.Language))
+                return user.Language;
+            return SiteSettingsManager.GetSiteSettings().DefaultLanguage;
+        }
+
+        /// <summary>
+        /// The full URL of a site-relative URL of a handler that serves the files of the storage
+        /// provider. This site serves the files of every provider.
+        /// </summary>
+        public static string GetFullUrlInFileHandlerSite(string storageProviderName, string url)
+        {
+            return WebUtils.FullPath(WebUtils.ResolveUrl(url));
         }
 
         /// <summary>
