@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # scripts/db.sh start|stop: MariaDB in a data directory of its own (.run/mariadb, on a unix socket),
-# the schema (every part's sql/*.sql, in sorted path order) loaded into a fresh database `dbo`, and
+# the schema (007's sql/*.sql, then every other part's, in sorted path order) loaded into a fresh database `dbo`, and
 # the SQL Server stand-in (stubs/SqlServer) at the port that web/Config/connectionStrings.config names.
 set -euo pipefail
 source "$(dirname "$0")/env.sh"
@@ -31,7 +31,8 @@ start() {
     for _ in $(seq 150); do "${SQL[@]}" -e 'select 1' > /dev/null 2>&1 && break; sleep 0.2; done
     "${SQL[@]}" -e 'drop database if exists dbo; create database dbo'
     shopt -s nullglob
-    for f in $(printf '%s\n' "$ROOT"/0*/sql/*.sql | LC_ALL=C sort); do
+    # 007's schema first: the framework's tables, which the other parts' files refer to.
+    for f in $(ls "$ROOT"/007_*/sql/*.sql; ls "$ROOT"/0*/sql/*.sql | grep -v '/007_'); do
         "${SQL[@]}" dbo < "$f" || { echo "loading $f failed" >&2; return 1; }
     done
     dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q > "$RUN/sqlserver-build.log" || { cat "$RUN/sqlserver-build.log"; return 1; }

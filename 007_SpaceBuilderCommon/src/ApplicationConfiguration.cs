@@ -13,8 +13,8 @@ namespace SpaceBuilder.Common
     {
         private string databasePrefix = "spb";
         private int cacheablePageCount = 5;
-        private int primaryMaxRecords = 5000;
         private int secondaryMaxRecords = 1000;
+        private int primaryMaxRecords = 5000;
 
         public ApplicationConfiguration(XElement xElement)
         {
@@ -27,13 +27,19 @@ namespace SpaceBuilder.Common
                 attr = xElement.Attribute("cacheablePageCount");
                 if (attr != null) cacheablePageCount = int.Parse(attr.Value);
 
-                attr = xElement.Attribute("primaryMaxRecords");
-                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
-
                 attr = xElement.Attribute("secondaryMaxRecords");
                 if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
+
+                attr = xElement.Attribute("primaryMaxRecords");
+                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
             }
         }
+
+        /// <summary>
+        /// The application's element in the site's configuration, for the sections that the
+        /// application's classes read (such as its eventExtensionModules).
+        /// </summary>
+        public XElement ApplicationElement { get; private set; }
 
         /// <summary>
         /// The prefix of the application's table names, such as "spb".
@@ -52,14 +58,7 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// The application's element, for the sections (such as its event modules) that other
-        /// classes read from it.
-        /// </summary>
-        public XElement ApplicationElement { get; private set; }
-
-        /// <summary>
-        /// The most records that an application's main lists (an item's comments, a member's
-        /// items) look at.
+        /// The most records that a main list of the application looks at.
         /// </summary>
         public int PrimaryMaxRecords
         {

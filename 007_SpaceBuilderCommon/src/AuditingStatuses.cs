@@ -17,7 +17,7 @@ namespace SpaceBuilder.Common
         Unaudited = 20,
 
         /// <summary>
-        /// Changed since its audit and waiting for another; still shown (AuditingStatusesForDisplay.Again).
+        /// Changed since its audit and waiting for another (AuditingStatusesForDisplay.Again).
         /// </summary>
         Again = 30,
 

@@ -21,13 +21,13 @@ namespace SpaceBuilder.Common
         Waiting = 20,
 
         /// <summary>
-        /// Changed since its audit and waiting for another.
-        /// </summary>
-        /// <summary>
         /// Every status from Again up.
         /// </summary>
         AgainOrApproved = 29,
 
+        /// <summary>
+        /// Changed since its audit and waiting for another.
+        /// </summary>
         Again = 30,
 
         Approved = 40

@@ -31,37 +31,47 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// Whether content of this status is shown to the public in the application, as its
-        /// AuditingStatusForPublicDisplay says.
+        /// True when the application shows content of this status to the public (its
+        /// AuditingStatusForPublicDisplay; all statuses when that is not set).
         /// </summary>
         public static bool IsInAllowScope(AuditingStatuses auditingStatus, int applicationID)
         {
-            return IsInDisplayScope(auditingStatus, Applications.GetApplication(applicationID).AuditingStatusForPublicDisplay);
+            Application application = Applications.GetApplication(applicationID);
+            AuditingStatusesForDisplay? publicDisplay = application == null ? SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay : application.AuditingStatusForPublicDisplay;
+            return publicDisplay == null || IsInDisplayScope(auditingStatus, publicDisplay.Value);
         }
 
         /// <summary>
-        /// Whether the status is one that the display shows: equal to a single state, or numbered
-        /// above a combined one (those end in 9).
+        /// Whether a list of these auditing states shows content of this status: the combined
+        /// states show every status numbered above their own, the others their own.
         /// </summary>
         public static bool IsInDisplayScope(AuditingStatuses auditingStatus, AuditingStatusesForDisplay auditingStatusForDisplay)
         {
-            if ((int)auditingStatusForDisplay % 10 == 9)
-                return (int)auditingStatus > (int)auditingStatusForDisplay;
-            return (int)auditingStatus == (int)auditingStatusForDisplay;
+            switch (auditingStatusForDisplay)
+            {
+                case AuditingStatusesForDisplay.WaitingOrRejected:
+                case AuditingStatusesForDisplay.WaitingOrApproved:
+                case AuditingStatusesForDisplay.AgainOrApproved:
+                    return (int)auditingStatus > (int)auditingStatusForDisplay;
+                default:
+                    return (int)auditingStatus == (int)auditingStatusForDisplay;
+            }
         }
 
         /// <summary>
-        /// How the author's points change when content goes from one status to another: content
-        /// earns its points while it is shown (Again and above) and loses them when it no longer
-        /// is; null when nothing changes.
+        /// How the author's points change when content moves from one status to another: content
+        /// earns points while it stands as approved (Again or above) and loses them when it no
+        /// longer does; null when nothing changes.
         /// </summary>
         public static UserPointDirection? ResolvePointChangeStatus(AuditingStatuses oldStatus, AuditingStatuses newStatus)
         {
-            bool earnedBefore = oldStatus >= AuditingStatuses.Again;
-            bool earnsNow = newStatus >= AuditingStatuses.Again;
-            if (earnedBefore == earnsNow)
-                return null;
-            return earnsNow ? UserPointDirection.Increase : UserPointDirection.Decrease;
+            bool oldEarns = oldStatus >= AuditingStatuses.Again;
+            bool newEarns = newStatus >= AuditingStatuses.Again;
+            if (!oldEarns && newEarns)
+                return UserPointDirection.Increase;
+            if (oldEarns && !newEarns)
+                return UserPointDirection.Decrease;
+            return null;
         }
 
         private static Dictionary<string, AuditingStrictDegrees> LoadItemStrictDegrees()

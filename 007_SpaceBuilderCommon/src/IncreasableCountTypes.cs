@@ -6,6 +6,12 @@ namespace SpaceBuilder.Common
     public enum IncreasableCountTypes
     {
         AnnouncementCount,
+
+        /// <summary>
+        /// Views of a post (a thread of an application).
+        /// </summary>
+        Post,
+
         PhotoCount,
         PhotoCommentCount
     }

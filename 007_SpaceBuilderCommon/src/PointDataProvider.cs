@@ -28,11 +28,11 @@ namespace SpaceBuilder.Common
 
         #region abstract methods
         public abstract void CreateSystemTradePointRecord(int tradePoints, string itemName, string description);
-        public abstract UserPointItemRole GetUserPointItemRole(string itemKey);
 
         /// <summary>
-        /// Sets the record's RecordID and DateCreated.
+        /// Every points rule, by its item key.
         /// </summary>
+        public abstract System.Collections.Generic.Dictionary<string, UserPointItemRole> GetUserPointItemRoles();
         public abstract void CreateUserPointRecord(UserPointRecord record);
         #endregion
     }

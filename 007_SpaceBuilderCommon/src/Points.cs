@@ -18,43 +18,44 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// What the action of this key earns or costs, or null when the site gives it no points.
+        /// The points rule of the action with this key, or null when the site has none.
         /// </summary>
         public static UserPointItemRole GetUserPointItemRole(string itemKey)
         {
-            string cacheKey = "UserPointItemRole:" + itemKey;
-            UserPointItemRole role = CacheRepository.Get(cacheKey, false) as UserPointItemRole;
-            if (role == null)
+            Dictionary<string, UserPointItemRole> roles = CacheRepository.Get(CacheKey_UserPointItemRoles, false) as Dictionary<string, UserPointItemRole>;
+            if (roles == null)
             {
-                role = PointDataProvider.Instance().GetUserPointItemRole(itemKey);
-                CacheRepository.Add(cacheKey, role, CachingExpirationTypes.RelativelyStatic);
+                roles = PointDataProvider.Instance().GetUserPointItemRoles();
+                CacheRepository.Add(CacheKey_UserPointItemRoles, roles, CachingExpirationTypes.RelativelyStatic);
             }
+
+            UserPointItemRole role;
+            roles.TryGetValue(itemKey, out role);
             return role;
         }
 
         /// <summary>
-        /// The records that give the member the role's points for one action.
+        /// The point records that the rule gives the user for one action.
         /// </summary>
-        public static List<UserPointRecord> PopulateUserPointRecords(UserPointItemRole role, int userID, string pointItemName, string description)
+        public static List<UserPointRecord> PopulateUserPointRecords(UserPointItemRole userPointItemRole, int userID, string itemName, string description)
         {
             UserPointRecord record = new UserPointRecord();
             record.UserID = userID;
-            record.ItemKey = role.ItemKey;
-            record.PointItemName = pointItemName;
+            record.ItemName = itemName;
             record.Description = description;
-            record.Points = role.Points;
-            return new List<UserPointRecord> { record };
+            record.Points = userPointItemRole.Points;
+            return new List<UserPointRecord>() { record };
         }
 
         /// <summary>
-        /// Stores the records, when the site gives points.
+        /// Stores the records; a user's points are the sum of his records.
         /// </summary>
-        public static void CreateUserPointRecords(List<UserPointRecord> records)
+        public static void CreateUserPointRecords(List<UserPointRecord> userPointRecords)
         {
-            if (!SiteSettingsManager.GetSiteSettings().EnablePoints)
-                return;
-            foreach (UserPointRecord record in records)
+            foreach (UserPointRecord record in userPointRecords)
                 PointDataProvider.Instance().CreateUserPointRecord(record);
         }
+
+        private const string CacheKey_UserPointItemRoles = "UserPointItemRoles";
     }
 }

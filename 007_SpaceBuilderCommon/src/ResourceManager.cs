@@ -40,42 +40,41 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// The text of an application: from Languages/{language}/{ApplicationKey}.xml, else as
-        /// GetString(name, languageCode) finds it.
+        /// The text of an application: from Languages/{language}/{ApplicationKey}/Resources.xml,
+        /// else as GetString(name, languageCode) finds it.
         /// </summary>
         public static string GetString(string name, string languageCode, int applicationID)
         {
-            Application application = Applications.GetApplication(applicationID);
             if (string.IsNullOrEmpty(languageCode))
                 languageCode = SiteSettingsManager.GetSiteSettings().DefaultLanguage;
+
+            Application application = Applications.GetApplication(applicationID);
             string text;
-            if (application != null && GetResources(languageCode, application.ApplicationKey).TryGetValue(name, out text))
+            if (application != null && GetResources(languageCode + "/" + application.ApplicationKey).TryGetValue(name, out text))
                 return text;
             return GetString(name, languageCode);
         }
 
+        /// <summary>
+        /// The texts of Languages/{folder}/Resources.xml; folder is a language code, or a language
+        /// code and an application key ("zh-CN/Share").
+        /// </summary>
         private static Dictionary<string, string> GetResources(string languageCode)
-        {
-            return GetResources(languageCode, "Resources");
-        }
-
-        private static Dictionary<string, string> GetResources(string languageCode, string fileName)
         {
             lock (lockObject)
             {
                 Dictionary<string, string> resources;
-                string key = languageCode + "/" + fileName;
-                if (languages.TryGetValue(key, out resources))
+                if (languages.TryGetValue(languageCode, out resources))
                     return resources;
 
                 resources = new Dictionary<string, string>();
-                string path = SPBConfig.MapPath(string.Format("Languages/{0}/{1}.xml", languageCode, fileName));
+                string path = SPBConfig.MapPath(string.Format("Languages/{0}/Resources.xml", languageCode));
                 if (File.Exists(path))
                 {
                     foreach (XElement resource in XElement.Load(path).Elements("resource"))
                         resources[resource.Attribute("name").Value] = resource.Value;
                 }
-                languages[key] = resources;
+                languages[languageCode] = resources;
                 return resources;
             }
         }

@@ -26,11 +26,12 @@ namespace SpaceBuilder.Common
             WatermarkPosition = int.Parse(GetString(element, "watermarkPosition", "9"));
             WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
             JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
-
             EnableCensorship = bool.Parse(GetString(element, "enableCensorship", "true"));
+
+            OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
+            PostInterval = int.Parse(GetString(element, "postInterval", "0"));
             EnableTrackPostsByIP = bool.Parse(GetString(element, "enableTrackPostsByIP", "true"));
             EnablePoints = bool.Parse(GetString(element, "enablePoints", "true"));
-            OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
 
             string publicDisplay = GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
             if (publicDisplay.Length > 0)
@@ -88,9 +89,14 @@ namespace SpaceBuilder.Common
         public int JpegQuality { get; private set; }
 
         /// <summary>
-        /// Whether posted text goes through Censors before it is stored.
+        /// Whether the links of member activities open in a new window.
         /// </summary>
-        public bool EnableCensorship { get; private set; }
+        public bool OpenNewWindowInUserActivity { get; private set; }
+
+        /// <summary>
+        /// The seconds that must pass between two posts from one client; 0 for no limit.
+        /// </summary>
+        public int PostInterval { get; private set; }
 
         /// <summary>
         /// Whether a post keeps the address of the client that posted it.
@@ -101,11 +107,9 @@ namespace SpaceBuilder.Common
         /// Whether members earn and lose points for what they do.
         /// </summary>
         public bool EnablePoints { get; private set; }
-
-        /// <summary>
-        /// Whether the links in activity feeds open a new window.
+        /// Whether what users post passes through Censors.CensorPost.
         /// </summary>
-        public bool OpenNewWindowInUserActivity { get; private set; }
+        public bool EnableCensorship { get; private set; }
 
         /// <summary>
         /// Which auditing statuses the public sees; null shows all.

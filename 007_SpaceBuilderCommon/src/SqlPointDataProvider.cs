@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -20,6 +21,18 @@ namespace SpaceBuilder.Common
             this.readOnlyConnectionString = readOnlyConnectionString;
         }
 
+        private SqlConnection GetReadOnlyConnection()
+        {
+            try
+            {
+                return new SqlConnection(this.readOnlyConnectionString);
+            }
+            catch
+            {
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
+            }
+        }
+
         private SqlConnection GetWritableConnection()
         {
             try
@@ -32,25 +45,43 @@ namespace SpaceBuilder.Common
             }
         }
 
-        public override UserPointItemRole GetUserPointItemRole(string itemKey)
+        public override void CreateSystemTradePointRecord(int tradePoints, string itemName, string description)
         {
-            using (SqlConnection cn = new SqlConnection(this.readOnlyConnectionString))
+            using (SqlConnection cn = GetWritableConnection())
             {
-                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointItemRole_Get", cn);
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_SystemTradePointRecord_Create", cn);
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.Add("@ItemKey", SqlDbType.NVarChar, 64).Value = itemKey;
+                cmd.Parameters.Add("@TradePoints", SqlDbType.Int).Value = tradePoints;
+                cmd.Parameters.Add("@ItemName", SqlDbType.NVarChar, 256).Value = itemName;
+                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = description;
 
+                cn.Open();
+                cmd.ExecuteNonQuery();
+                cn.Close();
+            }
+        }
+    
+        public override Dictionary<string, UserPointItemRole> GetUserPointItemRoles()
+        {
+            using (SqlConnection cn = GetReadOnlyConnection())
+            {
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointItemRoles_GetAll", cn);
+                cmd.CommandType = CommandType.StoredProcedure;
+
+                Dictionary<string, UserPointItemRole> roles = new Dictionary<string, UserPointItemRole>();
                 cn.Open();
                 using (SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    if (!dr.Read())
-                        return null;
-                    UserPointItemRole role = new UserPointItemRole();
-                    role.ItemKey = Convert.ToString(dr["ItemKey"]);
-                    role.ItemName = Convert.ToString(dr["ItemName"]);
-                    role.Points = Convert.ToInt32(dr["Points"]);
-                    return role;
+                    while (dr.Read())
+                    {
+                        UserPointItemRole role = new UserPointItemRole();
+                        role.ItemKey = Convert.ToString(dr["ItemKey"]);
+                        role.ItemName = Convert.ToString(dr["ItemName"]);
+                        role.Points = Convert.ToInt32(dr["Points"]);
+                        roles[role.ItemKey] = role;
+                    }
                 }
+                return roles;
             }
         }
 
@@ -61,30 +92,9 @@ namespace SpaceBuilder.Common
                 SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserPointRecord_Create", cn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = record.UserID;
-                cmd.Parameters.Add("@ItemKey", SqlDbType.NVarChar, 64).Value = record.ItemKey;
-                cmd.Parameters.Add("@PointItemName", SqlDbType.NVarChar, 256).Value = record.PointItemName;
+                cmd.Parameters.Add("@ItemName", SqlDbType.NVarChar, 256).Value = record.ItemName;
                 cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = record.Description;
                 cmd.Parameters.Add("@Points", SqlDbType.Int).Value = record.Points;
-                cmd.Parameters.Add("@RecordID", SqlDbType.Int).Direction = ParameterDirection.Output;
-
-                cn.Open();
-                cmd.ExecuteNonQuery();
-                cn.Close();
-
-                record.RecordID = Convert.ToInt32(cmd.Parameters["@RecordID"].Value);
-                record.DateCreated = DateTime.Now;
-            }
-        }
-
-        public override void CreateSystemTradePointRecord(int tradePoints, string itemName, string description)
-        {
-            using (SqlConnection cn = GetWritableConnection())
-            {
-                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_SystemTradePointRecord_Create", cn);
-                cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.Add("@TradePoints", SqlDbType.Int).Value = tradePoints;
-                cmd.Parameters.Add("@ItemName", SqlDbType.NVarChar, 256).Value = itemName;
-                cmd.Parameters.Add("@Description", SqlDbType.NVarChar, 512).Value = description;
 
                 cn.Open();
                 cmd.ExecuteNonQuery();

@@ -28,6 +28,12 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
+        /// The language code the user reads the site in, such as "zh-CN"; empty for the site's
+        /// default language.
+        /// </summary>
+        public string Language { get; set; }
+
+        /// <summary>
         /// The e-mail address shown on the profile.
         /// </summary>
         public string PublicEmail { get; set; }
@@ -57,14 +63,5 @@ namespace SpaceBuilder.Common
         /// Storage the user uses, in KB.
         /// </summary>
         public int DatabaseQuotaUsed { get; set; }
-
-        /// <summary>
-        /// The language the user reads the site in: users have no language of their own here, so
-        /// it is the site's default language.
-        /// </summary>
-        public string Language
-        {
-            get { return SiteSettingsManager.GetSiteSettings().DefaultLanguage; }
-        }
     }
 }

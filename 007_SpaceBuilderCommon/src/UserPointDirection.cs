@@ -1,12 +1,12 @@
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Which way a member's points go for something he did or that happened to his content.
+    /// Whether a change of content earns its author points or takes them back.
     /// </summary>
     public enum UserPointDirection
     {
         Increase,
-        Decrease,
-        Equal
+
+        Decrease
     }
 }

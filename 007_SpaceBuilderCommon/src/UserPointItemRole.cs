@@ -3,24 +3,26 @@ using System;
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// What an action (a UserPointItemKeys key) earns or costs the member who does it or whose
-    /// content it touches: Points may be negative.
+    /// The points rule of an action (a UserPointItemKeys key): the points a user gets for it, or
+    /// loses when the number is negative.
     /// </summary>
     [Serializable]
     public class UserPointItemRole
     {
         public string ItemKey { get; set; }
 
-        /// <summary>
-        /// The action's name, or the name of the resource that gives it in each language.
-        /// </summary>
         public string ItemName { get; set; }
 
         public int Points { get; set; }
 
-        public string GetMultilingualItemName(string language)
+        /// <summary>
+        /// The action's name in the language: the resource "UserPointItem_{ItemKey}", else ItemName.
+        /// </summary>
+        public string GetMultilingualItemName(string languageCode)
         {
-            return ResourceManager.GetString(ItemName, language);
+            string resourceName = "UserPointItem_" + ItemKey;
+            string name = ResourceManager.GetString(resourceName, languageCode);
+            return name == resourceName ? ItemName : name;
         }
     }
 }

@@ -1,7 +1,8 @@
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Keys of the kinds of items that members tag. Parts add their own keys as extension methods.
+    /// Keys of the kinds of items that members tag. Parts add their own keys as extension methods;
+    /// a key names the tables of its tags ({prefix}_{key}sInUserTags, ...).
     /// </summary>
     public class UserTagItemKeys
     {

@@ -4,33 +4,35 @@ using SpaceBuilder.Caching;
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Members' tags of one kind of item (a UserTagItemKeys key, which is also the table key of
-    /// its spb_{key}UserTags and spb_{key}sInUserTags tables), read through UserTagDataProvider.
+    /// Members' tags of one kind of item (a UserTagItemKeys key), through UserTagDataProvider.
     /// </summary>
     public class UserTagManager
     {
-        private static readonly Dictionary<string, UserTagManager> managers = new Dictionary<string, UserTagManager>();
+        private static Dictionary<string, UserTagManager> userTagManagers = new Dictionary<string, UserTagManager>();
         private static readonly object lockObject = new object();
 
-        private readonly string databasePrefix = "spb";
-        private readonly string userTagItemKey;
+        private string databasePrefix = "spb";
+        private string userTagItemKey;
 
         private UserTagManager(string userTagItemKey)
         {
             this.userTagItemKey = userTagItemKey;
         }
 
+        /// <summary>
+        /// The manager of the tags of one kind of item; one is kept per key.
+        /// </summary>
         public static UserTagManager Instance(string userTagItemKey)
         {
             lock (lockObject)
             {
-                UserTagManager manager;
-                if (!managers.TryGetValue(userTagItemKey, out manager))
+                UserTagManager userTagManager;
+                if (!userTagManagers.TryGetValue(userTagItemKey, out userTagManager))
                 {
-                    manager = new UserTagManager(userTagItemKey);
-                    managers[userTagItemKey] = manager;
+                    userTagManager = new UserTagManager(userTagItemKey);
+                    userTagManagers[userTagItemKey] = userTagManager;
                 }
-                return manager;
+                return userTagManager;
             }
         }
 
@@ -53,7 +55,8 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// The names of the tags the item carries.
+        /// The names of the tags the item carries. isRealTime takes a cached list only while it is
+        /// fresh.
         /// </summary>
         public List<string> GetUserTagsOfItem(int itemID, bool isRealTime)
         {

@@ -40,26 +40,34 @@ namespace SpaceBuilder.Utils
         }
 
         /// <summary>
-        /// Ends the response with 404 Not Found.
+        /// The URL with the current request's scheme, host and port in front, such as
+        /// "http://example.org/a/b" for "/a/b"; outside a request, the URL as it is.
         /// </summary>
-        public static void Return404(HttpContext context)
+        public static string FullPath(string url)
         {
-            ReturnStatus(context, 404, "Not Found");
+            HttpContext context = HttpContext.Current;
+            if (context == null)
+                return url;
+            return context.Request.Url.GetLeftPart(UriPartial.Authority) + ResolveUrl(url);
         }
 
         /// <summary>
-        /// Ends the response with 304 Not Modified: the client's copy is current.
+        /// Answers the request with "404 Not Found" and ends it.
+        /// </summary>
+        public static void Return404(HttpContext context)
+        {
+            context.Response.Clear();
+            context.Response.StatusCode = 404;
+            context.Response.End();
+        }
+
+        /// <summary>
+        /// Answers the request with "304 Not Modified" (the client's copy is current) and ends it.
         /// </summary>
         public static void Return304(HttpContext context)
         {
-            ReturnStatus(context, 304, "Not Modified");
-        }
-
-        private static void ReturnStatus(HttpContext context, int statusCode, string description)
-        {
             context.Response.Clear();
-            context.Response.StatusCode = statusCode;
-            context.Response.StatusDescription = description;
+            context.Response.StatusCode = 304;
             context.Response.SuppressContent = true;
             context.Response.End();
         }

@@ -54,11 +54,11 @@ namespace SpaceBuilder.Tests.Photo
         {
             PhotoThread photo = new PhotoThread { Subject = " <b>Sea</b>\nview ", BodyForDataTransmission = "<p onclick=\"x()\">hi</p><script>bad()</script>" };
             PhotoEvents.BeforePhotoThreadChange(photo, ObjectState.Create);
-            Assert.Equal("Sea view", photo.Subject);
+            Assert.Equal(" &lt;b&gt;Sea&lt;/b&gt; view ", photo.Subject);
             Assert.Equal("<p>hi</p>", photo.BodyForDataTransmission);
         }
 
-        [Fact(Skip = "needs the activities, user categories and their providers of issue 5")]
+        [Fact]
         public void NewPhotosCommentsAndMarksGoToTheActorsActivities()
         {
             Database.StoreUser(8080, "actor8080");

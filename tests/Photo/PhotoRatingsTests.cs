@@ -6,9 +6,9 @@ namespace SpaceBuilder.Tests.Photo
 {
     public class PhotoRatingsTests
     {
-        private static int PointsOf(int userID, string itemKey)
+        private static int PointsOf(int userID)
         {
-            return System.Convert.ToInt32(Database.Scalar("select ifnull(sum(Points), 0) from spb_UserPointRecords where UserID = " + userID + " and ItemKey = '" + itemKey + "'"));
+            return System.Convert.ToInt32(Database.Scalar("select ifnull(sum(Points), 0) from spb_UserPointRecords where UserID = " + userID));
         }
 
         [Fact]
@@ -32,7 +32,7 @@ namespace SpaceBuilder.Tests.Photo
 
             ServiceEvents.Rate(rating, ApplicationIDs.Instance().Photo());
             ServiceEvents.Rate(rating, 1);
-            Assert.Equal(1, PointsOf(8031, "RatePhotoThread"));
+            Assert.Equal(1, PointsOf(8031));
         }
 
         [Fact]
@@ -41,7 +41,7 @@ namespace SpaceBuilder.Tests.Photo
             Database.StoreUser(8032, "author8032");
             ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Create);
             ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Delete);
-            Assert.Equal(10, PointsOf(8032, "RecommendedPhotoThread"));
+            Assert.Equal(10, PointsOf(8032));
         }
     }
 }

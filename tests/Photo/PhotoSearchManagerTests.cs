@@ -42,7 +42,7 @@ namespace SpaceBuilder.Tests.Photo
             Assert.Equal(lake.ThreadID, Assert.Single(page.Records).ThreadID);
         }
 
-        [Fact(Skip = "needs the site categories of issue 5 (SiteCategoryDataProvider and its procedures)")]
+        [Fact]
         public void ASiteCategoryTakesItsChildrensPhotosAlong()
         {
             Database.StoreUser(8062, "search8062");

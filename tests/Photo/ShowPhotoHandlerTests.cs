@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using SpaceBuilder.Common;
 using SpaceBuilder.Photo;
 using Xunit;
@@ -12,18 +10,12 @@ using Xunit;
 namespace SpaceBuilder.Tests.Photo
 {
     /// <summary>
-    /// Pictures served by the running site (scripts/site.sh), which reads the same database and
-    /// keeps its uploads under web/.
+    /// Pictures served by the running site, at the address scripts/test.sh gives in SITE_URL; it
+    /// reads the same database and keeps its uploads under web/.
     /// </summary>
     public class ShowPhotoHandlerTests
     {
         private static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
-
-        private static void Site(string command)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "scripts", "site.sh") + " " + command) { UseShellExecute = false }))
-                process.WaitForExit();
-        }
 
         /// <summary>
         /// The photo with its picture also where the site keeps it.
@@ -40,8 +32,7 @@ namespace SpaceBuilder.Tests.Photo
 
         private static HttpWebResponse Get(int threadID, PhotoImageType imageType, DateTime? ifModifiedSince = null)
         {
-            string port = Regex.Match(File.ReadAllText(Path.Combine(root, "scripts", "env.sh")), @"SITE_PORT=(\d+)").Groups[1].Value;
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://127.0.0.1:{0}/Services/Photo/ShowPhoto.ashx?threadID={1}&imageType={2}", port, threadID, (int)imageType));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}Services/Photo/ShowPhoto.ashx?threadID={1}&imageType={2}", Environment.GetEnvironmentVariable("SITE_URL"), threadID, (int)imageType));
             if (ifModifiedSince.HasValue)
                 request.IfModifiedSince = ifModifiedSince.Value;
             try
@@ -68,36 +59,29 @@ namespace SpaceBuilder.Tests.Photo
             PhotoThread open = StoreOnSite(8070, "open", Photos.Jpeg(1000, 500));
             PhotoThread friendsOnly = StoreOnSite(8070, "friends", Photos.Jpeg(300, 300));
             PhotoDataProvider.Instance().UpdateThreadPrivacyStatus(new List<int> { friendsOnly.ThreadID }, PrivacyStatuses.OnlyFriend);
-            Site("start");
-            try
-            {
-                Assert.Equal(new Size(75, 75), SizeOf(Get(open.ThreadID, PhotoImageType.Icon)));
-                Assert.Equal(new Size(100, 50), SizeOf(Get(open.ThreadID, PhotoImageType.Thumbnail)));
-                Assert.Equal(new Size(240, 120), SizeOf(Get(open.ThreadID, PhotoImageType.SecondaryThumbnail)));
-                Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Slideshow)));
-                Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Details)));
-                Assert.Equal(new Size(800, 400), SizeOf(Get(open.ThreadID, PhotoImageType.Large)));
-                Assert.Equal(new Size(1000, 500), SizeOf(Get(open.ThreadID, PhotoImageType.Original)));
-                Assert.Equal(new Size(320, 240), SizeOf(Get(open.ThreadID, PhotoImageType.ChannelSlideshow)));
 
-                DateTime lastModified;
-                using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail))
-                {
-                    Assert.Equal("image/jpeg", response.ContentType);
-                    lastModified = response.LastModified;
-                }
-                using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail, lastModified))
-                    Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
+            Assert.Equal(new Size(75, 75), SizeOf(Get(open.ThreadID, PhotoImageType.Icon)));
+            Assert.Equal(new Size(100, 50), SizeOf(Get(open.ThreadID, PhotoImageType.Thumbnail)));
+            Assert.Equal(new Size(240, 120), SizeOf(Get(open.ThreadID, PhotoImageType.SecondaryThumbnail)));
+            Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Slideshow)));
+            Assert.Equal(new Size(500, 250), SizeOf(Get(open.ThreadID, PhotoImageType.Details)));
+            Assert.Equal(new Size(800, 400), SizeOf(Get(open.ThreadID, PhotoImageType.Large)));
+            Assert.Equal(new Size(1000, 500), SizeOf(Get(open.ThreadID, PhotoImageType.Original)));
+            Assert.Equal(new Size(320, 240), SizeOf(Get(open.ThreadID, PhotoImageType.ChannelSlideshow)));
 
-                Assert.Equal(new Size(100, 100), SizeOf(Get(friendsOnly.ThreadID, PhotoImageType.Thumbnail)));
-                foreach (HttpWebResponse response in new[] { Get(friendsOnly.ThreadID, PhotoImageType.Original), Get(open.ThreadID, (PhotoImageType)99), Get(-5, PhotoImageType.Icon), Get(int.MaxValue, PhotoImageType.Icon) })
-                    using (response)
-                        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
-            }
-            finally
+            DateTime lastModified;
+            using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail))
             {
-                Site("stop");
+                Assert.Equal("image/jpeg", response.ContentType);
+                lastModified = response.LastModified;
             }
+            using (HttpWebResponse response = Get(open.ThreadID, PhotoImageType.Thumbnail, lastModified))
+                Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
+
+            Assert.Equal(new Size(100, 100), SizeOf(Get(friendsOnly.ThreadID, PhotoImageType.Thumbnail)));
+            foreach (HttpWebResponse response in new[] { Get(friendsOnly.ThreadID, PhotoImageType.Original), Get(open.ThreadID, (PhotoImageType)99), Get(-5, PhotoImageType.Icon), Get(int.MaxValue, PhotoImageType.Icon) })
+                using (response)
+                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         }
     }
 }

@@ -14,10 +14,12 @@ using Version = Lucene.Net.Util.Version;
 namespace SpaceBuilder.LuceneSearch
 {
     /// <summary>
-    /// A full-text index of one kind of object, in App_Data/IndexFiles/{IndexFileDirectory} under
-    /// the site root. Text fields are indexed with the standard analyzer (words, and each Chinese
-    /// character on its own, lower-cased); query text is cut the same way (SegmentForQueryParser)
-    /// and parsed with an analyzer that only splits at the spaces put between the pieces.
+    /// The Lucene index of one kind of object: a subclass turns its objects into documents and
+    /// says how its index is built. The index searched is App_Data/IndexFiles/{IndexFileDirectory}
+    /// under the site root. Text fields are indexed with the standard analyzer (words, and each
+    /// Chinese character on its own, lower-cased); query text is cut the same way
+    /// (SegmentForQueryParser) and parsed with an analyzer that only splits at the spaces put
+    /// between the pieces.
     /// </summary>
     public abstract class SearchManagerBase<T>
     {
@@ -26,12 +28,20 @@ namespace SpaceBuilder.LuceneSearch
         /// </summary>
         private static readonly Regex segments = new Regex(@"\p{IsCJKUnifiedIdeographs}|[\w-[\p{IsCJKUnifiedIdeographs}]]+", RegexOptions.Compiled);
 
+        private readonly string indexFileDirectory;
+
         protected SearchManagerBase(string indexFileDirectory)
         {
-            IndexFileDirectory = indexFileDirectory;
+            this.indexFileDirectory = indexFileDirectory;
         }
 
-        public string IndexFileDirectory { get; private set; }
+        /// <summary>
+        /// The folder of the index, under the site's index folder.
+        /// </summary>
+        public string IndexFileDirectory
+        {
+            get { return indexFileDirectory; }
+        }
 
         public string PhysicalIndexDirectory
         {
@@ -125,13 +135,31 @@ namespace SpaceBuilder.LuceneSearch
         }
 
         /// <summary>
-        /// Adds the objects to the index in the folder; create starts the index anew. Objects
-        /// that ConvertObjToDocument leaves out (null) are not added.
+        /// Builds the index anew in the folder indexPath.
+        /// </summary>
+        public abstract void InitializeIndex(string indexPath);
+
+        /// <summary>
+        /// The object a found document stands for; managers whose index is searched through
+        /// Search give it.
+        /// </summary>
+        protected virtual T ConvertDocumentToObj(Document doc)
+        {
+            throw new NotSupportedException(GetType().Name + " does not read objects from its documents.");
+        }
+
+        /// <summary>
+        /// The document of an object; null for an object that is not to be indexed.
+        /// </summary>
+        protected abstract Document ConvertObjToDocument(T obj);
+
+        /// <summary>
+        /// Adds the objects' documents to the index in indexPath; create starts a new index there.
         /// </summary>
         protected void Insert(IEnumerable<T> objs, string indexPath, bool create)
         {
             FSDirectory directory = FSDirectory.Open(new DirectoryInfo(indexPath));
-            IndexWriter writer = new IndexWriter(directory, new StandardAnalyzer(CurrentLuceneVersion), create, IndexWriter.MaxFieldLength.UNLIMITED);
+            IndexWriter writer = new IndexWriter(directory, new StandardAnalyzer(Version.LUCENE_29), create, IndexWriter.MaxFieldLength.UNLIMITED);
             try
             {
                 foreach (T obj in objs)
@@ -148,17 +176,5 @@ namespace SpaceBuilder.LuceneSearch
                 directory.Close();
             }
         }
-
-        /// <summary>
-        /// Builds the index anew in the folder from the stored objects.
-        /// </summary>
-        public abstract void InitializeIndex(string indexPath);
-
-        protected abstract T ConvertDocumentToObj(Document doc);
-
-        /// <summary>
-        /// The object's document, or null to leave it out of the index.
-        /// </summary>
-        protected abstract Document ConvertObjToDocument(T obj);
     }
 }
