@@ -10,6 +10,11 @@ namespace SpaceBuilder.Common
     public class Announcement : ExtendedAttributes
     {
         public int ThreadID { get; set; }
+
+        /// <summary>
+        /// The present area (see PresentAreaIDs) that shows the announcement.
+        /// </summary>
+        public int PresentAreaID { get; set; }
         public string Subject { get; set; }
         public string SubjectStyle { get; set; }
         public string Body { get; set; }
