@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Common
 {
+    [Collection("Gift exchange applications")]
     public class ConvertibleGiftsTests
     {
         private static ConvertibleGift CreateGift(string subject, int price)

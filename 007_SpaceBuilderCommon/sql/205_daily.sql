@@ -1,0 +1,78 @@
+-- The daily jobs and the administration's counts, as ServiceDataProvider (SqlServiceDataProvider)
+-- runs them.
+-- Users get the columns these read: IsApproved, false while a new account waits for the
+-- administrator's approval; IsModerated, true while the user's posts are held for moderation, until
+-- ModeratedExpiredDate (NULL: until lifted by hand).
+
+ALTER TABLE spb_Users
+    ADD COLUMN IF NOT EXISTS IsApproved BOOLEAN NOT NULL DEFAULT 1,
+    ADD COLUMN IF NOT EXISTS IsModerated BOOLEAN NOT NULL DEFAULT 0,
+    ADD COLUMN IF NOT EXISTS ModeratedExpiredDate DATETIME(3) NULL;
+
+-- The columns of the private messages' and the guestbook's tables that the counts read, for a schema
+-- without those parts; where their own files (loaded before this one) made the tables, these are
+-- skipped.
+CREATE TABLE IF NOT EXISTS spb_PrivateMessages (
+    ThreadID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    MessageType INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS spb_PrivateMessageInbox (
+    UserID INT NOT NULL,
+    ThreadID INT NOT NULL,
+    IsRead BOOLEAN NOT NULL DEFAULT 0,
+    PRIMARY KEY (UserID, ThreadID)
+);
+
+CREATE TABLE IF NOT EXISTS spb_UserGuestbookPosts (
+    PostID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    AuditingStatus INT NOT NULL
+);
+
+DELIMITER $$
+
+DROP PROCEDURE IF EXISTS spb_Users_UpdateModeratedStatus $$
+-- Ends the moderation of the users whose moderation period is over.
+CREATE PROCEDURE spb_Users_UpdateModeratedStatus()
+BEGIN
+    UPDATE spb_Users SET IsModerated = 0, ModeratedExpiredDate = NULL
+    WHERE IsModerated = 1 AND ModeratedExpiredDate <= NOW(3);
+END $$
+
+DROP PROCEDURE IF EXISTS spb_ExecutePerStage $$
+-- The changes that fall due within a day: announcements past their expiry and moderations past
+-- their end.
+CREATE PROCEDURE spb_ExecutePerStage()
+BEGIN
+    CALL spb_Announcements_UpdateStatus();
+    CALL spb_Users_UpdateModeratedStatus();
+END $$
+
+DROP PROCEDURE IF EXISTS spb_ExecutePerDay $$
+-- The daily routine: the changes that fall due by date, and the recommendations past their deadline
+-- deleted.
+CREATE PROCEDURE spb_ExecutePerDay()
+BEGIN
+    CALL spb_ExecutePerStage();
+    CALL spb_RecommendedItems_DeleteDelayed();
+END $$
+
+DROP PROCEDURE IF EXISTS spb_ServiceManageableCounts_Get $$
+-- What waits for the administrator: accounts of persons and of companies waiting for approval,
+-- unread private messages to the site's service (UserID -102) that report abuse (MessageType 10),
+-- gift exchange applications not yet settled, all unread private messages to the site's service,
+-- and guestbook posts waiting for their audit (AuditingStatus 20).
+CREATE PROCEDURE spb_ServiceManageableCounts_Get(OUT `@PendingPersonUserCount` INT, OUT `@PendingCompanyUserCount` INT,
+    OUT `@ImpeachMessageCount` INT, OUT `@PendingConvertibleGiftExchangeApplyCount` INT, OUT `@NoReadMessageCount` INT,
+    OUT `@UserGuestbookCount` INT)
+BEGIN
+    SET `@PendingPersonUserCount` = (SELECT COUNT(*) FROM spb_Users WHERE UserType = 1 AND IsApproved = 0);
+    SET `@PendingCompanyUserCount` = (SELECT COUNT(*) FROM spb_Users WHERE UserType = 2 AND IsApproved = 0);
+    SET `@PendingConvertibleGiftExchangeApplyCount` = (SELECT COUNT(*) FROM spb_ConvertibleGiftExchangeApplies WHERE ApplyStatus = 0);
+    SET `@ImpeachMessageCount` = (SELECT COUNT(*) FROM spb_PrivateMessageInbox i JOIN spb_PrivateMessages m ON m.ThreadID = i.ThreadID
+        WHERE i.UserID = -102 AND i.IsRead = 0 AND m.MessageType = 10);
+    SET `@NoReadMessageCount` = (SELECT COUNT(*) FROM spb_PrivateMessageInbox WHERE UserID = -102 AND IsRead = 0);
+    SET `@UserGuestbookCount` = (SELECT COUNT(*) FROM spb_UserGuestbookPosts WHERE AuditingStatus = 20);
+END $$
+
+DELIMITER ;
