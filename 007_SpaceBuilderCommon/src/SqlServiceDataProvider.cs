@@ -796,20 +796,24 @@ namespace SpaceBuilder.Common
                 cmd.Parameters.Add("@Action", SqlDbType.Int).Value = (int)dataProviderAction;
                 cmd.Parameters.Add("@ThreadID", SqlDbType.Int).Value = announcement.ThreadID;
                 cmd.Parameters["@ThreadID"].Direction = ParameterDirection.InputOutput;
-                cmd.Parameters.Add("@PresentAreaID", SqlDbType.Int).Value = announcement.PresentAreaID;
-                cmd.Parameters.Add("@Subject", SqlDbType.NVarChar, 256).Value = announcement.Subject;
-                cmd.Parameters.Add("@SubjectStyle", SqlDbType.NVarChar, 256).Value = announcement.SubjectStyle;
-                cmd.Parameters.Add("@IsHyperLink", SqlDbType.Bit).Value = announcement.IsHyperLink;
-                cmd.Parameters.Add("@HyperLinkUrl", SqlDbType.NVarChar, 512).Value = announcement.HyperLinkUrl;
-                cmd.Parameters.Add("@Body", SqlDbType.NText).Value = announcement.Body;
-                cmd.Parameters.Add("@AnnouncementStatus", SqlDbType.Int).Value = (int)announcement.AnnouncementStatus;
-                cmd.Parameters.Add("@ReleaseDate", SqlDbType.DateTime).Value = announcement.ReleaseDate;
-                cmd.Parameters.Add("@DateExpired", SqlDbType.DateTime).Value = announcement.DateExpired;
-                cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = announcement.UserID;
-                cmd.Parameters.Add("@IPAddress", SqlDbType.NVarChar, 64).Value = announcement.IPAddress;
-                cmd.Parameters.Add("@IsSticky", SqlDbType.Bit).Value = announcement.IsSticky;
-                cmd.Parameters.Add("@DisplayOrder", SqlDbType.Int).Value = announcement.DisplayOrder;
-                AddSerializerData(cmd, announcement);
+                // A delete needs the ID only, so an announcement given by its ID alone can be deleted.
+                if (dataProviderAction != DataProviderAction.Delete)
+                {
+                    cmd.Parameters.Add("@PresentAreaID", SqlDbType.Int).Value = announcement.PresentAreaID;
+                    cmd.Parameters.Add("@Subject", SqlDbType.NVarChar, 256).Value = announcement.Subject;
+                    cmd.Parameters.Add("@SubjectStyle", SqlDbType.NVarChar, 256).Value = announcement.SubjectStyle;
+                    cmd.Parameters.Add("@IsHyperLink", SqlDbType.Bit).Value = announcement.IsHyperLink;
+                    cmd.Parameters.Add("@HyperLinkUrl", SqlDbType.NVarChar, 512).Value = announcement.HyperLinkUrl;
+                    cmd.Parameters.Add("@Body", SqlDbType.NText).Value = announcement.Body;
+                    cmd.Parameters.Add("@AnnouncementStatus", SqlDbType.Int).Value = (int)announcement.AnnouncementStatus;
+                    cmd.Parameters.Add("@ReleaseDate", SqlDbType.DateTime).Value = announcement.ReleaseDate;
+                    cmd.Parameters.Add("@DateExpired", SqlDbType.DateTime).Value = announcement.DateExpired;
+                    cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = announcement.UserID;
+                    cmd.Parameters.Add("@IPAddress", SqlDbType.NVarChar, 64).Value = announcement.IPAddress;
+                    cmd.Parameters.Add("@IsSticky", SqlDbType.Bit).Value = announcement.IsSticky;
+                    cmd.Parameters.Add("@DisplayOrder", SqlDbType.Int).Value = announcement.DisplayOrder;
+                    AddSerializerData(cmd, announcement);
+                }
                 ExecuteNonQuery(cmd);
 
                 if (dataProviderAction == DataProviderAction.Create)

@@ -40,7 +40,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(AnnouncementStatuses.Expired, provider.GetAnnouncement(old.ThreadID).AnnouncementStatus);
             Assert.Equal(new List<int> { old.ThreadID }, provider.GetAnnouncementsForAdmin(7500, AnnouncementStatuses.Expired, "Notice", 100, 10, 1).GetAll());
 
-            provider.CreateUpdateDeleteAnnouncement(sticky, DataProviderAction.Delete);
+            provider.CreateUpdateDeleteAnnouncement(new Announcement { ThreadID = sticky.ThreadID }, DataProviderAction.Delete);
             Assert.Equal(1, provider.GetAnnouncementIDs(7500, AnnouncementStatuses.Published, 100, 10, 1).TotalRecords);
         }
     }
