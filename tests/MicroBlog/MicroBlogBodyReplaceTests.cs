@@ -28,7 +28,7 @@ namespace SpaceBuilder.Tests.MicroBlog
                 + " <a href=\"/Services/MicroBlog/TopicUrl.ashx?topic=mb%e6%97%85%e8%a1%8c&mode=0\" target=\"_blank\">#mb旅行#</a>"
                 + " <a href=\"/MicroBlog/u/mbFriend/MicroBlogs\" title=\"mbFriend\" target=\"_blank\" >@mbFriend</a>"
                 + " <a href=\"/MicroBlog/SearchUsers?Keyword=mbNobody\" title=\"mbNobody\" target=\"_blank\">@mbNobody</a>"
-                + " <img src=\"/Emoticons//default/smile.gif\" title=\"微笑\" alt=\"微笑\" />", thread.LinkBody);
+                + " <img src=\"/Emoticons/default/smile.png\" title=\"Smile\" alt=\"Smile\" />", thread.LinkBody);
             Assert.Equal(thread.LinkBody, thread.UserDataBody);
         }
 

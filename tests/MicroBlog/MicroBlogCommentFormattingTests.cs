@@ -16,7 +16,7 @@ namespace SpaceBuilder.Tests.MicroBlog
             MicroBlogEventManager.Instance().ExecuteBeforMicroBlogCommentChangeEvents(comment, ObjectState.Create);
 
             Assert.Equal("&lt;b&gt;****&lt;/b&gt; <a href=\"/MicroBlog/u/mbCommenter/MicroBlogs\" title=\"mbCommenter\">@mbCommenter</a> @mbNobody"
-                + " <img src=\"/Emoticons//default/smile.gif\" title=\"微笑\" alt=\"微笑\" />", comment.Body);
+                + " <img src=\"/Emoticons/default/smile.png\" title=\"Smile\" alt=\"Smile\" />", comment.Body);
         }
 
         [Fact]

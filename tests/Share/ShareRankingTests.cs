@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
+    [Collection("Share")]
     public class ShareRankingTests
     {
         [Fact]
