@@ -45,6 +45,12 @@ CREATE TABLE IF NOT EXISTS spb_Users (
     AreaCode VARCHAR(16) NOT NULL DEFAULT '',
     Address VARCHAR(512) NOT NULL DEFAULT '',
     Postcode VARCHAR(16) NOT NULL DEFAULT '',
+    -- false while a new account waits for the administrator's approval
+    IsApproved BOOLEAN NOT NULL DEFAULT 1,
+    -- true while the user's posts are held for moderation, until ModeratedExpiredDate (NULL: until
+    -- lifted by hand)
+    IsModerated BOOLEAN NOT NULL DEFAULT 0,
+    ModeratedExpiredDate DATETIME(3) NULL,
     UNIQUE KEY IX_spb_Users_UserName (UserName)
 );
 

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
+    [Collection("Share")]
     public class ShareModuleTests
     {
         private static int PointsOf(int userID)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
+    [Collection("Share")]
     public class ShareSearchTests
     {
         [Fact]

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
+    [Collection("Share")]
     public class ShareThreadTests
     {
         [Fact]
