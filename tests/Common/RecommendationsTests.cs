@@ -22,11 +22,11 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("Picks", provider.GetAllRecommendationType()[7001].Name);
             Assert.Equal("Editors' picks", provider.GetRecommendationTypeRes(7001, true)["en-US"]);
 
-            RecommendedItem current = Recommend(provider, 1, DateTime.Now.AddDays(1));
-            RecommendedItem delayed = Recommend(provider, 2, DateTime.Now.AddDays(-1));
+            RecommendedItem current = Recommend(1, DateTime.Now.AddDays(1));
+            RecommendedItem delayed = Recommend(2, DateTime.Now.AddDays(-1));
             current.DisplayOrder = 5;
             current.SetExtendedAttribute("Cover", "a.jpg");
-            provider.CreateUpdateRecommendedItem(current, DataProviderAction.Update);
+            RecommendedItems.UpdateRecommendedItem(current);
 
             RecommendedPhoto read = provider.GetRecommendedItem<RecommendedPhoto>(current.CommendID);
             Assert.Equal(new object[] { 1, "item 1", 5, "a.jpg" }, new object[] { read.ItemID, read.ItemName, read.DisplayOrder, read.GetString("Cover", null) });
@@ -37,11 +37,11 @@ namespace SpaceBuilder.Tests.Common
             Assert.Null(provider.GetRecommendedItem<RecommendedItem>(delayed.CommendID));
         }
 
-        private static RecommendedItem Recommend(ServiceDataProvider provider, int itemID, DateTime deadline)
+        private static RecommendedItem Recommend(int itemID, DateTime deadline)
         {
             RecommendedItem item = new RecommendedItem { CommendTypeID = 7001, ApplicationID = 7001, ItemID = itemID, ItemName = "item " + itemID,
                 CommenderUserID = 7001, Commender = "editor", AuthorUserID = 7002, Author = "author", Deadline = deadline };
-            provider.CreateUpdateRecommendedItem(item, DataProviderAction.Create);
+            RecommendedItems.CreateRecommendedItem(item);
             return item;
         }
     }

@@ -39,8 +39,10 @@ namespace SpaceBuilder.Tests.Photo
         public void ARecommendedPhotoEarnsItsAuthorPoints()
         {
             Database.StoreUser(8032, "author8032");
-            ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Create);
-            ServiceEvents.RecommendedItemChange(new RecommendedItem { ApplicationID = ApplicationIDs.Instance().Photo(), AuthorUserID = 8032, ItemName = "tree" }, ObjectState.Delete);
+            RecommendedItem item = new RecommendedItem { CommendTypeID = 8032, ApplicationID = ApplicationIDs.Instance().Photo(), ItemID = 8032, ItemName = "tree",
+                CommenderUserID = 8032, Commender = "editor", AuthorUserID = 8032, Author = "author8032", Deadline = System.DateTime.Now.AddDays(1) };
+            RecommendedItems.CreateRecommendedItem(item);
+            RecommendedItems.UpdateRecommendedItem(item);
             Assert.Equal(10, PointsOf(8032));
         }
     }
