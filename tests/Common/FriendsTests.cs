@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SpaceBuilder.Common;
+using Xunit;
+
+namespace SpaceBuilder.Tests.Common
+{
+    public class FriendsTests
+    {
+        [Fact]
+        public void CreateFriendWritesBothDirectionsAndRaisesTheEvents()
+        {
+            Database.StoreUser(6001, "f-ann");
+            Database.StoreUser(6002, "f-ben");
+            List<string> raised = new List<string>();
+            FriendEventManager manager = (FriendEventManager)typeof(FriendEventManager)
+                .GetMethod("Instance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            FriendEventHandler before = (f, e) => raised.Add("before " + e.State + " " + f.UserID);
+            FriendEventHandler after = (f, e) => raised.Add("after " + e.State + " " + f.FriendID);
+            manager.BeforeFriendChange += before;
+            manager.AfterFriendChange += after;
+            try
+            {
+                Friends.CreateFriend(6001, 6002);
+                Friends.CreateFriend(6001, 6002);
+            }
+            finally
+            {
+                manager.BeforeFriendChange -= before;
+                manager.AfterFriendChange -= after;
+            }
+
+            Friend friend = Friends.GetFriend(6001, 6002);
+            Friend reverse = Friends.GetFriend(6002, 6001);
+            Assert.Equal(new[] { "before Create 6001", "after Create " + friend.FriendID }, raised);
+            Assert.True(Friends.IsFriend(6001, 6002) && Friends.IsFriend(6002, 6001));
+            Assert.Equal(Friendliness.Friend, reverse.Friendliness);
+            Assert.Equal(friend.FriendID, Friends.GetFriend(friend.FriendID, true).FriendID);
+            Assert.Equal("f-ben", Friends.GetAllSimpleFriends(6001, null, true).Single().UserName);
+            Assert.Equal(new[] { 6001 }, Friends.GetFriendUserIDs(6002));
+        }
+
+        [Fact]
+        public void UpdateFriendChangesOneDirectionAndTheFilteredLists()
+        {
+            Database.StoreUser(6011, "f-cat");
+            Database.StoreUser(6012, "f-dan");
+            Database.StoreUser(6013, "f-eve");
+            Friends.CreateFriend(6011, 6012);
+            Friends.CreateFriend(6011, 6013);
+            Assert.Equal(2, Friends.GetMyFriends(6011, null, Friendliness.Friend, 1).TotalRecords);
+
+            Friend friend = Friends.GetFriend(6011, 6012);
+            friend.Friendliness = Friendliness.BosomFriend;
+            friend.NoteName = "Danny";
+            friend.IsHidden = true;
+            Friends.UpdateFriend(friend, Friendliness.Friend);
+
+            Assert.Equal(Friendliness.BosomFriend, FriendDataProvider.Instance().GetFriend(friend.FriendID).Friendliness);
+            Assert.Equal(Friendliness.Friend, Friends.GetFriend(6012, 6011).Friendliness);
+            Assert.Equal(new[] { friend.FriendID }, Friends.GetMyFriends(6011, null, Friendliness.BosomFriend, 1).Records.Select(f => f.FriendID));
+            Assert.Equal(new[] { friend.FriendID }, Friends.GetMyFriends("danny", 6011, null, null, 1, 10).Records.Select(f => f.FriendID));
+            Assert.Equal(6013, Friends.GetFriends(6011, 1).Records.Single().FriendUserID);
+            Assert.Equal(2, Friends.GetTopFriends(6011, true, 5).Count);
+            Assert.Equal(Friendliness.BosomFriend, Friends.GetFriendliness(6011, 6012));
+        }
+
+        [Fact]
+        public void DeleteFriendRemovesBothDirections()
+        {
+            Database.StoreUser(6021, "f-fay");
+            Database.StoreUser(6022, "f-gus");
+            Friends.CreateFriend(6021, 6022);
+            Friend friend = Friends.GetFriend(6021, 6022);
+
+            Friends.DeleteFriend(friend.FriendID);
+
+            Assert.False(Friends.IsFriend(6021, 6022));
+            Assert.False(Friends.IsFriend(6022, 6021));
+            Assert.Null(Friends.GetFriend(friend.FriendID, true));
+            Assert.Equal(0, FriendDataProvider.Instance().GetFriendID(6022, 6021));
+        }
+
+        [Fact]
+        public void MutualOnlineFriendlinessAndConnectPathsFollowTheFriendships()
+        {
+            // 6031 - 6032 - 6033 - 6034, and 6031 - 6035 - 6033
+            foreach (int id in new[] { 6031, 6032, 6033, 6034, 6035 })
+                Database.StoreUser(id, "f-" + id);
+            Database.Execute("update spb_Users set IsOnline = 1 where UserID = 6035");
+            Friends.CreateFriend(6031, 6032);
+            Friends.CreateFriend(6032, 6033);
+            Friends.CreateFriend(6033, 6034);
+            Friends.CreateFriend(6031, 6035);
+            Friends.CreateFriend(6035, 6033);
+
+            Assert.Equal(new[] { 6032, 6035 }, Friends.GetMutualFriends(6031, 6033).Select(u => u.UserID).OrderBy(i => i));
+            Assert.Equal(6035, Friends.GetOnlineFriends(6031).Single().UserID);
+            Assert.Equal(Friendliness.Friend, Friends.GetFriendliness(6031, 6032));
+            Assert.Equal(Friendliness.Degree2, Friends.GetFriendliness(6031, 6033));
+            Assert.Equal(Friendliness.Degree3, Friends.GetFriendliness(6031, 6034));
+            Assert.Equal(Friendliness.Degree31, Friends.GetFriendliness(6034, 6099));
+            FriendConnectPath path = Friends.GetConnectPath(6031, 6033);
+            Assert.Equal(2, path.Degree);
+            Assert.Equal(4, path.Distance);
+            Assert.Equal("6031,6032,6033", path.ConnectPath);
+            Assert.Null(Friends.GetConnectPath(6031, 6034));
+            int total;
+            Assert.Equal(new[] { 6034 }, Friends.GetConnectPaths(6031, 3, true, 1, 10, out total).Select(p => p.ToUserID));
+        }
+    }
+}
