@@ -1,13 +1,40 @@
+using System;
 using System.Collections.Generic;
 
 namespace SpaceBuilder.Common
 {
     /// <summary>
     /// Base contract for the attachment records of one application. Each AttachmentManager
-    /// subclass hands out its application's provider through its DataProvider property.
+    /// subclass hands out its application's provider through its DataProvider property, as
+    /// Instance(its application's key) gives it.
     /// </summary>
     public abstract class AttachmentDataProvider
     {
+        public static readonly string AttachmentDataProviderName = "AttachmentDataProvider";
+        private static Dictionary<string, AttachmentDataProvider> instances = new Dictionary<string, AttachmentDataProvider>();
+        private static readonly object lockObject = new object();
+
+        /// <summary>
+        /// The provider of one application's attachments (e.g. "Blog"), one per key: the type of
+        /// the "AttachmentDataProvider" entry of SPBConfig's providers, built with
+        /// (databaseOwner, writableConnectionString, readOnlyConnectionString, applicationKey).
+        /// </summary>
+        public static AttachmentDataProvider Instance(string applicationKey)
+        {
+            lock (lockObject)
+            {
+                AttachmentDataProvider provider;
+                if (!instances.TryGetValue(applicationKey, out provider))
+                {
+                    Provider p = SPBConfig.Instance().Providers[AttachmentDataProviderName];
+                    provider = Activator.CreateInstance(Type.GetType(p.Type, true),
+                        p.DatabaseOwner, p.ConnectionString, p.ReadOnlyConnectionString, applicationKey) as AttachmentDataProvider;
+                    instances[applicationKey] = provider;
+                }
+                return provider;
+            }
+        }
+
         /// <summary>
         /// Sets the attachment's AttachmentID.
         /// </summary>
@@ -37,5 +64,21 @@ namespace SpaceBuilder.Common
         /// one owner or (null) for any.
         /// </summary>
         public abstract List<int> GetTemporaryAttachmentIDsOfOwner(int userID, int? ownerID);
+
+        protected static Attachment PopulateAttachmentFromIDataReader(System.Data.IDataReader dr)
+        {
+            Attachment attachment = new Attachment(Convert.ToString(dr["StorageProviderName"]), Convert.ToString(dr["FileName"]));
+            attachment.AttachmentID = Convert.ToInt32(dr["AttachmentID"]);
+            attachment.UserID = Convert.ToInt32(dr["UserID"]);
+            attachment.AssociateID = Convert.ToInt32(dr["AssociateID"]);
+            attachment.OwnerID = Convert.ToInt32(dr["OwnerID"]);
+            attachment.ContentType = Convert.ToString(dr["ContentType"]);
+            attachment.ContentSize = Convert.ToInt32(dr["ContentSize"]);
+            attachment.Width = Convert.ToInt32(dr["Width"]);
+            attachment.Height = Convert.ToInt32(dr["Height"]);
+            attachment.IsRemote = Convert.ToBoolean(dr["IsRemote"]);
+            attachment.DateCreated = Convert.ToDateTime(dr["DateCreated"]);
+            return attachment;
+        }
     }
 }

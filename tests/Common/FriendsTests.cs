@@ -16,8 +16,9 @@ namespace SpaceBuilder.Tests.Common
             List<string> raised = new List<string>();
             FriendEventManager manager = (FriendEventManager)typeof(FriendEventManager)
                 .GetMethod("Instance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            FriendEventHandler before = (f, e) => raised.Add("before " + e.State + " " + f.UserID);
-            FriendEventHandler after = (f, e) => raised.Add("after " + e.State + " " + f.FriendID);
+            // Other tests' friendships raise the events too, in parallel.
+            FriendEventHandler before = (f, e) => { if (f.UserID == 6001) raised.Add("before " + e.State + " " + f.FriendUserID); };
+            FriendEventHandler after = (f, e) => { if (f.UserID == 6001) raised.Add("after " + e.State + " " + f.FriendID); };
             manager.BeforeFriendChange += before;
             manager.AfterFriendChange += after;
             try
@@ -33,7 +34,7 @@ namespace SpaceBuilder.Tests.Common
 
             Friend friend = Friends.GetFriend(6001, 6002);
             Friend reverse = Friends.GetFriend(6002, 6001);
-            Assert.Equal(new[] { "before Create 6001", "after Create " + friend.FriendID }, raised);
+            Assert.Equal(new[] { "before Create 6002", "after Create " + friend.FriendID }, raised);
             Assert.True(Friends.IsFriend(6001, 6002) && Friends.IsFriend(6002, 6001));
             Assert.Equal(Friendliness.Friend, reverse.Friendliness);
             Assert.Equal(friend.FriendID, Friends.GetFriend(friend.FriendID, true).FriendID);
