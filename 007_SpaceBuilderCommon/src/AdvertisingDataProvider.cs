@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -76,6 +78,37 @@ namespace SpaceBuilder.Common
         /// A null presentAreaID or allowSystem drops that filter.
         /// </summary>
         public abstract List<string> GetAdvertisingPositionCodes(int? presentAreaID, bool? allowSystem);
+
+        #endregion
+
+        #region helper method
+
+        protected static Advertising PopulateAdvertisingFromIDataReader(IDataReader dr)
+        {
+            Advertising advertising = new Advertising();
+            advertising.AdvertisingID = Convert.ToInt32(dr["AdvertisingID"]);
+            advertising.PresentAreaID = Convert.ToInt32(dr["PresentAreaID"]);
+            advertising.OwnerID = Convert.ToInt32(dr["OwnerID"]);
+            return advertising;
+        }
+
+        /// <summary>
+        /// UseredAdvertisings is the number of advertisements the row's position holds.
+        /// </summary>
+        protected static AdvertisingPosition PopulateAdvertisingPositionFromIDataReader(IDataReader dr)
+        {
+            AdvertisingPosition position = new AdvertisingPosition();
+            position.PositionCode = Convert.ToString(dr["PositionCode"]);
+            position.PresentAreaID = Convert.ToInt32(dr["PresentAreaID"]);
+            position.Width = Convert.ToInt32(dr["Width"]);
+            position.Height = Convert.ToInt32(dr["Height"]);
+            position.Description = Convert.ToString(dr["Description"]);
+            position.Maximum = Convert.ToInt32(dr["Maximum"]);
+            position.AllowSystem = Convert.ToBoolean(dr["AllowSystem"]);
+            position.ImageUrl = Convert.ToString(dr["ImageUrl"]);
+            position.UseredAdvertisings = Convert.ToInt32(dr["UseredAdvertisings"]);
+            return position;
+        }
 
         #endregion
     }
