@@ -30,6 +30,11 @@ namespace SpaceBuilder.Common
             Subject = noticeRecord.Subject;
         }
 
+        /// <summary>
+        /// Set when the record is stored.
+        /// </summary>
+        public int RecordID { get; set; }
+
         public bool IsReaded { get; set; }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -69,6 +71,38 @@ namespace SpaceBuilder.Common
         /// Run by DeleteDelayedNoticeRecordsTask.
         /// </summary>
         public abstract void DeleteDelayedNoticeRecords();
+
+        #endregion
+
+        #region helper method
+
+        protected static NoticeItem PopulateNoticeItemFromIDataReader(IDataReader dr)
+        {
+            NoticeItem item = new NoticeItem();
+            item.ItemID = Convert.ToInt32(dr["ItemID"]);
+            item.ItemKey = Convert.ToString(dr["ItemKey"]);
+            return item;
+        }
+
+        protected static InstationNoticeRecord PopulateInstationNoticeRecordFromIDataReader(IDataReader dr)
+        {
+            InstationNoticeRecord record = new InstationNoticeRecord();
+            record.RecordID = Convert.ToInt32(dr["RecordID"]);
+            record.UserID = Convert.ToInt32(dr["UserID"]);
+            record.Receiver = Convert.ToString(dr["Receiver"]);
+            record.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
+            record.NoticeItemID = Convert.ToInt32(dr["NoticeItemID"]);
+            record.NoticeItemKey = Convert.ToString(dr["NoticeItemKey"]);
+            record.LeadingActorUserID = Convert.ToInt32(dr["LeadingActorUserID"]);
+            record.LeadingActor = Convert.ToString(dr["LeadingActor"]);
+            record.LeadingActorUrl = Convert.ToString(dr["LeadingActorUrl"]);
+            record.RelativeItemID = Convert.ToInt32(dr["RelativeItemID"]);
+            record.RelativeItemName = Convert.ToString(dr["RelativeItemName"]);
+            record.RelativeItemUrl = Convert.ToString(dr["RelativeItemUrl"]);
+            record.Subject = Convert.ToString(dr["Subject"]);
+            record.IsReaded = Convert.ToBoolean(dr["IsReaded"]);
+            return record;
+        }
 
         #endregion
     }
