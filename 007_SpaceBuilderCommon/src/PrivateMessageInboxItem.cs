@@ -8,6 +8,9 @@ namespace SpaceBuilder.Common
     [Serializable]
     public class PrivateMessageInboxItem
     {
+        public PrivateMessageInboxItem()
+        { }
+
         /// <summary>
         /// A new thread in the receiver's inbox, unread.
         /// </summary>

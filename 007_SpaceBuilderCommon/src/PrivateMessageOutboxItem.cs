@@ -8,6 +8,9 @@ namespace SpaceBuilder.Common
     [Serializable]
     public class PrivateMessageOutboxItem
     {
+        public PrivateMessageOutboxItem()
+        { }
+
         /// <summary>
         /// A new thread in the sender's outbox.
         /// </summary>

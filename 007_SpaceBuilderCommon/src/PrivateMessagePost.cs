@@ -11,6 +11,11 @@ namespace SpaceBuilder.Common
         public int PostID { get; set; }
 
         /// <summary>
+        /// The thread replied to.
+        /// </summary>
+        public int ThreadID { get; set; }
+
+        /// <summary>
         /// The replier.
         /// </summary>
         public int UserID { get; set; }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -68,5 +70,72 @@ namespace SpaceBuilder.Common
         public abstract void SetReadFlag(int userID, int threadID, bool isRead);
 
         public abstract void DeletePrivateMessageFromMessageBox(int userID, int threadID, PrivateMessageBoxType boxType);
+
+        #region helper method
+
+        protected static PrivateMessage PopulatePrivateMessageFromIDataReader(IDataReader dr)
+        {
+            PrivateMessage pm = new PrivateMessage();
+            pm.ThreadID = Convert.ToInt32(dr["ThreadID"]);
+            pm.PostID = Convert.ToInt32(dr["PostID"]);
+            pm.SenderUserID = Convert.ToInt32(dr["SenderUserID"]);
+            pm.Sender = Convert.ToString(dr["Sender"]);
+            pm.ReceiverUserID = Convert.ToInt32(dr["ReceiverUserID"]);
+            pm.Receiver = Convert.ToString(dr["Receiver"]);
+            pm.RelativeItemID = Convert.ToInt32(dr["RelativeItemID"]);
+            pm.RelativeItemName = Convert.ToString(dr["RelativeItemName"]);
+            pm.MessageType = (PrivateMessageType)Convert.ToInt32(dr["MessageType"]);
+            pm.IsLocked = Convert.ToBoolean(dr["IsLocked"]);
+            pm.ReplyCount = Convert.ToInt32(dr["ReplyCount"]);
+            pm.PostDate = Convert.ToDateTime(dr["PostDate"]);
+            if (dr["LastRepliedDate"] != DBNull.Value)
+                pm.LastRepliedDate = Convert.ToDateTime(dr["LastRepliedDate"]);
+            pm.Subject = Convert.ToString(dr["Subject"]);
+            pm.Body = Convert.ToString(dr["Body"]);
+            pm.UserHostAddress = Convert.ToString(dr["UserHostAddress"]);
+            pm.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
+            return pm;
+        }
+
+        protected static PrivateMessagePost PopulatePrivateMessagePostFromIDataReader(IDataReader dr)
+        {
+            PrivateMessagePost post = new PrivateMessagePost();
+            post.PostID = Convert.ToInt32(dr["PostID"]);
+            post.ThreadID = Convert.ToInt32(dr["ThreadID"]);
+            post.UserID = Convert.ToInt32(dr["UserID"]);
+            post.Subject = Convert.ToString(dr["Subject"]);
+            post.Body = Convert.ToString(dr["Body"]);
+            post.PostDate = Convert.ToDateTime(dr["PostDate"]);
+            return post;
+        }
+
+        /// <summary>
+        /// A row of a box joined with the thread's most recent post in it.
+        /// </summary>
+        protected static PrivateMessageInboxItem PopulateInboxItemFromIDataReader(IDataReader dr)
+        {
+            PrivateMessageInboxItem item = new PrivateMessageInboxItem();
+            item.ThreadID = Convert.ToInt32(dr["ThreadID"]);
+            item.UserID = Convert.ToInt32(dr["UserID"]);
+            item.IsRead = Convert.ToBoolean(dr["IsRead"]);
+            item.MostRecentPostID = Convert.ToInt32(dr["MostRecentPostID"]);
+            item.MostRecentPostSubject = Convert.ToString(dr["MostRecentPostSubject"]);
+            item.MostRecentPostBody = Convert.ToString(dr["MostRecentPostBody"]);
+            item.MostRecentPostDate = Convert.ToDateTime(dr["MostRecentPostDate"]);
+            return item;
+        }
+
+        protected static PrivateMessageOutboxItem PopulateOutboxItemFromIDataReader(IDataReader dr)
+        {
+            PrivateMessageOutboxItem item = new PrivateMessageOutboxItem();
+            item.ThreadID = Convert.ToInt32(dr["ThreadID"]);
+            item.MostRecentPostID = Convert.ToInt32(dr["MostRecentPostID"]);
+            item.MostRecentPostSubject = Convert.ToString(dr["MostRecentPostSubject"]);
+            item.MostRecentPostBody = Convert.ToString(dr["MostRecentPostBody"]);
+            item.MostRecentPostDate = Convert.ToDateTime(dr["MostRecentPostDate"]);
+            return item;
+        }
+
+        #endregion
     }
 }

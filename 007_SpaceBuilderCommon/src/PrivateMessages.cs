@@ -11,8 +11,10 @@ using SpaceBuilder.DataProviderFactory;
 namespace SpaceBuilder.Common
 {
 	/// <summary>
-	/// Every write calls the provider first and then patches the cached unfiltered inbox or outbox
-	/// block and the unread count in place, so readers see the change without a reload.
+	/// Every write calls the provider and patches the cached unfiltered inbox or outbox block and
+	/// the unread count in place, so readers see the change without a reload. The read flags and
+	/// inbox deletes are stored last, so that a block or count loaded for the patch still counts
+	/// the change.
 	/// </summary>
 	public class PrivateMessages
 	{
@@ -29,11 +31,13 @@ namespace SpaceBuilder.Common
 			// The host address is set before the create call so that it is stored with the
 			// message.
 			pm.UserHostAddress = WebUtils.IPAddress;
+			int noReadCount = GetNoReadCount(pm.ReceiverUserID);
 			PrivateMessageProvider.Instance().CreatePrivateMessage(pm);
 			ServiceEvents.NewPrivateMessage(pm);
-			// The receiver's unread count is raised by one in place of a reload from the provider.
+			// The receiver's unread count, read before the message was stored, is raised by one in
+			// place of a reload from the provider.
 			CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageCountOfNoRead(pm.ReceiverUserID), 
-				(GetNoReadCount(pm.ReceiverUserID) + 1).ToString(),CachingExpirationTypes.UntilMinutesElapsed);
+				(noReadCount + 1).ToString(),CachingExpirationTypes.UntilMinutesElapsed);
 			// Only the unfiltered inbox entry (null type and null read flag) is patched. It is
 			// patched only if it is already cached; a missing block is built by the next read.
 			string key = GetCacheKey_PrivateMessageInbox(pm.ReceiverUserID, null, null);
@@ -279,8 +283,6 @@ namespace SpaceBuilder.Common
 		/// </summary>
 		public static void SetReadFlag(int userID,List<int> threadIDs, bool isRead)
 		{
-			PrivateMessageProvider.Instance().SetReadFlag(userID, threadIDs, isRead);
-			
 			if (threadIDs == null)
 				threadIDs = new List<int>();
 			int noReadCount = GetNoReadCount(userID);
@@ -303,12 +305,11 @@ namespace SpaceBuilder.Common
 			
 			CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageCountOfNoRead(userID), noReadCount.ToString(), CachingExpirationTypes.UntilMinutesElapsed);
 			CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageInbox(userID, null, null), pib, CachingExpirationTypes.UntilDataUpdated);
+			PrivateMessageProvider.Instance().SetReadFlag(userID, threadIDs, isRead);
 		}
 		
 		public static void SetReadFlag(int userID, int threadID, bool isRead)
 		{
-			PrivateMessageProvider.Instance().SetReadFlag(userID, threadID, isRead);
-			
 			BlockPagingData<PrivateMessageInboxItem> pib = GetBlockPagingDataFromInbox(userID, null, null);
 			// The match is on both UserID and ThreadID, and the count is touched only when the
 			// flag really changes.
@@ -327,12 +328,11 @@ namespace SpaceBuilder.Common
 					CachingExpirationTypes.UntilMinutesElapsed);
 			}
 			CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageInbox(userID, null, null), pib, CachingExpirationTypes.UntilDataUpdated);
+			PrivateMessageProvider.Instance().SetReadFlag(userID, threadID, isRead);
 		}		
 		
 		public static void DeletePrivateMessageFromInbox(int userID, int threadID)
 		{
-			PrivateMessageProvider.Instance().DeletePrivateMessageFromMessageBox(userID, threadID, PrivateMessageBoxType.Inbox);
-			
 			BlockPagingData<PrivateMessageInboxItem> pib = GetBlockPagingDataFromInbox(userID, null, null);
 			PrivateMessageInboxItem pmii = pib.GetAll().Find(
 				delegate(PrivateMessageInboxItem n) {return n.ThreadID == threadID; });
@@ -345,6 +345,7 @@ namespace SpaceBuilder.Common
 				delegate(PrivateMessageInboxItem n)	{return n.ThreadID == threadID;});
 			
 			CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageInbox(userID, null, null), pib, CachingExpirationTypes.UntilDataUpdated);
+			PrivateMessageProvider.Instance().DeletePrivateMessageFromMessageBox(userID, threadID, PrivateMessageBoxType.Inbox);
 		}
 		
 		public static void DeletePrivateMessageFromOutbox(int userID, int threadID)
