@@ -7,28 +7,27 @@ namespace SpaceBuilder.Common
     public static class Contacts
     {
         /// <summary>
-        /// user is the viewer and may be null, which is checked as user ID 0; toUser is the profile
-        /// owner and must not be null.
+        /// user is the viewer and may be null (an anonymous visitor); toUser is the profile owner
+        /// and must not be null.
         /// </summary>
         public static Contact ConvertUserToContact(User user, User toUser)
         {
-            int fromUserID = user == null ? 0 : user.UserID;
             Contact contact = new Contact();
             contact.DisplayName = toUser.DisplayName;
             contact.Nickname = toUser.NickName;
             // Each field is copied only if the owner's privacy setting for it lets this viewer see
             // it; otherwise it stays unset.
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Email()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_Email()))
                 contact.PersonEmail = toUser.PublicEmail;
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Mobile()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_Mobile()))
                 contact.Mobile = toUser.Mobile;
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Msn()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_Msn()))
                 contact.MsnIM = toUser.MsnIM;
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_YahooIM()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_YahooIM()))
                 contact.YahooIM = toUser.YahooIM;
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_QQ()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_QQ()))
                 contact.QQIM = toUser.QQIM;
-            if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_Skype()))
+            if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_Skype()))
                 contact.SkypeIM = toUser.SkypeIM;
             contact.Remark = string.Format("from: {0}", SiteSettingsManager.GetSiteSettings().SiteName);
             contact.DateCreated = DateTime.Now;
@@ -39,7 +38,7 @@ namespace SpaceBuilder.Common
             {
                 PersonUser personUser = (PersonUser)toUser;
                 contact.Gender = personUser.Gender;
-                if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_PersonalContactInfo()))
+                if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_PersonalContactInfo()))
                 {
                     contact.HomeTel = personUser.HomeTel;
                     contact.HomeFax = personUser.HomeFax;
@@ -51,7 +50,7 @@ namespace SpaceBuilder.Common
                 Area area = Areas.GetArea(personUser.NowAreaCode, false);
                 if (area != null) contact.PersonArea = Areas.GetArea(personUser.NowAreaCode, false).Name;
                 contact.PersonWebAddress = personUser.PersonalHomepage;
-                if (Privacys.Validate(fromUserID, toUser, PrivacyItemKeys.Instance().UserProfile_BusinessContactInfo()))
+                if (Privacys.Validate(toUser.UserID, user, PrivacyItemKeys.Instance().UserProfile_BusinessContactInfo()))
                 {
                     contact.Title = personUser.Title;
                     contact.CompanyName = personUser.CompanyName;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -91,6 +93,26 @@ namespace SpaceBuilder.Common
         /// The users userID has stopped, keyed by ToUserID.
         /// </summary>
         public abstract Dictionary<int, StopedUser> GetStopedUsers(int userID);
+
+        #endregion
+
+        #region helper method
+
+        protected static PrivacyItem PopulatePrivacyItemFromIDataReader(IDataReader dr)
+        {
+            PrivacyItem item = new PrivacyItem();
+            item.ItemID = Convert.ToInt32(dr["ItemID"]);
+            item.ItemKey = Convert.ToString(dr["ItemKey"]);
+            return item;
+        }
+
+        protected static PrivacyItemSettings PopulatePrivacyItemSettingsFromIDataReader(IDataReader dr)
+        {
+            PrivacyItemSettings settings = new PrivacyItemSettings();
+            settings.ItemKey = Convert.ToString(dr["ItemKey"]);
+            settings.PrivacyDegree = (PrivacyDegree)Convert.ToInt32(dr["PrivacyDegree"]);
+            return settings;
+        }
 
         #endregion
     }

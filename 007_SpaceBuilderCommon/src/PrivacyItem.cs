@@ -9,5 +9,11 @@ namespace SpaceBuilder.Common
     [Serializable]
     public class PrivacyItem
     {
+        public int ItemID { get; set; }
+
+        /// <summary>
+        /// One of the keys in PrivacyItemKeys.
+        /// </summary>
+        public string ItemKey { get; set; }
     }
 }

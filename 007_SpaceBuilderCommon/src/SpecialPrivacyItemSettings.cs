@@ -8,6 +8,9 @@ namespace SpaceBuilder.Common
     [Serializable]
     public class SpecialPrivacyItemSettings
     {
+        public SpecialPrivacyItemSettings()
+        { }
+
         /// <summary>
         /// Derived from the owner's ordinary setting: allowed for Public, for Friend only when
         /// the two are friends, never for Private.
