@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -47,5 +49,32 @@ namespace SpaceBuilder.Common
         /// The rank's grants in one application, keyed by item key.
         /// </summary>
         public abstract PermissionCollection GetPermissionItemRolesInUserRank(int rank, int applicationID);
+
+        #region helper method
+
+        protected static PermissionItem PopulatePermissionItemFromIDataReader(IDataReader dr)
+        {
+            PermissionItem item = new PermissionItem();
+            item.ItemKey = Convert.ToString(dr["ItemKey"]);
+            item.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
+            item.EnabledInUserRole = Convert.ToBoolean(dr["EnabledInUserRole"]);
+            item.EnabledInUserRank = Convert.ToBoolean(dr["EnabledInUserRank"]);
+            item.EnabledPermissionLine = Convert.ToBoolean(dr["EnabledPermissionLine"]);
+            return item;
+        }
+
+        /// <summary>
+        /// A grant row joined with its item's columns.
+        /// </summary>
+        protected static PermissionItemRole PopulatePermissionItemRoleFromIDataReader(IDataReader dr)
+        {
+            PermissionItemRole itemRole = new PermissionItemRole(PopulatePermissionItemFromIDataReader(dr));
+            itemRole.AllowType = (AllowTypes)Convert.ToInt32(dr["AllowType"]);
+            itemRole.AllowedValue = Convert.ToSingle(dr["AllowedValue"]);
+            itemRole.IsLocked = Convert.ToBoolean(dr["IsLocked"]);
+            return itemRole;
+        }
+
+        #endregion
     }
 }

@@ -11,8 +11,14 @@ namespace SpaceBuilder.Common
     {
         public PermissionItemRole(PermissionItem item)
         {
+            ItemKey = item.ItemKey;
             EnabledPermissionLine = item.EnabledPermissionLine;
         }
+
+        /// <summary>
+        /// The key of the granted item.
+        /// </summary>
+        public string ItemKey { get; set; }
 
         public AllowTypes AllowType { get; set; }
 
