@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SpaceBuilder.Common
 {
@@ -69,5 +71,23 @@ namespace SpaceBuilder.Common
         /// instances.
         /// </summary>
         public abstract Dictionary<string, int> GetUsedWidgetIDs(int ownerID, string pageCode, string theme);
+
+        #region helper method
+
+        /// <summary>
+        /// The instance is built from its own copy of the widget's XML.
+        /// </summary>
+        protected static WidgetInstance PopulateWidgetInstanceFromIDataReader(IDataReader dr)
+        {
+            WidgetInstance widgetInstance = new WidgetInstance(Convert.ToString(dr["WidgetXml"]));
+            widgetInstance.InstanceID = Convert.ToInt32(dr["InstanceID"]);
+            widgetInstance.WidgetID = Convert.ToString(dr["WidgetID"]);
+            widgetInstance.OwnerID = Convert.ToInt32(dr["OwnerID"]);
+            widgetInstance.ZoneID = Convert.ToInt32(dr["ZoneID"]);
+            widgetInstance.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
+            return widgetInstance;
+        }
+
+        #endregion
     }
 }

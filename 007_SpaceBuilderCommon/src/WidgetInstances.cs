@@ -58,9 +58,10 @@ namespace SpaceBuilder.Common
 					// its zone.
 					widgetInstance.DisplayOrder = 1;
 
+					// The zone's list is read before the insert, which it must not hold yet.
+					List<WidgetInstance> wis = GetOwnerWidgetInstances(widgetInstance.OwnerID, widgetInstance.ZoneID, true);
 					ThemeDataProvider.Instance().InsertWidgetInstance(widgetInstance);
 					//WidgetInstance中的instanceID在insert后会自动从数据库得到,插入集合以后缓存
-					List<WidgetInstance> wis = GetOwnerWidgetInstances(widgetInstance.OwnerID, widgetInstance.ZoneID, true);
 					wis.Insert(0, widgetInstance);
 					CacheRepository.AddOrReplace(GetCache_WidgetInstances(widgetInstance.OwnerID, widgetInstance.ZoneID),
 						wis, CachingExpirationTypes.UntilCollectionChanged);
@@ -88,6 +89,7 @@ namespace SpaceBuilder.Common
 			if (instanceDelete != null)
 			{
 				ThemeDataProvider.Instance().DeleteWidgetInstance(instanceID);
+				CacheRepository.Remove(GetCache_WidgetInstance(instanceID));
 				//cached data
 				List<WidgetInstance> wis = GetOwnerWidgetInstances(instanceDelete.OwnerID, instanceDelete.ZoneID, true);
 				//remove from cached data
@@ -143,8 +145,6 @@ namespace SpaceBuilder.Common
             WidgetInstance instanceMove = GetWidgetInstance(instanceID,true);
 			if (instanceMove != null)
 			{
-				ThemeDataProvider.Instance().MoveWidgetInstance(instanceID, toZoneID, toBeforeInstanceID);
-				
 				//remove from original position
 				List<WidgetInstance> wis = GetOwnerWidgetInstances(instanceMove.OwnerID, instanceMove.ZoneID, true);
 				wis.RemoveAll(
@@ -173,6 +173,9 @@ namespace SpaceBuilder.Common
 				wis.Insert(toBeforeWidgetInstanceIndex, instanceMove);
 				CacheRepository.AddOrReplace(GetCache_WidgetInstances(instanceMove.OwnerID, toZoneID),
 					wis, CachingExpirationTypes.UntilCollectionChanged);
+
+				// Stored last, so that the zone lists loaded above do not hold the move yet.
+				ThemeDataProvider.Instance().MoveWidgetInstance(instanceID, toZoneID, toBeforeInstanceID);
 			}
         }
 
