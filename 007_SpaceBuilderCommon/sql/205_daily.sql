@@ -1,20 +1,6 @@
 -- The daily jobs and the administration's counts, as ServiceDataProvider (SqlServiceDataProvider)
 -- runs them.
 
--- The columns of the private messages' tables that the counts read, for a schema without them;
--- where their own file (loaded before this one) made the tables, these are skipped.
-CREATE TABLE IF NOT EXISTS spb_PrivateMessages (
-    ThreadID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    MessageType INT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE IF NOT EXISTS spb_PrivateMessageInbox (
-    UserID INT NOT NULL,
-    ThreadID INT NOT NULL,
-    IsRead BOOLEAN NOT NULL DEFAULT 0,
-    PRIMARY KEY (UserID, ThreadID)
-);
-
 DELIMITER $$
 
 DROP PROCEDURE IF EXISTS spb_Users_UpdateModeratedStatus $$

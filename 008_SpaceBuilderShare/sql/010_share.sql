@@ -307,11 +307,3 @@ BEGIN
 END $$
 
 DELIMITER ;
-
--- The friendships that the friends' shares listing joins (spb_Friends: UserID has FriendUserID as a
--- friend). The table is 007's; this creates it only when 007's schema does not.
-CREATE TABLE IF NOT EXISTS spb_Friends (
-    UserID INT NOT NULL,
-    FriendUserID INT NOT NULL,
-    PRIMARY KEY (UserID, FriendUserID)
-);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using SpaceBuilder.Caching;
 using SpaceBuilder.Common;
 using Xunit;
 
@@ -82,11 +81,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(new[] { shown.ActivityID }, Activities.GetTopUserActivities(actor, null, null, 10, true).Select(a => a.ActivityID));
             Assert.Equal("<a>new photo</a>", ActivityDataProvider.Instance().GetUserActivity(shown.ActivityID).Subject);
 
-            // The favorites' own provider keeps spb_UsersFavorites; the row is stored here directly.
-            Database.Execute("create table if not exists spb_UsersFavorites (FavoriteID int auto_increment primary key, UserID int not null, ItemID int not null, " +
-                "DisplayName varchar(64) not null, PrivacyStatus int not null, DateCreated datetime(3) not null, PropertyNames text null, PropertyValues text null)");
-            Database.Execute("insert into spb_UsersFavorites (UserID, ItemID, DisplayName, PrivacyStatus, DateCreated) values (@Fan, @Actor, 'feed5010', 30, now(3))",
-                new SqlParameter("@Fan", fan), new SqlParameter("@Actor", actor));
+            FavoriteDataProvider.Instance().CreateUpdateFavorite("spb", "Users", new Favorite { UserID = fan, ItemID = actor, DisplayName = "feed5010", PrivacyStatus = PrivacyStatuses.Public }, DataProviderAction.Create);
             Assert.Equal(new[] { shown.ActivityID }, Activities.GetTopFavoriteActivities(fan, 112, 10).Select(a => a.ActivityID));
         }
 
@@ -95,9 +90,8 @@ namespace SpaceBuilder.Tests.Common
         {
             int actor = 5020, plain = 5021, ignoring = 5022, notReceiving = 5023;
             User actorUser = Users.GetUser(Database.StoreUser(actor, "actor5020"), true);
-            // The friendships belong to the friends' provider; the actor's friend list is put in its cache here.
-            CacheRepository.Add("AllSimpleFriends::U-" + actor, new List<int> { plain, ignoring, notReceiving }
-                .Select(id => new SimpleFriend { UserID = actor, FriendUserID = id }).ToList(), CachingExpirationTypes.RelativelyStatic);
+            foreach (int friend in new[] { plain, ignoring, notReceiving })
+                Friends.CreateFriend(actor, Database.StoreUser(friend, "friend" + friend));
             UserActivitySettings ignores = new UserActivitySettings { UserID = ignoring };
             ignores.IgnoredFriendUsersForReceiveActivities[actor] = "actor5020";
             ActivityDataProvider.Instance().UpdateUserActivitySettingss(ignores);

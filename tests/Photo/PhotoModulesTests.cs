@@ -77,7 +77,7 @@ namespace SpaceBuilder.Tests.Photo
             Assert.Single(Activities.GetUserActivities(8081, ApplicationIDs.Instance().Photo(), null, 1, true).Records);
         }
 
-        [Fact(Skip = "needs the in-site notices, notice items and their provider of issue 6")]
+        [Fact]
         public void CommentsAndMarksNotifyTheOwnerAndTheMarkedMember()
         {
             Database.StoreUser(8085, "owner8085");
@@ -91,7 +91,7 @@ namespace SpaceBuilder.Tests.Photo
             Assert.Contains(InstationNotices.GetInstationNoticeRecords(1, 8086).Records, n => n.RelativeItemID == photo.ThreadID && n.LeadingActorUserID == 8085);
         }
 
-        [Fact(Skip = "needs the friendships of issue 6 (spb_Friends)")]
+        [Fact]
         public void AMembersFriendsAlbumsAreListed()
         {
             Database.StoreUser(8090, "member8090");
