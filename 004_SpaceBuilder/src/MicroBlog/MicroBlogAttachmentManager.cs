@@ -6,14 +6,13 @@ using SpaceBuilder.Utils;
 namespace SpaceBuilder.MicroBlog
 {
     /// <summary>
-    /// The photos of posts. Their records are kept by the "MicroBlogAttachmentDataProvider" of
-    /// SPBConfig providers, their files in the storage "MicroBlogAttachmentStorage"; a photo's
+    /// The photos of posts. Their records are the "MicroBlog" application's rows of the attachment
+    /// provider, their files lie in the storage "MicroBlogAttachmentStorage"; a photo's
     /// thumbnail is the copy "{name}-thumbnail{extension}" beside it.
     /// </summary>
     public class MicroBlogAttachmentManager : AttachmentManager
     {
         private static readonly MicroBlogAttachmentManager instance = new MicroBlogAttachmentManager();
-        private AttachmentDataProvider dataProvider = null;
         private AttachmentSettings settings = null;
 
         private MicroBlogAttachmentManager()
@@ -27,12 +26,7 @@ namespace SpaceBuilder.MicroBlog
 
         public override AttachmentDataProvider DataProvider
         {
-            get
-            {
-                if (dataProvider == null)
-                    dataProvider = (AttachmentDataProvider)DataProviders.CreateInstance(SPBConfig.Instance().Providers["MicroBlogAttachmentDataProvider"]);
-                return dataProvider;
-            }
+            get { return AttachmentDataProvider.Instance("MicroBlog"); }
         }
 
         public override string StorageProviderName
