@@ -165,9 +165,9 @@ namespace SpaceBuilder.Common
                 CacheRepository.Add(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
 
                 // Reads the ID list in real time before appending the new ID, so a stale list is
-                // not written back.
+                // not written back; a list read from the database holds the new ID already.
                 List<int> attachmentIDs = GetAttachmentIDs(attachment.AssociateID, true);
-                attachmentIDs.Add(attachment.AttachmentID);
+                if (!attachmentIDs.Contains(attachment.AttachmentID)) attachmentIDs.Add(attachment.AttachmentID);
                 CacheRepository.AddOrReplace(GetCacheKey_AttachmentsOfAssociateID(attachment.AssociateID), attachmentIDs, CachingExpirationTypes.UntilOriginalDataChange);
             }
         }
