@@ -9,6 +9,9 @@ trap '"$ROOT/scripts/site.sh" stop; "$ROOT/scripts/db.sh" stop' EXIT
 "$ROOT/scripts/db.sh" start
 "$ROOT/scripts/site.sh" start
 export SITE_URL
+# Outside ASP.NET the tests' site root is tests/bin: its Uploads are the running site's, so that
+# files stored by a test are the ones the site's services see; both start empty, as the database.
+rm -rf "$ROOT/web/Uploads" "$ROOT/tests/bin/Uploads" && mkdir -p "$ROOT/web/Uploads" && ln -s "$ROOT/web/Uploads" "$ROOT/tests/bin/Uploads"
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
 mono "$runner" "$ROOT/tests/bin/SpaceBuilder.Tests.dll" -noshadow -xml "$RUN/tests.xml" || status=$?
