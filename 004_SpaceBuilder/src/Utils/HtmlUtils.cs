@@ -21,13 +21,7 @@ namespace SpaceBuilder.Utils
         /// </summary>
         public static string TrimHtml(string html, int maxLength)
         {
-            if (string.IsNullOrEmpty(html))
-                return string.Empty;
-
-            string text = HttpUtility.HtmlDecode(HtmlScrubber.Clean(html, true, false)).Trim();
-            if (text.Length <= maxLength)
-                return text;
-            return text.Substring(0, maxLength) + "...";
+            return StringUtils.Trim(HttpUtility.HtmlDecode(StripAllTags(html)).Trim(), maxLength, "...");
         }
     }
 }
