@@ -40,7 +40,7 @@ namespace SpaceBuilder.Managers
                 if (settings == null)
                 {
                     XElement element = XElement.Load(WebUtils.GetPhysicalFilePath("~/Config/Applications/Blog.config", true)).Element("attachmentSettings");
-                    settings = element == null ? new BlogAttachmentSettings() : Serializer.ConvertToObject<BlogAttachmentSettings>(element.ToString());
+                    settings = Serializer.ConvertToObject<BlogAttachmentSettings>(element) ?? new BlogAttachmentSettings();
                 }
                 return settings;
             }

@@ -39,7 +39,7 @@ namespace SpaceBuilder.Common
                 if (settings == null)
                 {
                     XElement element = XElement.Load(WebUtils.GetPhysicalFilePath("~/Config/Applications/Forum.config", true)).Element("attachmentSettings");
-                    settings = element == null ? new ForumAttachmentSettings() : Serializer.ConvertToObject<ForumAttachmentSettings>(element.ToString());
+                    settings = Serializer.ConvertToObject<ForumAttachmentSettings>(element) ?? new ForumAttachmentSettings();
                 }
                 return settings;
             }

@@ -39,7 +39,7 @@ namespace SpaceBuilder.Common
                 if (settings == null)
                 {
                     XElement element = XElement.Load(WebUtils.GetPhysicalFilePath("~/Config/Applications/News.config", true)).Element("attachmentSettings");
-                    settings = element == null ? new NewsAttachmentSettings() : Serializer.ConvertToObject<NewsAttachmentSettings>(element.ToString());
+                    settings = Serializer.ConvertToObject<NewsAttachmentSettings>(element) ?? new NewsAttachmentSettings();
                 }
                 return settings;
             }

@@ -41,7 +41,7 @@ namespace SpaceBuilder.MicroBlog
                 if (settings == null)
                 {
                     XElement element = ApplicationConfigurations.Instance().GetConfig("MicroBlog").ApplicationElement.Element("attachmentSettings");
-                    settings = element == null ? new MicroBlogAttachmentSettings() : Serializer.ConvertToObject<MicroBlogAttachmentSettings>(element.ToString());
+                    settings = Serializer.ConvertToObject<MicroBlogAttachmentSettings>(element) ?? new MicroBlogAttachmentSettings();
                 }
                 return settings;
             }
