@@ -47,7 +47,6 @@ CREATE TABLE IF NOT EXISTS spb_VoteRecords (
     UserID INT NOT NULL,
     UserDisplayName VARCHAR(256) NOT NULL DEFAULT '',
     IsAnonymousVote BOOLEAN NOT NULL DEFAULT 0,
-    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
     KEY IX_spb_VoteRecords_ThreadID (ThreadID),
     KEY IX_spb_VoteRecords_OptionID (OptionID)
 );
