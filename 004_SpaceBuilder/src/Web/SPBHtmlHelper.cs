@@ -46,10 +46,7 @@ namespace SpaceBuilder.Web
         /// </summary>
         public string UserDisplayNameLink(User user, bool enableNavigate)
         {
-            string displayName = HttpUtility.HtmlEncode(user.DisplayName);
-            if (!enableNavigate)
-                return displayName;
-            return string.Format("<a href=\"{0}\">{1}</a>", WebUtils.ResolveUrl("~/" + user.UserName), displayName);
+            return UserDisplayNameLink(user.UserID, user.DisplayName, enableNavigate);
         }
 
         /// <summary>
