@@ -11,37 +11,28 @@ namespace SpaceBuilder.Vote
     {
         public static void BeforeVoteCommentChange(VoteComment comment, VoteThread thread, ObjectState state)
         {
-            try
-            {
-                VoteEventManager.Instance().ExecuteBeforeVoteCommentChangeEvents(comment, thread, state);
-            }
-            catch (Exception ex)
-            {
-                LoggerFactory.GetLogger().Error("An event raised before a vote comment changed failed", ex);
-            }
+            Raise(() => VoteEventManager.Instance().ExecuteBeforeVoteCommentChangeEvents(comment, thread, state), "An event raised before a vote comment changed failed");
         }
 
         public static void AfterVoteCommentChange(VoteComment comment, VoteThread thread, ObjectState state)
         {
-            try
-            {
-                VoteEventManager.Instance().ExecuteAfterVoteCommentChangeEvents(comment, thread, state);
-            }
-            catch (Exception ex)
-            {
-                LoggerFactory.GetLogger().Error("An event raised after a vote comment changed failed", ex);
-            }
+            Raise(() => VoteEventManager.Instance().ExecuteAfterVoteCommentChangeEvents(comment, thread, state), "An event raised after a vote comment changed failed");
         }
 
         public static void AfterPointChangeOfVoteComment(VoteComment comment, ObjectState state, UserPointDirection userPointDirection)
         {
+            Raise(() => VoteEventManager.Instance().ExecutePointChangeOfVoteCommentEvents(comment, state, userPointDirection), "An event raised after the points of a vote comment changed failed");
+        }
+
+        private static void Raise(Action execute, string failure)
+        {
             try
             {
-                VoteEventManager.Instance().ExecutePointChangeOfVoteCommentEvents(comment, state, userPointDirection);
+                execute();
             }
             catch (Exception ex)
             {
-                LoggerFactory.GetLogger().Error("An event raised after the points of a vote comment changed failed", ex);
+                LoggerFactory.GetLogger().Error(failure, ex);
             }
         }
     }
