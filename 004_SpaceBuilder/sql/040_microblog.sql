@@ -35,7 +35,6 @@ CREATE TABLE IF NOT EXISTS spb_ShortUrls (
     MediaType INT NOT NULL DEFAULT 0,
     ThumbnailUrl VARCHAR(2048) NOT NULL DEFAULT '',
     PlayUrl VARCHAR(2048) NOT NULL DEFAULT '',
-    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
     KEY IX_spb_ShortUrls_URL (URL(255))
 );
 
@@ -75,7 +74,7 @@ BEGIN
         INSERT INTO spb_ShortUrls (Alias, URL, MediaType, ThumbnailUrl, PlayUrl)
         VALUES (`@Alias`, `@URL`, `@MediaType`, IFNULL(`@ThumbnailUrl`, ''), IFNULL(`@PlayUrl`, ''));
     END IF;
-    SELECT * FROM spb_ShortUrls WHERE URL = `@URL` ORDER BY DateCreated LIMIT 1;
+    SELECT * FROM spb_ShortUrls WHERE URL = `@URL`;
 END $$
 
 DELIMITER ;
