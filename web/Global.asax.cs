@@ -1,5 +1,7 @@
 using System;
 using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
 using SpaceBuilder.Common;
 using SpaceBuilder.Tasks;
 
@@ -11,13 +13,25 @@ namespace SpaceBuilder.Web
     public class Global : HttpApplication
     {
         /// <summary>
-        /// Reads the site's configuration and starts the scheduled tasks and counters it lists.
+        /// Reads the site's configuration, registers its routes and starts the scheduled tasks and
+        /// counters it lists.
         /// </summary>
         protected void Application_Start(object sender, EventArgs e)
         {
             SPBConfig.Instance();
-            SpaceBuilder.MicroBlog.MicroBlogRoutes.RegisterRoutes(System.Web.Routing.RouteTable.Routes);
+            RegisterRoutes(RouteTable.Routes);
             Scheduler.Start();
+        }
+
+        /// <summary>
+        /// The routes that the site's URL code names: the micro-blog's, the channel's photo search,
+        /// and the controllers' actions.
+        /// </summary>
+        public static void RegisterRoutes(RouteCollection routes)
+        {
+            SpaceBuilder.MicroBlog.MicroBlogRoutes.RegisterRoutes(routes);
+            routes.MapRoute("Channel_Photo_Search", "ChannelPhoto/Search", new { controller = "ChannelPhoto", action = "Search" });
+            routes.MapRoute("Default", "{controller}/{action}");
         }
 
         protected void Application_End(object sender, EventArgs e)

@@ -1,12 +1,12 @@
 using System.Security.Principal;
 using System.Threading;
 using System.Web.Routing;
-using SpaceBuilder.MicroBlog;
+using SpaceBuilder.Web;
 
 namespace SpaceBuilder.Tests.MicroBlog
 {
     /// <summary>
-    /// What the site does at its start for the micro-blog, once per test run; and signing in.
+    /// What the site does at its start for its URLs (its routes), once per test run; and signing in.
     /// </summary>
     public static class MicroBlogSite
     {
@@ -17,7 +17,7 @@ namespace SpaceBuilder.Tests.MicroBlog
             lock (lockObject)
             {
                 if (RouteTable.Routes["MicroBlogDomain_Home"] == null)
-                    MicroBlogRoutes.RegisterRoutes(RouteTable.Routes);
+                    Global.RegisterRoutes(RouteTable.Routes);
             }
         }
 
