@@ -45,11 +45,6 @@ namespace SpaceBuilder.Photo
             Raise(() => PhotoEventManager.Instance().ExecutePointChangeOfPhotoCommentEvents(photoComment, state, userPointDirection), "AfterPointChangeOfPhotoComment");
         }
 
-        public static void BeforeTagUserInPhotoChange(TagUserInPhoto tagUserInPhoto, ObjectState state)
-        {
-            Raise(() => PhotoEventManager.Instance().ExecuteBeforeTagUserInPhotoChangeEvents(tagUserInPhoto, state), "BeforeTagUserInPhotoChange");
-        }
-
         public static void AfterTagUserInPhotoChange(TagUserInPhoto tagUserInPhoto, ObjectState state)
         {
             Raise(() => PhotoEventManager.Instance().ExecuteAfterTagUserInPhotoChangeEvents(tagUserInPhoto, state), "AfterTagUserInPhotoChange");

@@ -25,11 +25,7 @@ namespace SpaceBuilder.Photo
             {
                 thread = PhotoDataProvider.Instance().GetPhoto(threadID);
                 if (thread != null)
-                {
                     thread.Attachment.AssociateID = thread.OwnerUserID;
-                    thread.Attachment.OwnerID = thread.OwnerUserID;
-                    thread.Attachment.UserID = thread.OwnerUserID;
-                }
                 CacheRepository.Add(cacheKey, thread, CachingExpirationTypes.UsualSingleObject);
             }
 
