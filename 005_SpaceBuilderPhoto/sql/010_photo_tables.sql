@@ -84,7 +84,6 @@ CREATE TABLE IF NOT EXISTS spb_PhotoRatings (
     UserID INT NOT NULL,
     Rate INT NOT NULL,
     Author VARCHAR(64) NOT NULL DEFAULT '',
-    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
     PRIMARY KEY (ThreadID, UserID)
 );
 
@@ -106,7 +105,6 @@ CREATE TABLE IF NOT EXISTS spb_TagUsersInPhotos (
     AreaY INT NOT NULL DEFAULT 0,
     AreaWidth INT NOT NULL DEFAULT 0,
     AreaHeight INT NOT NULL DEFAULT 0,
-    DateCreated DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3),
     KEY IX_spb_TagUsersInPhotos_ThreadID (ThreadID)
 );
 

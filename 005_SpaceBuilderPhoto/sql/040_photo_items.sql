@@ -69,7 +69,7 @@ DROP PROCEDURE IF EXISTS spb_PhotoRating_Rate $$
 CREATE PROCEDURE spb_PhotoRating_Rate(IN `@Author` VARCHAR(64), IN `@ThreadID` INT, IN `@Rate` INT, IN `@UserID` INT)
 BEGIN
     INSERT INTO spb_PhotoRatings (ThreadID, UserID, Rate, Author) VALUES (`@ThreadID`, `@UserID`, `@Rate`, IFNULL(`@Author`, ''))
-    ON DUPLICATE KEY UPDATE Rate = `@Rate`, Author = IFNULL(`@Author`, ''), DateCreated = NOW(3);
+    ON DUPLICATE KEY UPDATE Rate = `@Rate`, Author = IFNULL(`@Author`, '');
     UPDATE spb_Photos SET RatingSum = (SELECT SUM(Rate) FROM spb_PhotoRatings WHERE ThreadID = `@ThreadID`),
         TotalRatings = (SELECT COUNT(*) FROM spb_PhotoRatings WHERE ThreadID = `@ThreadID`)
     WHERE ThreadID = `@ThreadID`;
