@@ -153,9 +153,6 @@ BEGIN
     ELSE
         SELECT UserID, COALESCE(NULLIF(CommonName, ''), NULLIF(Nickname, ''), UserName) INTO v_ToUserID, v_ToAuthor
         FROM spb_Users WHERE UserName = `@ReassignUserName`;
-        IF v_ToUserID IS NULL THEN
-            SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'The member to reassign the photos to does not exist.';
-        END IF;
         UPDATE spb_Photos SET OwnerUserID = v_ToUserID, Author = v_ToAuthor WHERE OwnerUserID = `@UserID`;
         UPDATE spb_PhotoComments SET OwnerUserID = v_ToUserID WHERE OwnerUserID = `@UserID`;
         UPDATE spb_PhotoComments SET UserID = v_ToUserID, Author = v_ToAuthor WHERE UserID = `@UserID`;
