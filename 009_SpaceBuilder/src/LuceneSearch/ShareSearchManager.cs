@@ -80,9 +80,6 @@ namespace SpaceBuilder.LuceneSearch
 
         protected override Document ConvertObjToDocument(ShareThread thread)
         {
-            if (thread == null)
-                return null;
-
             Document doc = new Document();
             doc.Add(new Field(ShareIndexFields.ThreadID, thread.ThreadID.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
             doc.Add(new Field(ShareIndexFields.UserID, thread.UserID.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
