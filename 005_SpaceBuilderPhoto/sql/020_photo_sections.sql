@@ -17,7 +17,7 @@ BEGIN
             IsActive = `@IsActive`, EnableSearch = `@EnableSearch`, PropertyNames = `@PropertyNames`, PropertyValues = `@PropertyValues`
         WHERE OwnerUserID = `@OwnerUserID`;
     ELSEIF `@Action` = 2 THEN
-        CALL spb_Photos_DeleteByOwner(`@OwnerUserID`);
+        CALL spb_Photos_DeleteWhere(`@OwnerUserID`, NULL);
         DELETE FROM spb_PhotoSections WHERE OwnerUserID = `@OwnerUserID`;
     END IF;
 END $$

@@ -48,10 +48,12 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Photos_DeleteWhere $$
--- Deletes the photos that @Filter (a condition on spb_Photos) picks, with everything that hangs on them.
-CREATE PROCEDURE spb_Photos_DeleteWhere(IN v_Filter VARCHAR(512))
+-- Deletes the photos of v_OwnerUserID, or the photo v_ThreadID (the other one NULL), with everything
+-- that hangs on them.
+CREATE PROCEDURE spb_Photos_DeleteWhere(IN v_OwnerUserID INT, IN v_ThreadID INT)
 BEGIN
-    EXECUTE IMMEDIATE CONCAT('CREATE OR REPLACE TEMPORARY TABLE spb_DeletedPhotos SELECT ThreadID, UserCategoryID FROM spb_Photos WHERE ', v_Filter);
+    CREATE OR REPLACE TEMPORARY TABLE spb_DeletedPhotos SELECT ThreadID, UserCategoryID FROM spb_Photos
+    WHERE OwnerUserID = v_OwnerUserID OR ThreadID = v_ThreadID;
     DELETE FROM spb_PhotoComments WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
     DELETE FROM spb_PhotoRatings WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
     DELETE FROM spb_PhotoMetaData WHERE ThreadID IN (SELECT ThreadID FROM spb_DeletedPhotos);
@@ -63,17 +65,11 @@ BEGIN
     DROP TEMPORARY TABLE spb_DeletedPhotos;
 END $$
 
-DROP PROCEDURE IF EXISTS spb_Photos_DeleteByOwner $$
-CREATE PROCEDURE spb_Photos_DeleteByOwner(IN v_OwnerUserID INT)
-BEGIN
-    CALL spb_Photos_DeleteWhere(CONCAT('OwnerUserID = ', v_OwnerUserID));
-END $$
-
 DROP PROCEDURE IF EXISTS spb_Photo_Delete $$
 CREATE PROCEDURE spb_Photo_Delete(IN `@ThreadID` INT)
 BEGIN
     DECLARE v_OwnerUserID INT DEFAULT (SELECT OwnerUserID FROM spb_Photos WHERE ThreadID = `@ThreadID`);
-    CALL spb_Photos_DeleteWhere(CONCAT('ThreadID = ', `@ThreadID`));
+    CALL spb_Photos_DeleteWhere(NULL, `@ThreadID`);
     CALL spb_PhotoSection_ResetStatistics(v_OwnerUserID);
 END $$
 
@@ -148,7 +144,7 @@ BEGIN
     DECLARE v_ToUserID INT DEFAULT NULL;
     DECLARE v_ToAuthor VARCHAR(64);
     IF IFNULL(`@ReassignUserName`, '') = '' THEN
-        CALL spb_Photos_DeleteByOwner(`@UserID`);
+        CALL spb_Photos_DeleteWhere(`@UserID`, NULL);
         DELETE FROM spb_PhotoComments WHERE UserID = `@UserID`;
     ELSE
         SELECT UserID, COALESCE(NULLIF(CommonName, ''), NULLIF(Nickname, ''), UserName) INTO v_ToUserID, v_ToAuthor
