@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using SpaceBuilder.Common;
-using SpaceBuilder.Tasks;
 using Xunit;
 
 namespace SpaceBuilder.Tests.Common
@@ -61,10 +59,8 @@ namespace SpaceBuilder.Tests.Common
             Notify(6083, "old");
             Notify(6083, "new");
             Database.Execute("update spb_InstationNoticeRecords set DateCreated = now() - interval 31 day where UserID = 6083 and Subject = 'old'");
-            XElement node = SPBConfig.Instance().XmlRootElement.Element("tasks").Elements("task")
-                .Single(t => t.Attribute("type").Value.StartsWith("SpaceBuilder.Common.DeleteDelayedNoticeRecordsTask,"));
 
-            ((TaskBase)System.Activator.CreateInstance(System.Type.GetType(node.Attribute("type").Value, true))).ExecuteTask(node);
+            ConfiguredJobs.Run("DeleteDelayedNoticeRecords");
 
             Assert.Equal(new[] { "new" }, NoticeDataProvider.Instance().GetInstationNoticeRecords(100, 10, 1, 6083).GetAll().Select(r => r.Subject));
         }
