@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Web.Hosting;
 using System.Xml.Linq;
 using SpaceBuilder.Caching;
 
@@ -86,7 +84,7 @@ namespace SpaceBuilder.Common
             if (themes == null)
             {
                 themes = new List<Theme>();
-                string themesPath = MapPath("~/Themes");
+                string themesPath = SPBConfig.MapPath("~/Themes");
                 if (Directory.Exists(themesPath))
                 {
                     foreach (string fileName in Directory.GetFiles(themesPath, "Theme.config", SearchOption.AllDirectories))
@@ -125,17 +123,6 @@ namespace SpaceBuilder.Common
                 }
             }
             return theme;
-        }
-
-        /// <summary>
-        /// The physical path of a path under the site root ("~/..."): through the hosting
-        /// environment inside ASP.NET, else under the AppDomain's base directory.
-        /// </summary>
-        internal static string MapPath(string virtualPath)
-        {
-            if (HostingEnvironment.IsHosted)
-                return HostingEnvironment.MapPath(virtualPath);
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, virtualPath.TrimStart('~', '/'));
         }
 
         private static readonly string CacheKey_Themes = "Themes";

@@ -30,7 +30,7 @@ namespace SpaceBuilder.Common
             if (widgets == null)
             {
                 widgets = new Dictionary<string, Widget>();
-                string widgetsPath = Themes.MapPath("~/Themes/Widgets");
+                string widgetsPath = SPBConfig.MapPath("~/Themes/Widgets");
                 if (Directory.Exists(widgetsPath))
                 {
                     foreach (string fileName in Directory.GetFiles(widgetsPath, "*.xml"))
