@@ -1,12 +1,11 @@
-using System;
 using System.Collections.Generic;
 using SpaceBuilder.Caching;
 
 namespace SpaceBuilder.Common
 {
     /// <summary>
-    /// Manager of the members' favorites of one kind of item, kept in the tables named from the
-    /// database prefix and the table keyword of its key.
+    /// Manager of the members' favorites of one kind of item, kept in the table spb_{key}Favorites
+    /// (see FavoriteItemKeys).
     /// </summary>
     public class FavoriteManager
     {
@@ -19,8 +18,7 @@ namespace SpaceBuilder.Common
         private static readonly int MaxRecords = 10000;
 
         /// <summary>
-        /// One manager per key. The key has the form "tableKeyword[,applicationID]"; the
-        /// application's DatabasePrefix, when configured, replaces the "spb" prefix.
+        /// One manager per key; the key is the keyword of the favorites' table.
         /// </summary>
         public static FavoriteManager Instance(string favoriteItemKey)
         {
@@ -35,29 +33,12 @@ namespace SpaceBuilder.Common
             }
         }
 
-        private string favoriteItemKey;
         private string databasePrefix = "spb";
-        private string tableKeyword;
+        private string favoriteItemKey;
 
         private FavoriteManager(string favoriteItemKey)
         {
             this.favoriteItemKey = favoriteItemKey;
-            string[] details = favoriteItemKey.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            if (details.Length < 1)
-                throw new Exception(favoriteItemKey + " does not implement favoriteItemKey or is not configured correctly");
-
-            this.tableKeyword = details[0];
-            if (details.Length == 2)
-            {
-                int applicationID = -1;
-                int.TryParse(details[1], out applicationID);
-                if (applicationID > 0)
-                {
-                    Application app = Applications.GetApplication(applicationID);
-                    if (app != null && app.Configuration != null)
-                        this.databasePrefix = app.Configuration.DatabasePrefix;
-                }
-            }
         }
 
         /// <summary>
@@ -70,7 +51,7 @@ namespace SpaceBuilder.Common
             List<int> favoriteIDs = CacheRepository.Get(cacheKey, false) as List<int>;
             if (favoriteIDs == null)
             {
-                favoriteIDs = FavoriteDataProvider.Instance().GetFavorites(databasePrefix, tableKeyword, MaxRecords, MaxRecords, 1, userID, null, null).GetAll();
+                favoriteIDs = FavoriteDataProvider.Instance().GetFavorites(databasePrefix, favoriteItemKey, MaxRecords, MaxRecords, 1, userID, null, null).GetAll();
                 CacheRepository.Add(cacheKey, favoriteIDs, CachingExpirationTypes.UsualObjectCollection);
             }
 
@@ -90,7 +71,7 @@ namespace SpaceBuilder.Common
             Favorite favorite = CacheRepository.Get(cacheKey, false) as Favorite;
             if (favorite == null)
             {
-                favorite = FavoriteDataProvider.Instance().GetFavorite(databasePrefix, tableKeyword, favoriteID);
+                favorite = FavoriteDataProvider.Instance().GetFavorite(databasePrefix, favoriteItemKey, favoriteID);
                 CacheRepository.Add(cacheKey, favorite, CachingExpirationTypes.UsualSingleObject);
             }
             return favorite == null ? null : favorite.IsDeletedInDataBase ? null : favorite;
