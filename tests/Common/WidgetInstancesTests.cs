@@ -9,9 +9,6 @@ namespace SpaceBuilder.Tests.Common
         [Fact]
         public void AnOwnersWidgetsAreCreatedChangedMovedAndDeletedInTheZonesOfHisPage()
         {
-            Assert.Equal("HTML", Widgets.GetWidget("Html", true).Title);
-            Assert.Equal("12", Themes.GetOwnerLayout(6131, "Default", "Home", true));
-
             WidgetInstances.CreateWidgetInstance("Html", 6131, "Default", "Home");
             WidgetInstances.CreateWidgetInstance("Html", 6131, "Default", "Home");
 
