@@ -205,13 +205,10 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// One call per thread over one open connection; a null list sets nothing.
+        /// One call per thread over one open connection.
         /// </summary>
         public override void SetReadFlag(int userID, List<int> threadIDs, bool isRead)
         {
-            if (threadIDs == null)
-                return;
-
             using (SqlConnection cn = GetWritableConnection())
             {
                 SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_PrivateMessageInbox_SetReadFlag", cn);
