@@ -11,28 +11,13 @@ namespace SpaceBuilder.Common
     [Serializable]
     public class ApplicationConfiguration
     {
-        private string databasePrefix = "spb";
-        private int cacheablePageCount = 5;
-        private int secondaryMaxRecords = 1000;
-        private int primaryMaxRecords = 5000;
-
         public ApplicationConfiguration(XElement xElement)
         {
             ApplicationElement = xElement;
-            if (xElement != null)
-            {
-                XAttribute attr = xElement.Attribute("databasePrefix");
-                if (attr != null) databasePrefix = attr.Value;
-
-                attr = xElement.Attribute("cacheablePageCount");
-                if (attr != null) cacheablePageCount = int.Parse(attr.Value);
-
-                attr = xElement.Attribute("secondaryMaxRecords");
-                if (attr != null) secondaryMaxRecords = int.Parse(attr.Value);
-
-                attr = xElement.Attribute("primaryMaxRecords");
-                if (attr != null) primaryMaxRecords = int.Parse(attr.Value);
-            }
+            DatabasePrefix = SPBConfig.GetString(xElement, "databasePrefix", "spb");
+            CacheablePageCount = int.Parse(SPBConfig.GetString(xElement, "cacheablePageCount", "5"));
+            SecondaryMaxRecords = int.Parse(SPBConfig.GetString(xElement, "secondaryMaxRecords", "1000"));
+            PrimaryMaxRecords = int.Parse(SPBConfig.GetString(xElement, "primaryMaxRecords", "5000"));
         }
 
         /// <summary>
@@ -44,33 +29,21 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// The prefix of the application's table names, such as "spb".
         /// </summary>
-        public string DatabasePrefix
-        {
-            get { return databasePrefix; }
-        }
+        public string DatabasePrefix { get; private set; }
 
         /// <summary>
         /// How many first pages of a list are read as one block and cached.
         /// </summary>
-        public int CacheablePageCount
-        {
-            get { return cacheablePageCount; }
-        }
+        public int CacheablePageCount { get; private set; }
 
         /// <summary>
         /// The most records that a main list of the application looks at.
         /// </summary>
-        public int PrimaryMaxRecords
-        {
-            get { return primaryMaxRecords; }
-        }
+        public int PrimaryMaxRecords { get; private set; }
 
         /// <summary>
         /// The most records that a list read past the cached pages looks at.
         /// </summary>
-        public int SecondaryMaxRecords
-        {
-            get { return secondaryMaxRecords; }
-        }
+        public int SecondaryMaxRecords { get; private set; }
     }
 }

@@ -110,7 +110,7 @@ namespace SpaceBuilder.Common
             return Path.Combine(root, relative);
         }
 
-        private static string GetString(XElement element, string attributeName, string defaultValue)
+        internal static string GetString(XElement element, string attributeName, string defaultValue)
         {
             if (element == null || element.Attribute(attributeName) == null)
                 return defaultValue;

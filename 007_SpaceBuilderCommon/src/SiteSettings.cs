@@ -11,29 +11,29 @@ namespace SpaceBuilder.Common
     {
         public SiteSettings(XElement element)
         {
-            SiteName = GetString(element, "siteName", "Community");
-            DefaultLanguage = GetString(element, "defaultLanguage", "zh-CN");
-            EnableMultilingual = bool.Parse(GetString(element, "enableMultilingual", "false"));
-            AdvertisingPositionImageMaxWidth = int.Parse(GetString(element, "advertisingPositionImageMaxWidth", "960"));
-            AdvertisingPositionImageMaxHeight = int.Parse(GetString(element, "advertisingPositionImageMaxHeight", "600"));
+            SiteName = SPBConfig.GetString(element, "siteName", "Community");
+            DefaultLanguage = SPBConfig.GetString(element, "defaultLanguage", "zh-CN");
+            EnableMultilingual = bool.Parse(SPBConfig.GetString(element, "enableMultilingual", "false"));
+            AdvertisingPositionImageMaxWidth = int.Parse(SPBConfig.GetString(element, "advertisingPositionImageMaxWidth", "960"));
+            AdvertisingPositionImageMaxHeight = int.Parse(SPBConfig.GetString(element, "advertisingPositionImageMaxHeight", "600"));
 
-            WatermarkType = (WatermarkTypes)Enum.Parse(typeof(WatermarkTypes), GetString(element, "watermarkType", "无"));
-            WatermarkText = GetString(element, "watermarkText", string.Empty);
-            string watermarkImagePath = GetString(element, "watermarkImagePath", string.Empty);
+            WatermarkType = (WatermarkTypes)Enum.Parse(typeof(WatermarkTypes), SPBConfig.GetString(element, "watermarkType", "无"));
+            WatermarkText = SPBConfig.GetString(element, "watermarkText", string.Empty);
+            string watermarkImagePath = SPBConfig.GetString(element, "watermarkImagePath", string.Empty);
             WatermarkImagePhysicalPath = watermarkImagePath.Length == 0 ? string.Empty : SPBConfig.MapPath(watermarkImagePath);
-            WatermarkMinWidth = int.Parse(GetString(element, "watermarkMinWidth", "300"));
-            WatermarkMinHeight = int.Parse(GetString(element, "watermarkMinHeight", "300"));
-            WatermarkPosition = int.Parse(GetString(element, "watermarkPosition", "9"));
-            WatermarkAlpha = float.Parse(GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
-            JpegQuality = int.Parse(GetString(element, "jpegQuality", "90"));
-            EnableCensorship = bool.Parse(GetString(element, "enableCensorship", "true"));
+            WatermarkMinWidth = int.Parse(SPBConfig.GetString(element, "watermarkMinWidth", "300"));
+            WatermarkMinHeight = int.Parse(SPBConfig.GetString(element, "watermarkMinHeight", "300"));
+            WatermarkPosition = int.Parse(SPBConfig.GetString(element, "watermarkPosition", "9"));
+            WatermarkAlpha = float.Parse(SPBConfig.GetString(element, "watermarkAlpha", "0.6"), System.Globalization.CultureInfo.InvariantCulture);
+            JpegQuality = int.Parse(SPBConfig.GetString(element, "jpegQuality", "90"));
+            EnableCensorship = bool.Parse(SPBConfig.GetString(element, "enableCensorship", "true"));
 
-            OpenNewWindowInUserActivity = bool.Parse(GetString(element, "openNewWindowInUserActivity", "false"));
-            PostInterval = int.Parse(GetString(element, "postInterval", "0"));
-            EnableTrackPostsByIP = bool.Parse(GetString(element, "enableTrackPostsByIP", "true"));
-            EnablePoints = bool.Parse(GetString(element, "enablePoints", "true"));
+            OpenNewWindowInUserActivity = bool.Parse(SPBConfig.GetString(element, "openNewWindowInUserActivity", "false"));
+            PostInterval = int.Parse(SPBConfig.GetString(element, "postInterval", "0"));
+            EnableTrackPostsByIP = bool.Parse(SPBConfig.GetString(element, "enableTrackPostsByIP", "true"));
+            EnablePoints = bool.Parse(SPBConfig.GetString(element, "enablePoints", "true"));
 
-            string publicDisplay = GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
+            string publicDisplay = SPBConfig.GetString(element, "auditingStatusesForPublicDisplay", "WaitingOrApproved");
             if (publicDisplay.Length > 0)
                 AuditingStatusesForPublicDisplay = (AuditingStatusesForDisplay)Enum.Parse(typeof(AuditingStatusesForDisplay), publicDisplay);
         }
@@ -107,6 +107,8 @@ namespace SpaceBuilder.Common
         /// Whether members earn and lose points for what they do.
         /// </summary>
         public bool EnablePoints { get; private set; }
+
+        /// <summary>
         /// Whether what users post passes through Censors.CensorPost.
         /// </summary>
         public bool EnableCensorship { get; private set; }
@@ -115,12 +117,5 @@ namespace SpaceBuilder.Common
         /// Which auditing statuses the public sees; null shows all.
         /// </summary>
         public AuditingStatusesForDisplay? AuditingStatusesForPublicDisplay { get; private set; }
-
-        private static string GetString(XElement element, string attributeName, string defaultValue)
-        {
-            if (element == null || element.Attribute(attributeName) == null)
-                return defaultValue;
-            return element.Attribute(attributeName).Value;
-        }
     }
 }
