@@ -15,8 +15,8 @@ namespace SpaceBuilder.Common
         public static SerializerData PopulateSerializerDataFromIDataReader(IDataReader dr)
         {
             SerializerData data = new SerializerData();
-            data.Keys = dr["PropertyNames"] == DBNull.Value ? string.Empty : Convert.ToString(dr["PropertyNames"]);
-            data.Values = dr["PropertyValues"] == DBNull.Value ? string.Empty : Convert.ToString(dr["PropertyValues"]);
+            data.Keys = Convert.ToString(dr["PropertyNames"]);
+            data.Values = Convert.ToString(dr["PropertyValues"]);
             return data;
         }
     }

@@ -60,55 +60,55 @@ namespace SpaceBuilder.Common
             if (userType == UserTypes.Company)
             {
                 CompanyUser companyUser = new CompanyUser();
-                companyUser.LinkTel = GetString(dr, "LinkTel");
-                companyUser.Linkman = GetString(dr, "Linkman");
-                companyUser.LinkmanDuty = GetString(dr, "LinkmanDuty");
-                companyUser.Fax = GetString(dr, "Fax");
-                companyUser.AreaCode = GetString(dr, "AreaCode");
-                companyUser.Address = GetString(dr, "Address");
-                companyUser.Postcode = GetString(dr, "Postcode");
-                companyUser.PersonalHomepage = GetString(dr, "PersonalHomepage");
+                companyUser.LinkTel = Convert.ToString(dr["LinkTel"]);
+                companyUser.Linkman = Convert.ToString(dr["Linkman"]);
+                companyUser.LinkmanDuty = Convert.ToString(dr["LinkmanDuty"]);
+                companyUser.Fax = Convert.ToString(dr["Fax"]);
+                companyUser.AreaCode = Convert.ToString(dr["AreaCode"]);
+                companyUser.Address = Convert.ToString(dr["Address"]);
+                companyUser.Postcode = Convert.ToString(dr["Postcode"]);
+                companyUser.PersonalHomepage = Convert.ToString(dr["PersonalHomepage"]);
                 user = companyUser;
             }
             else
             {
                 PersonUser personUser = new PersonUser();
                 personUser.Gender = Convert.ToInt32(dr["Gender"]);
-                personUser.HomeTel = GetString(dr, "HomeTel");
-                personUser.HomeFax = GetString(dr, "HomeFax");
-                personUser.PersonAddress = GetString(dr, "PersonAddress");
-                personUser.PersonPostcode = GetString(dr, "PersonPostcode");
-                personUser.NowAreaCode = GetString(dr, "NowAreaCode");
-                personUser.PersonalHomepage = GetString(dr, "PersonalHomepage");
+                personUser.HomeTel = Convert.ToString(dr["HomeTel"]);
+                personUser.HomeFax = Convert.ToString(dr["HomeFax"]);
+                personUser.PersonAddress = Convert.ToString(dr["PersonAddress"]);
+                personUser.PersonPostcode = Convert.ToString(dr["PersonPostcode"]);
+                personUser.NowAreaCode = Convert.ToString(dr["NowAreaCode"]);
+                personUser.PersonalHomepage = Convert.ToString(dr["PersonalHomepage"]);
                 personUser.IsOnline = Convert.ToBoolean(dr["IsOnline"]);
-                personUser.Title = GetString(dr, "Title");
-                personUser.CompanyName = GetString(dr, "CompanyName");
-                personUser.WorkTel = GetString(dr, "WorkTel");
-                personUser.CompanyFax = GetString(dr, "CompanyFax");
-                personUser.CompanyAddress = GetString(dr, "CompanyAddress");
-                personUser.CompanyAreaCode = GetString(dr, "CompanyAreaCode");
-                personUser.CompanyPostcode = GetString(dr, "CompanyPostcode");
-                personUser.CompanyWebAddress = GetString(dr, "CompanyWebAddress");
+                personUser.Title = Convert.ToString(dr["Title"]);
+                personUser.CompanyName = Convert.ToString(dr["CompanyName"]);
+                personUser.WorkTel = Convert.ToString(dr["WorkTel"]);
+                personUser.CompanyFax = Convert.ToString(dr["CompanyFax"]);
+                personUser.CompanyAddress = Convert.ToString(dr["CompanyAddress"]);
+                personUser.CompanyAreaCode = Convert.ToString(dr["CompanyAreaCode"]);
+                personUser.CompanyPostcode = Convert.ToString(dr["CompanyPostcode"]);
+                personUser.CompanyWebAddress = Convert.ToString(dr["CompanyWebAddress"]);
                 user = personUser;
             }
 
             user.UserID = Convert.ToInt32(dr["UserID"]);
             user.UserType = userType;
-            user.UserName = GetString(dr, "UserName");
-            user.CommonName = GetString(dr, "CommonName");
-            user.NickName = GetString(dr, "Nickname");
-            user.Email = GetString(dr, "PrivateEmail");
-            user.PublicEmail = GetString(dr, "PublicEmail");
-            user.Mobile = GetString(dr, "Mobile");
-            user.MsnIM = GetString(dr, "MsnIM");
-            user.YahooIM = GetString(dr, "YahooIM");
-            user.QQIM = GetString(dr, "QQIM");
-            user.SkypeIM = GetString(dr, "SkypeIM");
+            user.UserName = Convert.ToString(dr["UserName"]);
+            user.CommonName = Convert.ToString(dr["CommonName"]);
+            user.NickName = Convert.ToString(dr["Nickname"]);
+            user.Email = Convert.ToString(dr["PrivateEmail"]);
+            user.PublicEmail = Convert.ToString(dr["PublicEmail"]);
+            user.Mobile = Convert.ToString(dr["Mobile"]);
+            user.MsnIM = Convert.ToString(dr["MsnIM"]);
+            user.YahooIM = Convert.ToString(dr["YahooIM"]);
+            user.QQIM = Convert.ToString(dr["QQIM"]);
+            user.SkypeIM = Convert.ToString(dr["SkypeIM"]);
             user.IsContentAdministrator = Convert.ToBoolean(dr["IsContentAdministrator"]);
             user.Rank = Convert.ToInt32(dr["Rank"]);
             user.DatabaseQuota = Convert.ToInt32(dr["DatabaseQuota"]);
             user.DatabaseQuotaUsed = Convert.ToInt32(dr["DatabaseQuotaUsed"]);
-            user.Language = GetString(dr, "Language");
+            user.Language = Convert.ToString(dr["Language"]);
             return user;
         }
 
@@ -116,17 +116,8 @@ namespace SpaceBuilder.Common
         {
             Role role = new Role();
             role.RoleID = Convert.ToInt32(dr["RoleID"]);
-            role.RoleName = GetString(dr, "RoleName");
+            role.RoleName = Convert.ToString(dr["RoleName"]);
             return role;
-        }
-
-        /// <summary>
-        /// The column's text; NULL reads as an empty string.
-        /// </summary>
-        private static string GetString(IDataReader dr, string column)
-        {
-            object value = dr[column];
-            return value == DBNull.Value ? string.Empty : Convert.ToString(value);
         }
         #endregion
     }
