@@ -67,24 +67,32 @@ namespace SpaceBuilder.Common
 
                     settings.Width = width;
                     settings.Height = height;
-
-                    MemoryStream output = new MemoryStream();
-                    if (format.Equals(ImageFormat.Jpeg) && settings.Quality > 0)
-                    {
-                        using (EncoderParameters parameters = new EncoderParameters(1))
-                        {
-                            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)Math.Min(100, settings.Quality));
-                            result.Save(output, SpaceBuilder.Utils.Watermark.GetEncoder(ImageFormat.Jpeg), parameters);
-                        }
-                    }
-                    else
-                    {
-                        result.Save(output, format);
-                    }
-                    output.Position = 0;
-                    return output;
+                    return Save(result, format, settings.Quality);
                 }
             }
+        }
+
+        /// <summary>
+        /// The image encoded in the format, in a new stream at position 0; a JPEG at the quality
+        /// (1 to 100) when quality is above 0, else at the encoder's default.
+        /// </summary>
+        internal static MemoryStream Save(Image image, ImageFormat format, int quality)
+        {
+            MemoryStream output = new MemoryStream();
+            if (format.Equals(ImageFormat.Jpeg) && quality > 0)
+            {
+                using (EncoderParameters parameters = new EncoderParameters(1))
+                {
+                    parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)Math.Min(100, quality));
+                    image.Save(output, GetEncoder(ImageFormat.Jpeg), parameters);
+                }
+            }
+            else
+            {
+                image.Save(output, format);
+            }
+            output.Position = 0;
+            return output;
         }
 
         /// <summary>
@@ -108,6 +116,16 @@ namespace SpaceBuilder.Common
                     return codec.MimeType;
             }
             return "application/octet-stream";
+        }
+
+        private static ImageCodecInfo GetEncoder(ImageFormat format)
+        {
+            foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
+            {
+                if (codec.FormatID == format.Guid)
+                    return codec;
+            }
+            return null;
         }
 
         private static string GetFileExtension(ImageFormat format)

@@ -9,10 +9,10 @@ namespace SpaceBuilder.Utils
 {
     /// <summary>
     /// Stamps a text or an image on a picture. position is 1 to 9, rows from the top left (9 is
-    /// the bottom right); alpha is the stamp's opacity from 0 to 1; quality the JPEG quality from 0
-    /// to 100. The result is a new stream at position 0, in the picture's format (JPEG for formats
-    /// other than PNG and GIF); it stays null when there is nothing to stamp. The source stream is
-    /// left where it was.
+    /// the bottom right); alpha is the stamp's opacity from 0 to 1; quality the JPEG quality from 1
+    /// to 100 (0 or less: the encoder's default). The result is a new stream at position 0, in the
+    /// picture's format (JPEG for formats other than PNG and GIF); it stays null when there is
+    /// nothing to stamp. The source stream is left where it was.
     /// </summary>
     public static class Watermark
     {
@@ -87,22 +87,7 @@ namespace SpaceBuilder.Utils
                         graphics.DrawImage(picture, 0, 0, picture.Width, picture.Height);
                         draw(graphics, picture.Width, picture.Height);
                     }
-
-                    MemoryStream output = new MemoryStream();
-                    if (format.Equals(ImageFormat.Jpeg))
-                    {
-                        using (EncoderParameters parameters = new EncoderParameters(1))
-                        {
-                            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)Math.Max(0, Math.Min(100, quality)));
-                            bitmap.Save(output, GetEncoder(ImageFormat.Jpeg), parameters);
-                        }
-                    }
-                    else
-                    {
-                        bitmap.Save(output, format);
-                    }
-                    output.Position = 0;
-                    result = output;
+                    result = ImageUtils.Save(bitmap, format, quality);
                 }
             }
             finally
@@ -131,16 +116,6 @@ namespace SpaceBuilder.Utils
         private static int ToAlpha(float alpha)
         {
             return (int)Math.Round(255 * Math.Max(0f, Math.Min(1f, alpha)));
-        }
-
-        internal static ImageCodecInfo GetEncoder(ImageFormat format)
-        {
-            foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageEncoders())
-            {
-                if (codec.FormatID == format.Guid)
-                    return codec;
-            }
-            return null;
         }
     }
 }
