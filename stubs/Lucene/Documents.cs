@@ -65,9 +65,6 @@ namespace Lucene.Net.Documents
 
         public Field(string name, string value, Store store, Index index, TermVector termVector)
         {
-            if (value == null)
-                throw new ArgumentNullException("value");
-
             L48Documents.FieldType type = new L48Documents.FieldType();
             type.IsStored = store.Stored;
             type.IsIndexed = true;

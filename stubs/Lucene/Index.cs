@@ -16,8 +16,6 @@ namespace Lucene.Net.Index
         {
             Inner = new L48Index.Term(field, text);
         }
-
-        public override string ToString() { return Inner.ToString(); }
     }
 
     /// <summary>Reads an index; here only to tell whether a folder holds one.</summary>
@@ -35,26 +33,19 @@ namespace Lucene.Net.Index
     /// </summary>
     public class IndexWriter
     {
-        /// <summary>How many tokens of one field are indexed.</summary>
+        /// <summary>How many tokens of one field are indexed: all of them.</summary>
         public sealed class MaxFieldLength
         {
-            public static readonly MaxFieldLength UNLIMITED = new MaxFieldLength(int.MaxValue);
-            public static readonly MaxFieldLength LIMITED = new MaxFieldLength(10000);
+            public static readonly MaxFieldLength UNLIMITED = new MaxFieldLength();
 
-            internal readonly int Limit;
-
-            public MaxFieldLength(int limit) { Limit = limit; }
+            private MaxFieldLength() { }
         }
 
         private readonly L48Index.IndexWriter inner;
 
         public IndexWriter(Lucene.Net.Store.Directory directory, Analyzer analyzer, bool create, MaxFieldLength mfl)
         {
-            L48::Lucene.Net.Analysis.Analyzer used = analyzer.Inner;
-            if (mfl.Limit != int.MaxValue)
-                used = new L48::Lucene.Net.Analysis.Miscellaneous.LimitTokenCountAnalyzer(used, mfl.Limit);
-
-            L48Index.IndexWriterConfig config = new L48Index.IndexWriterConfig(Lucene.Net.Util.Version.L48Version, used);
+            L48Index.IndexWriterConfig config = new L48Index.IndexWriterConfig(Lucene.Net.Util.Version.L48Version, analyzer.Inner);
             config.OpenMode = create ? L48Index.OpenMode.CREATE : L48Index.OpenMode.CREATE_OR_APPEND;
             inner = new L48Index.IndexWriter(directory.Inner, config);
         }

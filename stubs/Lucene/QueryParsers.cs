@@ -1,7 +1,6 @@
 // A stand-in for the Lucene.Net 2.9 API (Lucene.Net.QueryParsers), handing on to Lucene.Net 4.8's classic parsers.
 extern alias L48;
 
-using System;
 using Lucene.Net.Analysis;
 using Lucene.Net.Search;
 using Version = Lucene.Net.Util.Version;
@@ -46,14 +45,7 @@ namespace Lucene.Net.QueryParsers
 
         public Query Parse(string query)
         {
-            try
-            {
-                return new ParsedQuery(inner.Parse(query));
-            }
-            catch (L48Classic.ParseException e)
-            {
-                throw new ParseException(e.Message, e);
-            }
+            return new ParsedQuery(inner.Parse(query));
         }
     }
 
@@ -64,11 +56,5 @@ namespace Lucene.Net.QueryParsers
             : base(new L48Classic.MultiFieldQueryParser(Version.L48Version, fields, analyzer.Inner))
         {
         }
-    }
-
-    /// <summary>Query text that the parser can't read.</summary>
-    public class ParseException : Exception
-    {
-        public ParseException(string message, Exception inner) : base(message, inner) { }
     }
 }

@@ -27,11 +27,6 @@ namespace Lucene.Net.Search
                 q.Boost = boost;
             return q;
         }
-
-        public override string ToString()
-        {
-            return ToL48().ToString();
-        }
     }
 
     /// <summary>A query that a 4.8 parser made.</summary>
@@ -209,25 +204,19 @@ namespace Lucene.Net.Search
         }
     }
 
-    /// <summary>The hits of a search: how many matched, and the top ones.</summary>
-    public class TopDocs
+    /// <summary>The hits of a sorted search: how many matched, and the top ones.</summary>
+    public class TopFieldDocs
     {
         public int totalHits;
         public ScoreDoc[] scoreDocs;
 
-        internal TopDocs(L48Search.TopDocs inner)
+        internal TopFieldDocs(L48Search.TopFieldDocs inner)
         {
             totalHits = inner.TotalHits;
             scoreDocs = new ScoreDoc[inner.ScoreDocs.Length];
             for (int i = 0; i < scoreDocs.Length; i++)
                 scoreDocs[i] = new ScoreDoc(inner.ScoreDocs[i].Doc, inner.ScoreDocs[i].Score);
         }
-    }
-
-    /// <summary>The hits of a sorted search.</summary>
-    public class TopFieldDocs : TopDocs
-    {
-        internal TopFieldDocs(L48Search.TopFieldDocs inner) : base(inner) { }
     }
 
     /// <summary>Searches an index; it reads the index as it was when the searcher was opened.</summary>

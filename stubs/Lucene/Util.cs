@@ -6,17 +6,13 @@ namespace Lucene.Net.Util
     /// <summary>The version that parsers and analyzers are asked to behave like. Every value runs as 4.8.</summary>
     public sealed class Version
     {
-        public static readonly Version LUCENE_29 = new Version("LUCENE_29");
+        public static readonly Version LUCENE_29 = new Version();
 
-        private readonly string name;
-
-        private Version(string name) { this.name = name; }
+        private Version() { }
 
         internal static L48::Lucene.Net.Util.LuceneVersion L48Version
         {
             get { return L48::Lucene.Net.Util.LuceneVersion.LUCENE_48; }
         }
-
-        public override string ToString() { return name; }
     }
 }
