@@ -1,5 +1,4 @@
 // A stand-in for MiroVel.ImageMetadata (image metadata reading), handing on to MetadataExtractor.
-using System;
 using System.Globalization;
 
 namespace MiroVel.ImageMetadata.Lang
@@ -19,11 +18,7 @@ namespace MiroVel.ImageMetadata.Lang
         /// <summary>Reads the text that ToString writes ("1/200"); a whole number ("5") is read as n/1.</summary>
         public Rational(string value)
         {
-            if (value == null)
-                throw new ArgumentNullException("value");
             string[] parts = value.Trim().Split('/');
-            if (parts.Length > 2)
-                throw new FormatException("Not a rational: " + value);
             numerator = long.Parse(parts[0].Trim(), CultureInfo.InvariantCulture);
             denominator = parts.Length == 2 ? long.Parse(parts[1].Trim(), CultureInfo.InvariantCulture) : 1;
         }

@@ -14,11 +14,6 @@ namespace MiroVel.ImageMetadata
         /// <summary>The directory of that type, added empty if the metadata has none yet.</summary>
         public Directory GetDirectory(Type type)
         {
-            if (type == null)
-                throw new ArgumentNullException("type");
-            if (!typeof(Directory).IsAssignableFrom(type))
-                throw new ArgumentException(type.FullName + " is not a metadata directory.", "type");
-
             foreach (Directory dir in directories)
                 if (dir.GetType() == type)
                     return dir;
@@ -49,8 +44,6 @@ namespace MiroVel.ImageMetadata
         /// <summary>Sets the tag's value (a string, number, Rational, array, ...).</summary>
         public void SetObject(int tagType, object value)
         {
-            if (value == null)
-                throw new ArgumentNullException("value");
             if (!values.ContainsKey(tagType))
                 order.Add(tagType);
             values[tagType] = value;
@@ -111,11 +104,6 @@ namespace MiroVel.ImageMetadata
         public static Metadata ReadMetadata(Stream stream)
         {
             return FromDirectories(MetadataExtractor.ImageMetadataReader.ReadMetadata(stream));
-        }
-
-        public static Metadata ReadMetadata(string filePath)
-        {
-            return FromDirectories(MetadataExtractor.ImageMetadataReader.ReadMetadata(filePath));
         }
 
         private static Metadata FromDirectories(IEnumerable<MetadataExtractor.Directory> read)
