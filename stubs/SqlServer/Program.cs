@@ -24,8 +24,8 @@
 //   (lower_case_table_names=1) and NO_BACKSLASH_ESCAPES (a backslash in a literal is a plain character).
 // - T-SQL that MariaDB lacks is rewritten here, in batches and in the string values of parameters
 //   whose name ends in "Clause" (@FromClause, @WhereClause, @OrderByClause): `select top n ...`
-//   becomes `select ... limit n`, table hints `with (nolock)` go, [name] becomes `name`, getdate()
-//   becomes now(). Procedures that build SQL from such clauses get it already rewritten.
+//   becomes `select ... limit n` and the table hint `with (nolock)` goes. Procedures that build SQL
+//   from such clauses get it already rewritten.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -206,7 +206,7 @@ sealed class Session
             }
             else
             {
-                string[] parts = proc.Replace("[", "").Replace("]", "").Split('.');
+                string[] parts = proc.Split('.');
                 string schema = parts.Length > 1 ? parts[parts.Length - 2] : db.Database, name = parts[parts.Length - 1];
                 List<(string Name, bool Out)> defs = ProcParams(schema, name);
                 foreach (Param p in ps)
@@ -317,20 +317,15 @@ sealed class TdsException : Exception
 /// <summary>Rewrites the T-SQL forms the code uses that MariaDB lacks, outside string literals.</summary>
 static class TSql
 {
-    const string Hint = @"(?:nolock|readuncommitted|readcommitted|rowlock|paglock|tablock|tablockx|updlock|xlock|holdlock|readpast|nowait)";
     static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
-    static readonly Regex TableHint = new Regex(@"\bwith\s*\(\s*" + Hint + @"(?:\s*,\s*" + Hint + @")*\s*\)", RegexOptions.IgnoreCase);
-    static readonly Regex Top = new Regex(@"\bselect(\s+distinct)?\s+top\s*(?:\(\s*(\d+)\s*\)|(\d+))", RegexOptions.IgnoreCase);
-    static readonly Regex Bracketed = new Regex(@"\[([^\]\r\n]+)\]");
-    static readonly Regex GetDate = new Regex(@"\bgetdate\s*\(\s*\)", RegexOptions.IgnoreCase);
+    static readonly Regex NoLock = new Regex(@"\bwith\s*\(\s*nolock\s*\)", RegexOptions.IgnoreCase);
+    static readonly Regex Top = new Regex(@"\bselect\s+top\s+(\d+)", RegexOptions.IgnoreCase);
 
     public static string Rewrite(string sql)
     {
         var literals = new List<string>();
         string s = Literal.Replace(sql, m => { literals.Add(m.Value); return "\u0001" + (literals.Count - 1) + "\u0002"; });
-        s = TableHint.Replace(s, "");
-        s = Bracketed.Replace(s, "`$1`");
-        s = GetDate.Replace(s, "now()");
+        s = NoLock.Replace(s, "");
         for (Match m; (m = Top.Match(s)).Success;)
         {
             // "select top n" → "select", and " limit n" at the end of the enclosing query
@@ -342,9 +337,8 @@ static class TSql
                 else if (s[end] == ';' && depth == 0) break;
             }
             while (end > m.Index + m.Length && char.IsWhiteSpace(s[end - 1])) end--;
-            string n = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
-            s = s.Substring(0, m.Index) + "select" + m.Groups[1].Value + s.Substring(m.Index + m.Length, end - m.Index - m.Length)
-                + " limit " + n + s.Substring(end);
+            s = s.Substring(0, m.Index) + "select" + s.Substring(m.Index + m.Length, end - m.Index - m.Length)
+                + " limit " + m.Groups[1].Value + s.Substring(end);
         }
         return Regex.Replace(s, "\u0001(\\d+)\u0002", m => literals[int.Parse(m.Groups[1].Value)]);
     }
