@@ -7,29 +7,16 @@ namespace SpaceBuilder.Common
     /// A block of IDs read at once (the first pages of a list, or one page), with the total count
     /// of the list in the store. Pages are cut from the block; page indexes start at 1.
     /// </summary>
-    public class BlockPagingID
+    public class BlockPagingID : BlockPagingData<int>
     {
-        private List<int> ids;
-        /// <summary>
-        /// Records of the list that the block does not hold, so that inserting into or removing
-        /// from the block changes TotalRecords with it.
-        /// </summary>
-        private int recordsNotHeld;
-
         public BlockPagingID(List<int> ids)
-            : this(ids, ids.Count)
+            : base(ids)
         {
         }
 
         public BlockPagingID(List<int> ids, int totalRecords)
+            : base(ids, totalRecords)
         {
-            this.ids = ids;
-            this.recordsNotHeld = totalRecords - ids.Count;
-        }
-
-        public int TotalRecords
-        {
-            get { return ids.Count + recordsNotHeld; }
         }
 
         /// <summary>
@@ -37,7 +24,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public int Count
         {
-            get { return ids.Count; }
+            get { return GetAll().Count; }
         }
 
         /// <summary>
@@ -46,7 +33,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public void UnionIDs(List<int> idsToAdd)
         {
-            foreach (int id in idsToAdd.Except(ids).OrderBy(id => id).ToList())
+            foreach (int id in idsToAdd.Except(GetAll()).OrderBy(id => id).ToList())
                 InsertIntoFirst(id);
         }
 
@@ -59,35 +46,19 @@ namespace SpaceBuilder.Common
                 Remove(id);
         }
 
-        public void InsertIntoFirst(int id)
-        {
-            ids.Insert(0, id);
-        }
-
         public void Remove(int id)
         {
-            ids.Remove(id);
+            GetAll().Remove(id);
         }
 
-        /// <summary>
-        /// The IDs of page pageIndex (1 is the first page); fewer or none past the block's end.
-        /// </summary>
         public List<int> GetPagingIDs(int pageSize, int pageIndex)
         {
-            return ids.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
+            return GetPagingDatas(pageSize, pageIndex);
         }
 
         public List<int> GetTopIDs(int topNumber)
         {
-            return ids.Take(topNumber).ToList();
-        }
-
-        /// <summary>
-        /// The block's own list, not a copy.
-        /// </summary>
-        public List<int> GetAll()
-        {
-            return ids;
+            return GetTopDatas(topNumber);
         }
     }
 }
