@@ -5,8 +5,6 @@ namespace SpaceBuilder.Common
     /// </summary>
     public class Provider
     {
-        public string Name { get; set; }
-
         /// <summary>
         /// The class to create, as "Full.Type.Name, Assembly".
         /// </summary>

@@ -41,13 +41,12 @@ namespace SpaceBuilder.Common
                 foreach (XElement add in providers.Elements("add"))
                 {
                     Provider provider = new Provider();
-                    provider.Name = (string)add.Attribute("name");
                     provider.Type = (string)add.Attribute("type");
                     provider.DatabaseOwner = GetString(add, "databaseOwner", "dbo");
                     provider.ConnectionString = GetConnectionString(connectionStrings, (string)add.Attribute("connectionStringName"));
                     string readOnlyName = (string)add.Attribute("readOnlyConnectionStringName");
                     provider.ReadOnlyConnectionString = readOnlyName == null ? provider.ConnectionString : GetConnectionString(connectionStrings, readOnlyName);
-                    Providers[provider.Name] = provider;
+                    Providers[(string)add.Attribute("name")] = provider;
                 }
             }
         }
