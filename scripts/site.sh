@@ -44,10 +44,8 @@ CONF
     echo $! > "$RUN/fastcgi.pid"
     nginx -c "$RUN/nginx.conf"
     for _ in $(seq 60); do
-        if curl -s -o /dev/null "$SITE_URL"; then
-            code=$(curl -s -o /dev/null -w '%{http_code}' "$SITE_URL")
-            [ "$code" != 502 ] && return 0
-        fi
+        code=$(curl -s -o /dev/null -w '%{http_code}' "$SITE_URL" || true)
+        [ "$code" != 000 ] && [ "$code" != 502 ] && return 0
         sleep 1
     done
     echo "the site did not answer at $SITE_URL; see $RUN/fastcgi.log" >&2
