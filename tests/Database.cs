@@ -1,6 +1,10 @@
 using System.Data.SqlClient;
 using SpaceBuilder.Common;
 
+// The tests share one database, the site's caches and its route table, as the site's requests do;
+// they run one after another so that one test's rows and counts don't reach into another's.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SpaceBuilder.Tests
 {
     /// <summary>

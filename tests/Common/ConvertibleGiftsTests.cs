@@ -5,7 +5,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Common
 {
-    [Collection("Gift exchange applications")]
     public class ConvertibleGiftsTests
     {
         private static ConvertibleGift CreateGift(string subject, int price)

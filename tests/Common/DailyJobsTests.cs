@@ -6,7 +6,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Common
 {
-    [Collection("Gift exchange applications")]
     public class DailyJobsTests
     {
         [Fact]

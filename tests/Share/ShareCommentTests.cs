@@ -6,7 +6,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
-    [Collection("Share")]
     public class ShareCommentTests
     {
         private static ShareComment Comment(UserShareThread userShare, int userID, string body)

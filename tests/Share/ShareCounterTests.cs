@@ -4,7 +4,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
-    [Collection("Share")]
     public class ShareCounterTests
     {
         [Fact]

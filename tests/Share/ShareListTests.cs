@@ -5,7 +5,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
-    [Collection("Share")]
     public class ShareListTests
     {
         [Fact]

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Share
 {
-    [Collection("Share")]
     public class ShareSearchTests
     {
         [Fact]

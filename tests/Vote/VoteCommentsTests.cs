@@ -7,7 +7,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Vote
 {
-    [Collection("Vote")]
     public class VoteCommentsTests
     {
         [Fact]

@@ -6,7 +6,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Vote
 {
-    [Collection("Vote")]
     public class VoteStatisticsTests
     {
         private readonly VoteDataProvider provider = VoteDataProvider.Instance();

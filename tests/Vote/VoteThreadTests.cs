@@ -7,7 +7,6 @@ using Xunit;
 
 namespace SpaceBuilder.Tests.Vote
 {
-    [Collection("Vote")]
     public class VoteThreadTests
     {
         private readonly VoteDataProvider provider = VoteDataProvider.Instance();
