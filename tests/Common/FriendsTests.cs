@@ -16,7 +16,7 @@ namespace SpaceBuilder.Tests.Common
             List<string> raised = new List<string>();
             FriendEventManager manager = (FriendEventManager)typeof(FriendEventManager)
                 .GetMethod("Instance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            // Other tests' friendships raise the events too, in parallel.
+            // Only this test's friendship counts.
             FriendEventHandler before = (f, e) => { if (f.UserID == 6001) raised.Add("before " + e.State + " " + f.FriendUserID); };
             FriendEventHandler after = (f, e) => { if (f.UserID == 6001) raised.Add("after " + e.State + " " + f.FriendID); };
             manager.BeforeFriendChange += before;
