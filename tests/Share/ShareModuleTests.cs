@@ -61,5 +61,18 @@ namespace SpaceBuilder.Tests.Share
             Assert.EndsWith("\">Subject s9-act-1</a>", subject);
             Assert.Equal(1L, Database.Scalar("select count(*) from spb_UserActivities where LeadingActorUserID = 9111 and IsPublic = 0 and Subject like '%评论了 %s9sharer%'"));
         }
+
+        [Fact]
+        public void ANewPublicShareGoesToTheSharersFriends()
+        {
+            Database.StoreUser(9112, "s9public");
+            Friends.CreateFriend(9112, Database.StoreUser(9113, "s9friend"));
+            UserShareThread userShare = Shares.CreateUserShare(Shares.CreateThread("s9-act-2", 9112), 9112);
+
+            ShareEvents.AfterUserShareThreadChange(userShare, ObjectState.Create);
+
+            Assert.Equal(1L, Database.Scalar("select count(*) from spb_UserActivities where LeadingActorUserID = 9112 and IsPublic = 1"));
+            Assert.Equal(1L, Database.Scalar("select count(*) from spb_FriendActivityInbox i join spb_FriendActivities a on a.ActivityID = i.ActivityID where i.UserID = 9113 and a.LeadingActorUserID = 9112"));
+        }
     }
 }
