@@ -76,6 +76,8 @@ namespace SpaceBuilder.Tests.Vote
                 PrivacyStatusesForDisplay.Public, AuditingStatusesForDisplay.Approved, 10).GetAll());
             Assert.Equal(new[] { c, b, a }, provider.GetUserVoteThreadIDs(null, 10020, VoteScopes.myCreated, null, null, true, 100, 10, 1).GetAll());
             Assert.Equal(new[] { other.ThreadID }, provider.GetUserVoteThreadIDs(null, 10020, VoteScopes.myJoined, null, null, true, 100, 10, 1).GetAll());
+            Friends.CreateFriend(10020, 10021);
+            Assert.Equal(new[] { other.ThreadID }, provider.GetUserVoteThreadIDs(null, 10020, VoteScopes.myFriend, null, null, true, 100, 10, 1).GetAll());
 
             BlockPagingID secondPage = provider.GetOwnerVoteThreadIDs(Votes.AreaID, 10020, null, null, true, 100, 2, 2);
             Assert.Equal(new[] { a }, secondPage.GetAll());
