@@ -214,7 +214,8 @@ namespace MiroVel.VCards.Utils
                     white.Length = 0;
                 }
             }
-            return buffer.ToString();
+            // Each escape gave one byte: the bytes are read back as UTF-8, as Encode wrote them.
+            return new string(SupportClass.ToCharArray(Encoding.GetEncoding("iso-8859-1").GetBytes(buffer.ToString())));
         }
     }
 }

@@ -202,7 +202,7 @@ namespace MiroVel.VCards.Utils
 		/// </returns>
 		public static string RemoveWhiteSpace(string datastr)
 		{
-			// Works on the string's per-character bytes, so only space, tab, CR and LF are
+			// Works on the string's UTF-8 bytes, so only space, tab, CR and LF are
 			// removed; other Unicode whitespace remains.
 			sbyte[] bytes = SupportClass.ToSByteArray(SupportClass.ToByteArray(datastr));
 			MemoryStream ostr = new MemoryStream(bytes.Length);

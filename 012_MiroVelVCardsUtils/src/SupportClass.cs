@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text;
 
 namespace MiroVel.VCards.Utils
 {
@@ -20,14 +21,11 @@ namespace MiroVel.VCards.Utils
 		}
 
 		/// <summary>
-		/// Keeps the low byte of each character.
+		/// Encodes the string as UTF-8, keeping every character.
 		/// </summary>
 		public static byte[] ToByteArray(string sourceString)
 		{
-			byte[] result = new byte[sourceString.Length];
-			for (int i = 0; i < sourceString.Length; i++)
-				result[i] = (byte)sourceString[i];
-			return result;
+			return Encoding.UTF8.GetBytes(sourceString);
 		}
 
 		/// <summary>
@@ -41,14 +39,11 @@ namespace MiroVel.VCards.Utils
 		}
 
 		/// <summary>
-		/// Turns each byte into the character of the same code.
+		/// Decodes UTF-8 bytes into their characters.
 		/// </summary>
 		public static char[] ToCharArray(byte[] byteArray)
 		{
-			char[] result = new char[byteArray.Length];
-			for (int i = 0; i < byteArray.Length; i++)
-				result[i] = (char)byteArray[i];
-			return result;
+			return Encoding.UTF8.GetChars(byteArray);
 		}
 
 		/// <summary>

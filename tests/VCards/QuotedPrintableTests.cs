@@ -20,6 +20,13 @@ namespace SpaceBuilder.Tests.VCards
         }
 
         [Fact]
+        public void EncodeAndDecodeKeepEveryCharacterAsUtf8()
+        {
+            Assert.Equal("=E5=BC=A0=E4=B8=89\r\n", QuotedPrintable.Encode("张三"));
+            Assert.Equal("张三\r\n", QuotedPrintable.Decode("=E5=BC=A0=E4=B8=89\r\n"));
+        }
+
+        [Fact]
         public void DecodeKeepsWhitespaceInFrontOfAnEscape()
         {
             Assert.Equal("a = b", QuotedPrintable.Decode("a =3D b"));

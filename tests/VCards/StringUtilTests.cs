@@ -29,6 +29,7 @@ namespace SpaceBuilder.Tests.VCards
         public void RemoveWhiteSpaceDropsSpacesTabsAndLineBreaks()
         {
             Assert.Equal("abc", StringUtil.RemoveWhiteSpace(" a\tb\r\nc "));
+            Assert.Equal("张三", StringUtil.RemoveWhiteSpace("张 三"));
         }
     }
 }
