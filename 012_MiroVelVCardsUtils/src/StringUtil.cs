@@ -44,25 +44,13 @@ namespace MiroVel.VCards.Utils
 					string tokn = stok.NextToken();
 					if (tokn.Equals(delim))
 					{
-						// if the delim is at the beginning or end, add an empty
-						// token.
-						if (ctr == 0 || ctr == stok.Count - 1)
+						// a delim at the beginning or right after another one ends an
+						// empty token; a delim at the end starts one.
+						if (ctr == 0 || inEmptyToken)
 							tokl.Add("");
-						else
-						{
-							// if we hit back-to-back delims, there
-							// must be an empty token between
-							// them.
-							if (!inEmptyToken)
-								inEmptyToken = true;
-							else
-							{
-								// The first delimiter after a token is just a separator; the
-								// second one in a row marks an empty field.
-								tokl.Add("");
-								inEmptyToken = false;
-							}
-						}
+						if (!stok.HasMoreTokens())
+							tokl.Add("");
+						inEmptyToken = true;
 					}
 					else
 					{

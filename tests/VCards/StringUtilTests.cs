@@ -10,6 +10,7 @@ namespace SpaceBuilder.Tests.VCards
         public void SplitOnSemicolonKeepsEmptyFields()
         {
             Assert.Equal(new[] { "", "a", "", "b" }, StringUtil.Split(";a;;b", ';'));
+            Assert.Equal(new[] { "a", "", "", "b", "" }, StringUtil.Split("a;;;b;", ';'));
         }
 
         [Fact]
