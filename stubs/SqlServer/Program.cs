@@ -26,6 +26,9 @@
 //   whose name ends in "Clause" (@FromClause, @WhereClause, @OrderByClause): `select top n ...`
 //   becomes `select ... limit n` and the table hint `with (nolock)` goes. Procedures that build SQL
 //   from such clauses get it already rewritten.
+// - A LIKE pattern is SQL Server's (a one-character bracket class such as [%], [_] or [[] matches that
+//   character; a backslash is a plain character): it becomes MariaDB's, in a string literal after LIKE
+//   in such SQL and in the value of a procedure parameter that the procedure's body uses after LIKE.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -74,8 +77,8 @@ static class Program
 /// <summary>One client connection: reads its messages and answers each from MariaDB.</summary>
 sealed class Session
 {
-    static readonly ConcurrentDictionary<string, List<(string Name, bool Out)>> procParams =
-        new ConcurrentDictionary<string, List<(string, bool)>>(StringComparer.OrdinalIgnoreCase);
+    static readonly ConcurrentDictionary<string, List<(string Name, bool Out, bool Like)>> procParams =
+        new ConcurrentDictionary<string, List<(string, bool, bool)>>(StringComparer.OrdinalIgnoreCase);
     readonly TcpClient client;
     readonly Stream net;
     readonly string mariaDbCs;
@@ -208,7 +211,7 @@ sealed class Session
             {
                 string[] parts = proc.Split('.');
                 string schema = parts.Length > 1 ? parts[parts.Length - 2] : db.Database, name = parts[parts.Length - 1];
-                List<(string Name, bool Out)> defs = ProcParams(schema, name);
+                List<(string Name, bool Out, bool Like)> defs = ProcParams(schema, name);
                 foreach (Param p in ps)
                     if (!defs.Any(d => d.Name.Equals(p.Name, StringComparison.OrdinalIgnoreCase)))
                         throw new TdsException(8145, $"{p.Name} is not a parameter for procedure {name}.");
@@ -218,7 +221,7 @@ sealed class Session
                 for (int i = 0; i < defs.Count; i++)
                 {
                     Param p = ps.Find(x => x.Name.Equals(defs[i].Name, StringComparison.OrdinalIgnoreCase));
-                    if (p != null) cmd.Parameters.AddWithValue("@p" + i, p.Value);
+                    if (p != null) cmd.Parameters.AddWithValue("@p" + i, defs[i].Like && p.Value is string pattern ? TSql.Like(pattern) : p.Value);
                     if (!defs[i].Out) { args.Add(p == null ? "NULL" : "@p" + i); continue; }
                     sql.Append($"SET @spb_out{i} = {(p == null ? "NULL" : "@p" + i)}; ");    // OUT arguments must be variables
                     args.Add("@spb_out" + i);
@@ -289,19 +292,22 @@ sealed class Session
         return r.RecordsAffected;
     }
 
-    /// <summary>The procedure's parameters in order, from information_schema (cached once found).</summary>
-    List<(string Name, bool Out)> ProcParams(string schema, string name)
+    /// <summary>The procedure's parameters in order, and whether its body uses each after LIKE, from
+    /// information_schema (cached once found).</summary>
+    List<(string Name, bool Out, bool Like)> ProcParams(string schema, string name)
     {
         string key = schema + "." + name;
         if (procParams.TryGetValue(key, out var cached)) return cached;
-        var list = new List<(string, bool)>();
-        using (var cmd = new MySqlCommand("SELECT PARAMETER_NAME, PARAMETER_MODE FROM information_schema.PARAMETERS " +
-            "WHERE SPECIFIC_SCHEMA = @s AND SPECIFIC_NAME = @n AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION", db))
+        var list = new List<(string, bool, bool)>();
+        using (var cmd = new MySqlCommand("SELECT P.PARAMETER_NAME, P.PARAMETER_MODE, R.ROUTINE_DEFINITION FROM information_schema.PARAMETERS P " +
+            "JOIN information_schema.ROUTINES R ON R.ROUTINE_SCHEMA = P.SPECIFIC_SCHEMA AND R.ROUTINE_NAME = P.SPECIFIC_NAME AND R.ROUTINE_TYPE = P.ROUTINE_TYPE " +
+            "WHERE P.SPECIFIC_SCHEMA = @s AND P.SPECIFIC_NAME = @n AND P.ROUTINE_TYPE = 'PROCEDURE' ORDER BY P.ORDINAL_POSITION", db))
         {
             cmd.Parameters.AddWithValue("@s", schema);
             cmd.Parameters.AddWithValue("@n", name);
             using var r = cmd.ExecuteReader();
-            while (r.Read()) list.Add((r.GetString(0), r.GetString(1) != "IN"));
+            while (r.Read()) list.Add((r.GetString(0), r.GetString(1) != "IN",
+                Regex.IsMatch(r.GetString(2), @"\bLIKE\s+(CONCAT\s*\([^)]*)?`" + Regex.Escape(r.GetString(0)) + "`", RegexOptions.IgnoreCase)));
         }
         if (list.Count > 0) procParams[key] = list;
         return list;
@@ -320,12 +326,14 @@ static class TSql
     static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
     static readonly Regex NoLock = new Regex(@"\bwith\s*\(\s*nolock\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex Top = new Regex(@"\bselect\s+top\s+(\d+)", RegexOptions.IgnoreCase);
+    static readonly Regex LikeLiteral = new Regex(@"\blike\s+N?\u0001(\d+)\u0002", RegexOptions.IgnoreCase);
 
     public static string Rewrite(string sql)
     {
         var literals = new List<string>();
         string s = Literal.Replace(sql, m => { literals.Add(m.Value); return "\u0001" + (literals.Count - 1) + "\u0002"; });
         s = NoLock.Replace(s, "");
+        s = LikeLiteral.Replace(s, m => { int i = int.Parse(m.Groups[1].Value); literals[i] = Like(literals[i]); return m.Value; });
         for (Match m; (m = Top.Match(s)).Success;)
         {
             // "select top n" → "select", and " limit n" at the end of the enclosing query
@@ -342,6 +350,11 @@ static class TSql
         }
         return Regex.Replace(s, "\u0001(\\d+)\u0002", m => literals[int.Parse(m.Groups[1].Value)]);
     }
+
+    /// <summary>A T-SQL LIKE pattern as MariaDB's, whose LIKE escapes with a backslash: a backslash is
+    /// escaped, and a one-character bracket class becomes its character, escaped if a wildcard.</summary>
+    public static string Like(string pattern) => Regex.Replace(pattern, @"\[([^\]])\]|\\",
+        m => m.Value == "\\" ? @"\\" : ("%_\\".Contains(m.Groups[1].Value) ? "\\" : "") + m.Groups[1].Value);
 
     /// <summary>A value read from MariaDB as the .NET type of the caller's parameter.</summary>
     public static object ChangeType(object v, Type t)

@@ -85,6 +85,11 @@ namespace SpaceBuilder.Tests.Vote
 
             Assert.Equal(new[] { c }, provider.GetVoteThreadIDsForAdmin(null, 10020, null, "gam", AuditingStatusesForDisplay.Waiting, 100, 10, 1).GetAll());
             Assert.Empty(provider.GetVoteThreadIDsForAdmin(null, 10020, null, "alp", AuditingStatusesForDisplay.Waiting, 100, 10, 1).GetAll());
+
+            // The keyword's % and _ match only themselves: "f-beta 50% off" is not found.
+            int f = Votes.Create(10022, 10022, "f-alpha 50%_off", "x").ThreadID;
+            Votes.Create(10022, 10022, "f-beta 50% off", "x");
+            Assert.Equal(new[] { f }, provider.GetVoteThreadIDsForAdmin(null, 10022, null, "50%_off", null, 100, 10, 1).GetAll());
         }
     }
 }
