@@ -38,6 +38,10 @@ namespace SpaceBuilder.Tests.MicroBlog
             Assert.Equal("301 /MicroBlog/SearchMicroBlogs?keyWord=mbNoTopic", Get(site + "Services/MicroBlog/TopicUrl.ashx?topic=mbNoTopic&mode=0"));
             Assert.Equal("301 /MobileMicroBlog/ListTopicMicroBlogThreads?keyWord=mbNoTopic", Get(site + "Services/MicroBlog/TopicUrl.ashx?topic=mbNoTopic&mode=1"));
             Assert.Equal("404 ", Get(site + "Services/MicroBlog/TopicUrl.ashx?topic=&mode=0"));
+
+            MicroBlogTopic plus = new MicroBlogTopic() { Body = "mbC++97", UserID = 12050 };
+            MicroBlogTopics.CreateTopic(plus);
+            Assert.Equal("301 /MicroBlog/ShowMicroBlogTopic?topicID=" + plus.TopicID, Get(site + "Services/MicroBlog/TopicUrl.ashx?topic=mbC%2b%2b97&mode=0"));
         }
     }
 }

@@ -23,8 +23,6 @@ namespace SpaceBuilder.MicroBlog.Handlers
             }
             else
             {
-                topic = topic.UrlDecode();
-
                 int tempMode = 0;
 
                 if (!string.IsNullOrEmpty(context.Request.QueryString["mode"]))
