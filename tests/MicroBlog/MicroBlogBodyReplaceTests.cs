@@ -30,6 +30,10 @@ namespace SpaceBuilder.Tests.MicroBlog
                 + " <a href=\"/MicroBlog/SearchUsers?Keyword=mbNobody\" title=\"mbNobody\" target=\"_blank\">@mbNobody</a>"
                 + " <img src=\"/Emoticons/default/smile.png\" title=\"Smile\" alt=\"Smile\" />", thread.LinkBody);
             Assert.Equal(thread.LinkBody, thread.UserDataBody);
+
+            MicroBlogThread photo = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "mb set {a} and {0}", HasPhoto = true };
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(photo, ObjectState.Create);
+            Assert.StartsWith("mb set {a} and {0}<", photo.UserDataBody);
         }
 
         [Fact]

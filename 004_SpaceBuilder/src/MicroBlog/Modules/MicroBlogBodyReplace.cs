@@ -37,7 +37,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                     thread.UserDataBody = thread.LinkBody;
 
                     if (thread.HasPhoto)
-                        thread.UserDataBody = string.Format(thread.LinkBody + SPBHtmlHelper.Instance().Icon(IconTypes.Images, "图片微博",new System.Web.Routing.RouteValueDictionary(new { @class = "tn-icon-inline" })));
+                        thread.UserDataBody = thread.LinkBody + SPBHtmlHelper.Instance().Icon(IconTypes.Images, "图片微博",new System.Web.Routing.RouteValueDictionary(new { @class = "tn-icon-inline" }));
                 }
             }
 
