@@ -34,6 +34,10 @@ namespace SpaceBuilder.Tests.MicroBlog
             MicroBlogThread photo = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "mb set {a} and {0}", HasPhoto = true };
             MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(photo, ObjectState.Create);
             Assert.StartsWith("mb set {a} and {0}<", photo.UserDataBody);
+
+            MicroBlogThread media = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "http://example.org/mb.mp3 http://example.org/mb.mp4" };
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(media, ObjectState.Create);
+            Assert.True(media.HasMusic && media.HasVideo);
         }
 
         [Fact]

@@ -28,6 +28,14 @@ namespace SpaceBuilder.Tests.Share
             Assert.Equal("Renamed", ShareDataProvider.Instance().GetShareThread(thread.ThreadID).Subject);
             thread.ThreadID = -1;
             Assert.Equal(CreateUpdateShareThreadStatuses.UnknownFailure, ShareDataProvider.Instance().CreateUpdateShareThread(thread, DataProviderAction.Update));
+
+            UrlInfo first = new UrlInfo(), again = new UrlInfo(), other = new UrlInfo();
+            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted", ref first);
+            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted", ref again);
+            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted2", ref other);
+            Assert.Equal(first.UrlSalt, again.UrlSalt);
+            Assert.NotEqual(first.UrlSalt, other.UrlSalt);
+            Assert.InRange(first.UrlSalt.Length, 1, 16);
         }
     }
 }
