@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using SpaceBuilder.Common;
 using SpaceBuilder.Photo;
 using Xunit;
@@ -75,6 +76,9 @@ namespace SpaceBuilder.Tests.Photo
 
             Assert.Equal(2, Activities.GetUserActivities(8080, ApplicationIDs.Instance().Photo(), null, 1, true).Records.Count(a => a.RelativeItemID == photo.ThreadID));
             Assert.Single(Activities.GetUserActivities(8081, ApplicationIDs.Instance().Photo(), null, 1, true).Records);
+            Assert.Equal(new[] { "actor8080 在照片 activity 中圈出了 marked8081", "actor8080 在相册 album 中上传了照片：activity", "marked8081 评论了 actor8080 的照片：activity" },
+                Activities.GetUserActivities(8080, ApplicationIDs.Instance().Photo(), null, 1, true).Records.Concat(Activities.GetUserActivities(8081, ApplicationIDs.Instance().Photo(), null, 1, true).Records)
+                    .Select(a => Regex.Replace(a.Subject, "<.*?>", "")));
         }
 
         [Fact]
@@ -89,6 +93,7 @@ namespace SpaceBuilder.Tests.Photo
 
             Assert.Contains(InstationNotices.GetInstationNoticeRecords(1, 8085).Records, n => n.RelativeItemID == photo.ThreadID && n.LeadingActorUserID == 8086);
             Assert.Contains(InstationNotices.GetInstationNoticeRecords(1, 8086).Records, n => n.RelativeItemID == photo.ThreadID && n.LeadingActorUserID == 8085);
+            Assert.Equal("visitor 评论了照片：notice", Regex.Replace(InstationNotices.GetInstationNoticeRecords(1, 8085).Records.Single(n => n.RelativeItemID == photo.ThreadID).Subject, "<.*?>", ""));
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace SpaceBuilder.Tests.Photo
             ServiceEvents.Rate(rating, ApplicationIDs.Instance().Photo());
             ServiceEvents.Rate(rating, 1);
             Assert.Equal(1, PointsOf(8031));
+            Assert.Equal("评价照片", Database.Scalar("select Description from spb_UserPointRecords where UserID = 8031"));
         }
 
         [Fact]
@@ -44,6 +45,7 @@ namespace SpaceBuilder.Tests.Photo
             RecommendedItems.CreateRecommendedItem(item);
             RecommendedItems.UpdateRecommendedItem(item);
             Assert.Equal(10, PointsOf(8032));
+            Assert.Equal("照片被推荐：tree", Database.Scalar("select Description from spb_UserPointRecords where UserID = 8032"));
         }
     }
 }
