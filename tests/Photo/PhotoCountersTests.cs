@@ -22,7 +22,7 @@ namespace SpaceBuilder.Tests.Photo
             Counter.ReCount<PhotoSectionCounter>(8045);
             Assert.Equal(2, new PhotoSectionCounter().ExecQueue());
 
-            PhotoDataProvider.Instance().ExecuteStatistics();
+            ConfiguredJobs.Run("PhotoStatistics");
             Assert.Equal(2, PhotoDataProvider.Instance().GetPhoto(photo.ThreadID).HitTimes);
             PhotoSection section = PhotoDataProvider.Instance().GetSection(8045);
             Assert.Equal(1, section.HitTimes);

@@ -30,7 +30,7 @@ namespace SpaceBuilder.Tests.Share
             Database.Execute("update spb_ShareThreads set UserCount = 9, DayUserCount = 9, StageUserCount = 9, DayHitTimes = 9, StageHitTimes = 9, CommentCount = 9 where ThreadID = " + thread.ThreadID);
             Database.Execute("update spb_UserShareThreads set DateCreated = DATE_SUB(NOW(), INTERVAL 3 DAY) where UserID = 9072 and ThreadID = " + thread.ThreadID);
 
-            ShareDataProvider.Instance().ExecuteStatistics();
+            ConfiguredJobs.Run("ShareStatistics");
             ShareThread stored = ShareDataProvider.Instance().GetShareThread(thread.ThreadID);
             Assert.Equal(2, stored.UserCount);
             Assert.Equal(1, stored.DayUserCount);

@@ -40,7 +40,7 @@ namespace SpaceBuilder.Tests.Vote
             provider.SaveVoteThreadCounterQueue(new Dictionary<int, int> { { recent, 3 } });
             provider.SaveVoteThreadCounterQueue(new Dictionary<int, int> { { recent, 2 } });
 
-            provider.ExecuteStatistics();
+            ConfiguredJobs.Run("VoteStatistics");
             VoteUserData data = provider.GetUserData(10050);
             Assert.Equal(new[] { 2, 1, 1, recent }, new[] { data.TotalThreadCount, data.OverdueThreadCount, data.ProgressThreadCount, data.MostRecentThreadID });
             Assert.Equal("recent", data.MostRecentSubject);
