@@ -10,9 +10,9 @@ namespace SpaceBuilder.Common
     public abstract class Counter
     {
         /// <summary>
-        /// For each count type, the queued increase of each item ID.
+        /// For each counter class and count type, the queued increase of each item ID.
         /// </summary>
-        private static readonly Dictionary<IncreasableCountTypes, Dictionary<int, int>> queues = new Dictionary<IncreasableCountTypes, Dictionary<int, int>>();
+        private static readonly Dictionary<System.Tuple<System.Type, IncreasableCountTypes>, Dictionary<int, int>> queues = new Dictionary<System.Tuple<System.Type, IncreasableCountTypes>, Dictionary<int, int>>();
         /// <summary>
         /// For each counter class, the IDs whose counts it is to work out again from the store.
         /// </summary>
@@ -25,17 +25,18 @@ namespace SpaceBuilder.Common
         public abstract int ExecQueue();
 
         /// <summary>
-        /// Queues an increase by one of the item's count.
+        /// Queues an increase by one of the item's count, for the counter of class TCounter.
         /// </summary>
-        public static void IncreaseCount(IncreasableCountTypes countType, int itemID)
+        public static void IncreaseCount<TCounter>(IncreasableCountTypes countType, int itemID) where TCounter : Counter
         {
             lock (lockObject)
             {
+                System.Tuple<System.Type, IncreasableCountTypes> key = System.Tuple.Create(typeof(TCounter), countType);
                 Dictionary<int, int> queue;
-                if (!queues.TryGetValue(countType, out queue))
+                if (!queues.TryGetValue(key, out queue))
                 {
                     queue = new Dictionary<int, int>();
-                    queues[countType] = queue;
+                    queues[key] = queue;
                 }
                 int count;
                 queue.TryGetValue(itemID, out count);
@@ -78,17 +79,18 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// Takes the queued increases of the count type (item ID to increase), leaving its queue
-        /// empty; an empty dictionary when nothing is queued.
+        /// Takes the increases of the count type queued for this counter (item ID to increase),
+        /// leaving its queue empty; an empty dictionary when nothing is queued.
         /// </summary>
         protected Dictionary<int, int> DequeueIncreaseCounts(IncreasableCountTypes countType)
         {
             lock (lockObject)
             {
+                System.Tuple<System.Type, IncreasableCountTypes> key = System.Tuple.Create(GetType(), countType);
                 Dictionary<int, int> queue;
-                if (!queues.TryGetValue(countType, out queue))
+                if (!queues.TryGetValue(key, out queue))
                     return new Dictionary<int, int>();
-                queues.Remove(countType);
+                queues.Remove(key);
                 return queue;
             }
         }

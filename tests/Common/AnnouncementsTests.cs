@@ -31,8 +31,8 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(new object[] { "Notice 2", old.ThreadID, "Notice 3", first.ThreadID, "Notice one" },
                 new object[] { read.Subject, read.NextThreadID, read.NextThreadSubject, read.PrevThreadID, read.PrevThreadSubject });
 
-            Counter.IncreaseCount(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
-            Counter.IncreaseCount(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
+            Counter.IncreaseCount<AnnouncementCounter>(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
+            Counter.IncreaseCount<AnnouncementCounter>(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
             ConfiguredJobs.Run("AnnouncementCounter");
             Assert.Equal(2, provider.GetAnnouncement(first.ThreadID).HitTimes);
 

@@ -13,13 +13,12 @@ namespace SpaceBuilder.Tests.Photo
             PhotoSections.Create(new PhotoSection { OwnerUserID = 8045, SectionName = "views" });
             PhotoThread photo = Photos.Store(8045, "view");
 
-            Counter.IncreaseCount(IncreasableCountTypes.PhotoCount, photo.ThreadID);
-            Counter.IncreaseCount(IncreasableCountTypes.PhotoCount, photo.ThreadID);
-            Assert.Equal(1, new PhotoCounter().ExecQueue());
-
-            Counter.IncreaseCount(IncreasableCountTypes.PhotoCount, 8045);
+            Counter.IncreaseCount<PhotoCounter>(IncreasableCountTypes.PhotoCount, photo.ThreadID);
+            Counter.IncreaseCount<PhotoCounter>(IncreasableCountTypes.PhotoCount, photo.ThreadID);
+            Counter.IncreaseCount<PhotoSectionCounter>(IncreasableCountTypes.PhotoCount, 8045);
             Database.Execute("update spb_PhotoSections set PhotoCount = 99 where OwnerUserID = 8045");
             Counter.ReCount<PhotoSectionCounter>(8045);
+            Assert.Equal(1, new PhotoCounter().ExecQueue());
             Assert.Equal(2, new PhotoSectionCounter().ExecQueue());
 
             ConfiguredJobs.Run("PhotoStatistics");

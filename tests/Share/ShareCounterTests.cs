@@ -10,8 +10,8 @@ namespace SpaceBuilder.Tests.Share
         public void QueuedViewsAreSavedByTheCounter()
         {
             ShareThread thread = Shares.CreateThread("s9-view-1", 9070);
-            Counter.IncreaseCount(IncreasableCountTypes.Post, thread.ThreadID);
-            Counter.IncreaseCount(IncreasableCountTypes.Post, thread.ThreadID);
+            Counter.IncreaseCount<ShareThreadCounter>(IncreasableCountTypes.Post, thread.ThreadID);
+            Counter.IncreaseCount<ShareThreadCounter>(IncreasableCountTypes.Post, thread.ThreadID);
 
             Assert.True(new ShareThreadCounter().ExecQueue() >= 1);
             ShareThread stored = ShareDataProvider.Instance().GetShareThread(thread.ThreadID);
