@@ -62,11 +62,11 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Attachments_DeleteByOwnerID $$
--- Returns the distinct AssociateIDs of the deleted rows.
+-- Returns the distinct AssociateIDs of the owner's rows; the manager deletes them by AssociateID,
+-- after reading them for the quota refunds.
 CREATE PROCEDURE spb_Attachments_DeleteByOwnerID(IN `@ApplicationKey` VARCHAR(64), IN `@OwnerID` INT)
 BEGIN
     SELECT DISTINCT AssociateID FROM spb_Attachments WHERE ApplicationKey = `@ApplicationKey` AND OwnerID = `@OwnerID`;
-    DELETE FROM spb_Attachments WHERE ApplicationKey = `@ApplicationKey` AND OwnerID = `@OwnerID`;
 END $$
 
 DROP PROCEDURE IF EXISTS spb_Attachments_GetByAssociateID $$

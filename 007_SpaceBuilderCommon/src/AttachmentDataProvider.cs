@@ -50,7 +50,7 @@ namespace SpaceBuilder.Common
         public abstract void DeleteAttachmentsByAssociateID(int associateID);
 
         /// <summary>
-        /// Deletes the owner's attachment records and returns the IDs of the items they belonged to.
+        /// The IDs of the items the owner's attachments belong to; the manager deletes them item by item.
         /// </summary>
         public abstract List<int> DeleteAttachmentsByOwnerID(int ownerID);
 

@@ -278,25 +278,12 @@ namespace SpaceBuilder.Common
         {
             if (this.RequireDataBaseStorage)
             {
-                // The DataProvider deletes the records and returns the associate IDs whose
-                // directories and quotas still need handling.
+                // The DataProvider returns the owner's associate IDs; each is deleted with its
+                // directory, quota refunds and cached entries.
                 List<int> associateIDs = DataProvider.DeleteAttachmentsByOwnerID(ownerID);
 
                 foreach (int associateID in associateIDs)
-                {
-                    FileStorageProvider.Instance(this.StorageProviderName)
-                        .DeleteDirectory(this.GetStorageRelativePath(associateID));
-
-                    IList<Attachment> attachments = this.GetAttachmentsByAssociateID(associateID, false);
-
-                    foreach (Attachment attachment in attachments)
-                    {
-                        User user = Users.GetUser(attachment.UserID, false);
-                        if (user.DatabaseQuotaUsed >= attachment.ContentSize / 1024)
-                            user.DatabaseQuotaUsed -= attachment.ContentSize / 1024;
-                        Users.UpdateDatabaseQuotaUsed(user);
-                    }
-                }
+                    this.DeleteAttachmentsByAssociateID(associateID);
             }
             else
             {

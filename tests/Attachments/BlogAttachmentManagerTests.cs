@@ -80,6 +80,9 @@ namespace SpaceBuilder.Tests.Attachments
         public void AnOwnersAttachmentsAreDeletedWithTheirItemsFolders()
         {
             Database.StoreUser(11031, "att-owner");
+            // An attachment of 6 KB the cache has never held.
+            Database.Execute("insert into spb_Attachments (ApplicationKey, UserID, AssociateID, OwnerID, FileName, ContentSize) values ('Blog', 11031, 11034, 11031, 'cold.txt', 6144)");
+            Database.Execute("update spb_Users set DatabaseQuotaUsed = 6 where UserID = 11031");
             Attachment first = Create(11031, 11031, 11031, "first.txt");
             Attachment second = Create(11031, 11032, 11031, "second.txt");
             Attachment other = Create(11031, 11033, 11039, "other.txt");
@@ -88,6 +91,8 @@ namespace SpaceBuilder.Tests.Attachments
 
             Assert.Null(manager.DataProvider.GetAttachment(first.AttachmentID));
             Assert.Null(manager.DataProvider.GetAttachment(second.AttachmentID));
+            Assert.Null(manager.GetAttachment(first.AttachmentID, true));
+            Assert.Empty(manager.GetAttachmentsByAssociateID(11032, true));
             Assert.Null(Attachments.File(manager, first));
             Assert.Null(Attachments.File(manager, second));
             Assert.NotNull(Attachments.File(manager, other));
