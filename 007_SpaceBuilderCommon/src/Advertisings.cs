@@ -171,7 +171,7 @@ namespace SpaceBuilder.Common
                                 // GetAdvertisingsOfPosition loads it from the database.
                                 if (advertisingIDs != null && advertisingIDs.Count > 0)
                                 {
-                                    advertisingIDs.Add(advertisingID);
+                                    if (!advertisingIDs.Contains(advertisingID)) advertisingIDs.Add(advertisingID);
                                     Caching.CacheRepository.AddOrReplace(cacheKey, advertisingIDs, Caching.CachingExpirationTypes.UseAbsolute);
                                 }
                             }
@@ -259,6 +259,7 @@ namespace SpaceBuilder.Common
             }
             AdvertisingDataProvider dataProvider = AdvertisingDataProvider.Instance();
             dataProvider.CreateUpdateAdvertisingPosition(advertisingposition, DataProviderAction.Update);
+            Caching.CacheRepository.Remove(GetCacheKey_SingleAdvertisingPositionThread(advertisingposition.PositionCode));
         }
 
         /// <summary>
@@ -275,6 +276,7 @@ namespace SpaceBuilder.Common
                 if (position != null)
                 {
                     dataProvider.DeleteAdvertisingPosition(positionCode);
+                    Caching.CacheRepository.Remove(GetCacheKey_SingleAdvertisingPositionThread(positionCode));
 
                     if (!string.IsNullOrEmpty(position.ImageUrl)) FileStorageProvider.Instance(StorageProviderName).Delete(AdvertisingPositionPath, position.ImageUrl);
                 }

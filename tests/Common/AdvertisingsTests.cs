@@ -36,6 +36,14 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(new[] { "i6-side", "i6-top" }, Advertisings.GetAdvertisingPositions(2).Select(p => p.PositionCode));
             Assert.Equal(new[] { "i6-side" }, Advertisings.GetAdvertisingPositions(false).Where(p => p.PositionCode.StartsWith("i6-")).Select(p => p.PositionCode));
             Assert.Contains(468, Advertisings.GetAdvertisingPositionWidths());
+            top.Width = 728;
+            Advertisings.UpdateAdvertisingPosition(top, null);
+            Assert.Equal(728, Advertisings.GetAdvertisingPosition("i6-top", true).Width);
+            Advertisings.CreateAdvertisingPosition(new AdvertisingPosition { PositionCode = "i6-channel", PresentAreaID = 1, Width = 120 }, null);
+            Advertisings.UpdatePositionsOfAdvertising(system.AdvertisingID, new List<string> { "i6-top", "i6-channel" });
+            Advertisings.GetAdvertisingsOfPosition("i6-channel");
+            Advertisings.UpdatePositionsOfAdvertising(system.AdvertisingID, new List<string> { "i6-top", "i6-channel" });
+            Assert.Equal(new[] { system.AdvertisingID }, Advertisings.GetAdvertisingsOfPosition("i6-channel").Select(a => a.AdvertisingID));
             Assert.Equal(own.AdvertisingID, Advertisings.GetAdvertisings(10, 1, 2, 6071).Records.Single().AdvertisingID);
 
             Advertisings.DeleteAdvertisings(2, new[] { own.AdvertisingID });
@@ -44,6 +52,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Null(Advertisings.GetAdvertising(own.AdvertisingID, true));
             Assert.Equal(new[] { system.AdvertisingID }, AdvertisingDataProvider.Instance().GetAdvertisings(true, "i6-top", null, true));
             Assert.Null(Advertisings.GetAdvertisingPositionForAdmin("i6-side"));
+            Assert.Null(Advertisings.GetAdvertisingPosition("i6-side", true));
         }
     }
 }
