@@ -24,8 +24,8 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// The user with this name (in any letter case), or null. The user is cached by name as
-        /// by ID.
+        /// The user with this name (in any letter case), or null. The name's user is cached for
+        /// its ID; the user returned is the one GetUser(ID) gives.
         /// </summary>
         public static User GetUser(string userName, bool isRealTime)
         {
@@ -36,7 +36,7 @@ namespace SpaceBuilder.Common
                 user = UserDataProvider.Instance().GetUser(userName);
                 CacheRepository.Add(cacheKey, user, CachingExpirationTypes.SingleObject);
             }
-            return user;
+            return user == null ? null : GetUser(user.UserID, isRealTime);
         }
 
         /// <summary>

@@ -23,8 +23,11 @@ namespace SpaceBuilder.Tests.Common
         public void UpdateDatabaseQuotaUsedIsStored()
         {
             User user = Users.GetUser(Database.StoreUser(1004, "bob"), true);
+            Users.GetUser("bob", true);
             user.DatabaseQuotaUsed = 250;
             Users.UpdateDatabaseQuotaUsed(user);
+
+            Assert.Equal(250, Users.GetUser("bob", true).DatabaseQuotaUsed);
 
             Assert.Equal(250, System.Convert.ToInt32(Database.Scalar("select DatabaseQuotaUsed from spb_Users where UserID = 1004")));
         }
