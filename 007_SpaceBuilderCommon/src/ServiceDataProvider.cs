@@ -244,6 +244,7 @@ namespace SpaceBuilder.Common
         {
             Announcement announcement = new Announcement();
             announcement.ThreadID = Convert.ToInt32(dr["ThreadID"]);
+            announcement.PresentAreaID = Convert.ToInt32(dr["PresentAreaID"]);
             announcement.Subject = Convert.ToString(dr["Subject"]);
             announcement.SubjectStyle = Convert.ToString(dr["SubjectStyle"]);
             announcement.IsHyperLink = Convert.ToBoolean(dr["IsHyperLink"]);

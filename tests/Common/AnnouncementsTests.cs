@@ -28,8 +28,8 @@ namespace SpaceBuilder.Tests.Common
 
             Assert.Equal(new List<int> { sticky.ThreadID, old.ThreadID, first.ThreadID }, provider.GetAnnouncementIDs(7500, AnnouncementStatuses.Published, 100, 10, 1).GetAll());
             Announcement read = provider.GetAnnouncement(sticky.ThreadID);
-            Assert.Equal(new object[] { "Notice 2", old.ThreadID, "Notice 3", first.ThreadID, "Notice one" },
-                new object[] { read.Subject, read.NextThreadID, read.NextThreadSubject, read.PrevThreadID, read.PrevThreadSubject });
+            Assert.Equal(new object[] { "Notice 2", 7500, old.ThreadID, "Notice 3", first.ThreadID, "Notice one" },
+                new object[] { read.Subject, read.PresentAreaID, read.NextThreadID, read.NextThreadSubject, read.PrevThreadID, read.PrevThreadSubject });
 
             Counter.IncreaseCount(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
             Counter.IncreaseCount(IncreasableCountTypes.AnnouncementCount, first.ThreadID);
