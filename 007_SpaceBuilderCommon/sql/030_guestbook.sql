@@ -61,7 +61,7 @@ END $$
 
 DROP PROCEDURE IF EXISTS spb_UserGuestbookPost_CreateUpdateDelete $$
 -- @Action 0 creates a post and returns its @PostID, 2 deletes the post @PostID; either keeps its
--- guestbook's PostCount, and a new post its MostRecentPostDate.
+-- guestbook's PostCount (a first post stores its guestbook), and a new post its MostRecentPostDate.
 CREATE PROCEDURE spb_UserGuestbookPost_CreateUpdateDelete(IN `@Action` INT, INOUT `@PostID` INT, IN `@ParentID` INT,
     IN `@ParentUserID` INT, IN `@IsPrivate` BOOLEAN, IN `@GuestbookID` INT, IN `@UserID` INT, IN `@Author` VARCHAR(256),
     IN `@Subject` VARCHAR(512), IN `@Body` TEXT, IN `@IsApproved` BOOLEAN, IN `@AuditingStatus` INT,
@@ -75,7 +75,8 @@ BEGIN
         VALUES (`@ParentID`, `@ParentUserID`, `@IsPrivate`, `@GuestbookID`, `@UserID`, IFNULL(`@Author`, ''), IFNULL(`@Subject`, ''),
             `@Body`, `@IsApproved`, `@AuditingStatus`, `@UserHostAddress`, NOW(3), `@PropertyNames`, `@PropertyValues`);
         SET `@PostID` = LAST_INSERT_ID();
-        UPDATE spb_UserGuestbooks SET PostCount = PostCount + 1, MostRecentPostDate = NOW(3) WHERE GuestbookID = `@GuestbookID`;
+        INSERT INTO spb_UserGuestbooks (GuestbookID, MostRecentPostDate, PostCount) VALUES (`@GuestbookID`, NOW(3), 1)
+        ON DUPLICATE KEY UPDATE PostCount = PostCount + 1, MostRecentPostDate = NOW(3);
     ELSEIF `@Action` = 2 THEN
         SET guestbook = (SELECT GuestbookID FROM spb_UserGuestbookPosts WHERE PostID = `@PostID`);
         DELETE FROM spb_UserGuestbookPosts WHERE PostID = `@PostID`;
