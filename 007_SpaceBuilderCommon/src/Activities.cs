@@ -101,12 +101,11 @@ namespace SpaceBuilder.Common
                     GetUserActivityItemSettings(userID, isRealTime);
                 Dictionary<string, ActivityItemSettings> globalActivityItemSettingss =
                     GetGlobalActivityItemSettings(isRealTime);
-                // A member with no item settings of their own gets the global dictionary itself,
-                // not a copy, so later changes to caches.ActivityItemSettingss also change the
-                // cached global settings.
+                // A member with no item settings of their own gets a copy of the global ones, so
+                // that changing them never changes the cached global settings.
                 if (userActivityItemSettingss == null || userActivityItemSettingss.Count == 0)
                 {
-                    caches.ActivityItemSettingss = globalActivityItemSettingss;
+                    caches.ActivityItemSettingss = globalActivityItemSettingss.ToDictionary(n => n.Key, n => n.Value.Clone());
                 }
                 else
                 {
@@ -120,7 +119,7 @@ namespace SpaceBuilder.Common
                         foreach (string key in globalActivityItemSettingss.Keys)
                         {
                             if (!userActivityItemSettingss.ContainsKey(key))
-                                userActivityItemSettingss[key] = globalActivityItemSettingss[key];
+                                userActivityItemSettingss[key] = globalActivityItemSettingss[key].Clone();
                         }
 
                     }

@@ -12,5 +12,10 @@ namespace SpaceBuilder.Common
         public string ItemKey { get; set; }
         public bool IsAllowReceiving { get; set; }
         public bool IsAllowSending { get; set; }
+
+        public ActivityItemSettings Clone()
+        {
+            return (ActivityItemSettings)MemberwiseClone();
+        }
     }
 }

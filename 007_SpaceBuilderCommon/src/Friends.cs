@@ -180,13 +180,14 @@ namespace SpaceBuilder.Common
             FriendDataProvider dataProvider = FriendDataProvider.Instance();
 
             FriendEvents.BeforeFriendChange(friend, ObjectState.Delete);
-            dataProvider.CreateUpdateDeleteFriend(friend, DataProviderAction.Delete);
+            int reverseFriendID = dataProvider.CreateUpdateDeleteFriend(friend, DataProviderAction.Delete);
             FriendEvents.AfterFriendChange(friend, ObjectState.Delete);
 
             ((SPBEntity)friend).IsDeletedInDataBase = true;
 
             // The record stays in the cache as a deletion marker rather than being dropped.
             CacheRepository.MarkDeletion(GetCacheKey_Friend(friend.FriendID), friend, CachingExpirationTypes.RelativelyStatic);
+            CacheRepository.Remove(GetCacheKey_Friend(reverseFriendID));
 
             //清除SimpleFriend中的对应的值
             List<string> cacheKeys = new List<string>();
@@ -198,7 +199,7 @@ namespace SpaceBuilder.Common
                 List<SimpleFriend> simpleFriends = CacheRepository.Get(key, true) as List<SimpleFriend>;
                 if (simpleFriends != null)
                 {
-                    simpleFriends.RemoveAll(n => n.FriendID == friend.FriendID);
+                    simpleFriends.RemoveAll(n => n.FriendID == friend.FriendID || n.FriendID == reverseFriendID);
                     CacheRepository.AddOrReplace(key, simpleFriends, CachingExpirationTypes.ActiveDependency);
                 }
             }
@@ -217,6 +218,7 @@ namespace SpaceBuilder.Common
                 if (iBlockIDs != null)
                 {
                     iBlockIDs.Remove(friend.FriendID);
+                    iBlockIDs.Remove(reverseFriendID);
                     CacheRepository.AddOrReplace(ck, iBlockIDs, CachingExpirationTypes.ActiveDependency);
                 }
             }
@@ -752,14 +754,14 @@ namespace SpaceBuilder.Common
         }
 
         /// <summary>
-        /// A null categoryID or friendliness formats as an empty string, which gives the unfiltered
-        /// key that the update methods patch through their empty F entry.
+        /// A null categoryID gives the "0" key and a null friendliness formats as an empty string:
+        /// the unfiltered keys that the update methods patch through their "0" C and empty F entries.
         /// </summary>
         private static string GetBlockPagingIDCacheKey(int userID, int? categoryID, Friendliness? friendliness)
         {
             string key = CacheKeyGenerator.Generate("FriendsBlockIDs"
                 , new Dictionary<string, string>{{"U",userID.ToString()}
-                ,{"C",categoryID.ToString()}
+                ,{"C",(categoryID ?? 0).ToString()}
                 ,{"F",friendliness.ToString()}});
 
             return key;

@@ -26,7 +26,7 @@ namespace SpaceBuilder.Common
 
         /// <summary>
         /// The cache is patched only when the user's block is already cached, and the new record is
-        /// inserted at its front. The unread count cache is left unchanged.
+        /// inserted at its front. The cached unread count is dropped, so the next read counts anew.
         /// </summary>
         public static void CreateInstationNoticeRecord(InstationNoticeRecord record)
         {
@@ -39,6 +39,7 @@ namespace SpaceBuilder.Common
                 pk.InsertIntoFirst(record);
                 CacheRepository.AddOrReplace(key, pk, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
             }
+            CacheRepository.Remove(GetCacheKey_NoticeRecordCountOfNoRead(record.UserID));
             #endregion
         }
 

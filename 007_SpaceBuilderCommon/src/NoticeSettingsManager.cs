@@ -69,9 +69,7 @@ namespace SpaceBuilder.Common
         public static void UpdateUserNoticeSettings(string noticeWayCode, int userID, Dictionary<int, NoticeItem> noticeItems)
         {
              NoticeDataProvider.Instance().UpdateUserNoticeItemSettingss(noticeWayCode, userID, noticeItems);
-             // Unlike the global update, the caller's own dictionary is cached, so later changes
-             // to it by the caller show in what readers get.
-             CacheRepository.AddOrReplace(GetCaCheKey_UserNoticeSettings(noticeWayCode, userID), noticeItems, CachingExpirationTypes.UntilChanged);
+             CacheRepository.Remove(GetCaCheKey_UserNoticeSettings(noticeWayCode, userID));
         }
 
         /// <summary>

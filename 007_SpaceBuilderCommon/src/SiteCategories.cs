@@ -78,7 +78,8 @@ namespace SpaceBuilder.Common
                 if(p != null)
                     siteCategory.Depth = p.Depth + 1;
 
-                siteCategory.ChildCount += 1;
+                if (p != null)
+                    p.ChildCount += 1;
                 int maxDepth = 0;
                 if (siteCategories.Count > 0)
                     maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();

@@ -270,9 +270,8 @@ namespace SpaceBuilder.Common
             //得到查询id的条数
             int pagerQueryCount = 2000;
 
-            // For sortBy value 2 and Public the key is "UserCategorySortBy:S-2-P:Public". The key
-            // does not include userCategoryItemKey or the database prefix.
-            string blockPaginID_byUserCategorySortBy = string.Format("UserCategorySortBy:S-{0}-P:{1}", (int)sortBy, privacyStatusesForDisplay.ToString());
+            // For key "K", sortBy value 2 and Public the key is "K_UserCategorySortBy:S-2-P:Public".
+            string blockPaginID_byUserCategorySortBy = string.Format("{0}_UserCategorySortBy:S-{1}-P:{2}", userCategoryItemKey, (int)sortBy, privacyStatusesForDisplay.ToString());
             BlockPagingID threadBlockPagingID = CacheRepository.Get(blockPaginID_byUserCategorySortBy, false) as BlockPagingID;
 
             if (threadBlockPagingID == null)

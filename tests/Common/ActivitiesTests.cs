@@ -56,7 +56,11 @@ namespace SpaceBuilder.Tests.Common
             UserActivitySettings merged = Activities.GetUserActivitySettings(5003, true);
             Assert.False(merged.IsAllowedInActivityItemsOfReceiving("NewPhoto"));
             Assert.True(merged.IsAllowedInActivityItemsOfReceiving("NewShareComment"));
-            Assert.True(Activities.GetUserActivitySettings(5004, true).IsAllowedInActivityItemsOfReceiving("NewPhoto"));
+            UserActivitySettings plain = Activities.GetUserActivitySettings(5004, true);
+            Assert.True(plain.IsAllowedInActivityItemsOfReceiving("NewPhoto"));
+            plain.ActivityItemSettingss["NewPhoto"].IsAllowReceiving = false;
+            Activities.UpdateUserActivitySettings(plain);
+            Assert.True(Activities.GetUserActivitySettings(5005, true).IsAllowedInActivityItemsOfReceiving("NewPhoto"));
         }
 
         [Fact]

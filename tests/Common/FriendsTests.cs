@@ -72,14 +72,24 @@ namespace SpaceBuilder.Tests.Common
         {
             Database.StoreUser(6021, "f-fay");
             Database.StoreUser(6022, "f-gus");
+            Database.StoreUser(6023, "f-hal");
             Friends.CreateFriend(6021, 6022);
+            Friends.CreateFriend(6022, 6023);
             Friend friend = Friends.GetFriend(6021, 6022);
+            // The lists of both sides are cached before the delete.
+            Friend reverse = Friends.GetFriend(6022, 6021);
+            Assert.Equal(1, Friends.GetMyFriends(6021, null, null, 1).TotalRecords);
+            Assert.Equal(2, Friends.GetMyFriends(6022, null, null, 1).TotalRecords);
 
             Friends.DeleteFriend(friend.FriendID);
 
             Assert.False(Friends.IsFriend(6021, 6022));
             Assert.False(Friends.IsFriend(6022, 6021));
             Assert.Null(Friends.GetFriend(friend.FriendID, true));
+            Assert.Null(Friends.GetFriend(6022, 6021));
+            Assert.Null(Friends.GetFriend(reverse.FriendID, true));
+            Assert.Equal(0, Friends.GetMyFriends(6021, null, null, 1).TotalRecords);
+            Assert.Equal(new[] { 6023 }, Friends.GetMyFriends(6022, null, null, 1).Records.Select(f => f.FriendUserID));
             Assert.Equal(0, FriendDataProvider.Instance().GetFriendID(6022, 6021));
         }
 

@@ -21,6 +21,7 @@ namespace SpaceBuilder.Tests.Common
         public void ProcessedNoticesAreKeptInTheSiteUntilRead()
         {
             Notify(6081, "first");
+            Assert.Equal(1, InstationNotices.GetNoReadCount(6081));
             Notify(6081, "second");
 
             Assert.Equal(2, InstationNotices.GetNoReadCount(6081));
@@ -49,6 +50,8 @@ namespace SpaceBuilder.Tests.Common
             NoticeItem tag = items["NewTagUserInPhoto"];
             NoticeSettingsManager.UpdateUserNoticeSettings("i6-way", 6082, new Dictionary<int, NoticeItem> { { tag.ItemID, tag } });
             Assert.Equal(new[] { tag.ItemID }, NoticeDataProvider.Instance().GetUserNoticeItemSettingss("i6-way", 6082).Keys);
+            NoticeSettingsManager.UpdateUserNoticeSettings("i6-way", 6082, new Dictionary<int, NoticeItem>());
+            Assert.Equal(items.Count, NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true).Count);
             Assert.Equal(items.Count, NoticeSettingsManager.GetGlobalNoticeSettings("i6-way", UserTypes.Person, true).Count);
             Assert.Empty(NoticeSettingsManager.GetGlobalNoticeSettings("i6-way", UserTypes.Company, true));
         }

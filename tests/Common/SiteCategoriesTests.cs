@@ -46,6 +46,8 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("animals:0:2 trees:1:1 kittens:1:0 dogs:2:0", string.Join(" ", SiteCategoryDataProvider.Instance()
                 .GetSiteCategories(true, 5050, out maxDepth).Select(c => c.CategoryName + ":" + c.Depth + ":" + c.ChildCount)));
             Assert.Equal(2, maxDepth);
+            Create(categories, "birds", cats.CategoryID, 1);
+            Assert.Equal("animals(2) -trees(1) --dogs -kittens(1) --birds", Tree(categories));
 
             categories.Delete(animals.CategoryID);
             Assert.Empty(categories.GetAll(true));

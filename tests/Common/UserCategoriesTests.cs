@@ -39,6 +39,13 @@ namespace SpaceBuilder.Tests.Common
             Assert.Contains(trip.CategoryID, manager.GetTopCategoriesSortBy(UserCategorySortBy.MostRecentUpdateDate, 100).Select(c => c.CategoryID));
             Assert.DoesNotContain(home.CategoryID, manager.GetUserCategories(UserCategorySortBy.PhotoCount, 100, 1).Records.Select(c => c.CategoryID));
             Assert.Equal(new[] { home.CategoryID }, manager.GetUserCategoriesForAdmin(10, 1, 5060, "ho").Records.Select(c => c.CategoryID));
+            // Another kind ranks its own categories: its private b1 takes the ID that trip has above.
+            Database.Execute("create table if not exists spb_Test5BUserCategories like spb_Test5UserCategories");
+            UserCategoryManager other = UserCategoryManager.Instance("Test5B");
+            UserCategory hidden = new UserCategory { UserID = 5060, CategoryName = "b1", PrivacyStatus = PrivacyStatuses.Privacy }, shown = new UserCategory { UserID = 5060, CategoryName = "b2" };
+            other.CreateUserCategory(hidden);
+            other.CreateUserCategory(shown);
+            Assert.Equal(new[] { shown.CategoryID }, other.GetTopCategoriesSortBy(UserCategorySortBy.MostRecentUpdateDate, 100).Select(c => c.CategoryID));
 
             manager.DeleteUserCategories(5060);
             Assert.Null(manager.GetUserCategory(trip.CategoryID, true));
