@@ -76,10 +76,10 @@ namespace SpaceBuilder.Common
                 // kept.
                 var p = Get(siteCategory.ParentID, true);
                 if(p != null)
+                {
                     siteCategory.Depth = p.Depth + 1;
-
-                if (p != null)
                     p.ChildCount += 1;
+                }
                 int maxDepth = 0;
                 if (siteCategories.Count > 0)
                     maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
