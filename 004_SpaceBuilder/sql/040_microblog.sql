@@ -4,7 +4,7 @@
 -- UserDataBody the body as shown, forwarded and shown on the author's own pages.
 -- spb_MicroBlogTopics: the topics that posts name as #topic#, each text once (in any letter case).
 -- spb_ShortUrls: the URLs that posts hold, each once, under an alias of six letters and digits
--- (case-sensitive), with the media type, thumbnail and player that the URL parsers found.
+-- (case-sensitive), with the salt, media type, thumbnail and player that the URL parsers found.
 
 CREATE TABLE IF NOT EXISTS spb_MicroBlogThreads (
     ThreadID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -32,6 +32,7 @@ CREATE TABLE IF NOT EXISTS spb_MicroBlogTopics (
 CREATE TABLE IF NOT EXISTS spb_ShortUrls (
     Alias VARCHAR(16) CHARACTER SET ascii COLLATE ascii_bin NOT NULL PRIMARY KEY,
     URL VARCHAR(2048) COLLATE utf8mb4_bin NOT NULL,
+    UrlSalt VARCHAR(16) NOT NULL DEFAULT '',
     MediaType INT NOT NULL DEFAULT 0,
     ThumbnailUrl VARCHAR(2048) NOT NULL DEFAULT '',
     PlayUrl VARCHAR(2048) NOT NULL DEFAULT '',
@@ -67,12 +68,12 @@ END $$
 
 -- Returns the stored link of the URL: the one stored before, else the new one.
 DROP PROCEDURE IF EXISTS spb_ShortUrl_Create $$
-CREATE PROCEDURE spb_ShortUrl_Create(IN `@Alias` VARCHAR(16), IN `@URL` VARCHAR(2048), IN `@MediaType` INT,
+CREATE PROCEDURE spb_ShortUrl_Create(IN `@Alias` VARCHAR(16), IN `@URL` VARCHAR(2048), IN `@UrlSalt` VARCHAR(16), IN `@MediaType` INT,
     IN `@ThumbnailUrl` VARCHAR(2048), IN `@PlayUrl` VARCHAR(2048))
 BEGIN
     IF NOT EXISTS (SELECT 1 FROM spb_ShortUrls WHERE URL = `@URL`) THEN
-        INSERT INTO spb_ShortUrls (Alias, URL, MediaType, ThumbnailUrl, PlayUrl)
-        VALUES (`@Alias`, `@URL`, `@MediaType`, IFNULL(`@ThumbnailUrl`, ''), IFNULL(`@PlayUrl`, ''));
+        INSERT INTO spb_ShortUrls (Alias, URL, UrlSalt, MediaType, ThumbnailUrl, PlayUrl)
+        VALUES (`@Alias`, `@URL`, IFNULL(`@UrlSalt`, ''), `@MediaType`, IFNULL(`@ThumbnailUrl`, ''), IFNULL(`@PlayUrl`, ''));
     END IF;
     SELECT * FROM spb_ShortUrls WHERE URL = `@URL`;
 END $$

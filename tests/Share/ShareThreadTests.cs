@@ -1,4 +1,5 @@
 using SpaceBuilder.Common;
+using SpaceBuilder.MicroBlog;
 using SpaceBuilder.Share;
 using Xunit;
 
@@ -29,13 +30,11 @@ namespace SpaceBuilder.Tests.Share
             thread.ThreadID = -1;
             Assert.Equal(CreateUpdateShareThreadStatuses.UnknownFailure, ShareDataProvider.Instance().CreateUpdateShareThread(thread, DataProviderAction.Update));
 
-            UrlInfo first = new UrlInfo(), again = new UrlInfo(), other = new UrlInfo();
-            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted", ref first);
-            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted", ref again);
-            new DefaultUrlParser().ParseUrl("http://example.org/s9-salted2", ref other);
-            Assert.Equal(first.UrlSalt, again.UrlSalt);
-            Assert.NotEqual(first.UrlSalt, other.UrlSalt);
-            Assert.InRange(first.UrlSalt.Length, 1, 16);
+            // The configured URL parsers give a URL the salt by which its earlier share is found.
+            ShareThread salted = Shares.CreateThread(UrlManager.Instance().CreateUrlInfo("http://example.org/s9-salted").UrlSalt, 9001);
+            Assert.True(ShareDataProvider.Instance().UrlSaltIsExist(UrlManager.Instance().CreateUrlInfo("http://example.org/s9-salted").UrlSalt, out foundID));
+            Assert.Equal(salted.ThreadID, foundID);
+            Assert.False(ShareDataProvider.Instance().UrlSaltIsExist(UrlManager.Instance().CreateUrlInfo("http://example.org/s9-salted2").UrlSalt, out foundID));
         }
     }
 }

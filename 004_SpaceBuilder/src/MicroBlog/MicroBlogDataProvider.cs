@@ -76,6 +76,7 @@ namespace SpaceBuilder.MicroBlog
             UrlInfo urlInfo = new UrlInfo();
             urlInfo.Alias = Convert.ToString(dr["Alias"]);
             urlInfo.URL = Convert.ToString(dr["URL"]);
+            urlInfo.UrlSalt = Convert.ToString(dr["UrlSalt"]);
             urlInfo.MediaType = (MediaTypes)Convert.ToInt32(dr["MediaType"]);
             urlInfo.ThumbnailUrl = Convert.ToString(dr["ThumbnailUrl"]);
             urlInfo.PlayUrl = Convert.ToString(dr["PlayUrl"]);

@@ -105,6 +105,7 @@ namespace SpaceBuilder.MicroBlog
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@Alias", SqlDbType.VarChar, 16).Value = urlInfo.Alias;
                 cmd.Parameters.Add("@URL", SqlDbType.NVarChar, 2048).Value = urlInfo.URL;
+                cmd.Parameters.Add("@UrlSalt", SqlDbType.VarChar, 16).Value = (object)urlInfo.UrlSalt ?? DBNull.Value;
                 cmd.Parameters.Add("@MediaType", SqlDbType.Int).Value = (int)urlInfo.MediaType;
                 cmd.Parameters.Add("@ThumbnailUrl", SqlDbType.NVarChar, 2048).Value = (object)urlInfo.ThumbnailUrl ?? DBNull.Value;
                 cmd.Parameters.Add("@PlayUrl", SqlDbType.NVarChar, 2048).Value = (object)urlInfo.PlayUrl ?? DBNull.Value;
