@@ -80,10 +80,10 @@ namespace SpaceBuilder.Common
                     siteCategory.Depth = p.Depth + 1;
                     p.ChildCount += 1;
                 }
+                siteCategories.Add(siteCategory);
                 int maxDepth = 0;
                 if (siteCategories.Count > 0)
                     maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
-                siteCategories.Add(siteCategory);
                 CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
             return siteCategory;
@@ -193,7 +193,7 @@ namespace SpaceBuilder.Common
                 {
                     parentSiteCategory.Childs.RemoveAll(n => n.CategoryID == fromCategory.CategoryID);
                     if (parentSiteCategory.ChildCount > 0)
-                        parentSiteCategory.ChildCount -= fromCategory.ChildCount + 1;
+                        parentSiteCategory.ChildCount -= 1;
                 }
                 toCategory.ChildCount += fromCategory.ChildCount;
                 // The moved children leave the flat list but stay in toCategory.Childs, so the
@@ -234,10 +234,10 @@ namespace SpaceBuilder.Common
                 {
                     var p = Get(fromCategory.ParentID, true);
                     p.Childs.RemoveAll(n => n.CategoryID == fromCategory.CategoryID);
-                    p.ChildCount -= fromCategory.ChildCount + 1;
+                    p.ChildCount -= 1;
                 }
                 toCategory.CumulateItemCount += fromCategory.CumulateItemCount;
-                toCategory.ChildCount += fromCategory.ChildCount + 1;
+                toCategory.ChildCount += 1;
                 fromCategory.ParentID = toCategory.CategoryID;
                 var maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
                 CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);

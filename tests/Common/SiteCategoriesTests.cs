@@ -46,8 +46,14 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("animals:0:2 trees:1:1 kittens:1:0 dogs:2:0", string.Join(" ", SiteCategoryDataProvider.Instance()
                 .GetSiteCategories(true, 5050, out maxDepth).Select(c => c.CategoryName + ":" + c.Depth + ":" + c.ChildCount)));
             Assert.Equal(2, maxDepth);
-            Create(categories, "birds", cats.CategoryID, 1);
+            SiteCategory birds = Create(categories, "birds", cats.CategoryID, 1);
             Assert.Equal("animals(2) -trees(1) --dogs -kittens(1) --birds", Tree(categories));
+            // A level deeper than the cached tree's, then moved and merged with its parent: the depths are stored.
+            Create(categories, "finches", birds.CategoryID, 1);
+            categories.Move(cats.CategoryID, trees.CategoryID);
+            categories.Merge(cats.CategoryID, dogs.CategoryID);
+            Assert.Equal("animals(1) -trees(1) --dogs(1) ---birds(1) ----finches", Tree(categories));
+            Assert.Equal(4, SiteCategoryDataProvider.Instance().GetSiteCategories(true, 5050, out maxDepth).Single(c => c.CategoryName == "finches").Depth);
 
             categories.Delete(animals.CategoryID);
             Assert.Empty(categories.GetAll(true));
