@@ -178,6 +178,9 @@ namespace SpaceBuilder.Common
                 return;
 
             FriendDataProvider dataProvider = FriendDataProvider.Instance();
+            // Both members' groups and friendliness are read before the delete drops the groups' links.
+            Friend reverse = GetFriend(friend.FriendUserID, friend.UserID) ?? friend;
+            List<string> iNewC = friend.Categories.Concat(reverse.Categories).Select(n => n.CategoryID.ToString()).ToList();
 
             FriendEvents.BeforeFriendChange(friend, ObjectState.Delete);
             int reverseFriendID = dataProvider.CreateUpdateDeleteFriend(friend, DataProviderAction.Delete);
@@ -206,10 +209,9 @@ namespace SpaceBuilder.Common
 
             //清除所有相关的缓存数据
             KeyValuePair<string, List<string>> cu = new KeyValuePair<string, List<string>>("U", new List<string> { friend.UserID.ToString(), friend.FriendUserID.ToString() });
-            List<string> iNewC = friend.Categories.Select(n => n.CategoryID.ToString()).ToList();
             iNewC.Add("0");
             KeyValuePair<string, List<string>> cc = new KeyValuePair<string, List<string>>("C", iNewC);
-            KeyValuePair<string, List<string>> cf = new KeyValuePair<string, List<string>>("F", new List<string> { friend.Friendliness.ToString(), string.Empty });
+            KeyValuePair<string, List<string>> cf = new KeyValuePair<string, List<string>>("F", new List<string> { friend.Friendliness.ToString(), reverse.Friendliness.ToString(), string.Empty });
 
             var cacheKeyBlockIDs = CacheKeyGenerator.Generate("FriendsBlockIDs", cu, cc, cf);
             foreach (var ck in cacheKeyBlockIDs)

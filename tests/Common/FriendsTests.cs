@@ -80,6 +80,13 @@ namespace SpaceBuilder.Tests.Common
             Friend reverse = Friends.GetFriend(6022, 6021);
             Assert.Equal(1, Friends.GetMyFriends(6021, null, null, 1).TotalRecords);
             Assert.Equal(2, Friends.GetMyFriends(6022, null, null, 1).TotalRecords);
+            // gus keeps fay in a group of his own, as a bosom friend.
+            UserCategory close = new UserCategory { UserID = 6022, CategoryName = "close" };
+            MultiUserCategoryManager.Instance("Friend").CreateUserCategory(close);
+            MultiUserCategoryDataProvider.Instance().UpdateUserCategoriesOfItem("spb", "Friend", reverse.FriendID, new List<int> { close.CategoryID });
+            reverse.Friendliness = Friendliness.BosomFriend;
+            Friends.UpdateFriend(reverse, Friendliness.Friend);
+            Assert.Equal(1, Friends.GetMyFriends(6022, close.CategoryID, Friendliness.BosomFriend, 1).TotalRecords);
 
             Friends.DeleteFriend(friend.FriendID);
 
@@ -90,6 +97,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Null(Friends.GetFriend(reverse.FriendID, true));
             Assert.Equal(0, Friends.GetMyFriends(6021, null, null, 1).TotalRecords);
             Assert.Equal(new[] { 6023 }, Friends.GetMyFriends(6022, null, null, 1).Records.Select(f => f.FriendUserID));
+            Assert.Equal(0, Friends.GetMyFriends(6022, close.CategoryID, Friendliness.BosomFriend, 1).TotalRecords);
             Assert.Equal(0, FriendDataProvider.Instance().GetFriendID(6022, 6021));
         }
 
