@@ -93,14 +93,12 @@ namespace SpaceBuilder.Common
                 // global defaults.
                 if (userNoticeItems == null || userNoticeItems.Count==0)
                 {
-                    noticeItems = globalNoticeItems;
+                    noticeItems = new Dictionary<int, NoticeItem>(globalNoticeItems);
                 }
                 else
                 {
                     noticeItems = userNoticeItems;
                 }
-                // The cached entry may be the very dictionary cached under the global key, so
-                // changing one changes what both keys return.
                 CacheRepository.Add(cacheKey, noticeItems, CachingExpirationTypes.UntilChanged);
             }
             return noticeItems;

@@ -45,10 +45,14 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(103, NoticeSettingsManager.GetNoticeItems(UserTypes.Company)["NewVoteComment"].ItemID);
 
             NoticeSettingsManager.UpdateGlobalNoticeSettings("i6-way", UserTypes.Person, items.Values.ToDictionary(i => i.ItemID));
-            Assert.Equal(items.Count, NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true).Count);
+            Dictionary<int, NoticeItem> own = NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true);
+            Assert.Equal(items.Count, own.Count);
 
+            // The member keeps one of the items he was shown.
             NoticeItem tag = items["NewTagUserInPhoto"];
-            NoticeSettingsManager.UpdateUserNoticeSettings("i6-way", 6082, new Dictionary<int, NoticeItem> { { tag.ItemID, tag } });
+            own.Clear();
+            own[tag.ItemID] = tag;
+            NoticeSettingsManager.UpdateUserNoticeSettings("i6-way", 6082, own);
             Assert.Equal(new[] { tag.ItemID }, NoticeDataProvider.Instance().GetUserNoticeItemSettingss("i6-way", 6082).Keys);
             NoticeSettingsManager.UpdateUserNoticeSettings("i6-way", 6082, new Dictionary<int, NoticeItem>());
             Assert.Equal(items.Count, NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true).Count);
