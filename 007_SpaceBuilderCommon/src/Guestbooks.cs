@@ -47,6 +47,7 @@ namespace SpaceBuilder.Common
             // is cached under its PostID.
             ServiceEvents.BeforeGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Create, this.ApplicationID));
             DataProvider.CreateGuestbookPost(post);
+            CacheRepository.Remove(GetCacheKey_Guestbook(post.GuestbookID));
             CacheRepository.Add(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),
                     post, CachingExpirationTypes.SingleObject);
             ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Create, this.ApplicationID));

@@ -33,6 +33,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("owner5030", stored.ParentAuthor);
             Assert.Equal(new[] { second.PostID, first.PostID }, manager.GetGuestbookPosts(1, owner, null, true).Records.Select(p => p.PostID));
             Assert.Equal(2, UserGuestbookDataProvider.Instance().GetGuestbook(owner).PostCount);
+            Assert.Equal(2, manager.GetGuestbook(owner, true).PostCount);
             manager.Create(NewPost(5032, guest, "first of a guestbook not yet stored"));
             Assert.Equal(1, manager.GetGuestbook(5032, true).PostCount);
 
