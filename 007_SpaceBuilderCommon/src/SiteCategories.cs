@@ -81,9 +81,7 @@ namespace SpaceBuilder.Common
                     p.ChildCount += 1;
                 }
                 siteCategories.Add(siteCategory);
-                int maxDepth = 0;
-                if (siteCategories.Count > 0)
-                    maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
+                int maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
                 CacheRepository.AddOrReplace(siteCategoriesCacheKeyOfMenu, Organize(siteCategories, maxDepth), CachingExpirationTypes.UntilChanged);
             }
             return siteCategory;
