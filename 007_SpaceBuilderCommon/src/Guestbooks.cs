@@ -134,6 +134,7 @@ namespace SpaceBuilder.Common
             {
                 ServiceEvents.BeforeGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Delete, this.ApplicationID));
                 DataProvider.DeleteGuestbookPost(postID);
+                CacheRepository.Remove(GetCacheKey_Guestbook(post.GuestbookID));
                 ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Delete, this.ApplicationID));
                 // The cache entry is marked deleted rather than removed. GetGuestbookPost then
                 // returns null for it instead of reloading it. ID lists still hold the ID, but
@@ -168,6 +169,7 @@ namespace SpaceBuilder.Common
             foreach (GuestbookPost p in guestbookPosts)
             {
                 post = p;
+                CacheRepository.Remove(GetCacheKey_Guestbook(post.GuestbookID));
                 ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Delete, this.ApplicationID));
                 post.IsDeletedInDataBase = true;;
                 CacheRepository.MarkDeletion(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),

@@ -45,9 +45,11 @@ namespace SpaceBuilder.Tests.Common
 
             manager.Delete(first.PostID);
             Assert.Null(manager.GetGuestbookPost(first.PostID, true));
-            manager.Delete(new List<int> { second.PostID });
+            Assert.Equal(1, manager.GetGuestbook(owner, false).PostCount);
+            manager.Delete(new List<int> { second.PostID, 999999 });
             Assert.Null(UserGuestbookDataProvider.Instance().GetGuestbookPost(second.PostID));
             Assert.Equal(0, UserGuestbookDataProvider.Instance().GetGuestbook(owner).PostCount);
+            Assert.Equal(0, manager.GetGuestbook(owner, false).PostCount);
 
             GuestbookPost old = NewPost(owner, guest, "old"), recent = NewPost(owner, guest, "recent");
             manager.Create(old);
