@@ -135,8 +135,8 @@ namespace SpaceBuilder.Common
         #region IComparable Members
 
         /// <summary>
-        /// This only distinguishes equal from not equal. It returns 0 when PositionCode matches and
-        /// -1 for any other or non-AdvertisingPosition object, never a positive value.
+        /// Orders positions by PositionCode, compared ordinally as Equals compares it; -1 for a
+        /// non-AdvertisingPosition object.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -144,10 +144,7 @@ namespace SpaceBuilder.Common
             AdvertisingPosition p = obj as AdvertisingPosition;
             if (p != null)
             {
-                if (this.PositionCode == p.PositionCode)
-                    return 0;
-                else
-                    return -1;
+                return string.CompareOrdinal(this.PositionCode, p.PositionCode);
             }
             else
             {
@@ -166,6 +163,14 @@ namespace SpaceBuilder.Common
                 return true;
             else
                 return false;
+        }
+
+        /// <summary>
+        /// From PositionCode alone, so that positions Equals matches hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return this.PositionCode == null ? 0 : this.PositionCode.GetHashCode();
         }
         #endregion
     }

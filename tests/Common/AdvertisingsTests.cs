@@ -34,6 +34,10 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(new[] { own.AdvertisingID }, Advertisings.GetAdvertisingsOfPosition("i6-top", 6071, false, true).Select(a => a.AdvertisingID));
             Assert.False(Advertisings.GetPositionsOfAdvertising(own.AdvertisingID).Single(p => p.PositionCode == "i6-top").CanAddAdvertisings());
             Assert.Equal(new[] { "i6-side", "i6-top" }, Advertisings.GetAdvertisingPositions(2).Select(p => p.PositionCode));
+            List<AdvertisingPosition> sorted = Advertisings.GetAdvertisingPositions(2);
+            sorted.Reverse();
+            sorted.Sort();
+            Assert.Equal(new[] { "i6-side", "i6-top" }, sorted.Select(p => p.PositionCode));
             Assert.Equal(new[] { "i6-side" }, Advertisings.GetAdvertisingPositions(false).Where(p => p.PositionCode.StartsWith("i6-")).Select(p => p.PositionCode));
             Assert.Contains(468, Advertisings.GetAdvertisingPositionWidths());
             top.Width = 728;
