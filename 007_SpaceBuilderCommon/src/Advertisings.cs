@@ -140,11 +140,16 @@ namespace SpaceBuilder.Common
 
         /// <summary>
         /// The database is always written. The cache patch below only appends the ID to already
-        /// cached, non-empty lists of Channel-area positions.
+        /// cached, non-empty lists of Channel-area positions; the cached lists of the positions the
+        /// advertisement leaves are dropped, so their next read loads them without it.
         /// </summary>
         public static void UpdatePositionsOfAdvertising(int advertisingID, List<string> positionCodes)
         {
+            List<AdvertisingPosition> oldPositions = GetPositionsOfAdvertising(advertisingID);
             AdvertisingDataProvider.Instance().UpdatePositionsOfAdvertising(advertisingID, positionCodes);
+            foreach (AdvertisingPosition oldPosition in oldPositions)
+                if (positionCodes == null || !positionCodes.Contains(oldPosition.PositionCode))
+                    Caching.CacheRepository.Remove(GetCacheKey_AdvertisingsOfPosition(oldPosition.PositionCode, null, oldPosition.AllowSystem));
 
             if (positionCodes != null && positionCodes.Count > 0)
             {

@@ -48,6 +48,8 @@ namespace SpaceBuilder.Tests.Common
             Advertisings.GetAdvertisingsOfPosition("i6-channel");
             Advertisings.UpdatePositionsOfAdvertising(system.AdvertisingID, new List<string> { "i6-top", "i6-channel" });
             Assert.Equal(new[] { system.AdvertisingID }, Advertisings.GetAdvertisingsOfPosition("i6-channel").Select(a => a.AdvertisingID));
+            Advertisings.UpdatePositionsOfAdvertising(system.AdvertisingID, new List<string> { "i6-top" });
+            Assert.Empty(Advertisings.GetAdvertisingsOfPosition("i6-channel"));
             Assert.Equal(own.AdvertisingID, Advertisings.GetAdvertisings(10, 1, 2, 6071).Records.Single().AdvertisingID);
 
             Advertisings.DeleteAdvertisings(2, new[] { own.AdvertisingID });
