@@ -60,10 +60,11 @@ namespace SpaceBuilder.Common
                 BPI.InsertIntoFirst(post.PostID);
                 CacheRepository.Add(cacheKey, BPI, CachingExpirationTypes.UntilChanged);
             }
-            // The approved-only list gets the same prepend as the list of all posts.
+            // The approved-only list gets the same prepend as the list of all posts, for an
+            // approved post only.
             string cacheKeyApproved = GetCacheKey_GuestBookPosts(post.GuestbookID, ApprovalStatuses.Approved);
             BlockPagingID BPIfApproved = CacheRepository.Get(cacheKeyApproved, true) as BlockPagingID;
-            if (BPIfApproved != null)
+            if (BPIfApproved != null && post.IsApproved)
             {
                 BPIfApproved.InsertIntoFirst(post.PostID);
                 CacheRepository.Add(cacheKeyApproved, BPIfApproved, CachingExpirationTypes.UntilChanged);
@@ -84,9 +85,11 @@ namespace SpaceBuilder.Common
         public virtual void UpdateApproveStatus(int guestBookID, List<int> postIDs, bool isApproved)
         {
             // The provider is updated first, then cached posts are patched in place. IDs with no
-            // live post are skipped. ID lists are left alone; pages re-read each post, so they
-            // pick up the new flag.
+            // live post are skipped. The list of all posts is left alone, as pages re-read each
+            // post; the lists by approval status are dropped, as their membership changes.
             DataProvider.UpdatePostApprovalStatus(postIDs, isApproved);
+            CacheRepository.Remove(GetCacheKey_GuestBookPosts(guestBookID, ApprovalStatuses.Approved));
+            CacheRepository.Remove(GetCacheKey_GuestBookPosts(guestBookID, ApprovalStatuses.UnApproved));
             GuestbookPost p;
             foreach (int i in postIDs)
             {

@@ -36,7 +36,13 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(2, manager.GetGuestbook(owner, true).PostCount);
             manager.Create(NewPost(5032, guest, "first of a guestbook not yet stored"));
             Assert.Equal(1, manager.GetGuestbook(5032, true).PostCount);
+            GuestbookPost hidden = NewPost(20041, Database.StoreUser(20042, "guest20042"), "not approved");
+            hidden.IsApproved = false;
+            manager.GetGuestbookPosts(1, 20041, ApprovalStatuses.Approved, true);
+            manager.Create(hidden);
+            Assert.Empty(manager.GetGuestbookPosts(1, 20041, ApprovalStatuses.Approved, true).Records);
 
+            Assert.Equal(new[] { second.PostID, first.PostID }, manager.GetGuestbookPosts(1, owner, ApprovalStatuses.Approved, true).Records.Select(p => p.PostID));
             manager.UpdateApproveStatus(owner, new List<int> { first.PostID }, false);
             Assert.Equal(new[] { second.PostID }, manager.GetGuestbookPosts(1, owner, ApprovalStatuses.Approved, true).Records.Select(p => p.PostID));
             manager.UpdatePostAuditingStatus(new List<int> { second.PostID }, AuditingStatuses.Unaudited);
