@@ -100,7 +100,11 @@ namespace SpaceBuilder.Common
                         attachment.Width = imageSettings.Width;
                         attachment.Height = imageSettings.Height;
                     }
-                    if (resizeStream != null) contentStream = resizeStream;
+                    if (resizeStream != null)
+                    {
+                        contentStream.Close();
+                        contentStream = resizeStream;
+                    }
                 }
 
                 if (siteSettings.WatermarkType != WatermarkTypes.无 && this.Settings.EnableWatermark)
@@ -146,8 +150,8 @@ namespace SpaceBuilder.Common
                 }
             }
 
-            // The stream is closed once written, so callers must not reuse a stream they passed in
-            // unless it was replaced by a resized copy.
+            // The stream is closed once written (one replaced by a resized copy is closed above), so
+            // callers must not reuse a stream they passed in.
             if (contentStream != null)
             {
                 contentStream.Close();

@@ -30,6 +30,7 @@ namespace SpaceBuilder.Tests.Attachments
             Attachment image = Attachments.New(11001, 11001, 1, "create.jpg", "image/jpeg", jpeg);
             manager.CreateAttachment(image, jpeg);
 
+            Assert.False(jpeg.CanRead);
             Assert.True(image.AttachmentID > 0);
             using (Stream stored = Attachments.File(manager, image).OpenReadStream())
             using (Image picture = Image.FromStream(stored))
