@@ -333,6 +333,7 @@ namespace SpaceBuilder.Common
 		public void ToggleTemporaryAttachments(int associateID, int userID, int? ownerID)
         {
             IList<int> attachmentIDs = GetTemporaryAttachmentIDsOfUser(userID, ownerID);
+            List<int> toggledIDs = new List<int>();
 
             foreach (int id in attachmentIDs)
             {
@@ -356,6 +357,13 @@ namespace SpaceBuilder.Common
                     // applies quota, resizing and watermarking. The existing record is updated at
                     // 329 rather than created again.
                     CreateAttachment(attachment, stream, false);
+                    // CreateAttachment stores nothing for an unknown user or an exceeded quota; the
+                    // attachment then stays a temporary one, with its file.
+                    if (FileStorageProvider.Instance(this.StorageProviderName).GetFile(attachment.GetRelativePath(), attachment.FileName) == null)
+                    {
+                        stream.Close();
+                        continue;
+                    }
                 }
 
                 DataProvider.UpdateAssociateIDOfAttachment(attachment.AttachmentID, associateID);
@@ -364,16 +372,16 @@ namespace SpaceBuilder.Common
 
                 string attachmentCacheKey = GetCacheKey_Attachment(id);
                 CacheRepository.AddOrReplace(attachmentCacheKey, attachment, CachingExpirationTypes.UntilChanged);
+                toggledIDs.Add(id);
             }
 
             string attachmentsCacheKey = GetCacheKey_AttachmentsOfAssociateID(associateID);
             List<int> list = CacheRepository.Get(attachmentsCacheKey, true) as List<int>;
 
-            if (list == null) list = new List<int>();
-
-            // IDs are appended to whatever list is already cached. If no list is cached, a new one
-            // is started.
-            list.AddRange(attachmentIDs);
+            // The toggled IDs are appended to a list already cached. If no list is cached, the
+            // item's list is read from the database, which holds them already.
+            if (list == null) list = DataProvider.GetAttachmentsByAssociateID(associateID);
+            else list.AddRange(toggledIDs);
 
             CacheRepository.AddOrReplace(attachmentsCacheKey, list, CachingExpirationTypes.UntilOriginalDataChange);
         }

@@ -138,5 +138,25 @@ namespace SpaceBuilder.Tests.Attachments
             Assert.Equal(second.AttachmentID, manager.GetTemporaryAttachmentsOfUser(11061, 11069).Single().AttachmentID);
             Assert.NotNull(Attachments.File(manager, first));
         }
+
+        [Fact]
+        public void TemporaryAttachmentsJoinTheItemsEarlierOnesWithinTheQuota()
+        {
+            Database.StoreUser(20001, "att-toggle-quota");
+            // An earlier attachment of item 20002 that the cache has never held.
+            Database.Execute("insert into spb_Attachments (ApplicationKey, UserID, AssociateID, OwnerID, FileName, ContentSize) values ('Blog', 20001, 20002, 7, 'earlier.txt', 1024)");
+            MemoryStream text = Attachments.Text(2048), big = Attachments.Text(100);
+            Attachment kept = Attachments.New(20001, 0, 7, "kept.txt", "text/plain", text);
+            Attachment overQuota = Attachments.New(20001, 0, 7, "over.txt", "text/plain", big);
+            overQuota.ContentSize = 2000 * 1024;
+            manager.CreateTemporaryAttachment(kept, text);
+            manager.CreateTemporaryAttachment(overQuota, big);
+
+            manager.ToggleTemporaryAttachments(20002, 20001, 7);
+
+            Assert.Equal(new[] { "earlier.txt", "kept.txt" }, manager.GetAttachmentsByAssociateID(20002, true).Select(a => a.FileName));
+            Assert.Equal(0, manager.DataProvider.GetAttachment(overQuota.AttachmentID).AssociateID);
+            Assert.NotNull(Attachments.File(manager, overQuota));
+        }
     }
 }
