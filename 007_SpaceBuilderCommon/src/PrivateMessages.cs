@@ -13,8 +13,8 @@ namespace SpaceBuilder.Common
 	/// <summary>
 	/// Every write calls the provider and patches the cached unfiltered inbox or outbox block and
 	/// the unread count in place, so readers see the change without a reload. The read flags and
-	/// inbox deletes are stored last, so that a block or count loaded for the patch still counts
-	/// the change.
+	/// inbox deletes are stored last, and a reply after the other party's inbox block and count
+	/// are read, so that a block or count loaded for the patch still counts the change.
 	/// </summary>
 	public class PrivateMessages
 	{
@@ -69,8 +69,6 @@ namespace SpaceBuilder.Common
 			
 			pmPost.Subject = Censors.CensorPost(pmPost.Subject);
 			pmPost.Body = Censors.CensorPost(pmPost.Body);
-			PrivateMessageProvider.Instance().ReplayPrivateMessage(pmPost);
-			ServiceEvents.ReplyPrivateMessage(pm, pmPost);
 			
 			// The inbox update goes to the other party. If the replier is the original sender,
 			// that is the receiver; otherwise it is the original sender. SenderUserID holds the
@@ -82,10 +80,14 @@ namespace SpaceBuilder.Common
 			else
 				userID = pm.SenderUserID;
 
+			// The other party's inbox block and unread count are read before the reply is stored,
+			// so that the patch below counts it.
 			BlockPagingData<PrivateMessageInboxItem> pib = GetBlockPagingDataFromInbox(userID, null, null);
+			int noReadCount = GetNoReadCount(userID);
+			PrivateMessageProvider.Instance().ReplayPrivateMessage(pmPost);
+			ServiceEvents.ReplyPrivateMessage(pm, pmPost);
 			if (pib != null)
 			{
-				int noReadCount = GetNoReadCount(userID);
 				PrivateMessageInboxItem pmii = pib.GetAll().Find(
 					delegate(PrivateMessageInboxItem n) { return n.ThreadID == pm.ThreadID; });
 

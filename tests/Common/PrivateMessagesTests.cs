@@ -30,6 +30,7 @@ namespace SpaceBuilder.Tests.Common
             PrivateMessages.SetReadFlag(6092, pm.ThreadID, true);
             Assert.Equal(0, PrivateMessages.GetNoReadCount(6092));
 
+            Assert.Equal(0, PrivateMessages.GetNoReadCount(6091));
             PrivateMessagePost reply = new PrivateMessagePost { ThreadID = pm.ThreadID, UserID = 6092, Subject = "re: hello", Body = "<b>hi</b> back" };
             PrivateMessages.ReplyMessage(reply, PrivateMessages.GetPrivateMessage(pm.ThreadID));
 
@@ -39,6 +40,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(reply.Body, stored.Replies[0].Body);
             Assert.Equal(reply.PostID, PrivateMessages.GetPrivateMessagesFromInbox(6091, null, null, 1).Records.Single().MostRecentPostID);
             Assert.Equal(1, PrivateMessageProvider.Instance().GetNoReadCountOfPrivateMessage(6091));
+            Assert.Equal(1, PrivateMessages.GetNoReadCount(6091));
             Assert.Equal(reply.PostID, PrivateMessageProvider.Instance().GetPrivateMessagesFromOutbox(100, 10, 1, 6092, null).GetAll().Single().MostRecentPostID);
         }
 
