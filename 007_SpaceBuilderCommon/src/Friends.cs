@@ -89,6 +89,17 @@ namespace SpaceBuilder.Common
                     CacheRepository.AddOrReplace(ck, iBlockIDs, CachingExpirationTypes.ActiveDependency);
                 }
             }
+            // The other member's cached lists get the reverse record's ID in the same way.
+            cu = new KeyValuePair<string, List<string>>("U", new List<string> { otherFriend.UserID.ToString() });
+            foreach (var ck in CacheKeyGenerator.Generate("FriendsBlockIDs", cu, cc, cf))
+            {
+                var iBlockIDs = CacheRepository.Get(ck, true) as BlockPagingID;
+                if (iBlockIDs != null)
+                {
+                    iBlockIDs.InsertIntoFirst(otherFriend.FriendID);
+                    CacheRepository.AddOrReplace(ck, iBlockIDs, CachingExpirationTypes.ActiveDependency);
+                }
+            }
 
         }
 

@@ -13,6 +13,8 @@ namespace SpaceBuilder.Tests.Common
         {
             Database.StoreUser(6001, "f-ann");
             Database.StoreUser(6002, "f-ben");
+            // ben's list is cached before the friendship.
+            Assert.Equal(0, Friends.GetMyFriends(6002, null, null, 1).TotalRecords);
             List<string> raised = new List<string>();
             FriendEventManager manager = (FriendEventManager)typeof(FriendEventManager)
                 .GetMethod("Instance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -40,6 +42,7 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(friend.FriendID, Friends.GetFriend(friend.FriendID, true).FriendID);
             Assert.Equal("f-ben", Friends.GetAllSimpleFriends(6001, null, true).Single().UserName);
             Assert.Equal(new[] { 6001 }, Friends.GetFriendUserIDs(6002));
+            Assert.Equal(new[] { reverse.FriendID }, Friends.GetMyFriends(6002, null, null, 1).Records.Select(f => f.FriendID));
         }
 
         [Fact]
