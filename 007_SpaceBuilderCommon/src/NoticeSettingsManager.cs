@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using SpaceBuilder.Caching;
 
 namespace SpaceBuilder.Common
@@ -64,6 +65,8 @@ namespace SpaceBuilder.Common
             string cacheKey = GetCacheKey_GlobalNoticeSettingss(noticeWayCode, (int)userType);
             Dictionary<int, NoticeItem> noticeItems2 = NoticeDataProvider.Instance().GetGlobalNoticeItemSettingss(true, noticeWayCode, userType);
             CacheRepository.AddOrReplace(cacheKey, noticeItems2, CachingExpirationTypes.UntilChanged);
+            // The members' cached settings were built from the old ones: their keys change.
+            Interlocked.Increment(ref globalSettingsVersion);
         }
 
         public static void UpdateUserNoticeSettings(string noticeWayCode, int userID, Dictionary<int, NoticeItem> noticeItems)
@@ -121,9 +124,14 @@ namespace SpaceBuilder.Common
             return string.Format("NoticeItemNameRes:{0}", itemID);
         }
 
+        /// <summary>
+        /// Counts the updates of the site's settings; it is part of each member's key.
+        /// </summary>
+        static int globalSettingsVersion;
+
         static string GetCaCheKey_UserNoticeSettings(string noticeWayCode, int userID)
         {
-             return string.Format("UserNoticeSettings::Code-{0}:UserID-{1}", noticeWayCode, userID);
+             return string.Format("UserNoticeSettings::Code-{0}:UserID-{1}:{2}", noticeWayCode, userID, globalSettingsVersion);
         }
 
         static string GetCacheKey_GlobalNoticeSettingss(string noticeWayCode, int userType)

@@ -58,6 +58,10 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal(items.Count, NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true).Count);
             Assert.Equal(items.Count, NoticeSettingsManager.GetGlobalNoticeSettings("i6-way", UserTypes.Person, true).Count);
             Assert.Empty(NoticeSettingsManager.GetGlobalNoticeSettings("i6-way", UserTypes.Company, true));
+
+            // The site then keeps one item: so does the member who follows it.
+            NoticeSettingsManager.UpdateGlobalNoticeSettings("i6-way", UserTypes.Person, new Dictionary<int, NoticeItem> { { tag.ItemID, tag } });
+            Assert.Equal(new[] { tag.ItemID }, NoticeSettingsManager.GetUserNoticeSettings("i6-way", 6082, true).Keys);
         }
 
         [Fact]
