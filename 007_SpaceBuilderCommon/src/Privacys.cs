@@ -114,14 +114,14 @@ namespace SpaceBuilder.Common
         {
             PrivacyDataProvider.Instance().UpdateUserPrivacyItemSettingss(userID, privacyItemSettingss);
 
-            // The data provider is written first. The cache is then rebuilt only from the passed
-            // list, so the cached entry holds exactly the items given here, not a merge with
-            // global defaults. The entry is written only when loading the current settings
-            // returned a dictionary.
+            // The data provider is written first. The cache is then rebuilt as a load rebuilds it:
+            // the items given here over the global defaults, in a new dictionary, so that the
+            // global one stays as it is. The entry is written only when loading the current
+            // settings returned a dictionary.
             Dictionary<string, PrivacyItemSettings> currentPrivacyItemSettingss=GetUserPrivacyItemSettingss(userID, true);
             if (currentPrivacyItemSettingss != null)
             {
-                currentPrivacyItemSettingss = new Dictionary<string, PrivacyItemSettings>();
+                currentPrivacyItemSettingss = new Dictionary<string, PrivacyItemSettings>(GetGlobalPrivacySettingss(true));
 
                 foreach (PrivacyItemSettings privacySettings in privacyItemSettingss)
                 {

@@ -58,6 +58,12 @@ namespace SpaceBuilder.Tests.Common
             Privacys.DeleteSpecialPrivacyUser(6101, 6104);
             Assert.False(Privacys.Validate(6101, special, keys.UserProfile_Email()));
             Assert.Empty(PrivacyDataProvider.Instance().GetUserSpecialPrivacyItemSettingss(6101, 6104));
+
+            // Saving the e-mail alone leaves the other items at the site's settings.
+            Privacys.UpdateUserPrivacySettingss(6101, new List<PrivacyItemSettings> { Degree(keys.UserProfile_Email(), PrivacyDegree.Public) });
+            Assert.True(Privacys.Validate(6101, stranger, keys.UserProfile_Email()));
+            Assert.True(Privacys.Validate(6101, friend, keys.UserProfile_QQ()));
+            Assert.False(Privacys.Validate(6101, stranger, keys.UserProfile_Mobile()));
         }
 
         [Fact]
