@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using SpaceBuilder.Caching;
 
 
@@ -20,12 +21,14 @@ namespace SpaceBuilder.Common
 
         /// <summary>
         /// The key for one typed tree, suffixed with the type name so that each type gets its own
-        /// entry.
+        /// entry, and with the count of writes, so that a write leaves no typed tree to be read.
         /// </summary>
         protected string GetCacheKey_AllSiteCategory(string type)
         {
-            return ApplicationID + "_SiteCategories_" + type;
+            return ApplicationID + "_SiteCategories_" + type + "_" + writeCount;
         }
+
+        private int writeCount;
 
         public int ApplicationID
         {
@@ -63,6 +66,7 @@ namespace SpaceBuilder.Common
         public SiteCategory Create(SiteCategory siteCategory)
         {
             dataProvider.CreateUpdate(siteCategory, DataProviderAction.Create);
+            Interlocked.Increment(ref writeCount);
 
             // The cache is only patched when the tree is already cached; otherwise the next GetAll
             // loads it from the data provider.
@@ -90,6 +94,7 @@ namespace SpaceBuilder.Common
         public SiteCategory Update(SiteCategory siteCategory)
         {
             dataProvider.CreateUpdate(siteCategory, DataProviderAction.Update);
+            Interlocked.Increment(ref writeCount);
 
             // The event fires after the change is stored and before the cache is patched.
             ServiceEvents.AfterSiteCategoryChange(siteCategory, ApplicationID, ObjectState.Update);
@@ -137,6 +142,7 @@ namespace SpaceBuilder.Common
                     childCategoryIDs.Add(n.CategoryID);
                 }
                 dataProvider.Delete(categoryID, childCategoryIDs);
+                Interlocked.Increment(ref writeCount);
             }
 
 
@@ -181,6 +187,7 @@ namespace SpaceBuilder.Common
             }
 
             dataProvider.Merge(fromCategoryID, toCategoryID);
+            Interlocked.Increment(ref writeCount);
 
             string siteCategoriesCacheKeyOfMenu = CacheKeyPattern_SiteCategory_All;
             List<SiteCategory> siteCategories = CacheRepository.Get(siteCategoriesCacheKeyOfMenu, true) as List<SiteCategory>;
@@ -220,6 +227,7 @@ namespace SpaceBuilder.Common
             ServiceEvents.BeforeSiteCategoryMove(fromCategory, toCategory);
 
             dataProvider.Move(fromCategoryID, toCategoryID);
+            Interlocked.Increment(ref writeCount);
             string siteCategoriesCacheKeyOfMenu = CacheKeyPattern_SiteCategory_All;
             List<SiteCategory> siteCategories = CacheRepository.Get(siteCategoriesCacheKeyOfMenu, true) as List<SiteCategory>;
             if (siteCategories != null)
@@ -374,7 +382,7 @@ namespace SpaceBuilder.Common
             List<T> AllSiteCategories = null;
 
             // Each type T has its own cache entry, separate from the untyped list that the write
-            // methods patch.
+            // methods patch; a write moves it to a new key.
             string siteCategoriesCacheKey = GetCacheKey_AllSiteCategory(typeof(T).FullName);
 
             AllSiteCategories = CacheRepository.Get(siteCategoriesCacheKey, isRealTime) as List<T>;

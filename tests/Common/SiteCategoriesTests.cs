@@ -40,6 +40,7 @@ namespace SpaceBuilder.Tests.Common
 
             categories.Move(dogs.CategoryID, trees.CategoryID);
             Assert.Equal("animals(1) -kittens plants(1) -trees(1) --dogs", Tree(categories));
+            Assert.Equal(new[] { "trees", "dogs" }, categories.GetAllChilds<SiteCategory>(plants.CategoryID, true).Select(c => c.CategoryName));
             categories.Merge(plants.CategoryID, animals.CategoryID);
             Assert.Equal("animals(2) -trees(1) --dogs -kittens", Tree(categories));
             int maxDepth;
