@@ -94,17 +94,14 @@ namespace SpaceBuilder.Common
 		}
 		
 		/// <summary>
-		/// This answers only equal or not: 0 for the same CategoryID, and -1 for anything else,
-		/// including null or another type.
+		/// Orders by CategoryID: 0 for the same CategoryID, and -1 for null or another type.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
 			UserCategory userCategory = obj as UserCategory;
 			if (userCategory != null)
 			{
-				if (this.CategoryID == userCategory.CategoryID)
-					return 0;
-				return -1;
+				return this.CategoryID.CompareTo(userCategory.CategoryID);
 			}
 			return -1;
 		}

@@ -122,9 +122,10 @@ namespace SpaceBuilder.Common
         {
             if (userCategory != null)
             {
-                // Any non-empty Password is hashed again here. A value that is already hashed
-                // would be hashed a second time.
-                if (!string.IsNullOrEmpty(userCategory.Password))
+                // A non-empty Password is hashed here unless it is the stored one, which is
+                // already hashed.
+                UserCategory storedCategory = dataProvider.GetUserCategory(databasePrefix, tableKeyword, userCategory.CategoryID);
+                if (!string.IsNullOrEmpty(userCategory.Password) && (storedCategory == null || userCategory.Password != storedCategory.Password))
                 {
 
                     string passwordSalt = UserCategoryDataProvider.Instance().GenerateSalt();

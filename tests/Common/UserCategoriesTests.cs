@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SpaceBuilder.Common;
 using Xunit;
@@ -33,6 +34,12 @@ namespace SpaceBuilder.Tests.Common
             manager.UpdateUserCategory(home);
             Assert.Equal(new[] { "house", "trip" }, manager.GetUserCategories(5060, true).Select(c => c.CategoryName));
             Assert.Equal("house", UserCategoryDataProvider.Instance().GetUserCategory("spb", "Test5", home.CategoryID).CategoryName);
+            // trip is saved as loaded, then with a new password.
+            manager.UpdateUserCategory(manager.GetUserCategory(trip.CategoryID, true));
+            Assert.True(manager.ValidPrivacyPassword("secret", UserCategoryDataProvider.Instance().GetUserCategory("spb", "Test5", trip.CategoryID).Password));
+            manager.GetUserCategory(trip.CategoryID, true).Password = "other";
+            manager.UpdateUserCategory(manager.GetUserCategory(trip.CategoryID, true));
+            Assert.True(manager.ValidPrivacyPassword("other", UserCategoryDataProvider.Instance().GetUserCategory("spb", "Test5", trip.CategoryID).Password));
 
             manager.UpdateCategoryItemCountCache(trip.CategoryID, 2);
             Assert.Equal(2, manager.GetUserCategory(trip.CategoryID, true).ItemCount);
@@ -50,6 +57,10 @@ namespace SpaceBuilder.Tests.Common
             manager.DeleteUserCategories(5060);
             Assert.Null(manager.GetUserCategory(trip.CategoryID, true));
             Assert.Empty(UserCategoryDataProvider.Instance().GetUserCategoryIDs("spb", "Test5", 5060));
+
+            List<UserCategory> categories = new[] { 4, 1, 3, 2 }.Select(id => new UserCategory { CategoryID = id }).ToList();
+            categories.Sort();
+            Assert.Equal(new[] { 1, 2, 3, 4 }, categories.Select(c => c.CategoryID));
         }
     }
 }
