@@ -35,7 +35,7 @@ namespace SpaceBuilder.Common
             get { return applicationID; }
         }
 
-        private static Dictionary<int, SiteCategories> siteCategoryManagers = new Dictionary<int, SiteCategories>();
+        private static volatile Dictionary<int, SiteCategories> siteCategoryManagers = new Dictionary<int, SiteCategories>();
         private static object lockObject = new object();
 
         /// <summary>
@@ -51,8 +51,12 @@ namespace SpaceBuilder.Common
 
             lock (lockObject)
             {
+                if (siteCategoryManagers.ContainsKey(applicationID))
+                    return siteCategoryManagers[applicationID];
                 SiteCategories siteCategoryManager = new SiteCategories(applicationID);
-                siteCategoryManagers[applicationID] = siteCategoryManager;
+                // A new dictionary is published whole, so the check before the lock never reads
+                // one that is being written.
+                siteCategoryManagers = new Dictionary<int, SiteCategories>(siteCategoryManagers) { { applicationID, siteCategoryManager } };
                 return siteCategoryManager;
             }
         }

@@ -13,7 +13,7 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// 获取指定应用的ID方案
         /// </summary>
-        private static Dictionary<string, UserCategoryManager> userCategoryManagers = new Dictionary<string, UserCategoryManager>();
+        private static volatile Dictionary<string, UserCategoryManager> userCategoryManagers = new Dictionary<string, UserCategoryManager>();
         /// <summary>
         /// 获取指定应用的ID方案
         /// </summary>
@@ -27,9 +27,13 @@ namespace SpaceBuilder.Common
             {
                 lock (lockObject)
                 {
+                    if (userCategoryManagers.ContainsKey(userCategoryItemKey))
+                        return userCategoryManagers[userCategoryItemKey];
                     UserCategoryManager userCategoryManager = new UserCategoryManager(userCategoryItemKey);
 
-                    userCategoryManagers[userCategoryItemKey] = userCategoryManager;
+                    // A new dictionary is published whole, so the check before the lock never
+                    // reads one that is being written.
+                    userCategoryManagers = new Dictionary<string, UserCategoryManager>(userCategoryManagers) { { userCategoryItemKey, userCategoryManager } };
 
                     return userCategoryManager;
                 }
