@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Web.UI;
 
 using SpaceBuilder.Caching;
@@ -79,18 +80,26 @@ namespace SpaceBuilder.Common
 
 
         /// <summary>
-        /// Nothing here clears the cached group or user permission keys, so cached readers keep the
-        /// old values until those entries expire or are removed.
+        /// The update counts towards the cached group and user permission keys, so that cached
+        /// readers get the stored values.
         /// </summary>
         public static void UpdatePermissionItemRolesInRole(int roleID, List<PermissionItemRole> itemRoles)
         {
             PermissionDataProvider.Instance().UpdatePermissionItemRolesInUserRole(roleID, itemRoles);
+            Interlocked.Increment(ref updateCount);
         }
 
         public static void UpdatePermissionItemRolesInUserRank(int rank, List<PermissionItemRole> itemRoles)
         {
             PermissionDataProvider.Instance().UpdatePermissionItemRolesInUserRank(rank, itemRoles);
+            Interlocked.Increment(ref updateCount);
         }
+
+        /// <summary>
+        /// Counts the updates of group and rank permissions; it is part of the group and user
+        /// permission keys.
+        /// </summary>
+        private static int updateCount;
 
 
         public static PermissionCollection GetPermissionItemRolesInUserRole(int roleID, int applicationID)
@@ -156,7 +165,8 @@ namespace SpaceBuilder.Common
 
                     if (_role != null)
                     {
-
+                        // The defaults go into a copy, never into the cached collection.
+                        _perms = _perms.Clone();
                         List<PermissionItem> _items = GetPermissionItemsCanAssociateWithUserRole(applicationID);
 
                         if (_items != null)
@@ -245,8 +255,9 @@ namespace SpaceBuilder.Common
                     _permissions.Merge(_permissionsInRank);
                 }
 
-                // The merged result is cached until changed, so a change to a group, a rank or the
-                // user's groups shows only after this key is removed.
+                // The merged result is cached until changed, so a change to the user's groups
+                // shows only after this key is removed; an update of a group's or a rank's
+                // permissions changes the key.
                 CacheRepository.Add(_key, _permissions, CachingExpirationTypes.UntilChanged);
             }
             return _permissions;
@@ -263,14 +274,16 @@ namespace SpaceBuilder.Common
 
         private static string GetCacheKey_PermissionItemRolesInUserRole(int roleID, int applicationID)
         {
-            // Example: group 3 in application 0 gives "PermissionItemRolesInUserRole:3-0".
-            return string.Format("PermissionItemRolesInUserRole:{0}-{1}", roleID, applicationID);
+            // Example: group 3 in application 0 gives "PermissionItemRolesInUserRole:3-0:0" before
+            // any update.
+            return string.Format("PermissionItemRolesInUserRole:{0}-{1}:{2}", roleID, applicationID, updateCount);
         }
 
         private static string GetCacheKey_UserPermission(int userID, int applicationID)
         {
-            // Example: anonymous user in application 2 gives "UserPermission:0-2".
-            return string.Format("UserPermission:{0}-{1}", userID, applicationID);
+            // Example: anonymous user in application 2 gives "UserPermission:0-2:0" before any
+            // update.
+            return string.Format("UserPermission:{0}-{1}:{2}", userID, applicationID, updateCount);
         }
 
         private static string GetCacheKey_PermissionItemRolesInUserRank(int rank, int applicationID)

@@ -36,6 +36,10 @@ namespace SpaceBuilder.Tests.Common
             Assert.True(stored.IsLocked && stored.AllowType == AllowTypes.Allow);
             Assert.Equal(5, Permissions.GetPermissionItemRolesInUserRoleForAdmin(6101, 6199)["i6-Post"].AllowedValue);
             Assert.Equal(0, Permissions.GetPermissionItemRolesInUserRank(3, 241).Count);
+            // The writers may post more: the group's and the user's cached permissions follow.
+            Permissions.UpdatePermissionItemRolesInRole(6101, new List<PermissionItemRole> { new PermissionItemRole(items["i6-Post"]) { AllowType = AllowTypes.Allow, AllowedValue = 20 } });
+            Assert.Equal(20, Permissions.GetPermissionItemRolesInUserRole(6101, 6199)["i6-Post"].AllowedValue);
+            Assert.True(Permissions.ResolveUserPermission(Users.GetUser(6121, true), 6199).Validate("i6-Post", 20));
             Assert.Equal(AllowTypes.NotSet, Permissions.GetPermissionItemRolesInUserRole(6103, 6199, true)["i6-Delete"].AllowType);
         }
     }
