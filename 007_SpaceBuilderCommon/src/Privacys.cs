@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using SpaceBuilder.Caching;
 
 namespace SpaceBuilder.Common
@@ -102,6 +103,8 @@ namespace SpaceBuilder.Common
         {
             PrivacyDataProvider.Instance().UpdateGlobalPrivacyItemSettingss( privacyItemSettingss);
             CacheRepository.AddOrReplace(GetCacheKey_GlobalPrivacyItemSettingss, privacyItemSettingss, CachingExpirationTypes.UntilChanged); 
+            // The members' cached settings were built from the old ones: their keys change.
+            Interlocked.Increment(ref globalSettingsVersion);
         }
         #endregion
 
@@ -497,16 +500,22 @@ namespace SpaceBuilder.Common
             return cacheKey;
         }
 
+        /// <summary>
+        /// Counts the updates of the site's settings; it is part of each member's keys.
+        /// </summary>
+        private static int globalSettingsVersion;
+
         private static string GetCacheKey_UserSpecialPrivacyItemSettingss(int userID,int toUserID)
         {
             // The pair order matters: owner 3 toward member 5 gives
-            // "UserSpecialPrivacyItemSettingss:3-5", which is a different key from 5 toward 3.
-            return string.Format("UserSpecialPrivacyItemSettingss:{0}-{1}", userID, toUserID);
+            // "UserSpecialPrivacyItemSettingss:3-5:0" before any update of the site's settings,
+            // which is a different key from 5 toward 3.
+            return string.Format("UserSpecialPrivacyItemSettingss:{0}-{1}:{2}", userID, toUserID, globalSettingsVersion);
         }
 
         private static string GetCacheKey_UserPrivacyItemSettingss(int userID)
         {
-            string cacheKey = "UserPrivacyItemSettingss:" + userID;
+            string cacheKey = "UserPrivacyItemSettingss:" + userID + ":" + globalSettingsVersion;
             return cacheKey;
         }
 

@@ -74,8 +74,11 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("Who may see my e-mail address", Privacys.GetDescriptionRes(email.ItemID)["en-US"]);
             Assert.Equal(PrivacyDegree.Friend, Privacys.GetGlobalPrivacySettingss(true)["UserProfile_Email"].PrivacyDegree);
 
+            // A member without settings of his own follows the site's, also once he has been read.
+            Assert.False(Privacys.GetUserPrivacyItemSettingss(21001, true).ContainsKey("i6-Item"));
             Privacys.UpdateGlobalPrivacySettingss(new List<PrivacyItemSettings> { Degree("i6-Item", PrivacyDegree.Private) });
             Assert.Equal(PrivacyDegree.Private, Privacys.GetGlobalPrivacySettingss(true)["i6-Item"].PrivacyDegree);
+            Assert.Equal(PrivacyDegree.Private, Privacys.GetUserPrivacyItemSettingss(21001, true)["i6-Item"].PrivacyDegree);
         }
 
         [Fact]
