@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using SpaceBuilder.Caching;
 
 namespace SpaceBuilder.Common
@@ -102,6 +103,8 @@ namespace SpaceBuilder.Common
         {
             PrivacyDataProvider.Instance().UpdateGlobalPrivacyItemSettingss( privacyItemSettingss);
             CacheRepository.AddOrReplace(GetCacheKey_GlobalPrivacyItemSettingss, privacyItemSettingss, CachingExpirationTypes.UntilChanged); 
+            // The members' cached settings were built from the old ones: their keys change.
+            Interlocked.Increment(ref globalSettingsVersion);
         }
         #endregion
 
@@ -114,14 +117,14 @@ namespace SpaceBuilder.Common
         {
             PrivacyDataProvider.Instance().UpdateUserPrivacyItemSettingss(userID, privacyItemSettingss);
 
-            // The data provider is written first. The cache is then rebuilt only from the passed
-            // list, so the cached entry holds exactly the items given here, not a merge with
-            // global defaults. The entry is written only when loading the current settings
-            // returned a dictionary.
+            // The data provider is written first. The cache is then rebuilt as a load rebuilds it:
+            // the items given here over the global defaults, in a new dictionary, so that the
+            // global one stays as it is. The entry is written only when loading the current
+            // settings returned a dictionary.
             Dictionary<string, PrivacyItemSettings> currentPrivacyItemSettingss=GetUserPrivacyItemSettingss(userID, true);
             if (currentPrivacyItemSettingss != null)
             {
-                currentPrivacyItemSettingss = new Dictionary<string, PrivacyItemSettings>();
+                currentPrivacyItemSettingss = new Dictionary<string, PrivacyItemSettings>(GetGlobalPrivacySettingss(true));
 
                 foreach (PrivacyItemSettings privacySettings in privacyItemSettingss)
                 {
@@ -497,16 +500,22 @@ namespace SpaceBuilder.Common
             return cacheKey;
         }
 
+        /// <summary>
+        /// Counts the updates of the site's settings; it is part of each member's keys.
+        /// </summary>
+        private static int globalSettingsVersion;
+
         private static string GetCacheKey_UserSpecialPrivacyItemSettingss(int userID,int toUserID)
         {
             // The pair order matters: owner 3 toward member 5 gives
-            // "UserSpecialPrivacyItemSettingss:3-5", which is a different key from 5 toward 3.
-            return string.Format("UserSpecialPrivacyItemSettingss:{0}-{1}", userID, toUserID);
+            // "UserSpecialPrivacyItemSettingss:3-5:0" before any update of the site's settings,
+            // which is a different key from 5 toward 3.
+            return string.Format("UserSpecialPrivacyItemSettingss:{0}-{1}:{2}", userID, toUserID, globalSettingsVersion);
         }
 
         private static string GetCacheKey_UserPrivacyItemSettingss(int userID)
         {
-            string cacheKey = "UserPrivacyItemSettingss:" + userID;
+            string cacheKey = "UserPrivacyItemSettingss:" + userID + ":" + globalSettingsVersion;
             return cacheKey;
         }
 

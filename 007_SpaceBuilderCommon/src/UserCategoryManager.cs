@@ -13,7 +13,7 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// 获取指定应用的ID方案
         /// </summary>
-        private static Dictionary<string, UserCategoryManager> userCategoryManagers = new Dictionary<string, UserCategoryManager>();
+        private static volatile Dictionary<string, UserCategoryManager> userCategoryManagers = new Dictionary<string, UserCategoryManager>();
         /// <summary>
         /// 获取指定应用的ID方案
         /// </summary>
@@ -27,9 +27,13 @@ namespace SpaceBuilder.Common
             {
                 lock (lockObject)
                 {
+                    if (userCategoryManagers.ContainsKey(userCategoryItemKey))
+                        return userCategoryManagers[userCategoryItemKey];
                     UserCategoryManager userCategoryManager = new UserCategoryManager(userCategoryItemKey);
 
-                    userCategoryManagers[userCategoryItemKey] = userCategoryManager;
+                    // A new dictionary is published whole, so the check before the lock never
+                    // reads one that is being written.
+                    userCategoryManagers = new Dictionary<string, UserCategoryManager>(userCategoryManagers) { { userCategoryItemKey, userCategoryManager } };
 
                     return userCategoryManager;
                 }
@@ -122,9 +126,10 @@ namespace SpaceBuilder.Common
         {
             if (userCategory != null)
             {
-                // Any non-empty Password is hashed again here. A value that is already hashed
-                // would be hashed a second time.
-                if (!string.IsNullOrEmpty(userCategory.Password))
+                // A non-empty Password is hashed here unless it is the stored one, which is
+                // already hashed.
+                UserCategory storedCategory = dataProvider.GetUserCategory(databasePrefix, tableKeyword, userCategory.CategoryID);
+                if (!string.IsNullOrEmpty(userCategory.Password) && (storedCategory == null || userCategory.Password != storedCategory.Password))
                 {
 
                     string passwordSalt = UserCategoryDataProvider.Instance().GenerateSalt();

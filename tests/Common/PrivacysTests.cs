@@ -58,6 +58,12 @@ namespace SpaceBuilder.Tests.Common
             Privacys.DeleteSpecialPrivacyUser(6101, 6104);
             Assert.False(Privacys.Validate(6101, special, keys.UserProfile_Email()));
             Assert.Empty(PrivacyDataProvider.Instance().GetUserSpecialPrivacyItemSettingss(6101, 6104));
+
+            // Saving the e-mail alone leaves the other items at the site's settings.
+            Privacys.UpdateUserPrivacySettingss(6101, new List<PrivacyItemSettings> { Degree(keys.UserProfile_Email(), PrivacyDegree.Public) });
+            Assert.True(Privacys.Validate(6101, stranger, keys.UserProfile_Email()));
+            Assert.True(Privacys.Validate(6101, friend, keys.UserProfile_QQ()));
+            Assert.False(Privacys.Validate(6101, stranger, keys.UserProfile_Mobile()));
         }
 
         [Fact]
@@ -68,8 +74,11 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("Who may see my e-mail address", Privacys.GetDescriptionRes(email.ItemID)["en-US"]);
             Assert.Equal(PrivacyDegree.Friend, Privacys.GetGlobalPrivacySettingss(true)["UserProfile_Email"].PrivacyDegree);
 
+            // A member without settings of his own follows the site's, also once he has been read.
+            Assert.False(Privacys.GetUserPrivacyItemSettingss(21001, true).ContainsKey("i6-Item"));
             Privacys.UpdateGlobalPrivacySettingss(new List<PrivacyItemSettings> { Degree("i6-Item", PrivacyDegree.Private) });
             Assert.Equal(PrivacyDegree.Private, Privacys.GetGlobalPrivacySettingss(true)["i6-Item"].PrivacyDegree);
+            Assert.Equal(PrivacyDegree.Private, Privacys.GetUserPrivacyItemSettingss(21001, true)["i6-Item"].PrivacyDegree);
         }
 
         [Fact]
