@@ -29,7 +29,7 @@ namespace SpaceBuilder.Common
         #region Private methods to get connection
         /// <summary>
         /// Only constructs the connection object; a malformed connection string is reported as an
-        /// SPBException that includes the string itself.
+        /// SPBException that leaves the string itself out.
         /// </summary>
         private SqlConnection GetWritableConnection()
         {
@@ -41,7 +41,7 @@ namespace SpaceBuilder.Common
             {
                 // Throw Exception with error message
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                    string.Format("SQL Connection String {0} is invalid.", this.writableConnectionString));
+                    "SQL Connection String is invalid.");
             }
         }
         private SqlConnection GetReadOnlyConnection()
@@ -56,7 +56,7 @@ namespace SpaceBuilder.Common
                 // Throw Exception with error message
 
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                                    string.Format("SQL Connection String {0} is invalid.", this.readOnlyConnectionString));
+                                    "SQL Connection String is invalid.");
             }
         }
         #endregion

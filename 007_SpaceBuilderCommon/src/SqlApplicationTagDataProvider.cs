@@ -34,8 +34,8 @@ namespace SpaceBuilder.Common
             catch
             {
                 // Failure to build the connection is reported as a data provider exception that
-                // includes the connection string text.
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", writableConnectionString));
+                // leaves the connection string text (and its credentials) out.
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
@@ -47,7 +47,7 @@ namespace SpaceBuilder.Common
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 

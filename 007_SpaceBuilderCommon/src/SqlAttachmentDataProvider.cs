@@ -34,7 +34,7 @@ namespace SpaceBuilder.Common
             catch
             {
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                    string.Format("SQL Connection String {0} is invalid.", this.writableConnectionString));
+                    "SQL Connection String is invalid.");
             }
         }
 
@@ -47,7 +47,7 @@ namespace SpaceBuilder.Common
             catch
             {
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                    string.Format("SQL Connection String {0} is invalid.", this.readOnlyConnectionString));
+                    "SQL Connection String is invalid.");
             }
         }
         #endregion

@@ -31,7 +31,7 @@ namespace SpaceBuilder.Common
 			{
 				throw new SPBException(
 						ExceptionTypes.Instance().DataProvider(), 
-						string.Format("SQL Connection String {0} is invalid.", writableConnectionString));
+						"SQL Connection String is invalid.");
 			}
 		}
 
@@ -45,7 +45,7 @@ namespace SpaceBuilder.Common
 			{
 				throw new SPBException(
 						ExceptionTypes.Instance().DataProvider(), 
-						string.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString));
+						"SQL Connection String is invalid.");
 			}
 		}
 

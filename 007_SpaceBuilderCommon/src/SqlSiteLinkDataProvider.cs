@@ -38,7 +38,7 @@ namespace SpaceBuilder.Common
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), String.Format("SQL Connection String {0} is invalid.", writableConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
@@ -50,7 +50,7 @@ namespace SpaceBuilder.Common
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), String.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 

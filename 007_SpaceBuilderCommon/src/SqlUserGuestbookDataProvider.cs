@@ -30,14 +30,14 @@ namespace SpaceBuilder.Common
             // fails here, not at Open, and is rethrown as an SPBException.
             try {
                 return new SqlConnection(writableConnectionString);
-            } catch { throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", writableConnectionString)); }
+            } catch { throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid."); }
         }
 
         private SqlConnection GetReadOnlyConnection()
         {
             try {
                 return new SqlConnection(readOnlyConnectionString);
-            } catch { throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString)); }
+            } catch { throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid."); }
         }
 
         public override void CreateUpdateGuestbook(Guestbook guestbook, DataProviderAction action)

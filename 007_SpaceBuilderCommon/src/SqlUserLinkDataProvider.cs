@@ -45,8 +45,7 @@ namespace SpaceBuilder.Common
             catch
             {
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                                       string.Format("SQL Connection String {0} is invalid.",
-                                           writableConnectionString));
+                                       "SQL Connection String is invalid.");
             }
         }
 
@@ -59,8 +58,7 @@ namespace SpaceBuilder.Common
             catch
             {
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                                       string.Format("SQL Connection String {0} is invalid.",
-                                           readOnlyConnectionString));
+                                       "SQL Connection String is invalid.");
             }
         }
 

@@ -45,6 +45,10 @@ namespace SpaceBuilder.Tests.Common
             tags.DeleteApplicationTag("spb", "Test5", "hill");
             Assert.Null(tags.GetApplicationTag("spb", "Test5", "hill"));
             Assert.Empty(tags.GetApplicationTagsOfItem("spb", "Test5", 1));
+
+            // A malformed connection string is reported without its text (nor the password in it).
+            SPBException error = Assert.Throws<SPBException>(() => new SqlApplicationTagDataProvider("dbo", "Password=s3cret;Bogus=1", "Password=s3cret;Bogus=1").GetApplicationTag("spb", "Test5", "lake"));
+            Assert.DoesNotContain("s3cret", error.Message);
         }
 
         [Fact]
