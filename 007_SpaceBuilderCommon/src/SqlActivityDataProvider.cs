@@ -703,9 +703,7 @@ namespace SpaceBuilder.Common
                     cmd.CommandType = CommandType.StoredProcedure;
 
                     StringBuilder strFromClause = new StringBuilder();
-                    // This join names spb_FriendActivities without the owner prefix, unlike the
-                    // inbox table, so it resolves under the connection's default schema.
-                    strFromClause.AppendFormat("{0}.spb_FriendActivityInbox I with (nolock) inner join spb_FriendActivities F with (nolock) on I.ActivityID = F.ActivityID", this.databaseOwner);
+                    strFromClause.AppendFormat("{0}.spb_FriendActivityInbox I with (nolock) inner join {0}.spb_FriendActivities F with (nolock) on I.ActivityID = F.ActivityID", this.databaseOwner);
 
                     StringBuilder strWhereClause = new StringBuilder();
                     strWhereClause.AppendFormat(" and I.UserID = {0} ", userID);
