@@ -79,12 +79,16 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS spb_SiteLink_CreateUpdateDelete $$
--- @Action 0 creates the link and returns its @LinkID; 1 updates it; 2 deletes it.
+-- @Action 0 creates the link and returns its @LinkID and @DisplayOrder, which
+-- becomes the category's next when none (0 or NULL) is given; 1 updates it; 2 deletes it.
 CREATE PROCEDURE spb_SiteLink_CreateUpdateDelete(IN `@Action` INT, INOUT `@LinkID` INT, IN `@CategoryID` INT,
     IN `@Title` VARCHAR(256), IN `@ImageUrl` VARCHAR(256), IN `@LinkTitle` VARCHAR(256), IN `@LinkHref` VARCHAR(256),
-    IN `@LinkType` SMALLINT, IN `@IsEnabled` BOOLEAN, IN `@DisplayOrder` INT)
+    IN `@LinkType` SMALLINT, IN `@IsEnabled` BOOLEAN, INOUT `@DisplayOrder` INT)
 BEGIN
     IF `@Action` = 0 THEN
+        IF IFNULL(`@DisplayOrder`, 0) = 0 THEN
+            SELECT IFNULL(MAX(DisplayOrder), 0) + 1 INTO `@DisplayOrder` FROM spb_SiteLinks WHERE CategoryID = `@CategoryID`;
+        END IF;
         INSERT INTO spb_SiteLinks (CategoryID, Title, ImageUrl, LinkTitle, LinkHref, LinkType, IsEnabled, DisplayOrder)
         VALUES (`@CategoryID`, IFNULL(`@Title`, ''), `@ImageUrl`, `@LinkTitle`, IFNULL(`@LinkHref`, ''), `@LinkType`, `@IsEnabled`,
             IFNULL(`@DisplayOrder`, 0));
@@ -143,12 +147,16 @@ BEGIN
 END $$
 
 DROP PROCEDURE IF EXISTS spb_UserLink_CreateUpdateDelete $$
--- @Action 0 creates @UserID's link and returns its @LinkID; 1 updates it; 2 deletes it.
+-- @Action 0 creates @UserID's link and returns its @LinkID and @DisplayOrder, which
+-- becomes the category's next when none (0 or NULL) is given; 1 updates it; 2 deletes it.
 CREATE PROCEDURE spb_UserLink_CreateUpdateDelete(IN `@Action` INT, INOUT `@LinkID` INT, IN `@UserID` INT, IN `@CategoryID` INT,
     IN `@Title` VARCHAR(256), IN `@ImageUrl` VARCHAR(256), IN `@LinkTitle` VARCHAR(256), IN `@LinkHref` VARCHAR(256),
-    IN `@LinkType` SMALLINT, IN `@IsEnabled` BOOLEAN, IN `@DisplayOrder` INT)
+    IN `@LinkType` SMALLINT, IN `@IsEnabled` BOOLEAN, INOUT `@DisplayOrder` INT)
 BEGIN
     IF `@Action` = 0 THEN
+        IF IFNULL(`@DisplayOrder`, 0) = 0 THEN
+            SELECT IFNULL(MAX(DisplayOrder), 0) + 1 INTO `@DisplayOrder` FROM spb_UserLinks WHERE CategoryID = `@CategoryID`;
+        END IF;
         INSERT INTO spb_UserLinks (UserID, CategoryID, Title, ImageUrl, LinkTitle, LinkHref, LinkType, IsEnabled, DisplayOrder)
         VALUES (`@UserID`, `@CategoryID`, IFNULL(`@Title`, ''), `@ImageUrl`, `@LinkTitle`, IFNULL(`@LinkHref`, ''), `@LinkType`,
             `@IsEnabled`, IFNULL(`@DisplayOrder`, 0));

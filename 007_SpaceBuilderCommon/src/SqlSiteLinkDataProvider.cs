@@ -184,6 +184,7 @@ namespace SpaceBuilder.Common
                 cmd.Parameters.Add("@LinkType", SqlDbType.SmallInt).Value = link.LinkType;
                 cmd.Parameters.Add("@IsEnabled", SqlDbType.Bit).Value = link.IsEnabled;
                 cmd.Parameters.Add("@DisplayOrder", SqlDbType.Int).Value = link.DisplayOrder;
+                cmd.Parameters["@DisplayOrder"].Direction = ParameterDirection.InputOutput;
 
                 cnn.Open();
                 cmd.ExecuteNonQuery();

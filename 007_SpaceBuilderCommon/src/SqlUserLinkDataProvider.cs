@@ -189,6 +189,7 @@ namespace SpaceBuilder.Common
                 else
                     cmd.Parameters.Add("@LinkID", SqlDbType.Int).Value = link.LinkID;
                 cmd.Parameters.Add("@DisplayOrder", SqlDbType.Int).Value = link.DisplayOrder;
+                cmd.Parameters["@DisplayOrder"].Direction = ParameterDirection.InputOutput;
                 cmd.Parameters.Add("@UserID", SqlDbType.Int).Value = link.OwnerID;
                 cmd.Parameters.Add("@CategoryID", SqlDbType.Int).Value = link.CategoryID;
                 cmd.Parameters.Add("@Title", SqlDbType.NVarChar, 256).Value = link.Title;

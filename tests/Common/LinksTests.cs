@@ -55,6 +55,16 @@ namespace SpaceBuilder.Tests.Common
         public void UserLinks()
         {
             CategoriesAndLinks(UserLinkDataProvider.Instance(), 5070);
+
+            // A link created without a display order gets the category's next one, from the store.
+            LinkDataProvider links = UserLinkDataProvider.Instance();
+            LinkCategory category = new LinkCategory { OwnerID = 22010, CategoryName = "friends", Description = "d" };
+            links.CreateUpdateLinkCategory(category, DataProviderAction.Create);
+            links.CreateUpdateLink(new Link { OwnerID = 22010, CategoryID = category.CategoryID, Title = "a", LinkHref = "http://a.example.org/", DisplayOrder = 4 }, DataProviderAction.Create);
+            Link next = new Link { OwnerID = 22010, CategoryID = category.CategoryID, Title = "b", LinkHref = "http://b.example.org/" };
+            links.CreateUpdateLink(next, DataProviderAction.Create);
+            Assert.Equal(5, next.DisplayOrder);
+            Assert.Equal(5, links.GetLink(true, next.LinkID).DisplayOrder);
         }
     }
 }
