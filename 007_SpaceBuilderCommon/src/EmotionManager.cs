@@ -88,8 +88,15 @@ namespace SpaceBuilder.Common
 
             lock (lockObject)
             {
+                // A request that waited here finds the manager the first one built. The manager
+                // goes into a copy of the dictionary, published whole, so that the reads above,
+                // outside the lock, never meet a dictionary being changed.
+                if (emotionManagers.ContainsKey(emotionXMlFileName))
+                    return emotionManagers[emotionXMlFileName];
                 EmotionManager mananger = new EmotionManager(emotionXMlFileName);
-                emotionManagers[emotionXMlFileName] = mananger;
+                Dictionary<string, EmotionManager> managers = new Dictionary<string, EmotionManager>(emotionManagers);
+                managers[emotionXMlFileName] = mananger;
+                emotionManagers = managers;
                 return mananger;
             }
 

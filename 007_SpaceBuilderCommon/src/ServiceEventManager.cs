@@ -46,9 +46,10 @@ namespace SpaceBuilder.Common
                 {
                     if (ServiceEventManager._self == null)
                     {
-                        // _self is assigned before modules load because each module's Init
-                        // receives it at the "add" step.
-                        ServiceEventManager._self = new ServiceEventManager();
+                        // The instance is built with its modules first and published in _self
+                        // last, so that no caller gets it half loaded and a failed load is tried
+                        // again by the next call; each module's Init receives it at the "add" step.
+                        ServiceEventManager self = new ServiceEventManager();
 
                         SPBConfig config = SPBConfig.Instance();
                         // This is the main configuration's module list. Application files are
@@ -99,15 +100,15 @@ namespace SpaceBuilder.Common
                                     case "clear":
                                         // This only empties the dictionary. Handlers already added
                                         // to Events are not touched.
-                                        ServiceEventManager._self.modules.Clear();
+                                        self.modules.Clear();
                                         break;
                                     case "remove":
                                         // If the name attribute is missing, Attribute returns null
                                         // and .Value throws NullReferenceException. Removing a
                                         // name that is not present is silently ignored.
                                         string removeTypeMappingKey = xe.Attribute("name").Value;
-                                        if (ServiceEventManager._self.modules.ContainsKey(removeTypeMappingKey))
-                                            ServiceEventManager._self.modules.Remove(removeTypeMappingKey);
+                                        if (self.modules.ContainsKey(removeTypeMappingKey))
+                                            self.modules.Remove(removeTypeMappingKey);
                                         break;
                                     case "add":
                                         string typeMappingKey = xe.Attribute("name").Value;
@@ -129,8 +130,8 @@ namespace SpaceBuilder.Common
                                         // Init runs before the module is stored. If it throws, the
                                         // module is not registered and the exception escapes
                                         // Instance().
-                                        serviceEventExtensionModules.Init(_self, xe);
-                                        ServiceEventManager._self.modules[typeMappingKey] = serviceEventExtensionModules;
+                                        serviceEventExtensionModules.Init(self, xe);
+                                        self.modules[typeMappingKey] = serviceEventExtensionModules;
 
                                         break;
                                     // Unknown element names are skipped so other configuration can
@@ -140,6 +141,7 @@ namespace SpaceBuilder.Common
                                 }
                             }
                         }
+                        ServiceEventManager._self = self;
                     }
                 }
             }
