@@ -71,6 +71,10 @@ namespace SpaceBuilder.Common
             if (attribute != null)
                 widgetName = attribute.Value;
 
+            attribute = modulePrefsElement.Attribute("ownerID");
+            if (attribute != null)
+                int.TryParse(attribute.Value, out ownerID);
+
             attribute = modulePrefsElement.Attribute("applicationID");
             if (attribute != null)
                 int.TryParse(attribute.Value, out applicationID);
@@ -573,11 +577,10 @@ namespace SpaceBuilder.Common
             if (strs.Length > 1)
             {
                 string upName = strs[1];
-                // The preference's DefaultValue is passed to Regex.Replace as a replacement
-                // pattern, so any "$" sequences in it are read as substitutions rather than
-                // literal text.
+                // The preference's DefaultValue goes in as literal text: its "$" are doubled, so
+                // that Regex.Replace reads none of them as a substitution.
                 if (this.UserPrefDictionary.ContainsKey(upName))
-                    parameterValue = System.Text.RegularExpressions.Regex.Replace(parameterValue, pattern, this.UserPrefDictionary[upName].DefaultValue);
+                    parameterValue = System.Text.RegularExpressions.Regex.Replace(parameterValue, pattern, this.UserPrefDictionary[upName].DefaultValue.Replace("$", "$$"));
             }
             return parameterValue;
         }

@@ -22,6 +22,8 @@ namespace SpaceBuilder.Tests.Common
             first.Title = "Links";
             WidgetInstances.UpdateWidgetInstance(first);
             Assert.Equal("Links", ThemeDataProvider.Instance().GetWidgetInstance(first.InstanceID).Title);
+            // The stored XML keeps the owner.
+            Assert.Equal(6131, new WidgetInstance(first.ToXmlString()).OwnerID);
 
             WidgetInstances.MoveWidgetInstance(zone2[1].InstanceID, 3, 0);
             WidgetInstances.MoveWidgetInstance(zone2[0].InstanceID, 3, zone2[1].InstanceID);
