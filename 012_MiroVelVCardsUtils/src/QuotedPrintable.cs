@@ -111,6 +111,9 @@ namespace MiroVel.VCards.Utils
 			int segment;
 			string tmp = line.ToString();
 			int lineLen = tmp.Length;
+			// An empty line (two hard breaks in a row) still gets its break.
+			if (lineLen == 0)
+				buffer.Append("\r\n");
 			for (int start = 0; start < lineLen; start = segment)
 			{
 				// Max of 76 per line

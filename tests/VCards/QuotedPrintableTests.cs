@@ -20,6 +20,12 @@ namespace SpaceBuilder.Tests.VCards
         }
 
         [Fact]
+        public void EncodeKeepsEmptyLines()
+        {
+            Assert.Equal("a\r\n\r\nb\r\n", QuotedPrintable.Encode("a\r\n\r\nb"));
+        }
+
+        [Fact]
         public void EncodeAndDecodeKeepEveryCharacterAsUtf8()
         {
             Assert.Equal("=E5=BC=A0=E4=B8=89\r\n", QuotedPrintable.Encode("张三"));
