@@ -29,7 +29,7 @@ namespace SpaceBuilder.Common
         #region Private methods to get connection
         /// <summary>
         /// Only constructs the connection object; a malformed connection string is reported as an
-        /// SPBException that includes the string itself.
+        /// SPBException that leaves the string itself out.
         /// </summary>
         private SqlConnection GetWritableConnection()
         {
@@ -41,7 +41,7 @@ namespace SpaceBuilder.Common
             {
                 // Throw Exception with error message
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                    string.Format("SQL Connection String {0} is invalid.", this.writableConnectionString));
+                    "SQL Connection String is invalid.");
             }
         }
         private SqlConnection GetReadOnlyConnection()
@@ -56,7 +56,7 @@ namespace SpaceBuilder.Common
                 // Throw Exception with error message
 
                 throw new SPBException(ExceptionTypes.Instance().DataProvider(),
-                                    string.Format("SQL Connection String {0} is invalid.", this.readOnlyConnectionString));
+                                    "SQL Connection String is invalid.");
             }
         }
         #endregion
@@ -703,9 +703,7 @@ namespace SpaceBuilder.Common
                     cmd.CommandType = CommandType.StoredProcedure;
 
                     StringBuilder strFromClause = new StringBuilder();
-                    // This join names spb_FriendActivities without the owner prefix, unlike the
-                    // inbox table, so it resolves under the connection's default schema.
-                    strFromClause.AppendFormat("{0}.spb_FriendActivityInbox I with (nolock) inner join spb_FriendActivities F with (nolock) on I.ActivityID = F.ActivityID", this.databaseOwner);
+                    strFromClause.AppendFormat("{0}.spb_FriendActivityInbox I with (nolock) inner join {0}.spb_FriendActivities F with (nolock) on I.ActivityID = F.ActivityID", this.databaseOwner);
 
                     StringBuilder strWhereClause = new StringBuilder();
                     strWhereClause.AppendFormat(" and I.UserID = {0} ", userID);
