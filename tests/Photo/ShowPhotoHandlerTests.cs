@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Security.Principal;
+using System.Threading;
 using SpaceBuilder.Common;
 using SpaceBuilder.Photo;
+using SpaceBuilder.Photo.Handlers;
 using Xunit;
 
 namespace SpaceBuilder.Tests.Photo
@@ -82,6 +85,33 @@ namespace SpaceBuilder.Tests.Photo
             foreach (HttpWebResponse response in new[] { Get(friendsOnly.ThreadID, PhotoImageType.Original), Get(open.ThreadID, (PhotoImageType)99), Get(-5, PhotoImageType.Icon), Get(int.MaxValue, PhotoImageType.Icon) })
                 using (response)
                     Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        }
+
+        /// <summary>
+        /// The site signs no member in over HTTP, so the member asking is the thread's principal,
+        /// which Globals.GetCurrentUser reads outside ASP.NET.
+        /// </summary>
+        [Fact]
+        public void AnOwnersFriendGetsTheOriginalOfAFriendsOnlyPhotoButNotOfAPrivateOne()
+        {
+            Database.StoreUser(23000, "owner23000");
+            Database.StoreUser(23001, "friend23001");
+            Friends.CreateFriend(23000, 23001);
+            PhotoThread secret = Photos.Store(23000, "secret"), friendsOnly = Photos.Store(23000, "friends");
+            PhotoDataProvider.Instance().UpdateThreadPrivacyStatus(new List<int> { secret.ThreadID }, PrivacyStatuses.Privacy);
+            PhotoDataProvider.Instance().UpdateThreadPrivacyStatus(new List<int> { friendsOnly.ThreadID }, PrivacyStatuses.OnlyFriend);
+
+            IPrincipal anonymous = Thread.CurrentPrincipal;
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("friend23001"), new string[0]);
+            try
+            {
+                Assert.True(ShowPhotoHandler.UserCanView(PhotoDataProvider.Instance().GetPhoto(friendsOnly.ThreadID), PhotoImageType.Original));
+                Assert.False(ShowPhotoHandler.UserCanView(PhotoDataProvider.Instance().GetPhoto(secret.ThreadID), PhotoImageType.Original));
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = anonymous;
+            }
         }
     }
 }

@@ -164,7 +164,7 @@ namespace SpaceBuilder.Photo.Handlers
                         return PhotoUserCookie.AuthorizePhotoCatetoryID(us, photo.UserCategoryID);
                     }
 
-                case PrivacyStatuses.Privacy:
+                case PrivacyStatuses.OnlyFriend:
                     {
                         return (user != null && Friends.IsFriend(user.UserID, photo.OwnerUserID));
                     }
