@@ -23,6 +23,8 @@ namespace SpaceBuilder.Tests.Photo
             PhotoThread night = Photos.Store(8060, "Zebrafjord night");
             PhotoThread road = Photos.Store(8061, "Zebrafjord road");
             Photos.Store(8061, "Zebrafjord waiting", auditingStatus: AuditingStatuses.Unaudited);
+            Database.StoreUser(23002, "search23002");
+            PhotoThread harbour = Photos.Store(23002, "harbour", author: "Ann Lee23002");
             PhotoDataProvider.Instance().UpdateThreadPrivacyStatus(new List<int> { night.ThreadID }, PrivacyStatuses.Privacy);
             PhotoDataProvider.Instance().UpdatePhotosSiteCategory(new List<int> { lake.ThreadID }, 9201);
             Database.Execute("insert into spb_PhotosInUserTags (ItemID, TagName) values (" + road.ThreadID + ", 'Hiking8061')");
@@ -35,6 +37,7 @@ namespace SpaceBuilder.Tests.Photo
             Assert.Equal(new List<int> { lake.ThreadID }, Find(new PhotoFullTextQuery { SiteCategoryID = 9201 }));
             Assert.Equal(new List<int> { road.ThreadID }, Find(new PhotoFullTextQuery { TagName = "hiking8061" }));
             Assert.Equal(new List<int> { road.ThreadID }, Find(new PhotoFullTextQuery { Author = "Author8061" }));
+            Assert.Equal(new List<int> { harbour.ThreadID }, Find(new PhotoFullTextQuery { Author = "Ann Lee23002" }));
             Assert.DoesNotContain(night.ThreadID, Find(new PhotoFullTextQuery { Keyword = "zebrafjord", IsPublicFilter = true }));
 
             SearchResultDataSet<PhotoThread> page = PhotoSearchManager.Instance().Search(new PhotoFullTextQuery { Keyword = "zebrafjord", PageSize = 2, PageIndex = 2, SortBy = FullTextQueryPhotosSortBy.DateCreated });

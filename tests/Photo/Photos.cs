@@ -13,11 +13,11 @@ namespace SpaceBuilder.Tests.Photo
     public static class Photos
     {
         public static PhotoThread Store(int ownerUserID, string subject, string body = "body",
-            AuditingStatuses auditingStatus = AuditingStatuses.UnAudited_PublicAccessible, byte[] picture = null)
+            AuditingStatuses auditingStatus = AuditingStatuses.UnAudited_PublicAccessible, byte[] picture = null, string author = null)
         {
             PhotoThread photo = new PhotoThread();
             photo.OwnerUserID = ownerUserID;
-            photo.Author = "author" + ownerUserID;
+            photo.Author = author ?? "author" + ownerUserID;
             photo.Subject = subject;
             photo.BodyForDataTransmission = body;
             photo.AuditingStatus = auditingStatus;

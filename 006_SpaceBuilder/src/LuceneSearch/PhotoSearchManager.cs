@@ -147,17 +147,10 @@ namespace SpaceBuilder.LuceneSearch
             #region author
             if (!String.IsNullOrEmpty(query.Author))
             {
-                string[] author = SegmentForPhraseQuery(query.Author);
-
-                if (author != null && author.Length > 0)
-                {
-                    PhraseQuery phraseQuery = new PhraseQuery();//短语查询,适合于文章，日志 
-                    foreach (string value in author)
-                        phraseQuery.Add(new Term(PhotoIndexFields.Author, value));
-                    phraseQuery.SetSlop(PhraseQuerySlop);
-                    phraseQuery.SetBoost((float)Math.Pow(3, 5));
-                    luceneQuery.Add(phraseQuery, BooleanClause.Occur.MUST);
-                }
+                // The author is indexed whole (NOT_ANALYZED, lower-cased), so it is matched whole.
+                TermQuery authorQuery = new TermQuery(new Term(PhotoIndexFields.Author, query.Author.ToLower()));
+                authorQuery.SetBoost((float)Math.Pow(3, 5));
+                luceneQuery.Add(authorQuery, BooleanClause.Occur.MUST);
             }
             #endregion
              
@@ -344,6 +337,11 @@ namespace SpaceBuilder.LuceneSearch
             doc.Add(field);
 
             field = new Field(PhotoIndexFields.PostDate, DateTools.DateToString(thread.PostDate, DateTools.Resolution.DAY),
+                Field.Store.YES, Field.Index.NOT_ANALYZED);
+
+            doc.Add(field);
+
+            field = new Field(PhotoIndexFields.LastUpdatedDate, DateTools.DateToString(thread.LastRepliedDate, DateTools.Resolution.DAY),
                 Field.Store.YES, Field.Index.NOT_ANALYZED);
 
             doc.Add(field);
