@@ -392,12 +392,13 @@ namespace SpaceBuilder.Photo
                 Array array = (Array)obj;
                 StringBuilder val = new StringBuilder();
 
-                // Adds a comma after every element except the last. An empty array reaches
-                // GetValue(-1) and throws.
+                // Adds a comma after every element except the last. An empty array gives an
+                // empty value.
                 for (int i = 0; i < array.Length-1; i ++)
                     val.AppendFormat("{0},", array.GetValue(i));
 
-                val.Append(array.GetValue(array.Length - 1));
+                if (array.Length > 0)
+                    val.Append(array.GetValue(array.Length - 1));
                 return val.ToString();
             } else
                 return Convert.ToString(obj);

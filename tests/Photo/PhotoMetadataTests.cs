@@ -34,12 +34,15 @@ namespace SpaceBuilder.Tests.Photo
             PhotoThread photo = Photos.Store(8035, "camera");
 
             Metadata uploaded = ImageMetadataReader.ReadMetadata(new MemoryStream(JpegWithExif()));
+            // A tag with no values (YCbCrSubSampling, an empty array) is stored empty.
+            uploaded.GetDirectory(typeof(MiroVel.ImageMetadata.Exif.ExifDirectory)).SetObject(0x0212, new int[0]);
             PhotoDataProvider.Instance().UpdatePhotoMetadata(photo.ThreadID, uploaded);
             Metadata stored = PhotoDataProvider.Instance().GetPhotoMetadata(photo.ThreadID);
 
             MiroVel.ImageMetadata.Directory exif = stored.GetDirectory(typeof(MiroVel.ImageMetadata.Exif.ExifDirectory));
             Assert.Equal("TestCam", exif.GetObject(0x0110));
             Assert.Equal("72/1", exif.GetObject(0x011A).ToString());
+            Assert.Null(exif.GetObject(0x0212));
             Assert.Equal(40, Convert.ToInt32(stored.GetDirectory(typeof(MiroVel.ImageMetadata.Jpeg.JpegDirectory)).GetObject(3)));
 
             PhotoDataProvider.Instance().UpdatePhotoMetadata(photo.ThreadID, null);
