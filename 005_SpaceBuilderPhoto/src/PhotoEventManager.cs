@@ -44,11 +44,10 @@ namespace SpaceBuilder.Photo
                     if (_self == null)
                     {
                         // 初始化实例
-                        _self = new PhotoEventManager();
-                        // The instance is stored in _self before any module is loaded. A module's
-                        // Init that calls Instance() on the same thread gets this manager back,
-                        // because the lock is re-entrant and _self is already set. It does not
-                        // start a second build.
+                        PhotoEventManager manager = new PhotoEventManager();
+                        // The instance is stored in _self only once every module is loaded, so
+                        // another thread never gets a manager whose modules have not attached
+                        // their handlers yet, and a failed load is tried again by the next call.
                         XElement eventModulesElement = PhotoConfiguration.Instance().ApplicationElement.Element(XName.Get("eventExtensionModules"));
                         if (eventModulesElement != null)
                         {
@@ -65,15 +64,15 @@ namespace SpaceBuilder.Photo
                                             // This only empties the dictionary. Modules already
                                             // initialised keep any handlers they attached to this
                                             // manager in Init.
-                                            _self.modules.Clear();
+                                            manager.modules.Clear();
                                             break;
                                         case "remove":
                                             // The "name" attribute is required. If it is absent,
                                             // Attribute returns null and reading Value throws. An
                                             // unknown name is ignored.
                                             string removeKey = element.Attribute(XName.Get("name")).Value;
-                                            if (_self.modules.ContainsKey(removeKey))
-                                                _self.modules.Remove(removeKey);
+                                            if (manager.modules.ContainsKey(removeKey))
+                                                manager.modules.Remove(removeKey);
                                             break;
                                         case "add":
                                             // Both "name" and "type" are required on an add
@@ -99,16 +98,17 @@ namespace SpaceBuilder.Photo
                                             // Init runs before the module is stored, so a module
                                             // whose Init throws is never added. Init is where a
                                             // module attaches its handlers to the events below.
-                                            module.Init(_self, element);
+                                            module.Init(manager, element);
                                             // The indexer replaces any module already stored under
                                             // the same name. The replaced module's handlers stay
                                             // attached.
-                                            _self.modules[key] = module;
+                                            manager.modules[key] = module;
                                             break;
                                     }
                                 }
                             }
                         }
+                        _self = manager;
                     }
                 }
             }
@@ -526,10 +526,10 @@ namespace SpaceBuilder.Photo
         private static object EventKey_AfterPhotoThreadPointChange = new object();
         private static object EventKey_AfterPhotoCommentPointChange = new object();
         /// <summary>
-        /// Stays null until the first Instance() call. After that it never changes, so the module
-        /// set is fixed for the life of the application domain.
+        /// Stays null until an Instance() call has loaded every module. After that it never
+        /// changes, so the module set is fixed for the life of the application domain.
         /// </summary>
-        private static PhotoEventManager _self = null;
+        private static volatile PhotoEventManager _self = null;
         /// <summary>
         /// This is a separate static object rather than the type itself, so code outside the class
         /// cannot hold this lock and block the first Instance() call.
