@@ -1027,7 +1027,7 @@ namespace SpaceBuilder.Photo
                                 return new BlockPagingID(new List<int>());
 
                             fromClause.AppendFormat("  join {0}.spb_PhotosInUserTags IIUT with (nolock) on IIUT.ItemID = T.ThreadID ", this.databaseOwner);
-                            whereClause.AppendFormat(" and IIUT.TagName = '{0}' ", EscapeSqlLiteral(userTag.TagName));
+                            whereClause.AppendFormat(" and IIUT.TagName = N'{0}' ", EscapeSqlLiteral(userTag.TagName));
                         }
                         else
                         {

@@ -30,7 +30,7 @@ namespace SpaceBuilder.Photo.Modules
                 PhotoThread photo = PhotoThreads.GetThread(photoComment.ThreadID, null, false);
                 // Owners are not notified of their own comments. A reply by the owner to someone
                 // else's comment is also skipped, because this check comes first.
-                if (photoComment.UserID == photo.OwnerUserID)
+                if (photo == null || photoComment.UserID == photo.OwnerUserID)
                     return;
 
                 string noticeItemKey = NoticeItemKeys.Instance().NewPhotoComment();
