@@ -58,6 +58,7 @@ namespace SpaceBuilder.MicroBlog.Modules
             string tempStr = string.Empty;
             string prevStr = string.Empty;
             int subLength = 0;
+            Dictionary<string, string> replaceStrs = new Dictionary<string, string>();
             Regex userNameRegex = new Regex(@"(?<=(\@))[a-zA-Z一-龥\d]*",
                 RegexOptions.Multiline | RegexOptions.Singleline);
 
@@ -83,10 +84,11 @@ namespace SpaceBuilder.MicroBlog.Modules
                     replaceStr = string.Format("<a href=\"{0}\" title=\"{1}\">{2}</a>", SiteUrls.Instance().MyMicroBlogs(user.UserID), displayName,
                         "@" + displayName);
 
-                    tempBody = tempBody.Replace("@" + tempStr, replaceStr);
+                    replaceStrs["@" + tempStr] = replaceStr;
                 }
             }
 
+            tempBody = Regex.Replace(tempBody, @"\@[a-zA-Z一-龥\d]*", m => replaceStrs.ContainsKey(m.Value) ? replaceStrs[m.Value] : m.Value);
             return tempBody;
         }
 
