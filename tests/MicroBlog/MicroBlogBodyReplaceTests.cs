@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Reflection;
 using SpaceBuilder.Common;
 using SpaceBuilder.MicroBlog;
 using Xunit;
@@ -38,6 +39,23 @@ namespace SpaceBuilder.Tests.MicroBlog
             MicroBlogThread media = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "http://example.org/mb.mp3 http://example.org/mb.mp4" };
             MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(media, ObjectState.Create);
             Assert.True(media.HasMusic && media.HasVideo);
+
+            PropertyInfo shortUrlDomain = typeof(SPBConfig).GetProperty("ShortUrlDomain");
+            string configured = SPBConfig.Instance().ShortUrlDomain;
+            MicroBlogThread noDomain = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "看 http://example.org/mbNoDomain" };
+            shortUrlDomain.SetValue(SPBConfig.Instance(), string.Empty);
+            try
+            {
+                MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(noDomain, ObjectState.Create);
+            }
+            finally
+            {
+                shortUrlDomain.SetValue(SPBConfig.Instance(), configured);
+            }
+            alias = (string)Database.Scalar("select Alias from spb_ShortUrls where URL = @URL", new SqlParameter("@URL", "http://example.org/mbNoDomain"));
+            Assert.Equal("看 http://" + alias, noDomain.Body);
+            Assert.Equal("看 /" + alias, noDomain.ForwardBody);
+            Assert.Equal("看 <a href=\"http://example.org/mbNoDomain\" target=\"_blank\" type=\"None\" playUrl=\"\">/" + alias + "</a>", noDomain.LinkBody);
         }
 
         [Fact]

@@ -125,9 +125,11 @@ namespace SpaceBuilder.MicroBlog.Modules
                 else if (urlInfo.MediaType == MediaTypes.Music)
                     tempHtml = "<span class=\"tn-icon tn-icon-music tn-icon-inline\"></span>";
 
+                string shortUrl = string.IsNullOrEmpty(hostDomain) ? WebUtils.FullPath(SiteUrls.Instance().RedirectUrl(urlInfo.Alias))
+                    : "http://" + hostDomain.Remove(hostDomain.Length - 1) + SiteUrls.Instance().RedirectUrl(urlInfo.Alias);
                 tempBody = tempBody.Replace("http://" + tempStr, string.Format("<a href=\"{0}\" target=\"_blank\" type=\"{3}\" playUrl=\"{2}\">{4}{1}</a>", urlInfo.URL,
-                    tempHtml,urlInfo.PlayUrl,urlInfo.MediaType.ToString(), "http://" + hostDomain.Remove(hostDomain.Length - 1) + SiteUrls.Instance().RedirectUrl(urlInfo.Alias)));
-                thread.ForwardBody = thread.ForwardBody.Replace("http://" + tempStr, "http://" + hostDomain.Remove(hostDomain.Length - 1) + SiteUrls.Instance().RedirectUrl(urlInfo.Alias));
+                    tempHtml,urlInfo.PlayUrl,urlInfo.MediaType.ToString(), shortUrl));
+                thread.ForwardBody = thread.ForwardBody.Replace("http://" + tempStr, shortUrl);
 
                 if (thread.ThreadID <= 0)
                 {
