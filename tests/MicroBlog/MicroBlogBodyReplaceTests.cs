@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using SpaceBuilder.Common;
 using SpaceBuilder.MicroBlog;
 using Xunit;
@@ -56,6 +57,21 @@ namespace SpaceBuilder.Tests.MicroBlog
             Assert.Equal("看 http://" + alias, noDomain.Body);
             Assert.Equal("看 /" + alias, noDomain.ForwardBody);
             Assert.Equal("看 <a href=\"http://example.org/mbNoDomain\" target=\"_blank\" type=\"None\" playUrl=\"\">/" + alias + "</a>", noDomain.LinkBody);
+
+            Database.StoreUser(24010, "mbHmA");
+            Database.StoreUser(24011, "mbHmAb");
+            MicroBlogThread twice = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010,
+                Body = "http://example.org/mbA http://example.org/mbB http://example.org/mbA http://example.org/mbAb @mbHmA @mbFriend @mbHmA @mbHmAb #mbT1# #mbT2# #mbT1#" };
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(twice, ObjectState.Create);
+            string[] aliases = new string[] { "mbA", "mbB", "mbA", "mbAb" };
+            for (int i = 0; i < aliases.Length; i++)
+                aliases[i] = (string)Database.Scalar("select Alias from spb_ShortUrls where URL = @URL", new SqlParameter("@URL", "http://example.org/" + aliases[i]));
+            Assert.Equal("http://" + string.Join(" http://", aliases) + " @mbHmA @mbFriend @mbHmA @mbHmAb #mbT1# #mbT2# #mbT1#", twice.Body);
+            Assert.Equal("http://127.0.0.1:8080/" + string.Join(" http://127.0.0.1:8080/", aliases) + " @mbHmA @mbFriend @mbHmA @mbHmAb #mbT1# #mbT2# #mbT1#", twice.ForwardBody);
+            Assert.Equal(11, Regex.Matches(twice.LinkBody, "<a ").Count);
+            Assert.StartsWith("<a href=\"http://example.org/mbA\" target=\"_blank\" type=\"None\" playUrl=\"\">http://127.0.0.1:8080/" + aliases[0] + "</a> <a href=\"http://example.org/mbB\"", twice.LinkBody);
+            Assert.Contains(" <a href=\"http://example.org/mbAb\" ", twice.LinkBody);
+            Assert.Contains(" <a href=\"/MicroBlog/u/mbHmAb/MicroBlogs\" title=\"mbHmAb\" target=\"_blank\" >@mbHmAb</a> ", twice.LinkBody);
         }
 
         [Fact]

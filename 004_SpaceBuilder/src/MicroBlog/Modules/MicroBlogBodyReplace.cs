@@ -71,7 +71,9 @@ namespace SpaceBuilder.MicroBlog.Modules
                 hostDomain = SPBConfig.Instance().ShortUrlDomain.Remove(0, 7);
             int subLength = 0;
             UrlInfo urlInfo = null;
-            Regex urlRegex = new Regex(@"(?<=(http\:\/\/))[^\u4e00-\u9fa5^(\r\n)^ ^\,^\u3002^\uff1b^\uff0c^\uff1a^\u201c^\u201d^\uff08^\uff09^\u3001^\uff1f^\u300a^\u300b]*",
+            Dictionary<string, string[]> replaceStrs = new Dictionary<string, string[]>();
+            string urlChars = @"[^\u4e00-\u9fa5^(\r\n)^ ^\,^\u3002^\uff1b^\uff0c^\uff1a^\u201c^\u201d^\uff08^\uff09^\u3001^\uff1f^\u300a^\u300b]";
+            Regex urlRegex = new Regex(@"(?<=(http\:\/\/))" + urlChars + "*",
                 RegexOptions.Multiline | RegexOptions.Singleline);
 
             for (int i = 0; i < indexList.Count; i++)
@@ -127,9 +129,8 @@ namespace SpaceBuilder.MicroBlog.Modules
 
                 string shortUrl = string.IsNullOrEmpty(hostDomain) ? WebUtils.FullPath(SiteUrls.Instance().RedirectUrl(urlInfo.Alias))
                     : "http://" + hostDomain.Remove(hostDomain.Length - 1) + SiteUrls.Instance().RedirectUrl(urlInfo.Alias);
-                tempBody = tempBody.Replace("http://" + tempStr, string.Format("<a href=\"{0}\" target=\"_blank\" type=\"{3}\" playUrl=\"{2}\">{4}{1}</a>", urlInfo.URL,
-                    tempHtml,urlInfo.PlayUrl,urlInfo.MediaType.ToString(), shortUrl));
-                thread.ForwardBody = thread.ForwardBody.Replace("http://" + tempStr, shortUrl);
+                replaceStrs["http://" + tempStr] = new string[] { string.Format("<a href=\"{0}\" target=\"_blank\" type=\"{3}\" playUrl=\"{2}\">{4}{1}</a>", urlInfo.URL,
+                    tempHtml,urlInfo.PlayUrl,urlInfo.MediaType.ToString(), shortUrl), shortUrl, "http://" + urlInfo.Alias };
 
                 if (thread.ThreadID <= 0)
                 {
@@ -142,11 +143,15 @@ namespace SpaceBuilder.MicroBlog.Modules
                             thread.HasVideo = true;
                             break;
                     }
-                    tempBody2 = tempBody2.Replace("http://" + tempStr,"http://"+ urlInfo.Alias);
                 }
 
                 hostStr = string.Empty;
             }
+
+            Regex linkRegex = new Regex(@"http\:\/\/((?!http\:\/\/)" + urlChars + ")*", RegexOptions.Multiline | RegexOptions.Singleline);
+            tempBody = linkRegex.Replace(tempBody, m => replaceStrs.ContainsKey(m.Value) ? replaceStrs[m.Value][0] : m.Value);
+            thread.ForwardBody = linkRegex.Replace(thread.ForwardBody, m => replaceStrs.ContainsKey(m.Value) ? replaceStrs[m.Value][1] : m.Value);
+            tempBody2 = linkRegex.Replace(tempBody2, m => replaceStrs.ContainsKey(m.Value) ? replaceStrs[m.Value][2] : m.Value);
 
             if (thread.ThreadID <= 0)
                 thread.Body = tempBody2;
@@ -164,6 +169,7 @@ namespace SpaceBuilder.MicroBlog.Modules
             string tempBody = thread.LinkBody;
             string tempStr = string.Empty;
             string prevStr = string.Empty;
+            Dictionary<string, string> replaceStrs = new Dictionary<string, string>();
             Regex urlRegex = new Regex(@"(?<=(?<!\&)(\#)(?!\d\;))[^\#]*(?=(?<!\&)(\#)(?![0-9]+\;))",
                 RegexOptions.Multiline | RegexOptions.Singleline);
 
@@ -196,7 +202,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                 if (!string.IsNullOrEmpty(tempStr))
                 {
                     string topicUrl = SiteUrls.Instance().TopicUrl(tempStr, (int)thread.PostMode);
-                    tempBody = tempBody.Replace("#" + tempStr + "#", string.Format("<a href=\"{0}\" target=\"_blank\">#{1}#</a>", topicUrl, tempStr.Replace("@", "@.")));
+                    replaceStrs["#" + tempStr + "#"] = string.Format("<a href=\"{0}\" target=\"_blank\">#{1}#</a>", topicUrl, tempStr.Replace("@", "@."));
 
                     if (thread.ThreadID <= 0)
                     {
@@ -208,6 +214,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                 m = m.NextMatch();
                 isInDom++;
             }
+            tempBody = Regex.Replace(tempBody, string.Join("|", replaceStrs.Keys.Select(key => Regex.Escape(key)).ToArray()), match => replaceStrs.ContainsKey(match.Value) ? replaceStrs[match.Value] : match.Value);
             thread.LinkBody = tempBody;
         }
 
@@ -234,6 +241,7 @@ namespace SpaceBuilder.MicroBlog.Modules
 
             string tempBody = thread.LinkBody, tempStr = string.Empty, prevStr = string.Empty;
             int subLength = 0;
+            Dictionary<string, string> replaceStrs = new Dictionary<string, string>();
             Regex userNameRegex = new Regex(@"(?<=(\@))[a-zA-Z一-龥\d]*",
                 RegexOptions.Multiline | RegexOptions.Singleline);
 
@@ -270,7 +278,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                 "@" + tempStr.HtmlEncode());
                 }
 
-                tempBody = tempBody.Replace("@" + tempStr, replaceStr);
+                replaceStrs["@" + tempStr] = replaceStr;
 
                 if (thread.ThreadID <= 0)
                 {
@@ -278,6 +286,7 @@ namespace SpaceBuilder.MicroBlog.Modules
                         userIDs.Add(user.UserID);
                 }
             }
+            tempBody = Regex.Replace(tempBody, @"\@[a-zA-Z一-龥\d]*", m => replaceStrs.ContainsKey(m.Value) ? replaceStrs[m.Value] : m.Value);
             thread.LinkBody = tempBody.Replace("@.", "@");
         }
         #endregion
