@@ -72,6 +72,11 @@ namespace SpaceBuilder.Tests.MicroBlog
             Assert.StartsWith("<a href=\"http://example.org/mbA\" target=\"_blank\" type=\"None\" playUrl=\"\">http://127.0.0.1:8080/" + aliases[0] + "</a> <a href=\"http://example.org/mbB\"", twice.LinkBody);
             Assert.Contains(" <a href=\"http://example.org/mbAb\" ", twice.LinkBody);
             Assert.Contains(" <a href=\"/MicroBlog/u/mbHmAb/MicroBlogs\" title=\"mbHmAb\" target=\"_blank\" >@mbHmAb</a> ", twice.LinkBody);
+
+            MicroBlogThread repeated = new MicroBlogThread() { UserID = 12010, OwnerUserID = 12010, Body = "#mbT3# #mbT3# #mbT4#" };
+            MicroBlogEventManager.Instance().ExecuteBeforMicroBlogBodyChangeEvents(repeated, ObjectState.Create);
+            Assert.EndsWith(" <a href=\"/Services/MicroBlog/TopicUrl.ashx?topic=mbT4&mode=0\" target=\"_blank\">#mbT4#</a>", repeated.LinkBody);
+            Assert.True(MicroBlogTopics.GetTopicIDByTopic("mbT4") > 0);
         }
 
         [Fact]

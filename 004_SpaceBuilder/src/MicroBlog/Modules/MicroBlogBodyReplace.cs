@@ -197,7 +197,11 @@ namespace SpaceBuilder.MicroBlog.Modules
                 if (!tempStr.Equals(prevStr, StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(tempStr))
                     prevStr = tempStr;
                 else
+                {
+                    m = m.NextMatch();
+                    isInDom++;
                     continue;
+                }
 
                 if (!string.IsNullOrEmpty(tempStr))
                 {
