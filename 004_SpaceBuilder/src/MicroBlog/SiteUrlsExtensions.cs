@@ -25,7 +25,7 @@ namespace SpaceBuilder.MicroBlog
                 return MicroBlogTopics.GetTopicPhotoDirectlyUrl(topic);
             }
             else
-                return SpaceBuilder.Common.Globals.GetFullUrlInFileHandlerSite(SpaceBuilder.Common.ConvertibleGifts.StorageProviderName, string.Format("~/Services/MicroBlog/MicroBlogTopicLogo.ashx?topicID={0}", topic.TopicID));
+                return SpaceBuilder.Common.Globals.GetFullUrlInFileHandlerSite(MicroBlogTopics.StorageProviderName, string.Format("~/Services/MicroBlog/MicroBlogTopicLogo.ashx?topicID={0}", topic.TopicID));
         }
 
         public static string UserMicroBlogHome(this SpaceBuilder.Common.SiteUrls siteUrls, int userID)
