@@ -1146,8 +1146,11 @@ namespace SpaceBuilder.Share
                 bool reverseOrder = System.Convert.ToBoolean(cmd.Parameters["@ReverseOrder"].Value);
                 cn.Close();
 
-                // Unlike the thread and admin lists, this method does not reverse the list when
-                // reverseOrder is set, so a block read from the far end stays in ascending order.
+                // A block read from the far end comes back ascending; reversing restores the
+                // descending CommentID order, as the thread and admin lists do.
+                if (reverseOrder)
+                    lstIDs.Reverse();
+
                 BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
                 return idList;
             }
@@ -1222,8 +1225,11 @@ namespace SpaceBuilder.Share
                 bool reverseOrder = System.Convert.ToBoolean(cmd.Parameters["@ReverseOrder"].Value);
                 cn.Close();
 
-                // reverseOrder is read but not applied here, so the id order is exactly what the
-                // procedure returned.
+                // When the procedure pages from the far end, the ascending block is put back into
+                // descending CommentID order.
+                if (reverseOrder)
+                    lstIDs.Reverse();
+
                 BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
                 return idList;
             }
