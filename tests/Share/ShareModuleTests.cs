@@ -44,6 +44,14 @@ namespace SpaceBuilder.Tests.Share
             ShareEvents.AfterPointChangeOfShareComment(comment, ObjectState.Delete, UserPointDirection.Decrease);
             Assert.Equal(0, PointsOf(9101));
             Assert.Equal("删除分享评论：nice", Database.Scalar("select Description from spb_UserPointRecords where UserID = 9101 and Points < 0"));
+
+            // An edited share changes no points; a deleted site share takes back its own rule's 2.
+            Database.StoreUser(25000, "s25points");
+            ShareThread edited = Shares.CreateThread("s25-pt-1", 25000);
+            ShareEvents.AfterUserShareThreadChange(Shares.CreateUserShare(edited, 25000), ObjectState.Update);
+            Assert.Equal(0, PointsOf(25000));
+            ShareEvents.AfterPointChangeOfShareThread(edited, ObjectState.Delete, UserPointDirection.Decrease);
+            Assert.Equal(-2, PointsOf(25000));
         }
     
         [Fact]

@@ -87,9 +87,7 @@ namespace SpaceBuilder.Share.Modules
                 }
                 else
                 {
-                    // Removal uses the DeleteUserShareThread rule, not a rule specific to site
-                    // share threads.
-                    uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().DeleteUserShareThread());
+                    uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().DeleteShareThread());
 
                     if (e.State == ObjectState.Delete)
                         itemDescription = string.Format(ResourceManager.GetString("Title_Pattern_Point_DeleteUserShareThread", Globals.GetCurrentUserLanguage(), e.ApplicationID), thread.Subject);
@@ -116,7 +114,7 @@ namespace SpaceBuilder.Share.Modules
             if (user == null)
                 return;
 
-            // Every state other than Create is handled as a deletion and removes points.
+            // Only Create and Delete change points; any other state (such as an edit) is ignored.
             if (e.State == ObjectState.Create)
             {
 
@@ -124,7 +122,7 @@ namespace SpaceBuilder.Share.Modules
                 itemDescription = ResourceManager.GetString("Message_AddUserShare", user.Language, ApplicationIDs.Instance().Share()) + "："+ usharethread.SiteShareThread.Subject;
 
             }
-            else
+            else if (e.State == ObjectState.Delete)
             {
                 uipIR = Points.GetUserPointItemRole(UserPointItemKeys.Instance().DeleteUserShareThread());
                 itemDescription = ResourceManager.GetString("Message_DeleteUserShare", user.Language, ApplicationIDs.Instance().Share()) + "："+ usharethread.SiteShareThread.Subject;
