@@ -73,10 +73,10 @@ namespace SpaceBuilder.Share
             // away.
             CacheRepository.Add(GetCacheKey_SingleShareComment(comment.CommentID), comment, CachingExpirationTypes.SingleObject);
 
-            // The owner's list is updated regardless of review status, unlike the thread lists
-            // above.
+            // Like the thread lists above, the owner's cached list (read with the same public
+            // display filter) takes only a publicly displayable reply.
             BlockPagingID shareCommentCreatedByMe = CacheRepository.Get(GetCacheKey_MyShareComments(comment.OwnerUserID), true) as BlockPagingID;
-            if (shareCommentCreatedByMe != null)
+            if (shareCommentCreatedByMe != null && Auditings.IsInAllowScope(comment.AuditingStatus, ApplicationIDs.Instance().Share()))
             {
                 shareCommentCreatedByMe.InsertIntoFirst(comment.CommentID);
                 CacheRepository.AddOrReplace(GetCacheKey_MyShareComments(comment.OwnerUserID), shareCommentCreatedByMe, CachingExpirationTypes.UsualObjectCollection);

@@ -107,8 +107,7 @@ namespace SpaceBuilder.Share.Modules
                 User user = Users.GetUser(shareComment.UserID, false);
                 if (user == null)
                     return;
-                // Stays null unless the comment belongs to a personal share, in which case the
-                // method returns at 115 before any activity is written.
+                // Stays null unless the comment belongs to a personal share.
                 User shareUser = null;
                 //获取分享
                 ShareThread shareThread = ShareThreads.GetThread(shareComment.ThreadID, false);
@@ -126,9 +125,9 @@ namespace SpaceBuilder.Share.Modules
                     shareUser = Users.GetUser(userShareThread.UserID, false);
                 }
 
-                // Comments on a site share with no personal share stop here, so the else branch at
-                // 143 is never reached as the code stands.
-                if (shareUser == null)
+                // Only a personal share whose owner is missing stops here; comments on a site share
+                // with no personal share take the else branch below.
+                if (userShareThread != null && shareUser == null)
                 {
                     return;
                 }
