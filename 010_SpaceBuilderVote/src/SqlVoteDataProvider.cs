@@ -58,6 +58,32 @@ namespace SpaceBuilder.Vote
                 .Replace("_", "[_]");
         }
 
+        /// <summary>
+        /// Appends the listing's privacy condition on T.PrivacyStatus. Null adds none; plain values
+        /// filter on equality, the _GreaterThanOrEqual values on a strict ">" against their own
+        /// number.
+        /// </summary>
+        private static void AppendPrivacyFilter(StringBuilder whereBuilder, PrivacyStatusesForDisplay? privacyStatusForDisplay)
+        {
+            if (privacyStatusForDisplay.HasValue)
+            {
+                switch (privacyStatusForDisplay)
+                {
+                    case PrivacyStatusesForDisplay.Privacy:
+                    case PrivacyStatusesForDisplay.NeedPassword:
+                    case PrivacyStatusesForDisplay.OnlyFriend:
+                    case PrivacyStatusesForDisplay.Public:
+                        whereBuilder.AppendFormat(" and T.PrivacyStatus={0}", (int)privacyStatusForDisplay.Value);
+                        break;
+                    case PrivacyStatusesForDisplay.NeedPassword_GreaterThanOrEqual:
+                    case PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual:
+                        whereBuilder.AppendFormat(" and T.PrivacyStatus>{0}", (int)privacyStatusForDisplay.Value);
+                        break;
+                    default: break;
+                }
+            }
+        }
+
         private SqlConnection GetReadOnlyConnection()
         {
             try
@@ -526,6 +552,8 @@ namespace SpaceBuilder.Vote
                     }
                 }
 
+                AppendPrivacyFilter(whereBuilder, privacyStatusForDisplay);
+
                 // presentAreaID is formatted as a Nullable<int>. This is guarded by HasValue, so
                 // the underlying number is what gets written.
                 if (presentAreaID.HasValue && presentAreaID.Value > 0)
@@ -625,6 +653,8 @@ namespace SpaceBuilder.Vote
                         default: break;
                     }
                 }
+
+                AppendPrivacyFilter(whereBuilder, privacyStatusForDisplay);
 
                 // ownerID is applied only together with a positive presentAreaID. When the area is
                 // zero or less, both filters are skipped even if ownerID is positive.

@@ -90,6 +90,16 @@ namespace SpaceBuilder.Tests.Vote
             int f = Votes.Create(10022, 10022, "f-alpha 50%_off", "x").ThreadID;
             Votes.Create(10022, 10022, "f-beta 50% off", "x");
             Assert.Equal(new[] { f }, provider.GetVoteThreadIDsForAdmin(null, 10022, null, "50%_off", null, 100, 10, 1).GetAll());
+
+            // A privacy status for display leaves out 26020's private vote, in his, his friend's and his space's list.
+            int open = Votes.Create(26020, 26020, "open", "x").ThreadID;
+            VoteThread hidden = Votes.Create(26020, 26020, "hidden", "x");
+            hidden.PrivacyStatus = PrivacyStatuses.Privacy;
+            provider.CreateUpdateThread(hidden, DataProviderAction.Update);
+            Friends.CreateFriend(26020, 26021);
+            Assert.Equal(new[] { open }, provider.GetUserVoteThreadIDs(null, 26020, VoteScopes.myCreated, PrivacyStatusesForDisplay.Public, null, true, 100, 10, 1).GetAll());
+            Assert.Equal(new[] { open }, provider.GetUserVoteThreadIDs(null, 26021, VoteScopes.myFriend, PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual, null, true, 100, 10, 1).GetAll());
+            Assert.Equal(new[] { open }, provider.GetOwnerVoteThreadIDs(Votes.AreaID, 26020, PrivacyStatusesForDisplay.Public, null, true, 100, 10, 1).GetAll());
         }
     }
 }
