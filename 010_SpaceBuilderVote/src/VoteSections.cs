@@ -7,7 +7,7 @@ namespace SpaceBuilder.Vote
         public static void CreateSection(VoteSection section)
         {
             VoteDataProvider.Instance().CreateSection(section);
-            CacheRepository.Add(GetCacheKey_SingleVoteSection(section.PresentAreaID, section.OwnerID), section, CachingExpirationTypes.UntilAppRestart);
+            CacheRepository.AddOrReplace(GetCacheKey_SingleVoteSection(section.PresentAreaID, section.OwnerID), section, CachingExpirationTypes.UntilAppRestart);
         }
 
         public static void DeleteSection(int presentAreaID, int ownerID)

@@ -27,6 +27,12 @@ namespace SpaceBuilder.Tests.Vote
             VoteSections.DeleteSection(Votes.AreaID, 10040);
             Assert.Null(VoteSections.GetSection(Votes.AreaID, 10040, true));
             Assert.Null(provider.GetSection(Votes.AreaID, 10040));
+
+            // A section created again after its deletion is found again.
+            VoteSections.CreateSection(new VoteSection { PresentAreaID = Votes.AreaID, OwnerID = 26030 });
+            VoteSections.DeleteSection(Votes.AreaID, 26030);
+            VoteSections.CreateSection(new VoteSection { PresentAreaID = Votes.AreaID, OwnerID = 26030 });
+            Assert.Equal(26030, VoteSections.GetSection(Votes.AreaID, 26030, true).OwnerID);
         }
 
         [Fact]
