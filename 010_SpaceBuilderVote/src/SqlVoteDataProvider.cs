@@ -1139,15 +1139,10 @@ namespace SpaceBuilder.Vote
                     cmd.Parameters["@OptionID"].Value = record.OptionID;
                     cmd.Parameters["@ThreadID"].Value = record.ThreadID;
                     cmd.Parameters["@IsAnonymousVote"].Value = record.IsAnonymousVote;
-                    try
-                    {
-                        // Each record's new ID comes from the first column of the first row the
-                        // procedure returns. A failure on one record is swallowed and the loop
-                        // moves on to the next record, so some records in the list can keep
-                        // RecordID unset.
-                        record.RecordID = Convert.ToInt32(cmd.ExecuteScalar());
-                    }
-                    catch { }
+                    // Each record's new ID comes from the first column of the first row the
+                    // procedure returns. A failure on one record ends the loop with its error, so
+                    // the records before it stay stored and those after it are not sent.
+                    record.RecordID = Convert.ToInt32(cmd.ExecuteScalar());
                 }
                 conn.Close();
             }

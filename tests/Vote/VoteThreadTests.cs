@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using SpaceBuilder.Common;
 using SpaceBuilder.Vote;
@@ -56,6 +57,17 @@ namespace SpaceBuilder.Tests.Vote
             Assert.Equal(2, ofRed.TotalRecords);
             Assert.Equal(new[] { 10013, 10011 }, ofRed.GetAll().Select(r => r.UserID));
             Assert.True(provider.GetVoteRecordsOfOption(blue, 100, 10, 1).GetAll().Single().IsAnonymousVote);
+
+            // A record that the store refuses (a trigger here nulls its voter) fails the call.
+            Database.Execute("create trigger spb_VoteRecords_26014 before insert on spb_VoteRecords for each row set NEW.UserID = if(NEW.UserID = 26014, null, NEW.UserID)");
+            try
+            {
+                Assert.Throws<SqlException>(() => provider.Vote(new List<VoteRecord> { new VoteRecord { ThreadID = thread.ThreadID, OptionID = blue, UserID = 26014 } }));
+            }
+            finally
+            {
+                Database.Execute("drop trigger spb_VoteRecords_26014");
+            }
         }
 
         [Fact]
