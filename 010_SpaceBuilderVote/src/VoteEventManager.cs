@@ -32,8 +32,8 @@ namespace SpaceBuilder.Vote
 
         /// <summary>
         /// Builds the instance on first call and runs each module's Init once. _self is assigned
-        /// before modules load, so if a module fails, later calls return an instance with only the
-        /// modules added so far.
+        /// only once every module has loaded, so no other thread gets a half-built instance, and
+        /// if a module fails, the next call builds the instance again.
         /// </summary>
         internal static VoteEventManager Instance()
         {
@@ -43,7 +43,7 @@ namespace SpaceBuilder.Vote
                 {
                     if (_self == null)
                     {
-                        _self = new VoteEventManager();
+                        VoteEventManager self = new VoteEventManager();
                         // A missing eventExtensionModules element just leaves the manager with no
                         // modules.
                         var element = VoteConfiguration.Instance().ApplicationElement.Element("eventExtensionModules");
@@ -61,13 +61,13 @@ namespace SpaceBuilder.Vote
                                     switch (xe.Name.LocalName)
                                     {
                                         case "clear":
-                                            _self.modules.Clear();
+                                            self.modules.Clear();
                                             break;
                                         case "remove":
                                             // A "remove" without a name attribute throws
                                             // NullReferenceException; an unknown name is ignored.
                                             var removeName = xe.Attribute("name").Value;
-                                            if (_self.modules.ContainsKey(removeName)) _self.modules.Remove(removeName);
+                                            if (self.modules.ContainsKey(removeName)) self.modules.Remove(removeName);
                                             break;
                                         case "add":
                                             var addName = xe.Attribute("name").Value;
@@ -84,17 +84,17 @@ namespace SpaceBuilder.Vote
                                             if (module == null) throw new Exception(typeName + " does not implement IVoteModule or is not configured correctly");
                                             // Init gets the half-built singleton so the module can
                                             // subscribe to events. It must not call Instance(),
-                                            // which would return this same instance with later
-                                            // modules not yet loaded.
-                                            module.Init(_self, xe);
+                                            // which would start building another instance.
+                                            module.Init(self, xe);
                                             // Stored only after Init succeeds, so a module whose
                                             // Init throws is never registered.
-                                            _self.modules[addName] = module;
+                                            self.modules[addName] = module;
                                             break;
                                     }
                                 }
                             }
                         }
+                        _self = self;
                     }
                 }
 
