@@ -168,8 +168,8 @@ namespace SpaceBuilder.Photo.Modules
                 bool isPublic = false;
 
                 PhotoThread photo = PhotoThreads.GetThread(photoComment.ThreadID, null, false);
-                // As in the tag handler, a missing photo is not checked for before its owner is
-                // read.
+                if (photo == null)
+                    return;
                 User photoOwner = Users.GetUser(photo.OwnerUserID, false);
                 if (photoOwner == null)
                     return;
