@@ -51,7 +51,7 @@ namespace SpaceBuilder.Photo
         private SqlConnection GetWritableConnection()
         {
             // Constructing the connection validates the connection string format. Any failure
-            // there is rethrown as a data-provider exception that carries the string.
+            // there is rethrown as a data-provider exception that leaves the string out.
             try
             {
                 //获得数据库连接对象
@@ -59,7 +59,7 @@ namespace SpaceBuilder.Photo
             }
             catch
             {
-                throw new SpaceBuilder.Common.SPBException(SpaceBuilder.Common.ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", this.writableConnectionString));
+                throw new SpaceBuilder.Common.SPBException(SpaceBuilder.Common.ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
@@ -75,7 +75,7 @@ namespace SpaceBuilder.Photo
             }
             catch
             {
-                throw new SpaceBuilder.Common.SPBException(SpaceBuilder.Common.ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", this.readOnlyConnectionString));
+                throw new SpaceBuilder.Common.SPBException(SpaceBuilder.Common.ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 

@@ -31,7 +31,7 @@ namespace SpaceBuilder.Share
         #region private methods
         /// <summary>
         /// The SqlConnection constructor parses the connection string, so a malformed one is
-        /// reported as a data provider error. The message includes the full connection string.
+        /// reported as a data provider error. The message leaves the connection string out.
         /// </summary>
         private SqlConnection GetWritableConnection()
         {
@@ -41,7 +41,7 @@ namespace SpaceBuilder.Share
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", writableConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
@@ -53,7 +53,7 @@ namespace SpaceBuilder.Share
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 

@@ -39,7 +39,7 @@ namespace SpaceBuilder.Vote
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", writableConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
@@ -92,7 +92,7 @@ namespace SpaceBuilder.Vote
             }
             catch
             {
-                throw new SPBException(ExceptionTypes.Instance().DataProvider(), string.Format("SQL Connection String {0} is invalid.", readOnlyConnectionString));
+                throw new SPBException(ExceptionTypes.Instance().DataProvider(), "SQL Connection String is invalid.");
             }
         }
 
