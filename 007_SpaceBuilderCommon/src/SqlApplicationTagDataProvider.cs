@@ -215,7 +215,7 @@ namespace SpaceBuilder.Common
                 if (ownerID != null)
                     whereClause.Append(" and OwnerID=" + ownerID.Value);
                 if (!string.IsNullOrEmpty(tagNameFilter))
-                    whereClause.AppendFormat(" and TagName like '{0}%' ", EscapeSqlLiteral(tagNameFilter));
+                    whereClause.AppendFormat(" and TagName like N'{0}%' ", EscapeSqlLiteral(tagNameFilter));
                 
                 if (whereClause.Length > 0)
                     whereClause.Remove(0, 5);

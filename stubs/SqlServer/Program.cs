@@ -24,8 +24,9 @@
 //   (lower_case_table_names=1) and NO_BACKSLASH_ESCAPES (a backslash in a literal is a plain character).
 // - T-SQL that MariaDB lacks is rewritten here, in batches and in the string values of parameters
 //   whose name ends in "Clause" (@FromClause, @WhereClause, @OrderByClause): `select top n ...`
-//   becomes `select ... limit n` and the table hint `with (nolock)` goes. Procedures that build SQL
-//   from such clauses get it already rewritten.
+//   becomes `select ... limit n`, the table hint `with (nolock)` goes, and a Unicode literal N'..'
+//   loses its N (MariaDB reads N'..' as utf8mb3; a plain literal is in the connection's utf8mb4).
+//   Procedures that build SQL from such clauses get it already rewritten.
 // - A LIKE pattern is SQL Server's (a one-character bracket class such as [%], [_] or [[] matches that
 //   character; a backslash is a plain character): it becomes MariaDB's, in a string literal after LIKE
 //   in such SQL and in the value of a procedure parameter that the procedure's body uses after LIKE.
@@ -326,13 +327,15 @@ static class TSql
     static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
     static readonly Regex NoLock = new Regex(@"\bwith\s*\(\s*nolock\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex Top = new Regex(@"\bselect\s+top\s+(\d+)", RegexOptions.IgnoreCase);
-    static readonly Regex LikeLiteral = new Regex(@"\blike\s+N?\u0001(\d+)\u0002", RegexOptions.IgnoreCase);
+    static readonly Regex LikeLiteral = new Regex(@"\blike\s+\u0001(\d+)\u0002", RegexOptions.IgnoreCase);
+    static readonly Regex Unicode = new Regex(@"\bN(?=\u0001)", RegexOptions.IgnoreCase);
 
     public static string Rewrite(string sql)
     {
         var literals = new List<string>();
         string s = Literal.Replace(sql, m => { literals.Add(m.Value); return "\u0001" + (literals.Count - 1) + "\u0002"; });
         s = NoLock.Replace(s, "");
+        s = Unicode.Replace(s, "");
         s = LikeLiteral.Replace(s, m => { int i = int.Parse(m.Groups[1].Value); literals[i] = Like(literals[i]); return m.Value; });
         for (Match m; (m = Top.Match(s)).Success;)
         {

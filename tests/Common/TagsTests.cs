@@ -39,6 +39,10 @@ namespace SpaceBuilder.Tests.Common
             Assert.Equal("a5040", lake.Author);
             Assert.Equal(new[] { "lake" }, tags.GetApplicationTagNames("spb", "Test5", 10, 10, 1, 7, "la").GetAll().Select(t => t.TagName));
             Assert.Equal(new[] { "hill", "lake" }, tags.GetApplicationTagNamesSortBy("spb", "Test5", ApplicationTagsSortBy.NameRank, 10, null, null).Select(t => t.TagName));
+            // A name filter is Unicode text, four-byte characters too, in either listing.
+            tags.CreateApplicationTag("spb", "Test5", new ApplicationTag { TagName = "湖😀", UserID = 5040, Author = "a5040", OwnerID = 7 });
+            Assert.Equal(new[] { "湖😀" }, tags.GetApplicationTagNames("spb", "Test5", 10, 10, 1, 7, "湖😀").GetAll().Select(t => t.TagName));
+            Assert.Equal(new[] { "湖😀" }, tags.GetApplicationTagNamesSortBy("spb", "Test5", ApplicationTagsSortBy.NameRank, 10, 7, "湖😀").Select(t => t.TagName));
 
             tags.DeleteInApplicationTagsOfItem("spb", "Test5", 2);
             Assert.Equal(0, tags.GetApplicationTag("spb", "Test5", "lake").ItemCount);
