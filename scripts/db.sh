@@ -31,8 +31,8 @@ start() {
     for _ in $(seq 150); do "${SQL[@]}" -e 'select 1' > /dev/null 2>&1 && break; sleep 0.2; done
     "${SQL[@]}" -e 'drop database if exists dbo; create database dbo'
     shopt -s nullglob
-    # 007's schema first: the framework's tables, which the other parts' files refer to.
-    for f in $(ls "$ROOT"/007_*/sql/*.sql; ls "$ROOT"/0*/sql/*.sql | grep -v '/007_'); do
+    # SpaceBuilder.Common's schema first: the framework's tables, which the other parts' files refer to.
+    for f in "$ROOT"/SpaceBuilder.Common/sql/*.sql $(ls "$ROOT"/*/sql/*.sql "$ROOT"/web/App_Data/sql/*.sql 2> /dev/null | grep -v '/SpaceBuilder.Common/'); do
         "${SQL[@]}" dbo < "$f" || { echo "loading $f failed" >&2; return 1; }
     done
     dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q > "$RUN/sqlserver-build.log" || { cat "$RUN/sqlserver-build.log"; return 1; }
