@@ -1,4 +1,4 @@
-// Namespaces that the site's share files import and that hold nothing the files need.
+// Namespaces that the site's files import and that hold nothing the files need.
 
 namespace SpaceBuilder.Framework
 {
@@ -9,5 +9,33 @@ namespace SpaceBuilder.Search
 }
 
 namespace SpaceBuilder.Utility
+{
+}
+
+namespace SpaceBuilder.Common.Web
+{
+}
+
+namespace SpaceBuilder.Club.Entities
+{
+}
+
+namespace SpaceBuilder.Framework.Entities
+{
+}
+
+namespace SpaceBuilder.Framework.Services
+{
+}
+
+namespace SpaceBuilder.Utility.Extensions
+{
+}
+
+namespace SpaceBuilder.Vote.Entities
+{
+}
+
+namespace SpaceBuilder.Vote.Services
 {
 }
