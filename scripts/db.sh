@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # scripts/db.sh start|stop: MariaDB in a data directory of its own (.run/mariadb, on a unix socket),
-# the schema (007's sql/*.sql, then every other part's, in sorted path order) loaded into a fresh database `dbo`, and
+# the schema (SpaceBuilder.Common/sql/*.sql, then every other part's sql/ and web/App_Data/sql/, in sorted path order) loaded into a fresh database `dbo`, and
 # the SQL Server stand-in (stubs/SqlServer) at the port that web/Config/connectionStrings.config names.
 set -euo pipefail
 source "$(dirname "$0")/env.sh"

@@ -154,7 +154,7 @@ CREATE TABLE IF NOT EXISTS spb_PhotosInUserTags (
     PRIMARY KEY (ItemID, TagName)
 );
 
--- The points rules of the photo actions (see 007's spb_UserPointItemRoles).
+-- The points rules of the photo actions (see SpaceBuilder.Common's spb_UserPointItemRoles).
 INSERT IGNORE INTO spb_UserPointItemRoles (ItemKey, ItemName, Points) VALUES
     ('RatePhotoThread', '评分照片', 1),
     ('RecommendedPhotoThread', '照片被推荐', 10);

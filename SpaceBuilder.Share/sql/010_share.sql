@@ -85,7 +85,7 @@ CREATE TABLE IF NOT EXISTS spb_ShareThreadViews (
     PRIMARY KEY (ThreadID, ViewDate)
 );
 
--- The points rules of the share actions (see 007's spb_UserPointItemRoles).
+-- The points rules of the share actions (see SpaceBuilder.Common's spb_UserPointItemRoles).
 INSERT IGNORE INTO spb_UserPointItemRoles (ItemKey, ItemName, Points) VALUES
     ('CreateShareThread', '首次发布分享', 2),
     ('DeleteShareThread', '删除首次发布的分享', -2),

@@ -80,7 +80,7 @@ END $$
 
 DELIMITER ;
 
--- The points rules of the micro-blog actions (see 007's spb_UserPointItemRoles).
+-- The points rules of the micro-blog actions (see SpaceBuilder.Common's spb_UserPointItemRoles).
 INSERT IGNORE INTO spb_UserPointItemRoles (ItemKey, ItemName, Points) VALUES
     ('CreateMicroBlogThread', '发布微博', 2),
     ('DeleteMicroBlogThread', '删除微博', -2),
