@@ -226,9 +226,9 @@ namespace SpaceBuilder.Common
         /// </summary>
         public override UserActivitySettings GetUserActivitySettings(int userID)
         {
-            UserActivitySettings userActivitySettingss = new UserActivitySettings();
-            userActivitySettingss.UserID = userID;
-            userActivitySettingss.ActivityItemSettingss = GetUserActivityItemSettingss(userID);
+            UserActivitySettings userActivitySettings = new UserActivitySettings();
+            userActivitySettings.UserID = userID;
+            userActivitySettings.ActivityItemSettingss = GetUserActivityItemSettingss(userID);
 
             using (SqlConnection cn = GetReadOnlyConnection())
             {
@@ -244,17 +244,17 @@ namespace SpaceBuilder.Common
                         // Convert.ToString turns a database NULL into an empty string before
                         // parsing.
                         string ignoredFriendUserIDsString = Convert.ToString(dr["IgnoredFriendUsersForReceiveActivities"]);
-                        userActivitySettingss.IgnoredFriendUsersForReceiveActivities = ConvertIgnoreFriendsToDictionary(ignoredFriendUserIDsString);
+                        userActivitySettings.IgnoredFriendUsersForReceiveActivities = ConvertIgnoreFriendsToDictionary(ignoredFriendUserIDsString);
 
                         string ignoredClubsString = Convert.ToString(dr["IgnoredClubsForReceiveClubActivities"]);
-                        userActivitySettingss.IgnoredClubsForReceiveClubActivities = ConvertIgnoreClubsToDictionary(ignoredClubsString);
+                        userActivitySettings.IgnoredClubsForReceiveClubActivities = ConvertIgnoreClubsToDictionary(ignoredClubsString);
 
                     }
                     dr.Close();
                 }
                 cn.Close();
             }
-            return userActivitySettingss;
+            return userActivitySettings;
         }
         #endregion
 
@@ -572,11 +572,11 @@ namespace SpaceBuilder.Common
                     // This reuses the open connection, so every receiver's inbox row is inserted
                     // in its own call without a surrounding transaction; a failure partway leaves
                     // earlier receivers with the entry.
-                    SqlCommand cmd2 = new SqlCommand(this.databaseOwner + ".spb_FriendActivityInbox_Create", cn);
-                    cmd2.CommandType = CommandType.StoredProcedure;
-                    cmd2.Parameters.Add("@ActivityID", SqlDbType.Int).Value = activityID;
-                    cmd2.Parameters.Add("@ApplicationID", SqlDbType.Int).Value = activity.ApplicationID;
-                    SqlParameter pamUserID = cmd2.Parameters.Add("@UserID", SqlDbType.Int);
+                    SqlCommand inboxCmd = new SqlCommand(this.databaseOwner + ".spb_FriendActivityInbox_Create", cn);
+                    inboxCmd.CommandType = CommandType.StoredProcedure;
+                    inboxCmd.Parameters.Add("@ActivityID", SqlDbType.Int).Value = activityID;
+                    inboxCmd.Parameters.Add("@ApplicationID", SqlDbType.Int).Value = activity.ApplicationID;
+                    SqlParameter pamUserID = inboxCmd.Parameters.Add("@UserID", SqlDbType.Int);
 
                     // One call per receiver: 50 receivers means 50 round trips. Duplicate IDs in
                     // the list are passed on as they are.
@@ -584,7 +584,7 @@ namespace SpaceBuilder.Common
                     {
                         pamUserID.Value = receiverUserID;
 
-                        cmd2.ExecuteNonQuery();
+                        inboxCmd.ExecuteNonQuery();
                     }
                 }
                 cn.Close();
