@@ -348,8 +348,7 @@ namespace SpaceBuilder.Common
 
             using (SqlConnection cn = GetReadOnlyConnection())
             {
-                string sqlCmd = this.databaseOwner + ".spb_UserActivity_Get";
-                SqlCommand cmd = new SqlCommand(sqlCmd, cn);
+                SqlCommand cmd = new SqlCommand(this.databaseOwner + ".spb_UserActivity_Get", cn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.Add("@ActivityID", SqlDbType.Int).Value = activityID;
 
@@ -447,8 +446,7 @@ namespace SpaceBuilder.Common
                     if (reverseOrder)
                         activities.Reverse();
 
-                    BlockPagingData<UserActivity> findResult = new BlockPagingData<UserActivity>(activities, totalRecords);
-                    return findResult;
+                    return new BlockPagingData<UserActivity>(activities, totalRecords);
                 }
             }
         }
@@ -522,8 +520,7 @@ namespace SpaceBuilder.Common
                     if (reverseOrder)
                         activities.Reverse();
 
-                    BlockPagingData<UserActivity> findResult = new BlockPagingData<UserActivity>(activities, totalRecords);
-                    return findResult;
+                    return new BlockPagingData<UserActivity>(activities, totalRecords);
                 }
             }
         }
@@ -749,8 +746,7 @@ namespace SpaceBuilder.Common
                     if (reverseOrder)
                         friendActivities.Reverse();
 
-                    BlockPagingData<FriendActivity> findResult = new BlockPagingData<FriendActivity>(friendActivities, totalRecords);
-                    return findResult;
+                    return new BlockPagingData<FriendActivity>(friendActivities, totalRecords);
                 }
             }
         }

@@ -194,9 +194,7 @@ namespace SpaceBuilder.Common
                 // The output parameter is read only after the reader has closed, because SqlClient
                 // fills output values once all result rows have been consumed.
                 int recordCount = Convert.ToInt32(cmd.Parameters["@TotalRecords"].Value);
-                BlockPagingData<ApplicationTag> pageData = new BlockPagingData<ApplicationTag>(tags, recordCount);
-
-                return pageData;
+                return new BlockPagingData<ApplicationTag>(tags, recordCount);
             }
         }
 
@@ -269,7 +267,6 @@ namespace SpaceBuilder.Common
 
         public override List<string> GetApplicationTagsOfItem(string databasePrefix, string tableKeyword, int itemID)
         {
-            string tagsTableName = GetTableName_ApplicationTags(databasePrefix, tableKeyword);
             string itemInTagsTableName = GetTableName_ItemsInApplicationTags(databasePrefix, tableKeyword);
 
             using (SqlConnection connection = GetReadOnlyConnection())

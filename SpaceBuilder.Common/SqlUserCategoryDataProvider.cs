@@ -250,8 +250,7 @@ namespace SpaceBuilder.Common
                     }
                     myConnection.Close();
 
-                    BlockPagingID result = new BlockPagingID(categoryIDs);
-                    return result;
+                    return new BlockPagingID(categoryIDs);
                 }
             }
         }
@@ -310,8 +309,7 @@ namespace SpaceBuilder.Common
                     myConnection.Close();
 
                     if (reverseOrder) categoryIDs.Reverse();
-                    BlockPagingID result = new BlockPagingID(categoryIDs,totalRecords);
-                    return result;
+                    return new BlockPagingID(categoryIDs,totalRecords);
                 }
             }
         }

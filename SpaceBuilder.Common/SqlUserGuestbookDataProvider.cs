@@ -359,8 +359,7 @@ namespace SpaceBuilder.Common
                     // keeps the IDs in descending PostID order either way.
                     if (reverseOrder) ids.Reverse();
 
-                    BlockPagingID retVal = new BlockPagingID(ids, totalRecords);
-                    return retVal;
+                    return new BlockPagingID(ids, totalRecords);
                 }
             }
         }
@@ -444,8 +443,7 @@ namespace SpaceBuilder.Common
 
                     if (reverseOrder) ids.Reverse();
 
-                    BlockPagingID retVal = new BlockPagingID(ids, totalRecords);
-                    return retVal;
+                    return new BlockPagingID(ids, totalRecords);
                 }
             }
         }
