@@ -113,7 +113,7 @@ namespace SpaceBuilder.Common
                 SqlCommand myCommand = new SqlCommand(databaseOwner + ".spb_UserGuestbookPost_CreateUpdateDelete", myConnection);
                 myCommand.CommandType = CommandType.StoredProcedure;
                 post.PostDate = DateTime.Now;
-                myCommand.Parameters.Add("@Action", SqlDbType.Int).Value = 0;
+                myCommand.Parameters.Add("@Action", SqlDbType.Int).Value = (int)DataProviderAction.Create;
                 // Output parameter for the new post's ID. It is only filled in after the command
                 // has run.
                 myCommand.Parameters.Add("@PostID", SqlDbType.Int).Direction = ParameterDirection.Output;
