@@ -37,12 +37,12 @@ namespace SpaceBuilder.Common
         public static ActivityItem GetActivityItem(string itemKey)
         {
 
-            Dictionary<string, ActivityItem> fieldInfos = GetActivityItems();
+            Dictionary<string, ActivityItem> activityItems = GetActivityItems();
 
             // Returns null for an unknown key instead of throwing, unlike the overload that looks
             // items up by ID.
-            if (fieldInfos.ContainsKey(itemKey))
-                return fieldInfos[itemKey];
+            if (activityItems.ContainsKey(itemKey))
+                return activityItems[itemKey];
 
             return null;
         }
@@ -54,12 +54,12 @@ namespace SpaceBuilder.Common
         /// <returns></returns>
         public static ActivityItem GetActivityItem(int itemID)
         {
-            Dictionary<string, ActivityItem> fieldInfos = GetActivityItems();
+            Dictionary<string, ActivityItem> activityItems = GetActivityItems();
 
             // Throws InvalidOperationException when no cached item has this ItemID, or when more
             // than one does, so callers must pass an ID that exists exactly once in the item
             // table.
-            return fieldInfos.Select(n => n.Value).Single(n => n.ItemID == itemID);
+            return activityItems.Select(n => n.Value).Single(n => n.ItemID == itemID);
         }
 
 
@@ -298,11 +298,11 @@ namespace SpaceBuilder.Common
             {
 
                 //清除缓存
-                KeyValuePair<string, List<string>> otherUserID = new KeyValuePair<string, List<string>>("U", new List<string> { userID.ToString() });
-                KeyValuePair<string, List<string>> otherApplicationID = new KeyValuePair<string, List<string>>("P", new List<string> { string.Empty });
-                KeyValuePair<string, List<string>> otherIsPublic = new KeyValuePair<string, List<string>>("A", new List<string> { string.Empty });
+                KeyValuePair<string, List<string>> userKeyValue = new KeyValuePair<string, List<string>>("U", new List<string> { userID.ToString() });
+                KeyValuePair<string, List<string>> applicationKeyValue = new KeyValuePair<string, List<string>>("P", new List<string> { string.Empty });
+                KeyValuePair<string, List<string>> publicKeyValue = new KeyValuePair<string, List<string>>("A", new List<string> { string.Empty });
 
-                List<string> cacheKeyPatterns = CacheKeyGenerator.Generate("UserActivities", otherUserID, otherApplicationID, otherIsPublic);
+                List<string> cacheKeyPatterns = CacheKeyGenerator.Generate("UserActivities", userKeyValue, applicationKeyValue, publicKeyValue);
                 BlockPagingData<UserActivity> cachePagingUserActivities;
                 foreach (string cacheKeyPattern in cacheKeyPatterns)
                 {

@@ -296,14 +296,14 @@ namespace SpaceBuilder.Common
         {
             string cachekey = GetCacheKey_SingleAdvertisingPositionThread(positionCode);
 
-            AdvertisingPosition AdvertisingPosition = Caching.CacheRepository.Get(cachekey, isRealTime) as AdvertisingPosition;
-            if (AdvertisingPosition == null)
+            AdvertisingPosition position = Caching.CacheRepository.Get(cachekey, isRealTime) as AdvertisingPosition;
+            if (position == null)
             {
-                AdvertisingPosition = AdvertisingDataProvider.Instance().GetAdvertisingPosition(false, positionCode);
-                Caching.CacheRepository.Add(cachekey, AdvertisingPosition, Caching.CachingExpirationTypes.UseSliding);
+                position = AdvertisingDataProvider.Instance().GetAdvertisingPosition(false, positionCode);
+                Caching.CacheRepository.Add(cachekey, position, Caching.CachingExpirationTypes.UseSliding);
             }
 
-            return (AdvertisingPosition == null) ? null : AdvertisingPosition.IsDeletedInDataBase ? null : AdvertisingPosition;
+            return (position == null) ? null : position.IsDeletedInDataBase ? null : position;
         }
 
         public static AdvertisingPosition GetAdvertisingPositionForAdmin(string positionCode)

@@ -500,10 +500,10 @@ namespace SpaceBuilder.Common
             // The ID is padded to 12 digits and split into four 3-digit directories. For example,
             // 12345 becomes "000000012345", giving 000/000/012/345. A positive int has at most 10
             // digits, so it always fits.
-            string pvalue = associateID.ToString().PadLeft(12, '0');
+            string paddedID = associateID.ToString().PadLeft(12, '0');
             return fileStorageProvider.MakeDirectory(
-                pvalue.Substring(0, 3), pvalue.Substring(3, 3),
-                    pvalue.Substring(6, 3), pvalue.Substring(9, 3));
+                paddedID.Substring(0, 3), paddedID.Substring(3, 3),
+                    paddedID.Substring(6, 3), paddedID.Substring(9, 3));
         }
 
         /// <summary>

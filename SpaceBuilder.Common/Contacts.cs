@@ -58,8 +58,8 @@ namespace SpaceBuilder.Common
                     contact.CompanyFax = personUser.CompanyFax;
                     contact.CompanyAddress = personUser.CompanyAddress;
                 }
-                Area compantArea = Areas.GetArea(personUser.CompanyAreaCode, false);
-                if (compantArea != null) contact.CompanyArea = compantArea.Name;
+                Area companyArea = Areas.GetArea(personUser.CompanyAreaCode, false);
+                if (companyArea != null) contact.CompanyArea = companyArea.Name;
                 contact.CompanyPostcode = personUser.CompanyPostcode;
                 contact.CompanyWebAddress = personUser.CompanyWebAddress;
             }
@@ -72,8 +72,8 @@ namespace SpaceBuilder.Common
                 if(!string.IsNullOrEmpty(companyUser.Linkman)) contact.DisplayName = companyUser.Linkman;
                 contact.Title = companyUser.LinkmanDuty;
                 contact.CompanyFax = companyUser.Fax;
-                Area compantArea = Areas.GetArea(companyUser.AreaCode, false);
-                if (compantArea != null) contact.CompanyArea = compantArea.Name;
+                Area companyArea = Areas.GetArea(companyUser.AreaCode, false);
+                if (companyArea != null) contact.CompanyArea = companyArea.Name;
                 contact.CompanyAddress = companyUser.Address;
                 contact.CompanyPostcode = companyUser.Postcode;
                 contact.CompanyWebAddress = companyUser.PersonalHomepage;

@@ -33,18 +33,18 @@ namespace SpaceBuilder.Common
             // Only three cached lists are updated: all records, this user's records and this
             // gift's records. The combined gift-and-user list is not touched. A list is only
             // prepended to if it is already cached.
-            List<string> pKeys = new List<string>();
-            pKeys.Add(GetCacheKey_Records(null, null));
-            pKeys.Add(GetCacheKey_Records(null, record.UserID));
-            pKeys.Add(GetCacheKey_Records(record.GiftID, null));
+            List<string> cacheKeys = new List<string>();
+            cacheKeys.Add(GetCacheKey_Records(null, null));
+            cacheKeys.Add(GetCacheKey_Records(null, record.UserID));
+            cacheKeys.Add(GetCacheKey_Records(record.GiftID, null));
 
-            foreach (string pkey in pKeys)
+            foreach (string cacheKey in cacheKeys)
             {
-                brecords = CacheRepository.Get(pkey, true) as BlockPagingData<ConvertibleGiftExchangeRecord>;
+                brecords = CacheRepository.Get(cacheKey, true) as BlockPagingData<ConvertibleGiftExchangeRecord>;
                 if (brecords != null)
                 {
                     brecords.InsertIntoFirst(record);
-                    CacheRepository.AddOrReplace(pkey, brecords, CachingExpirationTypes.Immutable);
+                    CacheRepository.AddOrReplace(cacheKey, brecords, CachingExpirationTypes.Immutable);
                 }
             }
         }
@@ -90,10 +90,10 @@ namespace SpaceBuilder.Common
             if (bpd == null)
             {
                 bpd = ServiceDataProvider.Instance().GetConvertibleGiftExchangeRecords(giftID, userID, MaxRecords, PageSize * CacheablePageCount, 1);
-                CachingExpirationTypes ct = CachingExpirationTypes.Immutable;
+                CachingExpirationTypes expirationType = CachingExpirationTypes.Immutable;
                 if (userID.HasValue && userID.Value > 0)
-                    ct = CachingExpirationTypes.UntilChanged;
-                CacheRepository.Add(cacheKey, bpd, ct);
+                    expirationType = CachingExpirationTypes.UntilChanged;
+                CacheRepository.Add(cacheKey, bpd, expirationType);
             }
             return bpd;
         }
