@@ -134,8 +134,7 @@ namespace SpaceBuilder.Common
 
         public static List<AdvertisingPosition> GetPositionsOfAdvertising(int advertisingID)
         {
-            List<AdvertisingPosition> positions = AdvertisingDataProvider.Instance().GetPositionsOfAdvertising(advertisingID);
-            return positions;
+            return AdvertisingDataProvider.Instance().GetPositionsOfAdvertising(advertisingID);
         }
 
         /// <summary>
@@ -309,8 +308,7 @@ namespace SpaceBuilder.Common
         public static AdvertisingPosition GetAdvertisingPositionForAdmin(string positionCode)
         {
             // Bypasses the cache and reads real-time.
-            AdvertisingPosition position = AdvertisingDataProvider.Instance().GetAdvertisingPosition(true, positionCode);
-            return position;
+            return AdvertisingDataProvider.Instance().GetAdvertisingPosition(true, positionCode);
         }
 
         public static List<AdvertisingPosition> GetAdvertisingPositions(bool? allowSystem)

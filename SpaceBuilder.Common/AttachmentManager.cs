@@ -419,11 +419,7 @@ namespace SpaceBuilder.Common
         /// </summary>
 		protected IList<int> GetTemporaryAttachmentIDsOfUser(int userID, int? ownerID)
         {
-            List<int> list = null;
-
-            list = DataProvider.GetTemporaryAttachmentIDsOfOwner(userID, ownerID);
-
-            return list;
+            return DataProvider.GetTemporaryAttachmentIDsOfOwner(userID, ownerID);
         }
 
         #endregion

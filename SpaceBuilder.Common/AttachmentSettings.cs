@@ -123,8 +123,7 @@ namespace SpaceBuilder.Common
         {
             // Splitting on these characters and joining with "" removes them. For example, "a/b?c"
             // becomes "abc".
-            string[] sa = unencoded.Split('!', '@', '#', '$', '%', '^', '&', '*', '(', ')', '[', ']', '{', '}', '<', '>', ',', '?', '\\', '/', '\'', '+', '=', '~', '`', '|');
-            return string.Join("", sa);
+            return string.Join("", unencoded.Split('!', '@', '#', '$', '%', '^', '&', '*', '(', ')', '[', ']', '{', '}', '<', '>', ',', '?', '\\', '/', '\'', '+', '=', '~', '`', '|'));
 
         }
         #endregion

@@ -41,7 +41,7 @@ namespace SpaceBuilder.Common
         {
             // One shared key for the whole dictionary. Single code sets use the "CodeSet:" prefix
             // instead, so the two entries never share a key.
-            return string.Format("CodeSets", new object[0]);
+            return "CodeSets";
         }
 
         public static string GetCacheKeyOfSingleCodeSet(string codeSetCode)
