@@ -240,7 +240,7 @@ namespace SpaceBuilder.Common
             FileStorageProvider.Instance(this.StorageProviderName)
                 .DeleteDirectory(this.GetStorageRelativePath(associateID));
 
-            // Records are read before the DataProvider delete at 224, because quota refunds need
+            // Records are read before the DataProvider delete below, because quota refunds need
             // their sizes.
             IList<Attachment> attachments = this.GetAttachmentsByAssociateID(associateID, false);
 
@@ -354,8 +354,8 @@ namespace SpaceBuilder.Common
                 {
                     Stream stream = tempFile.OpenReadStream();
                     // Passing false writes the file again with AssociateID already set. This
-                    // applies quota, resizing and watermarking. The existing record is updated at
-                    // 329 rather than created again.
+                    // applies quota, resizing and watermarking. The existing record is updated
+                    // below rather than created again.
                     CreateAttachment(attachment, stream, false);
                     // CreateAttachment stores nothing for an unknown user or an exceeded quota; the
                     // attachment then stays a temporary one, with its file.
