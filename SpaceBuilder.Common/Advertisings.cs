@@ -134,8 +134,7 @@ namespace SpaceBuilder.Common
 
         public static List<AdvertisingPosition> GetPositionsOfAdvertising(int advertisingID)
         {
-            List<AdvertisingPosition> positions = AdvertisingDataProvider.Instance().GetPositionsOfAdvertising(advertisingID);
-            return positions;
+            return AdvertisingDataProvider.Instance().GetPositionsOfAdvertising(advertisingID);
         }
 
         /// <summary>
@@ -296,21 +295,20 @@ namespace SpaceBuilder.Common
         {
             string cachekey = GetCacheKey_SingleAdvertisingPositionThread(positionCode);
 
-            AdvertisingPosition AdvertisingPosition = Caching.CacheRepository.Get(cachekey, isRealTime) as AdvertisingPosition;
-            if (AdvertisingPosition == null)
+            AdvertisingPosition position = Caching.CacheRepository.Get(cachekey, isRealTime) as AdvertisingPosition;
+            if (position == null)
             {
-                AdvertisingPosition = AdvertisingDataProvider.Instance().GetAdvertisingPosition(false, positionCode);
-                Caching.CacheRepository.Add(cachekey, AdvertisingPosition, Caching.CachingExpirationTypes.UseSliding);
+                position = AdvertisingDataProvider.Instance().GetAdvertisingPosition(false, positionCode);
+                Caching.CacheRepository.Add(cachekey, position, Caching.CachingExpirationTypes.UseSliding);
             }
 
-            return (AdvertisingPosition == null) ? null : AdvertisingPosition.IsDeletedInDataBase ? null : AdvertisingPosition;
+            return (position == null) ? null : position.IsDeletedInDataBase ? null : position;
         }
 
         public static AdvertisingPosition GetAdvertisingPositionForAdmin(string positionCode)
         {
             // Bypasses the cache and reads real-time.
-            AdvertisingPosition position = AdvertisingDataProvider.Instance().GetAdvertisingPosition(true, positionCode);
-            return position;
+            return AdvertisingDataProvider.Instance().GetAdvertisingPosition(true, positionCode);
         }
 
         public static List<AdvertisingPosition> GetAdvertisingPositions(bool? allowSystem)

@@ -240,7 +240,7 @@ namespace SpaceBuilder.Common
             FileStorageProvider.Instance(this.StorageProviderName)
                 .DeleteDirectory(this.GetStorageRelativePath(associateID));
 
-            // Records are read before the DataProvider delete at 224, because quota refunds need
+            // Records are read before the DataProvider delete below, because quota refunds need
             // their sizes.
             IList<Attachment> attachments = this.GetAttachmentsByAssociateID(associateID, false);
 
@@ -354,8 +354,8 @@ namespace SpaceBuilder.Common
                 {
                     Stream stream = tempFile.OpenReadStream();
                     // Passing false writes the file again with AssociateID already set. This
-                    // applies quota, resizing and watermarking. The existing record is updated at
-                    // 329 rather than created again.
+                    // applies quota, resizing and watermarking. The existing record is updated
+                    // below rather than created again.
                     CreateAttachment(attachment, stream, false);
                     // CreateAttachment stores nothing for an unknown user or an exceeded quota; the
                     // attachment then stays a temporary one, with its file.
@@ -419,11 +419,7 @@ namespace SpaceBuilder.Common
         /// </summary>
 		protected IList<int> GetTemporaryAttachmentIDsOfUser(int userID, int? ownerID)
         {
-            List<int> list = null;
-
-            list = DataProvider.GetTemporaryAttachmentIDsOfOwner(userID, ownerID);
-
-            return list;
+            return DataProvider.GetTemporaryAttachmentIDsOfOwner(userID, ownerID);
         }
 
         #endregion
@@ -500,10 +496,10 @@ namespace SpaceBuilder.Common
             // The ID is padded to 12 digits and split into four 3-digit directories. For example,
             // 12345 becomes "000000012345", giving 000/000/012/345. A positive int has at most 10
             // digits, so it always fits.
-            string pvalue = associateID.ToString().PadLeft(12, '0');
+            string paddedID = associateID.ToString().PadLeft(12, '0');
             return fileStorageProvider.MakeDirectory(
-                pvalue.Substring(0, 3), pvalue.Substring(3, 3),
-                    pvalue.Substring(6, 3), pvalue.Substring(9, 3));
+                paddedID.Substring(0, 3), paddedID.Substring(3, 3),
+                    paddedID.Substring(6, 3), paddedID.Substring(9, 3));
         }
 
         /// <summary>
