@@ -143,26 +143,26 @@ namespace SpaceBuilder.Photo
 
                 if (ownerUserID > 0)
                 {
-                    BlockPagingID ids = GetMyPhotoCommentsBlockID(ownerUserID, ApprovalStatuses.Approved);
-                    if (ids != null)
+                    BlockPagingID approvedIDs = GetMyPhotoCommentsBlockID(ownerUserID, ApprovalStatuses.Approved);
+                    if (approvedIDs != null)
                     {
                         if (isApproved)
-                            ids.UnionIDs(postIDs);
+                            approvedIDs.UnionIDs(postIDs);
                         else
-                            ids.ExceptIDs(postIDs);
+                            approvedIDs.ExceptIDs(postIDs);
 
-                        CacheRepository.AddOrReplace(GetCacheKey_MyPhotoComments(ownerUserID, ApprovalStatuses.Approved), ids, CachingExpirationTypes.UsualObjectCollection);
+                        CacheRepository.AddOrReplace(GetCacheKey_MyPhotoComments(ownerUserID, ApprovalStatuses.Approved), approvedIDs, CachingExpirationTypes.UsualObjectCollection);
                     }
 
-                    BlockPagingID ids2 = GetMyPhotoCommentsBlockID(ownerUserID, ApprovalStatuses.UnApproved);
-                    if (ids2 != null)
+                    BlockPagingID unapprovedIDs = GetMyPhotoCommentsBlockID(ownerUserID, ApprovalStatuses.UnApproved);
+                    if (unapprovedIDs != null)
                     {
                         if (!isApproved)
-                            ids2.UnionIDs(postIDs);
+                            unapprovedIDs.UnionIDs(postIDs);
                         else
-                            ids2.ExceptIDs(postIDs);
+                            unapprovedIDs.ExceptIDs(postIDs);
 
-                        CacheRepository.AddOrReplace(GetCacheKey_MyPhotoComments(ownerUserID, ApprovalStatuses.UnApproved), ids2, CachingExpirationTypes.UsualObjectCollection);
+                        CacheRepository.AddOrReplace(GetCacheKey_MyPhotoComments(ownerUserID, ApprovalStatuses.UnApproved), unapprovedIDs, CachingExpirationTypes.UsualObjectCollection);
                     }
                 }
             }

@@ -26,10 +26,10 @@ namespace SpaceBuilder.Photo
         /// <summary>
         /// Name of the Provider that is in the config file
         /// </summary>
-        public readonly static string GalleryDataProviderName = "PhotoDataProvider";
+        public readonly static string PhotoDataProviderName = "PhotoDataProvider";
 
         /// <summary>
-        /// Set once by the static constructor from the provider named GalleryDataProviderName. It
+        /// Set once by the static constructor from the provider named PhotoDataProviderName. It
         /// stays null if the cast to PhotoDataProvider fails.
         /// </summary>
         private static volatile PhotoDataProvider _defaultInstance = null;
@@ -62,10 +62,10 @@ namespace SpaceBuilder.Photo
         private static void CreateDefaultCommonProvider()
         {
             //get the application
-            SpaceBuilder.Common.SPBConfig sec = SpaceBuilder.Common.SPBConfig.Instance();
+            SpaceBuilder.Common.SPBConfig config = SpaceBuilder.Common.SPBConfig.Instance();
 
             //get the provider configuration based on the name. 
-            Provider providerSettings = sec.Providers[GalleryDataProviderName];
+            Provider providerSettings = config.Providers[PhotoDataProviderName];
 
             //create the provider from its configuration
             _defaultInstance = DataProviders.CreateInstance(providerSettings) as PhotoDataProvider;

@@ -97,24 +97,24 @@ namespace SpaceBuilder.Photo
 
             // isRealTime is passed through to the cache, so the caller decides whether a cached
             // copy is acceptable.
-            PhotoSection dummyPhotoSection = CacheRepository.Get(cacheKey, isRealTime) as PhotoSection;
+            PhotoSection photoSection = CacheRepository.Get(cacheKey, isRealTime) as PhotoSection;
 
             //actually read in data base
-            if (dummyPhotoSection == null)
+            if (photoSection == null)
             {
-                dummyPhotoSection = PhotoDataProvider.Instance().GetSection(ownerUserID);
+                photoSection = PhotoDataProvider.Instance().GetSection(ownerUserID);
 
                 // A null result from the database is also cached. Whether that stores anything
                 // depends on CacheRepository.Add.
-                CacheRepository.Add(cacheKey, dummyPhotoSection, CachingExpirationTypes.UntilOneMinute);
+                CacheRepository.Add(cacheKey, photoSection, CachingExpirationTypes.UntilOneMinute);
             }
 
             //not exist
-            return dummyPhotoSection == null ? null
+            return photoSection == null ? null
                 //exsit but marked as deleted
-                : (dummyPhotoSection.IsDeletedInDataBase ? null
+                : (photoSection.IsDeletedInDataBase ? null
                 //normal
-                : dummyPhotoSection);
+                : photoSection);
         }
 
         #endregion        
@@ -207,13 +207,13 @@ namespace SpaceBuilder.Photo
         {
             IList<PhotoSection> returnList = new List<PhotoSection>();
 
-            PhotoSection tempSection;
+            PhotoSection photoSection;
             foreach (int id in ownerUserIDs)
             {
-                tempSection = Get(id, isRealTime);
+                photoSection = Get(id, isRealTime);
 
-                if (tempSection != null)
-                    returnList.Add(tempSection);
+                if (photoSection != null)
+                    returnList.Add(photoSection);
             }
 
             return returnList;
