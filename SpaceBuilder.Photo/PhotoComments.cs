@@ -170,15 +170,13 @@ namespace SpaceBuilder.Photo
 
         public static void UpdateAuditingStatus(List<int> postIDs, AuditingStatuses auditingStatus)
         {
-            int postID;
             PhotoComment comment;
 
             // Point changes must be worked out from each comment's old status, so this loop runs
             // before the database update. The cached copy still holds the old status at this
             // point.
-            foreach (int m in postIDs)
+            foreach (int postID in postIDs)
             {
-                postID = m;
                 comment = PhotoComments.Get(postID, null, true);
 
                 if (comment != null)
@@ -194,9 +192,8 @@ namespace SpaceBuilder.Photo
 
             // After the update, the cached copies get the new status so that later reads match the
             // database.
-            foreach (int m in postIDs)
+            foreach (int postID in postIDs)
             {
-                postID = m;
                 comment = PhotoComments.Get(postID, null, true);
 
                 if (comment != null)

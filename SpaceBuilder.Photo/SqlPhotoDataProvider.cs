@@ -269,9 +269,7 @@ namespace SpaceBuilder.Photo
                     }
                     myConnection.Close();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(ownerUserIDList);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(ownerUserIDList);
                 }
             }
         }
@@ -300,9 +298,7 @@ namespace SpaceBuilder.Photo
                 }
                 myConnection.Close();
 
-                SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(ownerUserIDList);
-
-                return blockPagingID;
+                return new SpaceBuilder.Common.BlockPagingID(ownerUserIDList);
             }
         }
 
@@ -828,9 +824,7 @@ namespace SpaceBuilder.Photo
                     }
                     myConnection.Close();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(threadIDList);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(threadIDList);
                 }
             }
         }
@@ -932,9 +926,7 @@ namespace SpaceBuilder.Photo
                     if (reverseOrder)
                         threadIDList.Reverse();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(threadIDList, totalRecords);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(threadIDList, totalRecords);
                 }
             }
         }
@@ -1083,9 +1075,7 @@ namespace SpaceBuilder.Photo
                     if (reverseOrder)
                         threadIDList.Reverse();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(threadIDList, totalRecords);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(threadIDList, totalRecords);
                 }
             }
         }
@@ -1361,9 +1351,7 @@ namespace SpaceBuilder.Photo
                     if (reverseOrder)
                         postIDList.Reverse();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
                 }
             }
         }
@@ -1458,9 +1446,7 @@ namespace SpaceBuilder.Photo
                     if (reverseOrder)
                         postIDList.Reverse();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
                 }
             }
         }
@@ -1555,9 +1541,7 @@ namespace SpaceBuilder.Photo
                     if (reverseOrder)
                         postIDList.Reverse();
 
-                    SpaceBuilder.Common.BlockPagingID blockPagingID = new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
-
-                    return blockPagingID;
+                    return new SpaceBuilder.Common.BlockPagingID(postIDList, totalRecords);
                 }
             }
         }
