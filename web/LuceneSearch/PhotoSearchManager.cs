@@ -17,7 +17,7 @@ namespace SpaceBuilder.LuceneSearch
 {
     public class PhotoSearchManager : SearchManagerBase<PhotoThread>
     {
-        private static readonly string forumIndexFileDirectory = "Photo";
+        private static readonly string photoIndexFileDirectory = "Photo";
 
         private static volatile PhotoSearchManager _self = null;
         private static readonly object lockObject = new object();
@@ -35,7 +35,7 @@ namespace SpaceBuilder.LuceneSearch
                 {
                     if (_self == null)
                     {
-                        _self = new PhotoSearchManager(forumIndexFileDirectory);
+                        _self = new PhotoSearchManager(photoIndexFileDirectory);
                     }
                 }
             }
@@ -54,8 +54,8 @@ namespace SpaceBuilder.LuceneSearch
             if (query.SearchScopeUserID > 0)
             {
                 Term fieldTerm = new Term(PhotoIndexFields.UserID, query.SearchScopeUserID.ToString());
-                TermQuery villageIDQuery = new TermQuery(fieldTerm);
-                filterQuery.Add(villageIDQuery, BooleanClause.Occur.MUST);
+                TermQuery userIDQuery = new TermQuery(fieldTerm);
+                filterQuery.Add(userIDQuery, BooleanClause.Occur.MUST);
             }
             #endregion
 
@@ -112,15 +112,15 @@ namespace SpaceBuilder.LuceneSearch
                 if (!String.IsNullOrEmpty(query.Keyword))
                 {
                     string[] fields = { PhotoIndexFields.Subject, PhotoIndexFields.Body,PhotoIndexFields.Tags,PhotoIndexFields.Author};
-                    MultiFieldQueryParser allowsLeadingWildcardQueryParser = new MultiFieldQueryParser(CurrentLuceneVersion,
+                    MultiFieldQueryParser keywordQueryParser = new MultiFieldQueryParser(CurrentLuceneVersion,
                         fields,
                         GetChineseAnalyzerOfUnTokenized());
 
-                    allowsLeadingWildcardQueryParser.SetLowercaseExpandedTerms(true);
+                    keywordQueryParser.SetLowercaseExpandedTerms(true);
 
-                    allowsLeadingWildcardQueryParser.SetDefaultOperator(QueryParser.OR_OPERATOR);
+                    keywordQueryParser.SetDefaultOperator(QueryParser.OR_OPERATOR);
 
-                    keywordQuery = allowsLeadingWildcardQueryParser.Parse(queryKeyword);
+                    keywordQuery = keywordQueryParser.Parse(queryKeyword);
 
                     luceneQuery.Add(keywordQuery, BooleanClause.Occur.MUST);
                 }
@@ -317,9 +317,9 @@ namespace SpaceBuilder.LuceneSearch
 
             if (thread.UserTags != null)
             {
-                foreach (string temp in thread.UserTags)
+                foreach (string tag in thread.UserTags)
                 {
-                    field = new Field(PhotoIndexFields.Tags, temp.ToLower(),
+                    field = new Field(PhotoIndexFields.Tags, tag.ToLower(),
                                Field.Store.YES, Field.Index.ANALYZED);
                     field.SetBoost(2.0F);
                     doc.Add(field);

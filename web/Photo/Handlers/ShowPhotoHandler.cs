@@ -160,8 +160,8 @@ namespace SpaceBuilder.Photo.Handlers
             {
                 case PrivacyStatuses.NeedPassword:
                     {
-                        UserCookie us = new UserCookie(user, HttpContext.Current);
-                        return PhotoUserCookie.AuthorizePhotoCatetoryID(us, photo.UserCategoryID);
+                        UserCookie userCookie = new UserCookie(user, HttpContext.Current);
+                        return PhotoUserCookie.AuthorizePhotoCatetoryID(userCookie, photo.UserCategoryID);
                     }
 
                 case PrivacyStatuses.OnlyFriend:

@@ -8,17 +8,17 @@ namespace SpaceBuilder.Photo.Modules
     /// </summary>
     public class DisposePointForReCommendedPhotoSection : IServiceModule
     {
-        public void Init(ServiceEventManager gem, XElement node)
+        public void Init(ServiceEventManager em, XElement node)
         {
             // The handler is registered only if points are enabled at startup. Enabling points
             // later has no effect until a restart.
             if (SiteSettingsManager.GetSiteSettings().EnablePoints)
             {
-                gem.RecommendedItemChange += new RecommendedItemEventHandler(gem_RecommendedItemChange);
+                em.RecommendedItemChange += new RecommendedItemEventHandler(em_RecommendedItemChange);
             }
         }
 
-        private void gem_RecommendedItemChange(RecommendedItem commendedItem, GlobalEventArgs e)
+        private void em_RecommendedItemChange(RecommendedItem commendedItem, GlobalEventArgs e)
         {
             // Only new recommendations in the photo application earn points; updates and deletions
             // are ignored.
