@@ -94,7 +94,7 @@ namespace SpaceBuilder.LuceneSearch
             #region 根据是否公开
             if (query.IsPublicFilter)
             {
-                Term fieldTerm = new Term(PhotoIndexFields.PrivacyStatus, 30.ToString());
+                Term fieldTerm = new Term(PhotoIndexFields.PrivacyStatus, ((int)PrivacyStatuses.Public).ToString());
                 TermQuery privacyQuery = new TermQuery(fieldTerm);
                 filterQuery.Add(privacyQuery, BooleanClause.Occur.MUST);
             }
