@@ -173,14 +173,12 @@ namespace SpaceBuilder.LuceneSearch
             if (filterQuery.Clauses().Count > 0)
                 filter = new QueryWrapperFilter(filterQuery);
 
-            SearchResultDataSet<PhotoThread> results = base.Search(
+            return base.Search(
                 luceneQuery,
                 filter,
                 sortFields,
                 query.PageIndex,
                 query.PageSize);
-
-            return results;
         }
 
         public override void InitializeIndex(string indexPath)
@@ -202,8 +200,7 @@ namespace SpaceBuilder.LuceneSearch
 
             PagingDataSet<PhotoThread> threads = PhotoThreads.GetThreadsForAdmin(pageSize, 1, Applications.GetApplication(ApplicationIDs.Instance().Photo()).AuditingStatusForPublicDisplay, -1, string.Empty);
 
-            double d = Convert.ToDouble(threads.TotalRecords) / Convert.ToDouble(pageSize);
-            int pages = (int)Math.Ceiling(d);// 待读取页数
+            int pages = (int)Math.Ceiling(Convert.ToDouble(threads.TotalRecords) / Convert.ToDouble(pageSize));// 待读取页数
             if (threads.TotalRecords > 0)
             {
                 for (int pageIndex = 1; pageIndex <= pages; pageIndex++)
