@@ -16,7 +16,7 @@ namespace SpaceBuilder.LuceneSearch
         /// <summary>
         /// The folder of the share index, under the site's index folder.
         /// </summary>
-        public static readonly string rewardIndexFileDirectory = "Share";
+        public static readonly string shareIndexFileDirectory = "Share";
 
         private static volatile ShareSearchManager _self = null;
         private static readonly object lockObject = new object();
@@ -33,7 +33,7 @@ namespace SpaceBuilder.LuceneSearch
                 lock (lockObject)
                 {
                     if (_self == null)
-                        _self = new ShareSearchManager(rewardIndexFileDirectory);
+                        _self = new ShareSearchManager(shareIndexFileDirectory);
                 }
             }
             return _self;

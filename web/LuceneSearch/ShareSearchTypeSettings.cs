@@ -26,7 +26,7 @@ namespace SpaceBuilder.LuceneSearch
         {
             // Shares its index directory with ShareSearchManager, so both must point to the same
             // place.
-            get { return ShareSearchManager.rewardIndexFileDirectory; }
+            get { return ShareSearchManager.shareIndexFileDirectory; }
         }
 
         public override void InitializeIndex(string indexPath)

@@ -197,8 +197,8 @@ namespace SpaceBuilder.Share.Modules
         /// </summary>
         private static string GetUserShareNameWithHyperlink(UserShareThread userShareThread)
         {
-            string fileUrl = SiteUrls.Instance().ShowUserShareThread(UserID2UserNameDictionary.GetUserName(userShareThread.UserID), userShareThread);
-            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, fileUrl, HttpUtility.HtmlEncode(userShareThread.SiteShareThread.Subject));
+            string shareUrl = SiteUrls.Instance().ShowUserShareThread(UserID2UserNameDictionary.GetUserName(userShareThread.UserID), userShareThread);
+            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(userShareThread.SiteShareThread.Subject));
             return result;
         }
 
@@ -206,8 +206,8 @@ namespace SpaceBuilder.Share.Modules
         {
             // Links by thread ID only, unlike the personal-share link, which also needs the
             // owner's user name.
-            string fileUrl = SiteUrls.Instance().ShowShareThread(shareThread.ThreadID);
-            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, fileUrl, HttpUtility.HtmlEncode(shareThread.Subject));
+            string shareUrl = SiteUrls.Instance().ShowShareThread(shareThread.ThreadID);
+            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(shareThread.Subject));
             return result;
         }
 
