@@ -198,8 +198,7 @@ namespace SpaceBuilder.Share.Modules
         private static string GetUserShareNameWithHyperlink(UserShareThread userShareThread)
         {
             string shareUrl = SiteUrls.Instance().ShowUserShareThread(UserID2UserNameDictionary.GetUserName(userShareThread.UserID), userShareThread);
-            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(userShareThread.SiteShareThread.Subject));
-            return result;
+            return string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(userShareThread.SiteShareThread.Subject));
         }
 
         private static string GetShareNameWithHyperlink(ShareThread shareThread)
@@ -207,8 +206,7 @@ namespace SpaceBuilder.Share.Modules
             // Links by thread ID only, unlike the personal-share link, which also needs the
             // owner's user name.
             string shareUrl = SiteUrls.Instance().ShowShareThread(shareThread.ThreadID);
-            string result = string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(shareThread.Subject));
-            return result;
+            return string.Format("<a {0} href=\"{1}\">{2}</a>", HyperlinkTargetOfUserActivity, shareUrl, HttpUtility.HtmlEncode(shareThread.Subject));
         }
 
     }
