@@ -35,7 +35,7 @@ namespace SpaceBuilder.LuceneSearch
         }
 
         /// <summary>
-        /// Never set anywhere shown, so IsSimulated always returns false.
+        /// Never set, so IsSimulated always returns false.
         /// </summary>
         private bool isSimulated = false;
 
