@@ -9,7 +9,7 @@ namespace SpaceBuilder.News.Advanced.WCF
     {
         public void ToggleTemporaryAttachmentsForNews(int threadID, int userID, int? ownerID)
         {
-            ((AttachmentManager)NewsAttachmentManager.Instance()).ToggleTemporaryAttachments(threadID, userID, ownerID);
+            NewsAttachmentManager.Instance().ToggleTemporaryAttachments(threadID, userID, ownerID);
         }
     }
 }
