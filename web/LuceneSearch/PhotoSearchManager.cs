@@ -17,7 +17,7 @@ namespace SpaceBuilder.LuceneSearch
 {
     public class PhotoSearchManager : SearchManagerBase<PhotoThread>
     {
-        private static readonly string forumIndexFileDirectory = "Photo";
+        private static readonly string photoIndexFileDirectory = "Photo";
 
         private static volatile PhotoSearchManager _self = null;
         private static readonly object lockObject = new object();
@@ -35,7 +35,7 @@ namespace SpaceBuilder.LuceneSearch
                 {
                     if (_self == null)
                     {
-                        _self = new PhotoSearchManager(forumIndexFileDirectory);
+                        _self = new PhotoSearchManager(photoIndexFileDirectory);
                     }
                 }
             }
@@ -54,8 +54,8 @@ namespace SpaceBuilder.LuceneSearch
             if (query.SearchScopeUserID > 0)
             {
                 Term fieldTerm = new Term(PhotoIndexFields.UserID, query.SearchScopeUserID.ToString());
-                TermQuery villageIDQuery = new TermQuery(fieldTerm);
-                filterQuery.Add(villageIDQuery, BooleanClause.Occur.MUST);
+                TermQuery userIDQuery = new TermQuery(fieldTerm);
+                filterQuery.Add(userIDQuery, BooleanClause.Occur.MUST);
             }
             #endregion
 
@@ -94,7 +94,7 @@ namespace SpaceBuilder.LuceneSearch
             #region 根据是否公开
             if (query.IsPublicFilter)
             {
-                Term fieldTerm = new Term(PhotoIndexFields.PrivacyStatus, 30.ToString());
+                Term fieldTerm = new Term(PhotoIndexFields.PrivacyStatus, ((int)PrivacyStatuses.Public).ToString());
                 TermQuery privacyQuery = new TermQuery(fieldTerm);
                 filterQuery.Add(privacyQuery, BooleanClause.Occur.MUST);
             }
@@ -112,15 +112,15 @@ namespace SpaceBuilder.LuceneSearch
                 if (!String.IsNullOrEmpty(query.Keyword))
                 {
                     string[] fields = { PhotoIndexFields.Subject, PhotoIndexFields.Body,PhotoIndexFields.Tags,PhotoIndexFields.Author};
-                    MultiFieldQueryParser allowsLeadingWildcardQueryParser = new MultiFieldQueryParser(CurrentLuceneVersion,
+                    MultiFieldQueryParser keywordQueryParser = new MultiFieldQueryParser(CurrentLuceneVersion,
                         fields,
                         GetChineseAnalyzerOfUnTokenized());
 
-                    allowsLeadingWildcardQueryParser.SetLowercaseExpandedTerms(true);
+                    keywordQueryParser.SetLowercaseExpandedTerms(true);
 
-                    allowsLeadingWildcardQueryParser.SetDefaultOperator(QueryParser.OR_OPERATOR);
+                    keywordQueryParser.SetDefaultOperator(QueryParser.OR_OPERATOR);
 
-                    keywordQuery = allowsLeadingWildcardQueryParser.Parse(queryKeyword);
+                    keywordQuery = keywordQueryParser.Parse(queryKeyword);
 
                     luceneQuery.Add(keywordQuery, BooleanClause.Occur.MUST);
                 }
@@ -173,14 +173,12 @@ namespace SpaceBuilder.LuceneSearch
             if (filterQuery.Clauses().Count > 0)
                 filter = new QueryWrapperFilter(filterQuery);
 
-            SearchResultDataSet<PhotoThread> results = base.Search(
+            return base.Search(
                 luceneQuery,
                 filter,
                 sortFields,
                 query.PageIndex,
                 query.PageSize);
-
-            return results;
         }
 
         public override void InitializeIndex(string indexPath)
@@ -202,8 +200,7 @@ namespace SpaceBuilder.LuceneSearch
 
             PagingDataSet<PhotoThread> threads = PhotoThreads.GetThreadsForAdmin(pageSize, 1, Applications.GetApplication(ApplicationIDs.Instance().Photo()).AuditingStatusForPublicDisplay, -1, string.Empty);
 
-            double d = Convert.ToDouble(threads.TotalRecords) / Convert.ToDouble(pageSize);
-            int pages = (int)Math.Ceiling(d);// 待读取页数
+            int pages = (int)Math.Ceiling(Convert.ToDouble(threads.TotalRecords) / Convert.ToDouble(pageSize));// 待读取页数
             if (threads.TotalRecords > 0)
             {
                 for (int pageIndex = 1; pageIndex <= pages; pageIndex++)
@@ -317,9 +314,9 @@ namespace SpaceBuilder.LuceneSearch
 
             if (thread.UserTags != null)
             {
-                foreach (string temp in thread.UserTags)
+                foreach (string tag in thread.UserTags)
                 {
-                    field = new Field(PhotoIndexFields.Tags, temp.ToLower(),
+                    field = new Field(PhotoIndexFields.Tags, tag.ToLower(),
                                Field.Store.YES, Field.Index.ANALYZED);
                     field.SetBoost(2.0F);
                     doc.Add(field);

@@ -26,7 +26,7 @@ namespace SpaceBuilder.LuceneSearch
         {
             // Shares its index directory with ShareSearchManager, so both must point to the same
             // place.
-            get { return ShareSearchManager.rewardIndexFileDirectory; }
+            get { return ShareSearchManager.shareIndexFileDirectory; }
         }
 
         public override void InitializeIndex(string indexPath)
@@ -35,7 +35,7 @@ namespace SpaceBuilder.LuceneSearch
         }
 
         /// <summary>
-        /// Never set anywhere shown, so IsSimulated always returns false.
+        /// Never set, so IsSimulated always returns false.
         /// </summary>
         private bool isSimulated = false;
 
