@@ -275,9 +275,9 @@ namespace SpaceBuilder.Share
 
             // Replies that no longer load are left out, so a page can hold fewer than pageSize
             // items.
-            IList<ShareComment> shareThreads = PopulateShareCommentsFromIDs(shareCommentIDs, true);
+            IList<ShareComment> shareComments = PopulateShareCommentsFromIDs(shareCommentIDs, true);
 
-            return new PagingDataSet<ShareComment>(shareThreads)
+            return new PagingDataSet<ShareComment>(shareComments)
             {
                 PageIndex = pageIndex,
                 PageSize = pageSize,
@@ -477,19 +477,19 @@ namespace SpaceBuilder.Share
                     {
                         // Separators cover commas, spaces and semicolons, including full-width
                         // commas and semicolons, so lists typed in either form parse.
-                        string[] groupIDs = av.Value.Split(new char[] { ',', ' ', '，', ';', '；' }, StringSplitOptions.RemoveEmptyEntries);
-                        string groupIDString;
-                        int groupID;
+                        string[] applicationIDs = av.Value.Split(new char[] { ',', ' ', '，', ';', '；' }, StringSplitOptions.RemoveEmptyEntries);
+                        string applicationIDString;
+                        int applicationID;
 
-                        for (int i = 0; i < groupIDs.Length; i++)
+                        for (int i = 0; i < applicationIDs.Length; i++)
                         {
-                            groupIDString = groupIDs[i];
-                            groupID = 0;
-                            int.TryParse(groupIDString, out groupID);
+                            applicationIDString = applicationIDs[i];
+                            applicationID = 0;
+                            int.TryParse(applicationIDString, out applicationID);
                             // Non-numeric and non-positive entries and duplicates are dropped.
-                            if (groupID > 0 && !enabledSharedApplicationIDs.Contains(groupID))
+                            if (applicationID > 0 && !enabledSharedApplicationIDs.Contains(applicationID))
                             {
-                                enabledSharedApplicationIDs.Add(groupID);
+                                enabledSharedApplicationIDs.Add(applicationID);
                             }
                         }
                     }

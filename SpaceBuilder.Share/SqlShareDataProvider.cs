@@ -1322,9 +1322,9 @@ namespace SpaceBuilder.Share
                     {
                         // Rows whose UserThreadID is null or not positive are skipped. TryParse
                         // leaves 0 for them.
-                        int userID = 0;
-                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userID);
-                        if (userID > 0) { ids.Add(userID); }
+                        int userThreadID = 0;
+                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userThreadID);
+                        if (userThreadID > 0) { ids.Add(userThreadID); }
                     }
                 }
                 // Clone returns a copy that is thrown away, so this line has no effect on the
@@ -1359,12 +1359,12 @@ namespace SpaceBuilder.Share
                         int threadID = 0;
                         int.TryParse(Convert.ToString(dr["ThreadID"]), out threadID);
 
-                        int usetThreadID = 0;
-                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out usetThreadID);
+                        int userThreadID = 0;
+                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userThreadID);
 
                         // The indexer overwrites, so if a user has two rows for one thread, the
                         // later row's UserThreadID wins. Unparsable values are stored as 0.
-                        KVs[threadID] = usetThreadID;
+                        KVs[threadID] = userThreadID;
                     }
                 }
                 cmd.Clone();
