@@ -100,15 +100,13 @@ namespace SpaceBuilder.Share
         {
             // Point changes are resolved from each reply's old status before the new status is
             // written, since afterwards the old status can no longer be compared.
-            int id;
             ShareComment comment;
             UserPointDirection? resolvedDirection;
             foreach (int commentID in commentIDs)
             {
-                id = commentID;
                 // Replies that cannot be found are skipped, both here and in the cache update
                 // below.
-                comment = ShareComments.GetComment(id, true);
+                comment = ShareComments.GetComment(commentID, true);
                 if (comment == null)
                     continue;
 
@@ -122,10 +120,9 @@ namespace SpaceBuilder.Share
 
             foreach (int commentID in commentIDs)
             {
-                id = commentID;
                 // The cached copy is patched in place instead of being evicted, so later reads
                 // return the new status without a database trip.
-                comment = ShareComments.GetComment(id, true);
+                comment = ShareComments.GetComment(commentID, true);
                 if (comment == null)
                     continue;
 

@@ -163,8 +163,7 @@ namespace SpaceBuilder.Share
             shareComment.UserHostAddress = Convert.ToString(dr["UserHostAddress"]);
             shareComment.DateCreated = Convert.ToDateTime(dr["DateCreated"]);
 
-            SerializerData obj = CommonDataProvider.PopulateSerializerDataFromIDataReader(dr);
-            shareComment.SetSerializerData(obj);
+            shareComment.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
 
             return shareComment;
         }

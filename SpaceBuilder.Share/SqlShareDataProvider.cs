@@ -336,8 +336,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -426,8 +425,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -662,8 +660,7 @@ namespace SpaceBuilder.Share
                 cn.Close();
 
                 // Without a total count, the list knows only the ids it holds.
-                BlockPagingID idList = new BlockPagingID(lstIDs);
-                return idList;
+                return new BlockPagingID(lstIDs);
             }
         }
 
@@ -764,8 +761,7 @@ namespace SpaceBuilder.Share
                 // Repeated ThreadIDs from several users' shares of the same link are removed here,
                 // keeping the first occurrence. The list can therefore hold fewer than maxRecords
                 // ids.
-                BlockPagingID idList = new BlockPagingID(lstIDs.Distinct<int>().ToList<int>());
-                return idList;
+                return new BlockPagingID(lstIDs.Distinct<int>().ToList<int>());
             }
         }
 
@@ -843,8 +839,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1072,8 +1067,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1151,8 +1145,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1230,8 +1223,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
         #endregion
