@@ -391,7 +391,7 @@ namespace SpaceBuilder.Share
                 }
 
                 // Only shares whose privacy status is above 19 are shown to friends.
-                sbWhere.AppendFormat(" and U.PrivacyStatus>{0} ", 19);
+                sbWhere.AppendFormat(" and U.PrivacyStatus>{0} ", (int)PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual);
 
                 cmd.Parameters.Add("@PageIndex", SqlDbType.Int).Value = (pageIndex - 1);
                 cmd.Parameters.Add("@PageSize", SqlDbType.Int).Value = pageSize;
