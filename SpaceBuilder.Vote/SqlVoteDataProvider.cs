@@ -1377,7 +1377,7 @@ namespace SpaceBuilder.Vote
                 conn.Close();
             }
         }
-        public override void ExecVoteSectionResetStatistics(List<int> list)
+        public override void ExecVoteSectionResetStatistics(List<int> sectionIDs)
         {
             using (SqlConnection conn = GetWritableConnection())
             {
@@ -1389,9 +1389,9 @@ namespace SpaceBuilder.Vote
                 conn.Open();
                 // The procedure is called once per section ID on one connection, with no
                 // transaction around the calls.
-                foreach (int sID in list)
+                foreach (int sectionID in sectionIDs)
                 {
-                    cmd.Parameters["@SectionID"].Value = sID;
+                    cmd.Parameters["@SectionID"].Value = sectionID;
                     cmd.ExecuteNonQuery();
                 }
                 conn.Close();

@@ -27,14 +27,14 @@ namespace SpaceBuilder.Vote
 
             // Stays null while the comment waits for approval, so points are awarded only to
             // comments published immediately.
-            UserPointDirection? upDirection = null;
+            UserPointDirection? pointDirection = null;
 
             if (Auditings.NeedAuditing(comment.UserID, AuditingItemKeys.Instance().VoteComment(), AuditingStrictDegrees.Middle))
                 comment.AuditingStatus = AuditingStatuses.Unaudited;
             else
             {
                 comment.AuditingStatus = AuditingStatuses.UnAudited_PublicAccessible;
-                upDirection = UserPointDirection.Increase;
+                pointDirection = UserPointDirection.Increase;
             }
             // Read in real time because the before and after events receive the thread together
             // with the comment.
@@ -64,8 +64,8 @@ namespace SpaceBuilder.Vote
             VoteEvents.AfterVoteCommentChange(comment, thread, ObjectState.Create);
 
             // Point events fire last, after the comment is stored and cached.
-            if (upDirection != null)
-                VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Create, upDirection.Value);
+            if (pointDirection != null)
+                VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Create, pointDirection.Value);
 
             return comment;
         }
@@ -85,9 +85,9 @@ namespace SpaceBuilder.Vote
                 VoteComment comment = GetComment(commentID, true);
                 if (comment == null)
                     continue;
-                UserPointDirection? upDirection = Auditings.ResolvePointChangeStatus(comment.AuditingStatus, auditingStatus);
-                if (upDirection != null)
-                    VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Create, upDirection.Value);
+                UserPointDirection? pointDirection = Auditings.ResolvePointChangeStatus(comment.AuditingStatus, auditingStatus);
+                if (pointDirection != null)
+                    VoteEvents.AfterPointChangeOfVoteComment(comment, ObjectState.Create, pointDirection.Value);
             }
 
             // Receives every given ID, including those skipped above.

@@ -113,7 +113,7 @@ namespace SpaceBuilder.Vote
         /// <summary>
         /// Recounts the threads of each section by its SectionID.
         /// </summary>
-        public abstract void ExecVoteSectionResetStatistics(List<int> list);
+        public abstract void ExecVoteSectionResetStatistics(List<int> sectionIDs);
         public abstract void DeleteUserAndReassignContent(int userID, string reassignUserName);
 
         /// <summary>
