@@ -409,8 +409,7 @@ namespace SpaceBuilder.Vote
 
                 // No total is passed here, because @ReturnRecordCount is false and @TotalRecords
                 // is never read.
-                BlockPagingID data = new BlockPagingID(threadIDs);
-                return data;
+                return new BlockPagingID(threadIDs);
             }
         }
         public override BlockPagingID GetVoteThreadIDsForAdmin(int? presentAreaID, int? ownerID, int? userID,
@@ -501,8 +500,7 @@ namespace SpaceBuilder.Vote
                 if (reverseOrder)
                     threadIDs.Reverse();
 
-                BlockPagingID data = new BlockPagingID(threadIDs, totalRecords);
-                return data;
+                return new BlockPagingID(threadIDs, totalRecords);
             }
         }
 
@@ -618,8 +616,7 @@ namespace SpaceBuilder.Vote
                 }
                 conn.Close();
 
-                BlockPagingID data = new BlockPagingID(threadIDs, totalRecords);
-                return data;
+                return new BlockPagingID(threadIDs, totalRecords);
             }
         }
 
@@ -700,8 +697,7 @@ namespace SpaceBuilder.Vote
                 }
                 conn.Close();
 
-                BlockPagingID data = new BlockPagingID(threadIDs, totalRecords);
-                return data;
+                return new BlockPagingID(threadIDs, totalRecords);
             }
         }
 
@@ -955,8 +951,7 @@ namespace SpaceBuilder.Vote
                 if (reverseOrder)
                     commentIDs.Reverse();
 
-                BlockPagingID data = new BlockPagingID(commentIDs,  totalRecords);
-                return data;
+                return new BlockPagingID(commentIDs,  totalRecords);
             }
         }
 
@@ -1027,8 +1022,7 @@ namespace SpaceBuilder.Vote
                     if (reverseOrder)
                         commentIDs.Reverse();
 
-                    BlockPagingID data = new BlockPagingID(commentIDs, totalRecords);
-                    return data;
+                    return new BlockPagingID(commentIDs, totalRecords);
                 }
             }
         }
@@ -1105,8 +1099,7 @@ namespace SpaceBuilder.Vote
                     if (reverseOrder)
                         commentIDs.Reverse();
 
-                    BlockPagingID data = new BlockPagingID(commentIDs, totalRecords);
-                    return data;
+                    return new BlockPagingID(commentIDs, totalRecords);
                 }
             }
         }
@@ -1224,8 +1217,7 @@ namespace SpaceBuilder.Vote
                     if (reverseOrder)
                         threadVoteRecords.Reverse();
 
-                    BlockPagingData<VoteRecord> data = new BlockPagingData<VoteRecord>(threadVoteRecords, totalRecords);
-                    return data;
+                    return new BlockPagingData<VoteRecord>(threadVoteRecords, totalRecords);
                 }
             }
         }
