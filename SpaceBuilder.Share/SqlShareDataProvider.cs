@@ -336,8 +336,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -392,7 +391,7 @@ namespace SpaceBuilder.Share
                 }
 
                 // Only shares whose privacy status is above 19 are shown to friends.
-                sbWhere.AppendFormat(" and U.PrivacyStatus>{0} ", 19);
+                sbWhere.AppendFormat(" and U.PrivacyStatus>{0} ", (int)PrivacyStatusesForDisplay.OnlyFriend_GreaterThanOrEqual);
 
                 cmd.Parameters.Add("@PageIndex", SqlDbType.Int).Value = (pageIndex - 1);
                 cmd.Parameters.Add("@PageSize", SqlDbType.Int).Value = pageSize;
@@ -426,8 +425,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -662,8 +660,7 @@ namespace SpaceBuilder.Share
                 cn.Close();
 
                 // Without a total count, the list knows only the ids it holds.
-                BlockPagingID idList = new BlockPagingID(lstIDs);
-                return idList;
+                return new BlockPagingID(lstIDs);
             }
         }
 
@@ -764,8 +761,7 @@ namespace SpaceBuilder.Share
                 // Repeated ThreadIDs from several users' shares of the same link are removed here,
                 // keeping the first occurrence. The list can therefore hold fewer than maxRecords
                 // ids.
-                BlockPagingID idList = new BlockPagingID(lstIDs.Distinct<int>().ToList<int>());
-                return idList;
+                return new BlockPagingID(lstIDs.Distinct<int>().ToList<int>());
             }
         }
 
@@ -843,8 +839,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1072,8 +1067,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1151,8 +1145,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
 
@@ -1230,8 +1223,7 @@ namespace SpaceBuilder.Share
                 if (reverseOrder)
                     lstIDs.Reverse();
 
-                BlockPagingID idList = new BlockPagingID(lstIDs, totalRecords);
-                return idList;
+                return new BlockPagingID(lstIDs, totalRecords);
             }
         }
         #endregion
@@ -1322,9 +1314,9 @@ namespace SpaceBuilder.Share
                     {
                         // Rows whose UserThreadID is null or not positive are skipped. TryParse
                         // leaves 0 for them.
-                        int userID = 0;
-                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userID);
-                        if (userID > 0) { ids.Add(userID); }
+                        int userThreadID = 0;
+                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userThreadID);
+                        if (userThreadID > 0) { ids.Add(userThreadID); }
                     }
                 }
                 // Clone returns a copy that is thrown away, so this line has no effect on the
@@ -1359,12 +1351,12 @@ namespace SpaceBuilder.Share
                         int threadID = 0;
                         int.TryParse(Convert.ToString(dr["ThreadID"]), out threadID);
 
-                        int usetThreadID = 0;
-                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out usetThreadID);
+                        int userThreadID = 0;
+                        int.TryParse(Convert.ToString(dr["UserThreadID"]), out userThreadID);
 
                         // The indexer overwrites, so if a user has two rows for one thread, the
                         // later row's UserThreadID wins. Unparsable values are stored as 0.
-                        KVs[threadID] = usetThreadID;
+                        KVs[threadID] = userThreadID;
                     }
                 }
                 cmd.Clone();
