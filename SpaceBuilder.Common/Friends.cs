@@ -197,7 +197,7 @@ namespace SpaceBuilder.Common
             int reverseFriendID = dataProvider.CreateUpdateDeleteFriend(friend, DataProviderAction.Delete);
             FriendEvents.AfterFriendChange(friend, ObjectState.Delete);
 
-            ((SPBEntity)friend).IsDeletedInDataBase = true;
+            friend.IsDeletedInDataBase = true;
 
             // The record stays in the cache as a deletion marker rather than being dropped.
             CacheRepository.MarkDeletion(GetCacheKey_Friend(friend.FriendID), friend, CachingExpirationTypes.RelativelyStatic);
@@ -320,7 +320,7 @@ namespace SpaceBuilder.Common
             }
 
             // Deleted records held in the cache as deletion markers are hidden from callers here.
-            return friend == null ? null : (((SPBEntity)friend).IsDeletedInDataBase ? null : friend);
+            return friend == null ? null : (friend.IsDeletedInDataBase ? null : friend);
         }
 
         /// <summary>
