@@ -772,12 +772,10 @@ namespace SpaceBuilder.Common
         /// </summary>
         private static string GetBlockPagingIDCacheKey(int userID, int? categoryID, Friendliness? friendliness)
         {
-            string key = CacheKeyGenerator.Generate("FriendsBlockIDs"
+            return CacheKeyGenerator.Generate("FriendsBlockIDs"
                 , new Dictionary<string, string>{{"U",userID.ToString()}
                 ,{"C",(categoryID ?? 0).ToString()}
                 ,{"F",friendliness.ToString()}});
-
-            return key;
         }
         #endregion
     }

@@ -186,8 +186,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public virtual int BatchDeleteGuestbookPosts(int beforeDays)
         {
-            int num = DataProvider.BatchDeleteGuestbookPosts(beforeDays);
-            return num;
+            return DataProvider.BatchDeleteGuestbookPosts(beforeDays);
         }
         #endregion
 
@@ -239,8 +238,7 @@ namespace SpaceBuilder.Common
 
             // The total comes from the block, not from the number of posts found. A page can hold
             // fewer than pageSize posts when some were deleted.
-            PagingDataSet<GuestbookPost> pagingPosts = new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = b.TotalRecords };
-            return pagingPosts;
+            return new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = b.TotalRecords };
         }
 
         private BlockPagingID GetGuestbookPostIDs(int guestBookID, ApprovalStatuses? approvalStatus)
@@ -275,8 +273,7 @@ namespace SpaceBuilder.Common
             BlockPagingID b = this.DataProvider.GetGuestbookPostsForAdmin(MaxRecords, pageSize, pageIndex, auditingStatusForDisplay, userID);
             IList<GuestbookPost> al = this.PopulateGuestbookPostsFromIDs(b.GetAll(),true);
 
-            PagingDataSet<GuestbookPost> pagingPosts = new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = b.TotalRecords };
-            return pagingPosts;
+            return new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = b.TotalRecords };
         }
 
         /// <summary>

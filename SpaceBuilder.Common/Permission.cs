@@ -133,9 +133,7 @@ namespace SpaceBuilder.Common
         {
             // Always read from the data provider, so the admin screen sees stored values rather
             // than a cached copy.
-            PermissionCollection _permissionRoles = PermissionDataProvider.Instance().GetPermissionItemRolesInUserRole(true, roleID, applicationID);
-
-            return _permissionRoles;
+            return PermissionDataProvider.Instance().GetPermissionItemRolesInUserRole(true, roleID, applicationID);
         }
 
         /// <summary>
@@ -202,11 +200,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public static PermissionCollection GetPermissionItemRolesInUserRank(int rank, int applicationID)
         {
-            PermissionCollection _permissionRoles;
-
-            _permissionRoles = PermissionDataProvider.Instance().GetPermissionItemRolesInUserRank(rank, applicationID);
-
-            return _permissionRoles;
+            return PermissionDataProvider.Instance().GetPermissionItemRolesInUserRank(rank, applicationID);
         }
 
         /// <summary>

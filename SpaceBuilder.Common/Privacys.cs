@@ -475,14 +475,12 @@ namespace SpaceBuilder.Common
         #region private methods
         private static string GetCacheKeyOfItemNameRes(int itemID)
         {
-            string cacheKey = string.Format("PrivacyItemNameRes:{0}", itemID);
-            return cacheKey;
+            return string.Format("PrivacyItemNameRes:{0}", itemID);
         }
 
         private static string GetCacheKeyOfDescriptionRes(int itemID)
         {
-            string cacheKey = string.Format("PrivacyDescriptionRes:{0}", itemID);
-            return cacheKey;
+            return string.Format("PrivacyDescriptionRes:{0}", itemID);
         }
         #endregion
 
@@ -490,14 +488,12 @@ namespace SpaceBuilder.Common
         private static string GetCacheKey_StopedUser(int userID)
         {
             // One blocked-list entry per owner; owner 42 maps to "StopedUsers:42".
-            string cacheKey = "StopedUsers:" + userID;
-            return cacheKey;
+            return "StopedUsers:" + userID;
         }
 
         private static string GetCacheKey_SpecialPrivacyUsers(int userID)
         {
-            string cacheKey = "SpecialPrivacyUsers:" + userID;
-            return cacheKey;
+            return "SpecialPrivacyUsers:" + userID;
         }
 
         /// <summary>
@@ -515,8 +511,7 @@ namespace SpaceBuilder.Common
 
         private static string GetCacheKey_UserPrivacyItemSettingss(int userID)
         {
-            string cacheKey = "UserPrivacyItemSettingss:" + userID + ":" + globalSettingsVersion;
-            return cacheKey;
+            return "UserPrivacyItemSettingss:" + userID + ":" + globalSettingsVersion;
         }
 
         private static string GetCacheKey_GlobalPrivacyItemSettingss

@@ -174,9 +174,7 @@ namespace SpaceBuilder.Common
 		public static int BatchDeletePrivateMessages(int beforeDays)
 		{
 			// Only the provider is called here; no cache entry is changed.
-			int count = PrivateMessageProvider.Instance().BatchDeletePrivateMessages(beforeDays);
-			
-			return count;
+			return PrivateMessageProvider.Instance().BatchDeletePrivateMessages(beforeDays);
 
 		}
         public static PagingDataSet<PrivateMessageInboxItem> GetPrivateMessagesFromInbox(int userID, PrivateMessageType? messageType, ReadFlag? readFlag, int pageIndex)
