@@ -142,7 +142,7 @@ namespace SpaceBuilder.Common
                 // The cache entry is marked deleted rather than removed. GetGuestbookPost then
                 // returns null for it instead of reloading it. ID lists still hold the ID, but
                 // PopulateGuestbookPostsFromIDs drops it.
-                post.IsDeletedInDataBase = true;;
+                post.IsDeletedInDataBase = true;
                 CacheRepository.MarkDeletion(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),
                     post, CachingExpirationTypes.SingleObject);
             }
@@ -174,7 +174,7 @@ namespace SpaceBuilder.Common
                 post = p;
                 CacheRepository.Remove(GetCacheKey_Guestbook(post.GuestbookID));
                 ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Delete, this.ApplicationID));
-                post.IsDeletedInDataBase = true;;
+                post.IsDeletedInDataBase = true;
                 CacheRepository.MarkDeletion(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),
                    post, CachingExpirationTypes.SingleObject);
             }
