@@ -35,8 +35,7 @@ namespace SpaceBuilder.Common
         /// Longest code length; it bounds how far the scan reads after each '['.
         /// </summary>
         private int maxWordLength = 0;
-        //2147483647 = Int32.MaxValue
-        private int minWordLength = 2147483647;
+        private int minWordLength = int.MaxValue;
 
 
         private EmotionManager(string emoticonXmlFileName)

@@ -58,9 +58,9 @@ namespace SpaceBuilder.Common
                 // was set.
                 if (string.IsNullOrEmpty(sender))
                 {
-                    if (SenderUserID == -102)
+                    if (SenderUserID == (int)PrivateMessageEspecialUserID.Serve)
                         sender = "客服";
-                    else if (SenderUserID == -101)
+                    else if (SenderUserID == (int)PrivateMessageEspecialUserID.System)
                         sender = "系统";
                 }
                 return sender;
@@ -89,9 +89,9 @@ namespace SpaceBuilder.Common
                 // Same rule as Sender, applied to ReceiverUserID.
                 if (string.IsNullOrEmpty(receiver))
                 {
-                    if (ReceiverUserID == -102)
+                    if (ReceiverUserID == (int)PrivateMessageEspecialUserID.Serve)
                         receiver = "客服";
-                    else if (ReceiverUserID == -101)
+                    else if (ReceiverUserID == (int)PrivateMessageEspecialUserID.System)
                         receiver = "系统";
                 }
                 return receiver;
