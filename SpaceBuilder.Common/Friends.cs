@@ -475,11 +475,11 @@ namespace SpaceBuilder.Common
 
                 onlineFriends = new List<PersonUser>();
                 List<int> userIDs = GetFriendUserIDs(userID);
-                foreach (int userID2 in userIDs)
+                foreach (int friendUserID in userIDs)
                 {
-                    PersonUser t_User = Users.GetUser(userID2, false) as PersonUser;
-                    if (t_User != null && t_User.IsOnline)
-                        onlineFriends.Add(t_User);
+                    PersonUser friend = Users.GetUser(friendUserID, false) as PersonUser;
+                    if (friend != null && friend.IsOnline)
+                        onlineFriends.Add(friend);
                 }
 
                 CacheRepository.Add(key, onlineFriends, CachingExpirationTypes.Volatile);
@@ -502,10 +502,10 @@ namespace SpaceBuilder.Common
             if (mutualFriendIDs == null)
             {
                 List<int> fromFriendUserIDs = GetFriendUserIDs(fromUserID);
-                List<int> toTriendUserIDs = GetFriendUserIDs(toUserID);
+                List<int> toFriendUserIDs = GetFriendUserIDs(toUserID);
                 // Intersect is lazy, so the cached value is the query itself rather than a list of
                 // results.
-                mutualFriendIDs = fromFriendUserIDs.Intersect<int>(toTriendUserIDs);
+                mutualFriendIDs = fromFriendUserIDs.Intersect<int>(toFriendUserIDs);
 
                 CacheRepository.Add(key, mutualFriendIDs, CachingExpirationTypes.Volatile);
                 CacheRepository.Add(key2, mutualFriendIDs, CachingExpirationTypes.Volatile);
