@@ -218,27 +218,27 @@ namespace SpaceBuilder.Common
         public virtual PagingDataSet<GuestbookPost> GetGuestbookPosts(int pageIndex, int guestBookID, ApprovalStatuses? approvalStatus, bool entityIsRealTime)
         {
             List<int> postIDs;
-            BlockPagingID b = null;
+            BlockPagingID blockPagingID = null;
             // Pages up to 30 are cut from the cached block. For example, page 31 is fetched from
             // the provider alone.
             if (pageIndex <= this.cacheablePageCount)
             {
-                b = GetGuestbookPostIDs(guestBookID, approvalStatus);
-                postIDs = b.GetPagingIDs(this.pageSize, pageIndex);
+                blockPagingID = GetGuestbookPostIDs(guestBookID, approvalStatus);
+                postIDs = blockPagingID.GetPagingIDs(this.pageSize, pageIndex);
             }
             else
             {
-                b=this.DataProvider.GetGuestbookPosts(MaxRecords, this.pageSize, pageIndex, guestBookID, approvalStatus, SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay);
+                blockPagingID=this.DataProvider.GetGuestbookPosts(MaxRecords, this.pageSize, pageIndex, guestBookID, approvalStatus, SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay);
                 // On this path the provider returns exactly one page, so all of its IDs are the
                 // page.
-                postIDs = b.GetAll();
+                postIDs = blockPagingID.GetAll();
             }
 
-            IList<GuestbookPost> al = this.PopulateGuestbookPostsFromIDs(postIDs, entityIsRealTime);
+            IList<GuestbookPost> posts = this.PopulateGuestbookPostsFromIDs(postIDs, entityIsRealTime);
 
             // The total comes from the block, not from the number of posts found. A page can hold
             // fewer than pageSize posts when some were deleted.
-            return new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = b.TotalRecords };
+            return new PagingDataSet<GuestbookPost>(posts) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = blockPagingID.TotalRecords };
         }
 
         private BlockPagingID GetGuestbookPostIDs(int guestBookID, ApprovalStatuses? approvalStatus)
@@ -270,10 +270,10 @@ namespace SpaceBuilder.Common
         {
             // The admin list always reads the provider and real-time posts, and does not apply the
             // public auditing filter.
-            BlockPagingID b = this.DataProvider.GetGuestbookPostsForAdmin(MaxRecords, pageSize, pageIndex, auditingStatusForDisplay, userID);
-            IList<GuestbookPost> al = this.PopulateGuestbookPostsFromIDs(b.GetAll(),true);
+            BlockPagingID blockPagingID = this.DataProvider.GetGuestbookPostsForAdmin(MaxRecords, pageSize, pageIndex, auditingStatusForDisplay, userID);
+            IList<GuestbookPost> posts = this.PopulateGuestbookPostsFromIDs(blockPagingID.GetAll(),true);
 
-            return new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = b.TotalRecords };
+            return new PagingDataSet<GuestbookPost>(posts) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = blockPagingID.TotalRecords };
         }
 
         /// <summary>
@@ -301,15 +301,15 @@ namespace SpaceBuilder.Common
         public virtual Guestbook GetGuestbook(int guestbookID, bool isRealTime)
         {
             string cacheKey = GetCacheKey_Guestbook(guestbookID);
-            Guestbook g = CacheRepository.Get(cacheKey, isRealTime) as Guestbook;
-            if (g == null)
+            Guestbook guestbook = CacheRepository.Get(cacheKey, isRealTime) as Guestbook;
+            if (guestbook == null)
             {
-                g = DataProvider.GetGuestbook(guestbookID);
-                CacheRepository.Add(cacheKey, g, CachingExpirationTypes.RelativelyStatic);
+                guestbook = DataProvider.GetGuestbook(guestbookID);
+                CacheRepository.Add(cacheKey, guestbook, CachingExpirationTypes.RelativelyStatic);
             }
-            if (g == null)
+            if (guestbook == null)
                 return null;
-            return (g.IsDeletedInDataBase) ? null : g;
+            return (guestbook.IsDeletedInDataBase) ? null : guestbook;
         }
 
         private string GetCacheKey_Guestbook(int guestbookID)
