@@ -71,19 +71,19 @@ namespace SpaceBuilder.Common
 			pmPost.Body = Censors.CensorPost(pmPost.Body);
 			
 			// The inbox update goes to the other party. If the replier is the original sender,
-			// that is the receiver; otherwise it is the original sender. SenderUserID holds the
-			// replier for the outbox update.
-			int userID = pm.ReceiverUserID; 
-			int SenderUserID = pmPost.UserID;
+			// that is the receiver; otherwise it is the original sender. The outbox update goes to
+			// the replier.
+			int otherUserID = pm.ReceiverUserID; 
+			int replierUserID = pmPost.UserID;
 			if (pmPost.UserID == pm.SenderUserID) 
-				userID = pm.ReceiverUserID;
+				otherUserID = pm.ReceiverUserID;
 			else
-				userID = pm.SenderUserID;
+				otherUserID = pm.SenderUserID;
 
 			// The other party's inbox block and unread count are read before the reply is stored,
 			// so that the patch below counts it.
-			BlockPagingData<PrivateMessageInboxItem> pib = GetBlockPagingDataFromInbox(userID, null, null);
-			int noReadCount = GetNoReadCount(userID);
+			BlockPagingData<PrivateMessageInboxItem> pib = GetBlockPagingDataFromInbox(otherUserID, null, null);
+			int noReadCount = GetNoReadCount(otherUserID);
 			PrivateMessageProvider.Instance().ReplayPrivateMessage(pmPost);
 			ServiceEvents.ReplyPrivateMessage(pm, pmPost);
 			if (pib != null)
@@ -115,13 +115,13 @@ namespace SpaceBuilder.Common
 					}
 				}
 
-				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageInbox(userID, null, null), pib,
+				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageInbox(otherUserID, null, null), pib,
 					CachingExpirationTypes.UntilDataUpdated);
-				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageCountOfNoRead(userID), noReadCount.ToString(),
+				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageCountOfNoRead(otherUserID), noReadCount.ToString(),
 					CachingExpirationTypes.UntilMinutesElapsed);
 			}
 
-			BlockPagingData<PrivateMessageOutboxItem> pob = GetBlockPagingDataFromOutbox(SenderUserID, null);
+			BlockPagingData<PrivateMessageOutboxItem> pob = GetBlockPagingDataFromOutbox(replierUserID, null);
 			if (pob != null)
 			{
 				PrivateMessageOutboxItem pmio = pob.GetAll().Find(
@@ -145,7 +145,7 @@ namespace SpaceBuilder.Common
 					pmio.MostRecentPostSubject = pmPost.Subject;
 				}
 
-				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageOutbox(SenderUserID, null), pob,
+				CacheRepository.AddOrReplace(GetCacheKey_PrivateMessageOutbox(replierUserID, null), pob,
 					CachingExpirationTypes.UntilDataUpdated);
 			}
 			
@@ -221,24 +221,24 @@ namespace SpaceBuilder.Common
 	
         public static PagingDataSet<PrivateMessageOutboxItem> GetPrivateMessagesFromOutbox(int userID, PrivateMessageType? messageType, int pageIndex)
         {
-            BlockPagingData<PrivateMessageOutboxItem> pmib = null;
+            BlockPagingData<PrivateMessageOutboxItem> pob = null;
             IList<PrivateMessageOutboxItem> paging = null;
             if (pageIndex < CacheablePageCount)
             {
-                pmib = GetBlockPagingDataFromOutbox(userID, messageType);
-                paging = pmib.GetPagingDatas(PageSize, pageIndex);
+                pob = GetBlockPagingDataFromOutbox(userID, messageType);
+                paging = pob.GetPagingDatas(PageSize, pageIndex);
             }
             else
             {
-                pmib = PrivateMessageProvider.Instance().GetPrivateMessagesFromOutbox(MaxRecords, PageSize, pageIndex,
+                pob = PrivateMessageProvider.Instance().GetPrivateMessagesFromOutbox(MaxRecords, PageSize, pageIndex,
                     userID, messageType);
-                paging = pmib.GetAll();
+                paging = pob.GetAll();
             }
             return new PagingDataSet<PrivateMessageOutboxItem>(paging)
             {
                 PageIndex = pageIndex,
                 PageSize = PageSize,
-                TotalRecords = pmib.TotalRecords
+                TotalRecords = pob.TotalRecords
             };			
         }
 		
