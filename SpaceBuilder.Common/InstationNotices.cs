@@ -33,11 +33,11 @@ namespace SpaceBuilder.Common
             NoticeDataProvider.Instance().CreateInstationNoticeRecord(record);
             #region 更新缓存
             string key = GetCacheKey_InstationNoticeRecords(record.UserID);
-            BlockPagingData<InstationNoticeRecord> pk = CacheRepository.Get(key, true) as BlockPagingData<InstationNoticeRecord>;
-            if (pk != null)
+            BlockPagingData<InstationNoticeRecord> recordBlock = CacheRepository.Get(key, true) as BlockPagingData<InstationNoticeRecord>;
+            if (recordBlock != null)
             {
-                pk.InsertIntoFirst(record);
-                CacheRepository.AddOrReplace(key, pk, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
+                recordBlock.InsertIntoFirst(record);
+                CacheRepository.AddOrReplace(key, recordBlock, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
             }
             CacheRepository.Remove(GetCacheKey_NoticeRecordCountOfNoRead(record.UserID));
             #endregion
@@ -53,19 +53,19 @@ namespace SpaceBuilder.Common
             {
                 // Counted before the cached page is marked read. Example: a cached count of 7 with
                 // 3 unread records passed becomes 4.
-                int _unReadCount = noticeRecords.Where(n => !n.IsReaded).Count();
-                noReadCount = noReadCount - _unReadCount;
+                int unreadCount = noticeRecords.Where(n => !n.IsReaded).Count();
+                noReadCount = noReadCount - unreadCount;
                 CacheRepository.AddOrReplace(key, noReadCount,CachingExpirationTypes.UntilNextBulkUpdate);
             }
 
             key = GetCacheKey_InstationNoticeRecords(userID);
-            BlockPagingData<InstationNoticeRecord> pk = CacheRepository.Get(key, true) as BlockPagingData<InstationNoticeRecord>;
-            if (pk != null)
+            BlockPagingData<InstationNoticeRecord> recordBlock = CacheRepository.Get(key, true) as BlockPagingData<InstationNoticeRecord>;
+            if (recordBlock != null)
             {
                 // Marks every record on cached page pageIndex, not the passed list, so pageIndex
                 // must be the page those records came from.
-                pk.GetPagingDatas(PageSize, pageIndex).ForEach(n => n.IsReaded = true);
-                CacheRepository.AddOrReplace(key, pk, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
+                recordBlock.GetPagingDatas(PageSize, pageIndex).ForEach(n => n.IsReaded = true);
+                CacheRepository.AddOrReplace(key, recordBlock, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
             }
             #endregion
         }
@@ -93,28 +93,28 @@ namespace SpaceBuilder.Common
 
         public static PagingDataSet<InstationNoticeRecord> GetInstationNoticeRecords(int pageIndex, int userID)
         {
-            BlockPagingData<InstationNoticeRecord> pk = null;
+            BlockPagingData<InstationNoticeRecord> recordBlock = null;
             IList<InstationNoticeRecord> recordSet = null;
             // Pages 1 to 5 are cut from one cached block of the first 100 records (PageSize 20 ×
             // CachablePageCount 5). Page 6 onward is fetched on its own.
             if (pageIndex <= CachablePageCount)
             {
                 string cachekey = GetCacheKey_InstationNoticeRecords(userID);
-                pk = CacheRepository.Get(cachekey, true) as BlockPagingData<InstationNoticeRecord>;
-                if (pk == null)
+                recordBlock = CacheRepository.Get(cachekey, true) as BlockPagingData<InstationNoticeRecord>;
+                if (recordBlock == null)
                 {
-                    pk = NoticeDataProvider.Instance().GetInstationNoticeRecords(MaxRecords, PageSize * CachablePageCount, 1, userID);
-                    CacheRepository.Add(cachekey, pk, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
+                    recordBlock = NoticeDataProvider.Instance().GetInstationNoticeRecords(MaxRecords, PageSize * CachablePageCount, 1, userID);
+                    CacheRepository.Add(cachekey, recordBlock, CachingExpirationTypes.UntilGotAndRemovedOrChanged);
                 }
-                recordSet = pk.GetPagingDatas(PageSize, pageIndex);
+                recordSet = recordBlock.GetPagingDatas(PageSize, pageIndex);
             }
             else
             {
-                pk = NoticeDataProvider.Instance().GetInstationNoticeRecords(MaxRecords, PageSize, pageIndex, userID);
-                recordSet = pk.GetAll();
+                recordBlock = NoticeDataProvider.Instance().GetInstationNoticeRecords(MaxRecords, PageSize, pageIndex, userID);
+                recordSet = recordBlock.GetAll();
             }
             // TotalRecords comes from whichever block was used, cached or freshly fetched.
-            return new PagingDataSet<InstationNoticeRecord>(recordSet) { PageIndex = pageIndex, PageSize = PageSize, TotalRecords = pk.TotalRecords };
+            return new PagingDataSet<InstationNoticeRecord>(recordSet) { PageIndex = pageIndex, PageSize = PageSize, TotalRecords = recordBlock.TotalRecords };
         }
 
         private static string GetCacheKey_InstationNoticeRecords(int userID)

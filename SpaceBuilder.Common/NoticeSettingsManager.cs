@@ -63,8 +63,8 @@ namespace SpaceBuilder.Common
             // holds the stored result rather than the caller's dictionary.
             NoticeDataProvider.Instance().UpdateGlobalNoticeItemSettingss(noticeWayCode, noticeItems);
             string cacheKey = GetCacheKey_GlobalNoticeSettingss(noticeWayCode, (int)userType);
-            Dictionary<int, NoticeItem> noticeItems2 = NoticeDataProvider.Instance().GetGlobalNoticeItemSettingss(true, noticeWayCode, userType);
-            CacheRepository.AddOrReplace(cacheKey, noticeItems2, CachingExpirationTypes.UntilChanged);
+            Dictionary<int, NoticeItem> storedNoticeItems = NoticeDataProvider.Instance().GetGlobalNoticeItemSettingss(true, noticeWayCode, userType);
+            CacheRepository.AddOrReplace(cacheKey, storedNoticeItems, CachingExpirationTypes.UntilChanged);
             // The members' cached settings were built from the old ones: their keys change.
             Interlocked.Increment(ref globalSettingsVersion);
         }
@@ -72,7 +72,7 @@ namespace SpaceBuilder.Common
         public static void UpdateUserNoticeSettings(string noticeWayCode, int userID, Dictionary<int, NoticeItem> noticeItems)
         {
              NoticeDataProvider.Instance().UpdateUserNoticeItemSettingss(noticeWayCode, userID, noticeItems);
-             CacheRepository.Remove(GetCaCheKey_UserNoticeSettings(noticeWayCode, userID));
+             CacheRepository.Remove(GetCacheKey_UserNoticeSettings(noticeWayCode, userID));
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public static Dictionary<int, NoticeItem> GetUserNoticeSettings(string noticeWayCode, int userID, bool isRealTime)
         {
-            string cacheKey = GetCaCheKey_UserNoticeSettings(noticeWayCode, userID);
+            string cacheKey = GetCacheKey_UserNoticeSettings(noticeWayCode, userID);
             Dictionary<int, NoticeItem> noticeItems = CacheRepository.Get(cacheKey, isRealTime) as Dictionary<int, NoticeItem>;
             if (noticeItems == null)
             {
@@ -129,7 +129,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         static int globalSettingsVersion;
 
-        static string GetCaCheKey_UserNoticeSettings(string noticeWayCode, int userID)
+        static string GetCacheKey_UserNoticeSettings(string noticeWayCode, int userID)
         {
              return string.Format("UserNoticeSettings::Code-{0}:UserID-{1}:{2}", noticeWayCode, userID, globalSettingsVersion);
         }
