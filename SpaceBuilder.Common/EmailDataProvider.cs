@@ -61,14 +61,14 @@ namespace SpaceBuilder.Common
 
             //For To
             string emailTo = Convert.ToString(dr["emailTo"]);
-            string[] authorFanNameList = emailTo.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < authorFanNameList.Length; i++)
+            string[] emailToList = emailTo.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < emailToList.Length; i++)
             {
                 try
                 {
                     // One bad To address makes the whole row return null, while bad Cc or Bcc
                     // addresses are dropped one at a time.
-                    MailAddress address = new MailAddress(authorFanNameList[i]);
+                    MailAddress address = new MailAddress(emailToList[i]);
                     email.To.Add(address);
                 }
                 catch

@@ -22,7 +22,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         static FavoriteDataProvider()
         {
-            CreateDefaultCommonProvider();
+            CreateDefaultFavoriteDataProvider();
         }
         public static FavoriteDataProvider Instance()
         {
@@ -31,11 +31,11 @@ namespace SpaceBuilder.Common
         #endregion
 
         #region ----Private static--------------------------------------
-        private static void CreateDefaultCommonProvider()
+        private static void CreateDefaultFavoriteDataProvider()
         {
             SPBConfig config = SPBConfig.Instance();
-            Provider commonProvider = config.Providers[FavoriteDataProviderName];
-            _defaultInstance = DataProviders.CreateInstance(commonProvider) as FavoriteDataProvider;
+            Provider favoriteProvider = config.Providers[FavoriteDataProviderName];
+            _defaultInstance = DataProviders.CreateInstance(favoriteProvider) as FavoriteDataProvider;
         }
         #endregion
 

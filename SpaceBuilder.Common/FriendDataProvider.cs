@@ -32,9 +32,9 @@ namespace SpaceBuilder.Common
         public static void CreateDefaultFriendDataProvider()
         {
             SPBConfig config = SPBConfig.Instance();
-            Provider objProvider = config.Providers[FriendDataProviderName];
+            Provider friendProvider = config.Providers[FriendDataProviderName];
 
-            _defaultInstance = DataProviders.CreateInstance(objProvider) as FriendDataProvider;
+            _defaultInstance = DataProviders.CreateInstance(friendProvider) as FriendDataProvider;
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         static MultiUserCategoryDataProvider()
         {
-            CreateDefaultCommonProvider();
+            CreateDefaultMultiUserCategoryDataProvider();
         }
 
         /// <summary>
@@ -57,11 +57,11 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// Use the web.config file to call an instance of the provider.
         /// </summary>
-        private static void CreateDefaultCommonProvider()
+        private static void CreateDefaultMultiUserCategoryDataProvider()
         {
             SPBConfig config = SPBConfig.Instance();
-            Provider p = config.Providers[MultiUserCategoryDataProviderName];
-            _defaultInstance = DataProviders.CreateInstance(p) as MultiUserCategoryDataProvider;
+            Provider provider = config.Providers[MultiUserCategoryDataProviderName];
+            _defaultInstance = DataProviders.CreateInstance(provider) as MultiUserCategoryDataProvider;
         }
 
 
@@ -71,20 +71,20 @@ namespace SpaceBuilder.Common
         /// </summary>
         public static UserCategory PopulateUserCategoryFromIDataReader(SqlDataReader dr)
         {
-            UserCategory c = new UserCategory();
-            c.UserID = Convert.ToInt32(dr["UserID"]);
-            c.CategoryID = Convert.ToInt32(dr["CategoryID"]);
-            c.CategoryName = Convert.ToString(dr["CategoryName"]);
-            c.Description = Convert.ToString(dr["Description"]);
-            c.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
-            c.ItemCount = Convert.ToInt32(dr["ItemCount"]);
-            c.MostRecentUpdateDate = Convert.ToDateTime(dr["MostRecentUpdateDate"]);
-            c.DateCreated = Convert.ToDateTime(dr["DateCreated"]);
-            c.PrivacyStatus = (PrivacyStatuses)Convert.ToInt32(dr["PrivacyStatus"]);
+            UserCategory category = new UserCategory();
+            category.UserID = Convert.ToInt32(dr["UserID"]);
+            category.CategoryID = Convert.ToInt32(dr["CategoryID"]);
+            category.CategoryName = Convert.ToString(dr["CategoryName"]);
+            category.Description = Convert.ToString(dr["Description"]);
+            category.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
+            category.ItemCount = Convert.ToInt32(dr["ItemCount"]);
+            category.MostRecentUpdateDate = Convert.ToDateTime(dr["MostRecentUpdateDate"]);
+            category.DateCreated = Convert.ToDateTime(dr["DateCreated"]);
+            category.PrivacyStatus = (PrivacyStatuses)Convert.ToInt32(dr["PrivacyStatus"]);
 
-            c.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
+            category.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
 
-            return c;
+            return category;
         }
     }
 }
