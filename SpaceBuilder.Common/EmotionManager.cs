@@ -24,7 +24,7 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// Keys are formatted codes such as "[3:smile]"; values are the img tags that replace them.
         /// </summary>
-        private Dictionary<string, string> emoctionDictionary = new Dictionary<string, string>();
+        private Dictionary<string, string> emotionDictionary = new Dictionary<string, string>();
         private char firstCharCheck = '[';
         /// <summary>
         /// Marks every character that occurs in any code, so scan positions holding other
@@ -92,11 +92,11 @@ namespace SpaceBuilder.Common
                 // outside the lock, never meet a dictionary being changed.
                 if (emotionManagers.ContainsKey(emotionXMlFileName))
                     return emotionManagers[emotionXMlFileName];
-                EmotionManager mananger = new EmotionManager(emotionXMlFileName);
+                EmotionManager manager = new EmotionManager(emotionXMlFileName);
                 Dictionary<string, EmotionManager> managers = new Dictionary<string, EmotionManager>(emotionManagers);
-                managers[emotionXMlFileName] = mananger;
+                managers[emotionXMlFileName] = manager;
                 emotionManagers = managers;
-                return mananger;
+                return manager;
             }
 
         }
@@ -156,7 +156,7 @@ namespace SpaceBuilder.Common
                     allCharCheck[c] = true;
                 }
 
-                emoctionDictionary[transformed] = replacement;
+                emotionDictionary[transformed] = replacement;
             }
         }
 
@@ -188,12 +188,12 @@ namespace SpaceBuilder.Common
 
                     // Only prefixes whose last character passed the allCharCheck test get this
                     // far.
-                    string tempStr = formattedPost.Substring(startIndex, offset);
+                    string prefix = formattedPost.Substring(startIndex, offset);
 
                     //dictionary是已經分析完的符合替代儲存結構，為了性能需要這樣劃分
-                    if (emoctionDictionary.ContainsKey(tempStr))
+                    if (emotionDictionary.ContainsKey(prefix))
                     {
-                        founded.Add(tempStr);
+                        founded.Add(prefix);
                     }
                 }
             }
@@ -203,7 +203,7 @@ namespace SpaceBuilder.Common
             {
                 // Each match is replaced everywhere in the text, so a code found twice gets a
                 // second Replace that finds nothing left.
-                formattedPost = formattedPost.Replace(founded[i], emoctionDictionary[founded[i]]);
+                formattedPost = formattedPost.Replace(founded[i], emotionDictionary[founded[i]]);
             }
 
             return formattedPost;

@@ -41,9 +41,9 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// Assigns by indexer, so an existing key is replaced rather than raising an error.
         /// </summary>
-        public void Add(string itemKey, PermissionItemRole roles)
+        public void Add(string itemKey, PermissionItemRole itemRole)
         {
-            this.roles[itemKey] = roles;
+            this.roles[itemKey] = itemRole;
         }
         public int Count
         {

@@ -59,22 +59,22 @@ namespace SpaceBuilder.Common
         /// The texts of Languages/{folder}/Resources.xml; folder is a language code, or a language
         /// code and an application key ("zh-CN/Share").
         /// </summary>
-        private static Dictionary<string, string> GetResources(string languageCode)
+        private static Dictionary<string, string> GetResources(string folder)
         {
             lock (lockObject)
             {
                 Dictionary<string, string> resources;
-                if (languages.TryGetValue(languageCode, out resources))
+                if (languages.TryGetValue(folder, out resources))
                     return resources;
 
                 resources = new Dictionary<string, string>();
-                string path = SPBConfig.MapPath(string.Format("Languages/{0}/Resources.xml", languageCode));
+                string path = SPBConfig.MapPath(string.Format("Languages/{0}/Resources.xml", folder));
                 if (File.Exists(path))
                 {
                     foreach (XElement resource in XElement.Load(path).Elements("resource"))
                         resources[resource.Attribute("name").Value] = resource.Value;
                 }
-                languages[languageCode] = resources;
+                languages[folder] = resources;
                 return resources;
             }
         }
