@@ -197,7 +197,7 @@ namespace SpaceBuilder.Common
             int reverseFriendID = dataProvider.CreateUpdateDeleteFriend(friend, DataProviderAction.Delete);
             FriendEvents.AfterFriendChange(friend, ObjectState.Delete);
 
-            ((SPBEntity)friend).IsDeletedInDataBase = true;
+            friend.IsDeletedInDataBase = true;
 
             // The record stays in the cache as a deletion marker rather than being dropped.
             CacheRepository.MarkDeletion(GetCacheKey_Friend(friend.FriendID), friend, CachingExpirationTypes.RelativelyStatic);
@@ -320,7 +320,7 @@ namespace SpaceBuilder.Common
             }
 
             // Deleted records held in the cache as deletion markers are hidden from callers here.
-            return friend == null ? null : (((SPBEntity)friend).IsDeletedInDataBase ? null : friend);
+            return friend == null ? null : (friend.IsDeletedInDataBase ? null : friend);
         }
 
         /// <summary>
@@ -475,11 +475,11 @@ namespace SpaceBuilder.Common
 
                 onlineFriends = new List<PersonUser>();
                 List<int> userIDs = GetFriendUserIDs(userID);
-                foreach (int userID2 in userIDs)
+                foreach (int friendUserID in userIDs)
                 {
-                    PersonUser t_User = Users.GetUser(userID2, false) as PersonUser;
-                    if (t_User != null && t_User.IsOnline)
-                        onlineFriends.Add(t_User);
+                    PersonUser friend = Users.GetUser(friendUserID, false) as PersonUser;
+                    if (friend != null && friend.IsOnline)
+                        onlineFriends.Add(friend);
                 }
 
                 CacheRepository.Add(key, onlineFriends, CachingExpirationTypes.Volatile);
@@ -502,10 +502,10 @@ namespace SpaceBuilder.Common
             if (mutualFriendIDs == null)
             {
                 List<int> fromFriendUserIDs = GetFriendUserIDs(fromUserID);
-                List<int> toTriendUserIDs = GetFriendUserIDs(toUserID);
+                List<int> toFriendUserIDs = GetFriendUserIDs(toUserID);
                 // Intersect is lazy, so the cached value is the query itself rather than a list of
                 // results.
-                mutualFriendIDs = fromFriendUserIDs.Intersect<int>(toTriendUserIDs);
+                mutualFriendIDs = fromFriendUserIDs.Intersect<int>(toFriendUserIDs);
 
                 CacheRepository.Add(key, mutualFriendIDs, CachingExpirationTypes.Volatile);
                 CacheRepository.Add(key2, mutualFriendIDs, CachingExpirationTypes.Volatile);
@@ -772,12 +772,10 @@ namespace SpaceBuilder.Common
         /// </summary>
         private static string GetBlockPagingIDCacheKey(int userID, int? categoryID, Friendliness? friendliness)
         {
-            string key = CacheKeyGenerator.Generate("FriendsBlockIDs"
+            return CacheKeyGenerator.Generate("FriendsBlockIDs"
                 , new Dictionary<string, string>{{"U",userID.ToString()}
                 ,{"C",(categoryID ?? 0).ToString()}
                 ,{"F",friendliness.ToString()}});
-
-            return key;
         }
         #endregion
     }

@@ -142,7 +142,7 @@ namespace SpaceBuilder.Common
                 // The cache entry is marked deleted rather than removed. GetGuestbookPost then
                 // returns null for it instead of reloading it. ID lists still hold the ID, but
                 // PopulateGuestbookPostsFromIDs drops it.
-                post.IsDeletedInDataBase = true;;
+                post.IsDeletedInDataBase = true;
                 CacheRepository.MarkDeletion(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),
                     post, CachingExpirationTypes.SingleObject);
             }
@@ -174,7 +174,7 @@ namespace SpaceBuilder.Common
                 post = p;
                 CacheRepository.Remove(GetCacheKey_Guestbook(post.GuestbookID));
                 ServiceEvents.AfterGuestbookPostChange(post, new GlobalEventArgs(ObjectState.Delete, this.ApplicationID));
-                post.IsDeletedInDataBase = true;;
+                post.IsDeletedInDataBase = true;
                 CacheRepository.MarkDeletion(string.Format(CacheKeyPattern_SingleGuestbookPost, post.PostID),
                    post, CachingExpirationTypes.SingleObject);
             }
@@ -186,8 +186,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         public virtual int BatchDeleteGuestbookPosts(int beforeDays)
         {
-            int num = DataProvider.BatchDeleteGuestbookPosts(beforeDays);
-            return num;
+            return DataProvider.BatchDeleteGuestbookPosts(beforeDays);
         }
         #endregion
 
@@ -219,28 +218,27 @@ namespace SpaceBuilder.Common
         public virtual PagingDataSet<GuestbookPost> GetGuestbookPosts(int pageIndex, int guestBookID, ApprovalStatuses? approvalStatus, bool entityIsRealTime)
         {
             List<int> postIDs;
-            BlockPagingID b = null;
+            BlockPagingID blockPagingID = null;
             // Pages up to 30 are cut from the cached block. For example, page 31 is fetched from
             // the provider alone.
             if (pageIndex <= this.cacheablePageCount)
             {
-                b = GetGuestbookPostIDs(guestBookID, approvalStatus);
-                postIDs = b.GetPagingIDs(this.pageSize, pageIndex);
+                blockPagingID = GetGuestbookPostIDs(guestBookID, approvalStatus);
+                postIDs = blockPagingID.GetPagingIDs(this.pageSize, pageIndex);
             }
             else
             {
-                b=this.DataProvider.GetGuestbookPosts(MaxRecords, this.pageSize, pageIndex, guestBookID, approvalStatus, SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay);
+                blockPagingID=this.DataProvider.GetGuestbookPosts(MaxRecords, this.pageSize, pageIndex, guestBookID, approvalStatus, SiteSettingsManager.GetSiteSettings().AuditingStatusesForPublicDisplay);
                 // On this path the provider returns exactly one page, so all of its IDs are the
                 // page.
-                postIDs = b.GetAll();
+                postIDs = blockPagingID.GetAll();
             }
 
-            IList<GuestbookPost> al = this.PopulateGuestbookPostsFromIDs(postIDs, entityIsRealTime);
+            IList<GuestbookPost> posts = this.PopulateGuestbookPostsFromIDs(postIDs, entityIsRealTime);
 
             // The total comes from the block, not from the number of posts found. A page can hold
             // fewer than pageSize posts when some were deleted.
-            PagingDataSet<GuestbookPost> pagingPosts = new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = b.TotalRecords };
-            return pagingPosts;
+            return new PagingDataSet<GuestbookPost>(posts) { PageIndex = pageIndex, PageSize = this.pageSize, TotalRecords = blockPagingID.TotalRecords };
         }
 
         private BlockPagingID GetGuestbookPostIDs(int guestBookID, ApprovalStatuses? approvalStatus)
@@ -272,11 +270,10 @@ namespace SpaceBuilder.Common
         {
             // The admin list always reads the provider and real-time posts, and does not apply the
             // public auditing filter.
-            BlockPagingID b = this.DataProvider.GetGuestbookPostsForAdmin(MaxRecords, pageSize, pageIndex, auditingStatusForDisplay, userID);
-            IList<GuestbookPost> al = this.PopulateGuestbookPostsFromIDs(b.GetAll(),true);
+            BlockPagingID blockPagingID = this.DataProvider.GetGuestbookPostsForAdmin(MaxRecords, pageSize, pageIndex, auditingStatusForDisplay, userID);
+            IList<GuestbookPost> posts = this.PopulateGuestbookPostsFromIDs(blockPagingID.GetAll(),true);
 
-            PagingDataSet<GuestbookPost> pagingPosts = new PagingDataSet<GuestbookPost>(al) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = b.TotalRecords };
-            return pagingPosts;
+            return new PagingDataSet<GuestbookPost>(posts) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = blockPagingID.TotalRecords };
         }
 
         /// <summary>
@@ -304,15 +301,15 @@ namespace SpaceBuilder.Common
         public virtual Guestbook GetGuestbook(int guestbookID, bool isRealTime)
         {
             string cacheKey = GetCacheKey_Guestbook(guestbookID);
-            Guestbook g = CacheRepository.Get(cacheKey, isRealTime) as Guestbook;
-            if (g == null)
+            Guestbook guestbook = CacheRepository.Get(cacheKey, isRealTime) as Guestbook;
+            if (guestbook == null)
             {
-                g = DataProvider.GetGuestbook(guestbookID);
-                CacheRepository.Add(cacheKey, g, CachingExpirationTypes.RelativelyStatic);
+                guestbook = DataProvider.GetGuestbook(guestbookID);
+                CacheRepository.Add(cacheKey, guestbook, CachingExpirationTypes.RelativelyStatic);
             }
-            if (g == null)
+            if (guestbook == null)
                 return null;
-            return (g.IsDeletedInDataBase) ? null : g;
+            return (guestbook.IsDeletedInDataBase) ? null : guestbook;
         }
 
         private string GetCacheKey_Guestbook(int guestbookID)
