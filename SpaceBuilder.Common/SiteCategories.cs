@@ -82,11 +82,11 @@ namespace SpaceBuilder.Common
             {
                 // Depth is taken from the parent; when no parent is found, the given Depth is
                 // kept.
-                var p = Get(siteCategory.ParentID, true);
-                if(p != null)
+                var parentSiteCategory = Get(siteCategory.ParentID, true);
+                if(parentSiteCategory != null)
                 {
-                    siteCategory.Depth = p.Depth + 1;
-                    p.ChildCount += 1;
+                    siteCategory.Depth = parentSiteCategory.Depth + 1;
+                    parentSiteCategory.ChildCount += 1;
                 }
                 siteCategories.Add(siteCategory);
                 int maxDepth = siteCategories.Select(n => n.Depth).ToList().Max();
@@ -242,9 +242,9 @@ namespace SpaceBuilder.Common
                 siteCategories.RemoveAll(n => n.ParentID == fromCategory.CategoryID);
                 if (fromCategory.ParentID > 0)
                 {
-                    var p = Get(fromCategory.ParentID, true);
-                    p.Childs.RemoveAll(n => n.CategoryID == fromCategory.CategoryID);
-                    p.ChildCount -= 1;
+                    var parentSiteCategory = Get(fromCategory.ParentID, true);
+                    parentSiteCategory.Childs.RemoveAll(n => n.CategoryID == fromCategory.CategoryID);
+                    parentSiteCategory.ChildCount -= 1;
                 }
                 toCategory.CumulateItemCount += fromCategory.CumulateItemCount;
                 toCategory.ChildCount += 1;
@@ -362,45 +362,45 @@ namespace SpaceBuilder.Common
         /// </summary>
         public List<SiteCategory> GetAll(bool isRealTime)
         {
-            List<SiteCategory> AllSiteCategories = null;
+            List<SiteCategory> siteCategories = null;
 
             string siteCategoriesCacheKey = CacheKeyPattern_SiteCategory_All;
 
-            AllSiteCategories = CacheRepository.Get(siteCategoriesCacheKey, isRealTime) as List<SiteCategory>;
-            if (AllSiteCategories == null)
+            siteCategories = CacheRepository.Get(siteCategoriesCacheKey, isRealTime) as List<SiteCategory>;
+            if (siteCategories == null)
             {
                 int maxDepth;
                 List<SiteCategory> allSiteCategories = dataProvider.GetSiteCategories(isRealTime, ApplicationID, out maxDepth);
 
-                AllSiteCategories = Organize(allSiteCategories, maxDepth);
+                siteCategories = Organize(allSiteCategories, maxDepth);
 
-                CacheRepository.Add(siteCategoriesCacheKey, AllSiteCategories, CachingExpirationTypes.Default);
+                CacheRepository.Add(siteCategoriesCacheKey, siteCategories, CachingExpirationTypes.Default);
             }
 
-            return AllSiteCategories;
+            return siteCategories;
         }
 
         public List<T> GetAll<T>(bool isRealTime)
             where T : SiteCategory, new()
         {
-            List<T> AllSiteCategories = null;
+            List<T> siteCategories = null;
 
             // Each type T has its own cache entry, separate from the untyped list that the write
             // methods patch; a write moves it to a new key.
             string siteCategoriesCacheKey = GetCacheKey_AllSiteCategory(typeof(T).FullName);
 
-            AllSiteCategories = CacheRepository.Get(siteCategoriesCacheKey, isRealTime) as List<T>;
-            if (AllSiteCategories == null)
+            siteCategories = CacheRepository.Get(siteCategoriesCacheKey, isRealTime) as List<T>;
+            if (siteCategories == null)
             {
                 int maxDepth;
                 List<T> allSiteCategories = dataProvider.GetSiteCategories<T>(isRealTime, ApplicationID, out maxDepth);
 
-                AllSiteCategories = Organize<T>(allSiteCategories, maxDepth);
+                siteCategories = Organize<T>(allSiteCategories, maxDepth);
 
-                CacheRepository.Add(siteCategoriesCacheKey, AllSiteCategories, CachingExpirationTypes.Default);
+                CacheRepository.Add(siteCategoriesCacheKey, siteCategories, CachingExpirationTypes.Default);
             }
 
-            return AllSiteCategories;
+            return siteCategories;
         }
 
         /// <summary>
@@ -412,16 +412,16 @@ namespace SpaceBuilder.Common
         private static List<SiteCategory> Organize(List<SiteCategory> allSiteCategories, int maxDepth)
         {
             // height of tree + 1
-            SynchronizedDictionary<int, SiteCategory>[] d = new SynchronizedDictionary<int, SiteCategory>[maxDepth + 1];
+            SynchronizedDictionary<int, SiteCategory>[] categoriesByDepth = new SynchronizedDictionary<int, SiteCategory>[maxDepth + 1];
             // k: categoryID, v: SiteCategory
             for (int i = 0; i <= maxDepth; i++)
             {
-                d[i] = new SynchronizedDictionary<int, SiteCategory>();
+                categoriesByDepth[i] = new SynchronizedDictionary<int, SiteCategory>();
             }
 
             foreach (SiteCategory n in allSiteCategories)
             {
-                d[n.Depth][n.CategoryID] = n;
+                categoriesByDepth[n.Depth][n.CategoryID] = n;
             }
 
             // Works from the deepest level up, so a parent's CumulateItemCount already includes
@@ -430,13 +430,13 @@ namespace SpaceBuilder.Common
             // drops out of the result.
             for (int i = maxDepth; i > 0; i--)
             {
-                foreach (KeyValuePair<int, SiteCategory> pair in d[i])
+                foreach (KeyValuePair<int, SiteCategory> pair in categoriesByDepth[i])
                 {
                     SiteCategory childSiteCategory = pair.Value;
-                    if (!d[i - 1].ContainsKey(pair.Value.ParentID))
+                    if (!categoriesByDepth[i - 1].ContainsKey(pair.Value.ParentID))
                         continue;
 
-                    SiteCategory parentSiteCategory = d[i - 1][pair.Value.ParentID];
+                    SiteCategory parentSiteCategory = categoriesByDepth[i - 1][pair.Value.ParentID];
                     // Cached objects keep their filled Childs when the list is organized again, so
                     // this skips a child that is already attached and avoids counting it twice.
                     if (parentSiteCategory.Childs.Where(n => n.CategoryID == pair.Key).Count() > 0)
@@ -448,7 +448,7 @@ namespace SpaceBuilder.Common
 
             List<SiteCategory> organizedSiteCategory = new List<SiteCategory>();
 
-            foreach (KeyValuePair<int, SiteCategory> n in d[0].OrderBy(n => n.Value.DisplayOrder).ToDictionary(m => m.Key, m => m.Value))
+            foreach (KeyValuePair<int, SiteCategory> n in categoriesByDepth[0].OrderBy(n => n.Value.DisplayOrder).ToDictionary(m => m.Key, m => m.Value))
             {
                 organizedSiteCategory.Add(n.Value);
                 RecursiveGetAllSiteCategories(n.Value, ref organizedSiteCategory);
