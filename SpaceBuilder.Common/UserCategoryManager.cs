@@ -246,14 +246,14 @@ namespace SpaceBuilder.Common
         public virtual PagingDataSet<UserCategory> GetUserCategories(UserCategorySortBy sortBy, int pageSize, int pageIndex)
         {
             //得到分类id
-            BlockPagingID threadBlockPagingID = GetThreadIDsSortBy(sortBy, PrivacyStatusesForDisplay.Public);
+            BlockPagingID categoryBlockPagingID = GetCategoryIDsSortBy(sortBy, PrivacyStatusesForDisplay.Public);
 
             //得到当页的分类数据
-            IList<UserCategory> threads = PopulateUserCategoriesFromIDs(threadBlockPagingID.GetPagingIDs(pageSize, pageIndex), false);
+            IList<UserCategory> userCategories = PopulateUserCategoriesFromIDs(categoryBlockPagingID.GetPagingIDs(pageSize, pageIndex), false);
 
             // TotalRecords comes from the ranked ID block, so it counts only the IDs fetched
             // there, not every category.
-            return new PagingDataSet<UserCategory>(threads) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = threadBlockPagingID.TotalRecords };
+            return new PagingDataSet<UserCategory>(userCategories) { PageIndex = pageIndex, PageSize = pageSize, TotalRecords = categoryBlockPagingID.TotalRecords };
         }
 
         /// <summary>
@@ -262,33 +262,33 @@ namespace SpaceBuilder.Common
         public IList<UserCategory> GetTopCategoriesSortBy(UserCategorySortBy sortBy, int topNumber)
         {
             //得到分类id
-            BlockPagingID threadBlockPagingID = GetThreadIDsSortBy(sortBy, PrivacyStatusesForDisplay.Public);
+            BlockPagingID categoryBlockPagingID = GetCategoryIDsSortBy(sortBy, PrivacyStatusesForDisplay.Public);
 
             //得到前topNumber条分类数据
-            IList<UserCategory> threads = PopulateUserCategoriesFromIDs(threadBlockPagingID.GetTopIDs(topNumber), false);
+            IList<UserCategory> userCategories = PopulateUserCategoriesFromIDs(categoryBlockPagingID.GetTopIDs(topNumber), false);
 
-            return threads;
+            return userCategories;
         }
 
-        private BlockPagingID GetThreadIDsSortBy(UserCategorySortBy sortBy, PrivacyStatusesForDisplay? privacyStatusesForDisplay)
+        private BlockPagingID GetCategoryIDsSortBy(UserCategorySortBy sortBy, PrivacyStatusesForDisplay? privacyStatusesForDisplay)
         {
             //得到查询id的条数
             int pagerQueryCount = 2000;
 
             // For key "K", sortBy value 2 and Public the key is "K_UserCategorySortBy:S-2-P:Public".
-            string blockPaginID_byUserCategorySortBy = string.Format("{0}_UserCategorySortBy:S-{1}-P:{2}", userCategoryItemKey, (int)sortBy, privacyStatusesForDisplay.ToString());
-            BlockPagingID threadBlockPagingID = CacheRepository.Get(blockPaginID_byUserCategorySortBy, false) as BlockPagingID;
+            string cacheKey = string.Format("{0}_UserCategorySortBy:S-{1}-P:{2}", userCategoryItemKey, (int)sortBy, privacyStatusesForDisplay.ToString());
+            BlockPagingID categoryBlockPagingID = CacheRepository.Get(cacheKey, false) as BlockPagingID;
 
-            if (threadBlockPagingID == null)
+            if (categoryBlockPagingID == null)
             {
 
                 // The provider is given pagerQueryCount, so ranking and paging work within that
                 // many IDs at most.
-                threadBlockPagingID = dataProvider.GetCategoryIDsSortBy(databasePrefix, tableKeyword, sortBy, privacyStatusesForDisplay, pagerQueryCount);
+                categoryBlockPagingID = dataProvider.GetCategoryIDsSortBy(databasePrefix, tableKeyword, sortBy, privacyStatusesForDisplay, pagerQueryCount);
 
-                CacheRepository.Add(blockPaginID_byUserCategorySortBy, threadBlockPagingID, CachingExpirationTypes.UsualObjectCollection);
+                CacheRepository.Add(cacheKey, categoryBlockPagingID, CachingExpirationTypes.UsualObjectCollection);
             }
-            return threadBlockPagingID;
+            return categoryBlockPagingID;
         }
 
 
@@ -354,13 +354,13 @@ namespace SpaceBuilder.Common
             // count is a delta and may be negative, for example 5 + (-1) gives 4. Only the cached
             // copy changes, and nothing happens when the category is not cached.
             string cacheKey = GetCacheKey_SingleUserCategory(categoryID);
-            UserCategory userCateogry = CacheRepository.Get(cacheKey, true) as UserCategory;
-            if (userCateogry != null)
+            UserCategory userCategory = CacheRepository.Get(cacheKey, true) as UserCategory;
+            if (userCategory != null)
             {
                 //更新用户分类缓存
-                userCateogry.ItemCount += count;
+                userCategory.ItemCount += count;
 
-                CacheRepository.AddOrReplace(cacheKey, userCateogry, CachingExpirationTypes.UsualSingleObject);
+                CacheRepository.AddOrReplace(cacheKey, userCategory, CachingExpirationTypes.UsualSingleObject);
             }
 
         }
