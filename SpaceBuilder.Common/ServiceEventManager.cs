@@ -77,8 +77,8 @@ namespace SpaceBuilder.Common
 
                             // Each file is loaded here inside the loop, but the Union below is
                             // deferred and only runs in the foreach that follows.
-                            XElement typeMappingConfigFile = XElement.Load(fileName);
-                            IEnumerable<XElement> extendXml = typeMappingConfigFile.Descendants("serviceEventExtensionModules");
+                            XElement applicationConfigElement = XElement.Load(fileName);
+                            IEnumerable<XElement> extendXml = applicationConfigElement.Descendants("serviceEventExtensionModules");
                             // Union removes duplicates by node reference. Identical-looking
                             // elements from different files are all kept and processed in file
                             // order.
@@ -106,12 +106,12 @@ namespace SpaceBuilder.Common
                                         // If the name attribute is missing, Attribute returns null
                                         // and .Value throws NullReferenceException. Removing a
                                         // name that is not present is silently ignored.
-                                        string removeTypeMappingKey = xe.Attribute("name").Value;
-                                        if (self.modules.ContainsKey(removeTypeMappingKey))
-                                            self.modules.Remove(removeTypeMappingKey);
+                                        string removeName = xe.Attribute("name").Value;
+                                        if (self.modules.ContainsKey(removeName))
+                                            self.modules.Remove(removeName);
                                         break;
                                     case "add":
-                                        string typeMappingKey = xe.Attribute("name").Value;
+                                        string addName = xe.Attribute("name").Value;
                                         string typeName = xe.Attribute("type").Value;
                                         // Without an assembly-qualified name, Type.GetType only
                                         // searches the calling assembly and mscorlib. It returns
@@ -123,15 +123,15 @@ namespace SpaceBuilder.Common
                                         // The type needs a public parameterless constructor. "as"
                                         // yields null rather than throwing when the type is not an
                                         // IServiceModule.
-                                        IServiceModule serviceEventExtensionModules = System.Activator.CreateInstance(type) as IServiceModule;
-                                        if (serviceEventExtensionModules == null)
+                                        IServiceModule module = System.Activator.CreateInstance(type) as IServiceModule;
+                                        if (module == null)
                                             throw new Exception(typeName + " does not implement IServiceModule or is not configured correctly");
 
                                         // Init runs before the module is stored. If it throws, the
                                         // module is not registered and the exception escapes
                                         // Instance().
-                                        serviceEventExtensionModules.Init(self, xe);
-                                        self.modules[typeMappingKey] = serviceEventExtensionModules;
+                                        module.Init(self, xe);
+                                        self.modules[addName] = module;
 
                                         break;
                                     // Unknown element names are skipped so other configuration can
@@ -189,10 +189,10 @@ namespace SpaceBuilder.Common
         /// Handlers run synchronously on the caller's thread in subscription order. An exception
         /// from one stops the rest and reaches the caller.
         /// </summary>
-        protected void ExecuteGuestbookPostEvent(object EventKey, GuestbookPost post, GlobalEventArgs e)
+        protected void ExecuteGuestbookPostEvent(object eventKey, GuestbookPost post, GlobalEventArgs e)
         {
             GuestbookPostEventHandler handler
-                 = Events[EventKey] as GuestbookPostEventHandler;
+                 = Events[eventKey] as GuestbookPostEventHandler;
             if (handler != null)
                 handler(post, e);
         }
@@ -272,9 +272,9 @@ namespace SpaceBuilder.Common
         }
 
 
-        protected void ExecuteSiteCategoryMoveOrMergeEvent(object EventKey, SiteCategory fromSiteCategory, SiteCategory toSiteCategory)
+        protected void ExecuteSiteCategoryMoveOrMergeEvent(object eventKey, SiteCategory fromSiteCategory, SiteCategory toSiteCategory)
         {
-            SiteCategoryMoveOrMergeEventHandler handler = Events[EventKey] as SiteCategoryMoveOrMergeEventHandler;
+            SiteCategoryMoveOrMergeEventHandler handler = Events[eventKey] as SiteCategoryMoveOrMergeEventHandler;
             if (handler != null)
                 handler(fromSiteCategory, toSiteCategory);
         }
@@ -284,9 +284,9 @@ namespace SpaceBuilder.Common
             ExecuteSiteCategoryChangeEvent(EventKey_AfterSiteCategoryChange, siteCategory, applicationID, objectState);
         }
 
-        protected void ExecuteSiteCategoryChangeEvent(object EventKey, SiteCategory siteCategory, int applicationID, ObjectState objectState)
+        protected void ExecuteSiteCategoryChangeEvent(object eventKey, SiteCategory siteCategory, int applicationID, ObjectState objectState)
         {
-            SiteCategoryChangeEventHandler handler = Events[EventKey] as SiteCategoryChangeEventHandler;
+            SiteCategoryChangeEventHandler handler = Events[eventKey] as SiteCategoryChangeEventHandler;
             if (handler != null)
                 handler(siteCategory, new GlobalEventArgs(objectState, applicationID));
         }
@@ -312,10 +312,10 @@ namespace SpaceBuilder.Common
             ExecuteRecommendedItemEvent(EventKey_RecommendedItem, commendedItem, state);
         }
 
-        protected void ExecuteRecommendedItemEvent(object EventKey, RecommendedItem commendedItem, ObjectState state)
+        protected void ExecuteRecommendedItemEvent(object eventKey, RecommendedItem commendedItem, ObjectState state)
         {
             RecommendedItemEventHandler handler
-                = Events[EventKey] as RecommendedItemEventHandler;
+                = Events[eventKey] as RecommendedItemEventHandler;
             if (handler != null)
             {
                 // ApplicationID is read from the item only when a handler exists. A null item
@@ -448,10 +448,10 @@ namespace SpaceBuilder.Common
         /// Because body is passed by ref through the multicast delegate, each handler sees the
         /// previous handler's rewrite. The caller gets the final text.
         /// </summary>
-        protected void ExecuteFilterAttachmentInBodyEvent(object EventKey, ref string body, int applicationID, IList<Attachment> attachments)
+        protected void ExecuteFilterAttachmentInBodyEvent(object eventKey, ref string body, int applicationID, IList<Attachment> attachments)
         {
             FilterAttachmentInBodyEventHandler handler
-                = Events[EventKey] as FilterAttachmentInBodyEventHandler;
+                = Events[eventKey] as FilterAttachmentInBodyEventHandler;
             if (handler != null)
                 handler(ref body, applicationID, attachments);
         }
