@@ -47,20 +47,20 @@ namespace SpaceBuilder.Common
         /// <summary>
         /// Malformed text makes XElement.Parse throw before any field is set.
         /// </summary>
-        public Widget(string moudleXml) : this(XElement.Parse(moudleXml)) { }
+        public Widget(string moduleXml) : this(XElement.Parse(moduleXml)) { }
 
-        public Widget(XElement moudleElement)
+        public Widget(XElement moduleElement)
         {
             // modulePrefs is required; without it every attribute read below throws
             // NullReferenceException.
-            XElement modulePrefsElement = moudleElement.Element("modulePrefs");
+            XElement modulePrefsElement = moduleElement.Element("modulePrefs");
 
             XAttribute attribute = modulePrefsElement.Attribute("isBuiltIn");
-            bool bValue;
+            bool isBuiltInValue;
             if (attribute != null)
             {
-                if (bool.TryParse(attribute.Value, out bValue))
-                    IsBuiltIn = bValue;
+                if (bool.TryParse(attribute.Value, out isBuiltInValue))
+                    IsBuiltIn = isBuiltInValue;
             }
 
             attribute = modulePrefsElement.Attribute("id");
@@ -80,13 +80,13 @@ namespace SpaceBuilder.Common
                 int.TryParse(attribute.Value, out applicationID);
 
             attribute = modulePrefsElement.Attribute("presentAreaID");
-            int iVal;
+            int presentAreaIDValue;
             if (attribute != null)
             {
                 // Parsing into a local keeps presentAreaID unchanged when the text is not a
                 // number.
-                if (int.TryParse(attribute.Value, out iVal))
-                    presentAreaID = iVal;
+                if (int.TryParse(attribute.Value, out presentAreaIDValue))
+                    presentAreaID = presentAreaIDValue;
             }
 
             attribute = modulePrefsElement.Attribute("widgetType");
@@ -129,17 +129,17 @@ namespace SpaceBuilder.Common
                 catch { }
             }
 
-            XElement xAction;
+            XElement actionElement;
             // Relies on widgetType having been parsed above; the action element is ignored for any
             // other type.
             if (WidgetType == WidgetTypes.Action)
             {
-                xAction = modulePrefsElement.Element("action");
-                if (xAction != null)
-                    mvcAction = new MvcActionEntity(xAction);
+                actionElement = modulePrefsElement.Element("action");
+                if (actionElement != null)
+                    mvcAction = new MvcActionEntity(actionElement);
             }
 
-            XElement userPrefsElement = moudleElement.Element("userPrefs");
+            XElement userPrefsElement = moduleElement.Element("userPrefs");
             if (userPrefsElement != null)
             {
                 IEnumerable<XElement> elements = userPrefsElement.Elements("userPref");
@@ -155,7 +155,7 @@ namespace SpaceBuilder.Common
                 }
             }
 
-            XElement contentElement = moudleElement.Element("content");
+            XElement contentElement = moduleElement.Element("content");
             if (contentElement != null)
             {
                 XNode node = contentElement.FirstNode;
@@ -174,7 +174,7 @@ namespace SpaceBuilder.Common
 
             // Keeps the source markup as given for the widget editor; later property changes and
             // ToXmlString do not update it.
-            widgetXml = moudleElement.ToString();
+            widgetXml = moduleElement.ToString();
         }
 
         /// <summary>
@@ -570,13 +570,13 @@ namespace SpaceBuilder.Common
             // at most.
             string pattern = "__UP_(.+)__";
 
-            string[] strs = System.Text.RegularExpressions.Regex.Split(parameterValue, pattern,
+            string[] parts = System.Text.RegularExpressions.Regex.Split(parameterValue, pattern,
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             // With no match Split returns the whole input as a single element and the value comes
             // back unchanged; a name not in the dictionary also leaves it unchanged.
-            if (strs.Length > 1)
+            if (parts.Length > 1)
             {
-                string upName = strs[1];
+                string upName = parts[1];
                 // The preference's DefaultValue goes in as literal text: its "$" are doubled, so
                 // that Regex.Replace reads none of them as a substitution.
                 if (this.UserPrefDictionary.ContainsKey(upName))
@@ -589,13 +589,13 @@ namespace SpaceBuilder.Common
         {
             string pattern = "__RES_(.+)__";
 
-            string[] strs = Regex.Split(parameterValue, pattern,
+            string[] parts = Regex.Split(parameterValue, pattern,
                 RegexOptions.IgnoreCase);
-            if (strs.Length > 1)
+            if (parts.Length > 1)
             {
                 // Unlike user-pref tokens, the token is replaced whether or not the name is known,
                 // with whatever ResourceManager returns for it in languageCode.
-                string resName = strs[1];
+                string resName = parts[1];
                 parameterValue = System.Text.RegularExpressions.Regex.Replace(parameterValue, pattern, ResourceManager.GetString(resName, languageCode));
             }
             return parameterValue;
@@ -649,18 +649,18 @@ namespace SpaceBuilder.Common
                 {
                     mvcActionExpression = mvcActionExpression.Remove(0, 12);
 
-                    string[] strs = mvcActionExpression.Split(new string[] { "||" },
+                    string[] segments = mvcActionExpression.Split(new string[] { "||" },
                         StringSplitOptions.RemoveEmptyEntries);
 
-                    // Action and controller segments are required; with fewer, indexing strs[1]
+                    // Action and controller segments are required; with fewer, indexing segments[1]
                     // throws IndexOutOfRangeException. Empty segments are removed first, so
                     // "A||||B" still reads as two segments.
-                    actionName = strs[0];
-                    controllerName = strs[1];
+                    actionName = segments[0];
+                    controllerName = segments[1];
 
-                    if (strs.Length > 2)
+                    if (segments.Length > 2)
                     {
-                        string[] paramStrs = strs[2].Split(new char[] { ',' },
+                        string[] paramStrs = segments[2].Split(new char[] { ',' },
                             StringSplitOptions.RemoveEmptyEntries);
                         string[] paramKeyValues;
                         foreach (var paramStr in paramStrs)
