@@ -26,8 +26,8 @@ namespace SpaceBuilder.Common
 		private static void CreateDefaultCommonProvider()
 		{
 			SPBConfig cfg = SPBConfig.Instance();
-			Provider sp = cfg.Providers[SiteCategoryDataProviderName];
-			_defaultInstance = DataProviders.CreateInstance(sp) as SiteCategoryDataProvider;
+			Provider siteCategoryProvider = cfg.Providers[SiteCategoryDataProviderName];
+			_defaultInstance = DataProviders.CreateInstance(siteCategoryProvider) as SiteCategoryDataProvider;
         }
 
 		#endregion
@@ -51,39 +51,39 @@ namespace SpaceBuilder.Common
 
         protected static SiteCategory PopulateSiteCategoryFromIDataReader(IDataReader dr)
         {
-            SiteCategory o = new SiteCategory();
+            SiteCategory siteCategory = new SiteCategory();
 
-            o.CategoryID = Convert.ToInt32(dr["CategoryID"]);
-            o.ParentID = Convert.ToInt32(dr["ParentID"]);
-            o.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
-            o.CategoryName = Convert.ToString(dr["CategoryName"]);
-            o.Description = Convert.ToString(dr["Description"]);
-            o.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
-            o.Depth = Convert.ToInt32(dr["Depth"]);
-            o.ChildCount = Convert.ToInt32(dr["ChildCount"]);
-            o.ItemCount = Convert.ToInt32(dr["ItemCount"]);
-            o.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
+            siteCategory.CategoryID = Convert.ToInt32(dr["CategoryID"]);
+            siteCategory.ParentID = Convert.ToInt32(dr["ParentID"]);
+            siteCategory.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
+            siteCategory.CategoryName = Convert.ToString(dr["CategoryName"]);
+            siteCategory.Description = Convert.ToString(dr["Description"]);
+            siteCategory.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
+            siteCategory.Depth = Convert.ToInt32(dr["Depth"]);
+            siteCategory.ChildCount = Convert.ToInt32(dr["ChildCount"]);
+            siteCategory.ItemCount = Convert.ToInt32(dr["ItemCount"]);
+            siteCategory.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
 
-            return o;
+            return siteCategory;
         }
 
 
         protected static T PopulateSiteCategoryFromIDataReader<T>(IDataReader dr) where T : SiteCategory,new()
         {
-            T o = new T();
+            T siteCategory = new T();
 
-            o.CategoryID = Convert.ToInt32(dr["CategoryID"]);
-            o.ParentID = Convert.ToInt32(dr["ParentID"]);
-            o.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
-            o.CategoryName = Convert.ToString(dr["CategoryName"]);
-            o.Description = Convert.ToString(dr["Description"]);
-            o.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
-            o.Depth = Convert.ToInt32(dr["Depth"]);
-            o.ChildCount = Convert.ToInt32(dr["ChildCount"]);
-            o.ItemCount = Convert.ToInt32(dr["ItemCount"]);
-            o.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
+            siteCategory.CategoryID = Convert.ToInt32(dr["CategoryID"]);
+            siteCategory.ParentID = Convert.ToInt32(dr["ParentID"]);
+            siteCategory.ApplicationID = Convert.ToInt32(dr["ApplicationID"]);
+            siteCategory.CategoryName = Convert.ToString(dr["CategoryName"]);
+            siteCategory.Description = Convert.ToString(dr["Description"]);
+            siteCategory.DisplayOrder = Convert.ToInt32(dr["DisplayOrder"]);
+            siteCategory.Depth = Convert.ToInt32(dr["Depth"]);
+            siteCategory.ChildCount = Convert.ToInt32(dr["ChildCount"]);
+            siteCategory.ItemCount = Convert.ToInt32(dr["ItemCount"]);
+            siteCategory.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
 
-            return o;
+            return siteCategory;
         }
         #endregion
 	}

@@ -14,7 +14,7 @@ namespace SpaceBuilder.Common
         /// </summary>
         static SiteLinkDataProvider()
         {
-            CreateDefaultEmailProvider();
+            CreateDefaultSiteLinkDataProvider();
         }
 
         public new static SiteLinkDataProvider Instance()
@@ -22,13 +22,13 @@ namespace SpaceBuilder.Common
             return _defaultInstance;
         }
 
-        private static void CreateDefaultEmailProvider()
+        private static void CreateDefaultSiteLinkDataProvider()
         {
-            SPBConfig settings = SPBConfig.Instance();
+            SPBConfig config = SPBConfig.Instance();
 
-            Provider p = settings.Providers[SiteLinkDataProviderName];
+            Provider linkProvider = config.Providers[SiteLinkDataProviderName];
             // The result is null when the configured type is not a SiteLinkDataProvider.
-            _defaultInstance = DataProviders.CreateInstance(p) as SiteLinkDataProvider;
+            _defaultInstance = DataProviders.CreateInstance(linkProvider) as SiteLinkDataProvider;
         }
     }
 }

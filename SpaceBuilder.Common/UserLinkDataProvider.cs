@@ -35,9 +35,9 @@ namespace SpaceBuilder.Common
         private static void CreateDefaultProvider()
         {
             SPBConfig config = SPBConfig.Instance();
-            Provider objProvider = config.Providers[UserLinkDataProviderName];
+            Provider linkProvider = config.Providers[UserLinkDataProviderName];
 
-            _defaultInstance = DataProviders.CreateInstance(objProvider) as UserLinkDataProvider;
+            _defaultInstance = DataProviders.CreateInstance(linkProvider) as UserLinkDataProvider;
         }
     }
 }
