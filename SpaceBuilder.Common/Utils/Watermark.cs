@@ -31,9 +31,9 @@ namespace SpaceBuilder.Utils
                 {
                     SizeF size = graphics.MeasureString(text, font);
                     PointF at = GetLocation(position, width, height, size.Width, size.Height);
-                    int a = ToAlpha(alpha);
-                    using (Brush shadow = new SolidBrush(Color.FromArgb(a, Color.Black)))
-                    using (Brush brush = new SolidBrush(Color.FromArgb(a, Color.White)))
+                    int alphaValue = ToAlpha(alpha);
+                    using (Brush shadow = new SolidBrush(Color.FromArgb(alphaValue, Color.Black)))
+                    using (Brush brush = new SolidBrush(Color.FromArgb(alphaValue, Color.White)))
                     {
                         graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                         graphics.DrawString(text, font, shadow, at.X + 1, at.Y + 1);
