@@ -220,8 +220,7 @@ namespace SpaceBuilder.Common
             // enum's underlying type exactly, or it throws InvalidCastException. A differently
             // sized integer column would fail even when its value is in range.
             apply.ApplyStatus = (ConvertibleGiftExchangeApplyStatuses)dr["ApplyStatus"];
-            SerializerData sd = CommonDataProvider.PopulateSerializerDataFromIDataReader(dr);
-            apply.SetSerializerData(sd);
+            apply.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
             return apply;
         }
         public static ConvertibleGiftExchangeRecord PopulateConvertibleGiftExchangeRecordFromIDataReader(IDataReader dr)
@@ -265,8 +264,7 @@ namespace SpaceBuilder.Common
             announcement.PrevThreadID = Convert.ToInt32(dr["PrevThreadID"]);
             announcement.PrevThreadSubject = Convert.ToString(dr["PrevThreadSubject"]);
 
-            SerializerData sd = CommonDataProvider.PopulateSerializerDataFromIDataReader(dr);
-            announcement.SetSerializerData(sd);
+            announcement.SetSerializerData(CommonDataProvider.PopulateSerializerDataFromIDataReader(dr));
 
             return announcement;
         }

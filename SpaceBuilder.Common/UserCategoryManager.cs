@@ -265,9 +265,7 @@ namespace SpaceBuilder.Common
             BlockPagingID categoryBlockPagingID = GetCategoryIDsSortBy(sortBy, PrivacyStatusesForDisplay.Public);
 
             //得到前topNumber条分类数据
-            IList<UserCategory> userCategories = PopulateUserCategoriesFromIDs(categoryBlockPagingID.GetTopIDs(topNumber), false);
-
-            return userCategories;
+            return PopulateUserCategoriesFromIDs(categoryBlockPagingID.GetTopIDs(topNumber), false);
         }
 
         private BlockPagingID GetCategoryIDsSortBy(UserCategorySortBy sortBy, PrivacyStatusesForDisplay? privacyStatusesForDisplay)
