@@ -1,4 +1,4 @@
-// Namespaces that the given files import and that hold nothing the files need.
+// Namespaces that this assembly's files import and that hold nothing the files need.
 
 namespace SpaceBuilder.BaseProvider
 {
