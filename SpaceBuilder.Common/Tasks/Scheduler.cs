@@ -45,8 +45,7 @@ namespace SpaceBuilder.Tasks
                     foreach (XElement node in tasks.Elements("task"))
                     {
                         TaskBase task = (TaskBase)Activator.CreateInstance(Type.GetType(node.Attribute("type").Value, true));
-                        XElement taskNode = node;
-                        AddJob(node, delegate { task.ExecuteTask(taskNode); });
+                        AddJob(node, delegate { task.ExecuteTask(node); });
                     }
                 }
 
