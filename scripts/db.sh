@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # scripts/db.sh start|stop: MariaDB in a data directory of its own (.run/mariadb, on a unix socket),
-# the schema (SpaceBuilder.Common/sql/*.sql, then every other part's sql/ and web/App_Data/sql/, in sorted path order) loaded into a fresh database `dbo`, and
+# the schema (SpaceBuilder.Common/sql/*.sql, then every other part's sql/, in sorted path order) loaded into a fresh database `dbo`, and
 # the SQL Server stand-in (stubs/SqlServer) at the port that web/Config/connectionStrings.config names.
 set -euo pipefail
 source "$(dirname "$0")/env.sh"
@@ -32,7 +32,7 @@ start() {
     "${SQL[@]}" -e 'drop database if exists dbo; create database dbo'
     shopt -s nullglob
     # SpaceBuilder.Common's schema first: the framework's tables, which the other parts' files refer to.
-    for f in "$ROOT"/SpaceBuilder.Common/sql/*.sql $(ls "$ROOT"/*/sql/*.sql "$ROOT"/web/App_Data/sql/*.sql 2> /dev/null | grep -v '/SpaceBuilder.Common/'); do
+    for f in "$ROOT"/SpaceBuilder.Common/sql/*.sql $(ls "$ROOT"/*/sql/*.sql 2> /dev/null | grep -v '/SpaceBuilder.Common/'); do
         "${SQL[@]}" dbo < "$f" || { echo "loading $f failed" >&2; return 1; }
     done
     dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q > "$RUN/sqlserver-build.log" || { cat "$RUN/sqlserver-build.log"; return 1; }
